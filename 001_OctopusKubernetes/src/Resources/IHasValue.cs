@@ -1,0 +1,10 @@
+namespace Octopus.Kubernetes.Resources
+{
+    interface IHasValue
+    {
+        /// <summary>
+        /// Implemented by resource parts that can report whether they hold any values.
+        /// </summary>
+        bool HasValues();
+    }
+}

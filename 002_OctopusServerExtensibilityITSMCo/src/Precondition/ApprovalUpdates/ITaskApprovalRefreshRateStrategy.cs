@@ -1,0 +1,11 @@
+using System;
+
+namespace Octopus.Server.Extensibility.ITSM.Core.Precondition.ApprovalUpdates;
+
+/// <summary>
+/// Maps the time left until the given epoch to how often approvals should be refreshed.
+/// </summary>
+interface ITaskApprovalRefreshRateStrategy
+{
+    TimeSpan GetRateFor(TimeSpan timeToEpoch);
+}

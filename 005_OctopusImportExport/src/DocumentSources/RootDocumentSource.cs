@@ -1,0 +1,30 @@
+using System;
+using Octopus.Core.Model.Feeds;
+using Octopus.Core.Model.MachinePolicies;
+using Octopus.Core.Model.Packages;
+using Octopus.Core.Model.Projects;
+using Octopus.Core.Model.Retention;
+using Octopus.Core.Model.Runbooks;
+using Octopus.Core.Model.Tenants;
+using Octopus.Core.Queries;
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Scripting;
+
+namespace Octopus.ImportExport.DocumentSources
+{
+    /// <summary>
+    /// Roots are where an export or import starts, and ModelType lets a caller choose the source by
+    /// the model it handles.
+    /// </summary>
+    abstract class RootDocumentSource<TModel, TKey> : DocumentSourceBase<TModel, TKey>, IRootDocumentSource<TModel, TKey> where TModel : class, IId<TKey>
+    {
+        public abstract void ProcessDocumentsForExport(ExportContext context, string[] ids);
+        
+        /// <summary>
+        /// Every root returns projects paired with their mappings, whatever TModel is.
+        /// </summary>
+        public abstract (Project, ImportedDocumentMapping<Project, string>)[] ImportDocuments(ImportContext context);
+        public Type ModelType => typeof(TModel);
+    }
+
+}

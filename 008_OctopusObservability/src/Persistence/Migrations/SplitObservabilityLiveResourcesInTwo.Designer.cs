@@ -1,0 +1,471 @@
+#nullable disable
+
+using System;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Octopus.Observability.Models;
+using Octopus.Observability.Persistence;
+
+namespace Octopus.Observability.Persistence.Migrations
+{
+    [DbContext(typeof(ObservabilityDbContext))]
+    [Migration("20241210034530_SplitObservabilityLiveResourcesInTwo")]
+    partial class SplitObservabilityLiveResourcesInTwo
+    {
+        /// <inheritdoc />
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+#pragma warning disable 612, 618
+            modelBuilder
+                .HasDefaultSchema("Observability")
+                .HasAnnotation("ProductVersion", "8.0.10")
+                .HasAnnotation("Relational:MaxIdentifierLength", 128);
+
+            SqlServerModelBuilderExtensions.UseIdentityColumns(modelBuilder);
+
+            modelBuilder.Entity("Octopus.Observability.Models.ApplicationInstance", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<byte[]>("DataVersion")
+                        .IsConcurrencyToken()
+                        .IsRequired()
+                        .ValueGeneratedOnAddOrUpdate()
+                        .HasColumnType("rowversion");
+
+                    b.Property<string>("EnvironmentId")
+                        .IsRequired()
+                        .HasColumnType("nvarchar(450)");
+
+                    b.Property<DateTimeOffset>("LastUpdated")
+                        .HasColumnType("datetimeoffset");
+
+                    b.Property<string>("ProjectId")
+                        .IsRequired()
+                        .HasColumnType("nvarchar(450)");
+
+                    b.Property<string>("SpaceId")
+                        .IsRequired()
+                        .HasColumnType("nvarchar(450)");
+
+                    b.Property<string>("TenantId")
+                        .HasColumnType("nvarchar(450)");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("SpaceId", "ProjectId", "TenantId", "EnvironmentId")
+                        .IsUnique()
+                        .HasFilter("[TenantId] IS NOT NULL");
+
+                    b.ToTable("ApplicationInstances", "Observability");
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.AppliedKubernetesMonitoredResource", b =>
+                {
+                    b.Property<Guid>("DesiredResourceId")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<Guid>("ApplicationInstanceId")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<int>("AppliedKubernetesMonitoredResourceType")
+                        .HasColumnType("int");
+
+                    b.Property<byte[]>("DataVersion")
+                        .IsConcurrencyToken()
+                        .IsRequired()
+                        .ValueGeneratedOnAddOrUpdate()
+                        .HasColumnType("rowversion");
+
+                    b.Property<DateTimeOffset>("LastUpdated")
+                        .HasColumnType("datetimeoffset");
+
+                    b.Property<string>("MachineId")
+                        .IsRequired()
+                        .HasMaxLength(50)
+                        .HasColumnType("nvarchar(50)");
+
+                    b.HasKey("DesiredResourceId");
+
+                    b.HasIndex("ApplicationInstanceId");
+
+                    b.ToTable("AppliedKubernetesMonitoredResources", "Observability");
+
+                    b.HasDiscriminator<int>("AppliedKubernetesMonitoredResourceType");
+
+                    b.UseTphMappingStrategy();
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.ChildKubernetesMonitoredResource", b =>
+                {
+                    b.Property<Guid>("ApplicationInstanceId")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<string>("MachineId")
+                        .HasMaxLength(50)
+                        .HasColumnType("nvarchar(50)");
+
+                    b.Property<string>("SqlResourceKey")
+                        .HasMaxLength(1015)
+                        .IsUnicode(false)
+                        .HasColumnType("varchar(1015)");
+
+                    b.Property<byte[]>("DataVersion")
+                        .IsConcurrencyToken()
+                        .IsRequired()
+                        .ValueGeneratedOnAddOrUpdate()
+                        .HasColumnType("rowversion");
+
+                    b.Property<Guid>("Id")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<string>("KubernetesNamespace")
+                        .HasMaxLength(253)
+                        .IsUnicode(false)
+                        .HasColumnType("varchar(253)");
+
+                    b.Property<DateTimeOffset>("LastUpdated")
+                        .HasColumnType("datetimeoffset");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(253)
+                        .IsUnicode(false)
+                        .HasColumnType("varchar(253)");
+
+                    b.Property<Guid?>("ParentResourceId")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.HasKey("ApplicationInstanceId", "MachineId", "SqlResourceKey")
+                        .IsClustered(false);
+
+                    b.HasIndex("ApplicationInstanceId", "MachineId")
+                        .IsClustered();
+
+                    b.ToTable("ChildKubernetesMonitoredResources", "Observability");
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.DesiredResource", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<Guid>("ApplicationInstanceId")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<byte[]>("DataVersion")
+                        .IsConcurrencyToken()
+                        .IsRequired()
+                        .ValueGeneratedOnAddOrUpdate()
+                        .HasColumnType("rowversion");
+
+                    b.Property<string>("DeploymentId")
+                        .IsRequired()
+                        .HasMaxLength(50)
+                        .HasColumnType("nvarchar(50)");
+
+                    b.Property<string>("KubernetesNamespace")
+                        .HasMaxLength(253)
+                        .IsUnicode(false)
+                        .HasColumnType("varchar(253)");
+
+                    b.Property<DateTimeOffset>("LastUpdated")
+                        .HasColumnType("datetimeoffset");
+
+                    b.Property<string>("MachineId")
+                        .IsRequired()
+                        .HasMaxLength(50)
+                        .HasColumnType("nvarchar(50)");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(253)
+                        .IsUnicode(false)
+                        .HasColumnType("varchar(253)");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("ApplicationInstanceId");
+
+                    b.HasIndex("DeploymentId");
+
+                    b.ToTable("DesiredResources", "Observability");
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.KnownKubernetesMonitoredResource", b =>
+                {
+                    b.HasBaseType("Octopus.Observability.Models.AppliedKubernetesMonitoredResource");
+
+                    b.Property<string>("KubernetesNamespace")
+                        .HasMaxLength(253)
+                        .IsUnicode(false)
+                        .HasColumnType("varchar(253)");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(253)
+                        .IsUnicode(false)
+                        .HasColumnType("varchar(253)");
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.UnknownKubernetesMonitoredResource", b =>
+                {
+                    b.HasBaseType("Octopus.Observability.Models.AppliedKubernetesMonitoredResource");
+
+                    b.HasDiscriminator().HasValue(0);
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.MissingKubernetesMonitoredResource", b =>
+                {
+                    b.HasBaseType("Octopus.Observability.Models.KnownKubernetesMonitoredResource");
+
+                    b.HasDiscriminator().HasValue(1);
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.PresentKubernetesMonitoredResource", b =>
+                {
+                    b.HasBaseType("Octopus.Observability.Models.KnownKubernetesMonitoredResource");
+
+                    b.Property<Guid>("Id")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.HasDiscriminator().HasValue(2);
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.AppliedKubernetesMonitoredResource", b =>
+                {
+                    b.HasOne("Octopus.Observability.Models.ApplicationInstance", null)
+                        .WithMany()
+                        .HasForeignKey("ApplicationInstanceId")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.HasOne("Octopus.Observability.Models.DesiredResource", null)
+                        .WithOne()
+                        .HasForeignKey("Octopus.Observability.Models.AppliedKubernetesMonitoredResource", "DesiredResourceId")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.OwnsOne("Octopus.Observability.Models.ResourceStatus", "Status", b1 =>
+                        {
+                            b1.Property<Guid>("AppliedKubernetesMonitoredResourceDesiredResourceId")
+                                .HasColumnType("uniqueidentifier");
+
+                            b1.Property<string>("Message")
+                                .IsRequired()
+                                .HasColumnType("nvarchar(max)");
+
+                            b1.Property<int>("StatusCode")
+                                .HasColumnType("int");
+
+                            b1.HasKey("AppliedKubernetesMonitoredResourceDesiredResourceId");
+
+                            b1.ToTable("AppliedKubernetesMonitoredResources", "Observability");
+
+                            b1.WithOwner()
+                                .HasForeignKey("AppliedKubernetesMonitoredResourceDesiredResourceId");
+                        });
+
+                    b.OwnsOne("Octopus.Observability.Models.SyncStatus", "SyncStatus", b1 =>
+                        {
+                            b1.Property<Guid>("AppliedKubernetesMonitoredResourceDesiredResourceId")
+                                .HasColumnType("uniqueidentifier");
+
+                            b1.Property<string>("Message")
+                                .IsRequired()
+                                .HasColumnType("nvarchar(max)");
+
+                            b1.Property<int>("SyncStatusCode")
+                                .HasColumnType("int");
+
+                            b1.HasKey("AppliedKubernetesMonitoredResourceDesiredResourceId");
+
+                            b1.ToTable("AppliedKubernetesMonitoredResources", "Observability");
+
+                            b1.WithOwner()
+                                .HasForeignKey("AppliedKubernetesMonitoredResourceDesiredResourceId");
+                        });
+
+                    b.Navigation("Status")
+                        .IsRequired();
+
+                    b.Navigation("SyncStatus")
+                        .IsRequired();
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.ChildKubernetesMonitoredResource", b =>
+                {
+                    b.HasOne("Octopus.Observability.Models.ApplicationInstance", null)
+                        .WithMany()
+                        .HasForeignKey("ApplicationInstanceId")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.OwnsOne("Octopus.Observability.Models.GroupVersionKind", "GroupVersionKind", b1 =>
+                        {
+                            b1.Property<Guid>("ChildKubernetesMonitoredResourceApplicationInstanceId")
+                                .HasColumnType("uniqueidentifier");
+
+                            b1.Property<string>("ChildKubernetesMonitoredResourceMachineId")
+                                .HasColumnType("nvarchar(50)");
+
+                            b1.Property<string>("ChildKubernetesMonitoredResourceSqlResourceKey")
+                                .HasColumnType("varchar(1015)");
+
+                            b1.Property<string>("Group")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.Property<string>("Kind")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.Property<string>("Version")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.HasKey("ChildKubernetesMonitoredResourceApplicationInstanceId", "ChildKubernetesMonitoredResourceMachineId", "ChildKubernetesMonitoredResourceSqlResourceKey");
+
+                            b1.ToTable("ChildKubernetesMonitoredResources", "Observability");
+
+                            b1.WithOwner()
+                                .HasForeignKey("ChildKubernetesMonitoredResourceApplicationInstanceId", "ChildKubernetesMonitoredResourceMachineId", "ChildKubernetesMonitoredResourceSqlResourceKey");
+                        });
+
+                    b.OwnsOne("Octopus.Observability.Models.ResourceStatus", "Status", b1 =>
+                        {
+                            b1.Property<Guid>("ChildKubernetesMonitoredResourceApplicationInstanceId")
+                                .HasColumnType("uniqueidentifier");
+
+                            b1.Property<string>("ChildKubernetesMonitoredResourceMachineId")
+                                .HasColumnType("nvarchar(50)");
+
+                            b1.Property<string>("ChildKubernetesMonitoredResourceSqlResourceKey")
+                                .HasColumnType("varchar(1015)");
+
+                            b1.Property<string>("Message")
+                                .IsRequired()
+                                .HasColumnType("nvarchar(max)");
+
+                            b1.Property<int>("StatusCode")
+                                .HasColumnType("int");
+
+                            b1.HasKey("ChildKubernetesMonitoredResourceApplicationInstanceId", "ChildKubernetesMonitoredResourceMachineId", "ChildKubernetesMonitoredResourceSqlResourceKey");
+
+                            b1.ToTable("ChildKubernetesMonitoredResources", "Observability");
+
+                            b1.WithOwner()
+                                .HasForeignKey("ChildKubernetesMonitoredResourceApplicationInstanceId", "ChildKubernetesMonitoredResourceMachineId", "ChildKubernetesMonitoredResourceSqlResourceKey");
+                        });
+
+                    b.Navigation("GroupVersionKind")
+                        .IsRequired();
+
+                    b.Navigation("Status")
+                        .IsRequired();
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.DesiredResource", b =>
+                {
+                    b.HasOne("Octopus.Observability.Models.ApplicationInstance", null)
+                        .WithMany("DesiredResources")
+                        .HasForeignKey("ApplicationInstanceId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.OwnsOne("Octopus.Observability.Models.GroupVersionKind", "GroupVersionKind", b1 =>
+                        {
+                            b1.Property<Guid>("DesiredResourceId")
+                                .HasColumnType("uniqueidentifier");
+
+                            b1.Property<string>("Group")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.Property<string>("Kind")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.Property<string>("Version")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.HasKey("DesiredResourceId");
+
+                            b1.ToTable("DesiredResources", "Observability");
+
+                            b1.WithOwner()
+                                .HasForeignKey("DesiredResourceId");
+                        });
+
+                    b.Navigation("GroupVersionKind")
+                        .IsRequired();
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.KnownKubernetesMonitoredResource", b =>
+                {
+                    b.OwnsOne("Octopus.Observability.Models.GroupVersionKind", "GroupVersionKind", b1 =>
+                        {
+                            b1.Property<Guid>("KnownKubernetesMonitoredResourceDesiredResourceId")
+                                .HasColumnType("uniqueidentifier");
+
+                            b1.Property<string>("Group")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.Property<string>("Kind")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.Property<string>("Version")
+                                .IsRequired()
+                                .HasMaxLength(253)
+                                .IsUnicode(false)
+                                .HasColumnType("varchar(253)");
+
+                            b1.Property<byte[]>("_TableSharingConcurrencyTokenConvention_DataVersion")
+                                .IsConcurrencyToken()
+                                .IsRequired()
+                                .ValueGeneratedOnAddOrUpdate()
+                                .HasColumnType("rowversion")
+                                .HasColumnName("DataVersion");
+
+                            b1.HasKey("KnownKubernetesMonitoredResourceDesiredResourceId");
+
+                            b1.ToTable("AppliedKubernetesMonitoredResources", "Observability");
+
+                            b1.WithOwner()
+                                .HasForeignKey("KnownKubernetesMonitoredResourceDesiredResourceId");
+                        });
+
+                    b.Navigation("GroupVersionKind")
+                        .IsRequired();
+                });
+
+            modelBuilder.Entity("Octopus.Observability.Models.ApplicationInstance", b =>
+                {
+                    b.Navigation("DesiredResources");
+                });
+#pragma warning restore 612, 618
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Octopus.Migrator.Core
+{
+    public class Constants
+    {
+        public const string FileNameSeperator = " - ";
+    }
+}

@@ -1,0 +1,11 @@
+namespace Octopus.Migrator.Core.ImportProcess
+{
+    /// <summary>
+    /// Name and Source are plain strings with no check on their content.
+    /// </summary>
+    public class ImportedAttachment
+    {
+        public string Name { get; set; }
+        public string Source { get; set; }
+    }
+}

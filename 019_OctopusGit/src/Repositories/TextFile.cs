@@ -1,0 +1,3 @@
+namespace Octopus.Git.Repositories;
+
+public record TextFile(string Name, string Contents);

@@ -1,0 +1,24 @@
+using Octopus.Common.MessageContracts.ServiceBus;
+
+namespace Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus
+{
+    public static class KnownExecutionErrorTypeExtensionMethods
+    {
+        /// <summary>
+        /// Both cancellation error kinds count as cancellation, so callers can tell a cancelled run
+        /// apart from a real failure.
+        /// </summary>
+        public static bool IsOperationCanceledException(this KnownExecutionErrorType knownExecutionErrorType)
+        {
+            switch (knownExecutionErrorType)
+            {
+                case KnownExecutionErrorType.OperationCanceledException:
+                case KnownExecutionErrorType.TaskCanceledException:
+                    return true;
+
+                default:
+                    return false;
+            }
+        }
+    }
+}

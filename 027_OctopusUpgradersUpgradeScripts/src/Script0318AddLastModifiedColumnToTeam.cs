@@ -1,0 +1,20 @@
+using Octopus.Core.Initialization;
+using DbUp.Engine.Output;
+using Octopus.Upgraders.ExportSet;
+
+namespace Octopus.Upgraders.UpgradeScripts;
+
+public class Script0318AddLastModifiedColumnToTeam : UpgradeScript
+{
+    public override void UpgradeExportSet(IExportSet exportSet, ExportSetUpgradeContext context)
+    {
+    }
+
+    public override void UpgradeSql(IDbCommandExecutor commandExecutor, IUpgradeLog log)
+    {
+        // The default fills existing rows with the minimum date, so code reading LastModified must
+        // treat that value as unknown.
+        commandExecutor.ExecuteNonQuery(
+            "ALTER TABLE [dbo].[Team] ADD [LastModified] DATETIMEOFFSET(7) NOT NULL CONSTRAINT DF_Team_LastModified DEFAULT '0001-01-01'");
+    }
+}

@@ -1,0 +1,29 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Octopus.Upgraders.CommonUpgraders;
+
+namespace Octopus.Upgraders.UpgradeScripts;
+
+/// <summary>
+/// Adds DeploymentFreezeAdminister to the built-in system manager role, only if it is not already
+/// granted.
+/// </summary>
+internal class Script0417AddDeploymentFreezeAdministerToSystemManagerRole : SimpleJsonColumnUpgraderScript
+{
+    private const string Permission = "DeploymentFreezeAdminister";
+    protected override string TableName => "UserRole";
+    protected override string FilterTerm => "userroles-systemmanager";
+
+    protected override void UpgradeDocument(JObject json, string documentId)
+    {
+        // Appending to a copy of the existing grants keeps their order and skips the write when
+        // the permission is present.
+        if (!json["GrantedSystemPermissions"].Values<string>().Contains(Permission))
+            json["GrantedSystemPermissions"] = new JArray(json["GrantedSystemPermissions"].Values<string>()) { Permission };
+    }
+
+    /// <summary>
+    /// Restricts the update to the single role document with this Id.
+    /// </summary>
+    protected override string SelectSql(string tableName) => $"SELECT [Id], [JSON] FROM [dbo].[{tableName}] WHERE [Id] = '{FilterTerm}'";
+}
