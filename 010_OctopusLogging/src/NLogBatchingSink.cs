@@ -56,7 +56,7 @@ internal class NLogBatchingSink : IBatchedLogEventSink
             // The "l" format renders strings without surrounding quotes; other values keep their
             // normal rendering.
             var format = eventProp is ScalarValue { Value: string } ? "l" : null;
-            nLogEvent.Properties[eventKey] = eventProp.ToString(format);
+            nLogEvent.Properties[eventKey] = eventProp.ToString(format, null);
         }
             
         // Using the source context as the logger name lets NLog rules route per source.

@@ -21,7 +21,7 @@ public record OtelExporterConfiguration(string Endpoint, OtelHeaders? Headers)
         {
             // From the specification: ... otherwise “/v1/{signal}” is appended.
             endpoint = getEnvVar("OTEL_EXPORTER_OTLP_ENDPOINT");
-            if (!string.IsNullOrWhiteSpace(endpoint)) endpoint = $"{endpoint}/v1/{signal.ToLower()}";
+            if (!string.IsNullOrWhiteSpace(endpoint)) endpoint = $"{endpoint.TrimEnd('/')}/v1/{signal.ToLower()}";
         }
 
         if (string.IsNullOrWhiteSpace(endpoint))

@@ -1,0 +1,37 @@
+using System.Diagnostics;
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Octopus.Diagnostics.Database;
+using Octopus.Logging;
+using Octopus.Server;
+using Serilog;
+
+var builder = WebApplication.CreateBuilder(args);
+
+var loggingOptions = builder.Configuration.GetSection(OctopusLoggingOptions.Section).Get<OctopusLoggingOptions>() ?? new OctopusLoggingOptions();
+Log.Logger = new LoggerConfiguration()
+    .MinimumLevel.Is(loggingOptions.Logging.LogEventLevel)
+    .Enrich.With<MicrosoftNoiseReductionEnricher>()
+    .Filter.With<MicrosoftNoiseReductionEnricher>()
+    .Filter.With(new HalibutLogEventFilter())
+    .EnrichWithExceptionDetails()
+    .WireUpRecentLogs()
+    .WireUpNLog(loggingOptions)
+    .AttemptToWireUpSeq(loggingOptions)
+    .AttemptToWireUpSplunk(loggingOptions)
+    .AttemptToWireUpSumo(loggingOptions)
+    .AttemptToWireUpOpenTelemetry(loggingOptions)
+    .WriteTo.Console()
+    .CreateLogger();
+builder.Host.UseSerilog();
+
+DiagnosticListener.AllListeners.Subscribe(new DiagnosticListenerSubscriber());
+
+builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
+builder.Host.ConfigureContainer<ContainerBuilder>(container => container.RegisterModule<ServerModule>());
+
+var app = builder.Build();
+app.Lifetime.ApplicationStarted.Register(() => Log.Information("Octopus Server started, listening on {Urls}", string.Join(", ", app.Urls)));
+app.Run();
+
+public partial class Program;
