@@ -1,0 +1,7 @@
+namespace Octopus.Server.MessageContracts;
+
+/// <summary>A tiny type that holds either a document's id or its name.</summary>
+public interface IIdOrNameTinyType
+{
+    string Value { get; }
+}
