@@ -1,0 +1,23 @@
+using Autofac;
+using Octopus.Core.Features.Licensing;
+using Octopus.Core.Persistence;
+
+namespace Octopus.Core;
+
+/// <summary>
+/// The core services: the mediator, the document stores kept in memory, and the licence checker
+/// (which answers that no licence is installed).
+/// </summary>
+public class CoreModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<Mediator.Mediator>().As<Server.Extensibility.Mediator.IMediator>().InstancePerLifetimeScope();
+        builder.RegisterType<InMemoryDocumentStorage>().AsSelf().SingleInstance();
+        builder.RegisterGeneric(typeof(InMemoryDocumentStore<,>))
+            .As(typeof(IDocumentStore<,>))
+            .As(typeof(IReadOnlyDocumentStore<,>))
+            .InstancePerDependency();
+        builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
+    }
+}
