@@ -12,8 +12,8 @@ namespace Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus
         {
             switch (knownExecutionErrorType)
             {
-                case KnownExecutionErrorType.OperationCanceledException:
-                case KnownExecutionErrorType.TaskCanceledException:
+                case KnownExecutionErrorType.OperationCanceled:
+                case KnownExecutionErrorType.TaskCancelled:
                     return true;
 
                 default:

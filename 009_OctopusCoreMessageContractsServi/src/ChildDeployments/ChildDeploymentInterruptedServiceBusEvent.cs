@@ -10,7 +10,7 @@ namespace Octopus.Core.MessageContracts.ServiceBus.ChildDeployments
     /// interruptions.
     /// </summary>
     [MessageContract]
-    public class ChildDeploymentInterruptedServiceBusEvent : IEvent, IHaveExternalServerTaskId
+    public class ChildDeploymentInterruptedServiceBusEvent : IEvent, IHaveExternalServerTaskId, IHaveServerTaskId
     {
         public ChildDeploymentInterruptedServiceBusEvent(
             ExternalServerTaskId externalId,
