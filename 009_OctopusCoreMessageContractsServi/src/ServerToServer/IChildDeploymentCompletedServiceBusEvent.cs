@@ -1,0 +1,14 @@
+using Octopus.Core.MessageContracts.ServiceBus.ChildDeployments;
+using Octopus.Server.MessageContracts.Features.ServerTasks;
+using Octopus.Server.MessageContracts.Features.Spaces;
+
+namespace Octopus.Core.MessageContracts.ServiceBus.ServerToServer
+{
+    /// <summary>
+    /// A child deployment has finished, one way or another; told to the parent task that waits for it.
+    /// </summary>
+    public interface IChildDeploymentCompletedServiceBusEvent : NServiceBus.IEvent, IHaveExternalServerTaskId, IHaveServerTaskId, IHaveSpaceId
+    {
+        ServerTaskId ParentServerTaskId { get; }
+    }
+}
