@@ -1,0 +1,7 @@
+namespace Octopus.FeatureToggles
+{
+    public interface IInstanceFeatureToggleSource
+    {
+        bool IsEnabled(InstanceFeatureToggle toggle);
+    }
+}
