@@ -38,7 +38,7 @@ namespace Octopus.Upgraders.UpgradeScripts
         const string RunbookProcessTable = "RunbookProcess";
 
         const string NameField = "Name";
-        const string SlugField = "Slug";
+        internal const string SlugField = "Slug";
         const string SpaceIdField = "SpaceId";
         const string ProjectIdField = "ProjectId";
 

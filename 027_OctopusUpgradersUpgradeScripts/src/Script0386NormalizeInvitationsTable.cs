@@ -67,7 +67,7 @@ ALTER TABLE [dbo].[InvitationAddTeam] ADD CONSTRAINT FK_InvitationAddTeam_Id FOR
                 commandExecutor.ExecuteNonQuery(@"
 INSERT INTO [dbo].[Invitation] ([Id], [SpaceId], [InvitationCode], [Expires], [InvitedUserId]) 
 VALUES (@Id, @SpaceId, @InvitationCode, @Expires, @InvitedUserId)",
-                    new()
+                    new Dictionary<string, object>()
                     {
                         ["@Id"] = id,
                         ["@SpaceId"] = record.IsDBNull(1) ? DBNull.Value : record.GetString(1),
@@ -85,7 +85,7 @@ VALUES (@Id, @SpaceId, @InvitationCode, @Expires, @InvitedUserId)",
                 foreach (var teamId in teams)
                     commandExecutor.ExecuteNonQuery(
                         "INSERT INTO [dbo].[InvitationAddTeam] ([InvitationId], [TeamId]) VALUES (@InvitationId, @TeamId)",
-                        new()
+                        new Dictionary<string, object>()
                         {
                             ["@InvitationId"] = id,
                             ["@TeamId"] = teamId

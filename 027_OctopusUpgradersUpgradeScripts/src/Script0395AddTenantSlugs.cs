@@ -33,7 +33,7 @@ public class Script0395AddTenantSlugs : UpgradeScript
     {
         // The slug column is added as nullable so existing tenants can be altered before any slugs
         // exist.
-        commandExecutor.ExecuteNonQuery($"alter table [dbo].[Tenant] add {Script0330AddSlugs.SlugColumnName} nvarchar({SlugColumnLength});");
+        commandExecutor.ExecuteNonQuery($"alter table [dbo].[Tenant] add {Script0330AddSlugs.SlugField} nvarchar({SlugColumnLength});");
 
         // Slugs must be filled in before the constraint below is added, or rows with matching
         // empty slugs within a space would break uniqueness.
@@ -45,6 +45,6 @@ public class Script0395AddTenantSlugs : UpgradeScript
 
         // Slugs must be unique per space, so two tenants in different spaces can share the same
         // slug.
-        commandExecutor.ExecuteNonQuery($"alter table [dbo].[Tenant] add constraint UQ_TenantSlugUniquePerSpace unique nonclustered ([SpaceId], [{Script0330AddSlugs.SlugColumnName}]);");
+        commandExecutor.ExecuteNonQuery($"alter table [dbo].[Tenant] add constraint UQ_TenantSlugUniquePerSpace unique nonclustered ([SpaceId], [{Script0330AddSlugs.SlugField}]);");
     }
 }

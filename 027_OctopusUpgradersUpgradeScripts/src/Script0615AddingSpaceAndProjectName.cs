@@ -46,7 +46,7 @@ public class Script0615AddingSpaceAndProjectName : UpgradeScript
             
             db.ExecuteNonQuery(
                 "update [Executions].[ProcessExecutions] set ProjectName = (select top 1 Name from dbo.Project where id = @ProjectId) where id = @Id",
-                parameters: new Dictionary<string, object?>
+                commandParameters: new Dictionary<string, object?>
                                {
                                    { "ProjectId", projectId },
                                    { "Id", processExecution.Id }

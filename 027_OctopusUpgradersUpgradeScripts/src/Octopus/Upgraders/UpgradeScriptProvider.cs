@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Autofac;
+using Autofac.Builder;
 using DbUp.Engine;
 using DbUp.Engine.Transactions;
 using Octopus.Upgraders.CommonUpgraders.Actions;
@@ -107,7 +108,7 @@ public class UpgradeScriptProvider : IUpgradeScriptProvider
         // This instance is used only to read Affects and check it.
         var stepJsonUpgrader = CreateInstance<IStepJsonUpgrader>(stepUpgraderType);
 
-        if (stepJsonUpgrader.Affects == AffectsStepsIn.None)
+        if (stepJsonUpgrader.Affects == AffectsStepsIn.NotInitialized)
             throw new Exception($"'{stepUpgraderType.Name}' has an invalid 'Affects' value");
 
         if (stepJsonUpgrader.Affects.HasFlag(AffectsStepsIn.DeploymentProcess))
@@ -132,7 +133,7 @@ public class UpgradeScriptProvider : IUpgradeScriptProvider
     {
         var actionJsonUpgrader = CreateInstance<IActionJsonUpgrader>(actionUpgraderType);
 
-        if (actionJsonUpgrader.Affects == AffectsActionsIn.None)
+        if (actionJsonUpgrader.Affects == AffectsActionsIn.NotInitialized)
             throw new Exception($"'{actionUpgraderType.Name}' has an invalid 'Affects' value");
 
         if (!IsValidActionJsonUpgraderType(actionUpgraderType))
