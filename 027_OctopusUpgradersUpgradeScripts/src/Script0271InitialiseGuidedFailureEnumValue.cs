@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.Serialization;
 
 namespace Octopus.Upgraders.UpgradeScripts
 {

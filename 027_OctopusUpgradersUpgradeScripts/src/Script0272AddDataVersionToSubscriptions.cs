@@ -1,11 +1,6 @@
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
-using Octopus.Core.Json;
-using Octopus.Data.Storage.User;
-using Octopus.Upgraders.Advanced;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.Serialization;
-using Octopus.Upgraders.Serialization.Project;
 
 namespace Octopus.Upgraders.UpgradeScripts
 {

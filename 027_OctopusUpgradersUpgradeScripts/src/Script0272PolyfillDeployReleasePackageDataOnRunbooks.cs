@@ -5,11 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.Serialization;
-using Octopus.Upgraders.Serialization.Project;
 using DbUp.Engine.Output;
-using Octopus.Core.Json;
-using Octopus.Upgraders.Advanced;
 
 namespace Octopus.Upgraders.UpgradeScripts
 {

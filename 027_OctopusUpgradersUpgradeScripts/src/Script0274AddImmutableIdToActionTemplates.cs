@@ -1,12 +1,8 @@
 using Octopus.Core.Initialization;
-using Octopus.Data.Document;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.Serialization;
-using Octopus.Upgraders.Serialization.Project;
 using DbUp.Engine.Output;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Octopus.Core.Json;
 using Octopus.Upgraders.CommonUpgraders.Actions;
 using Octopus.Upgraders.CommonUpgraders.Actions.Wrappers;
 

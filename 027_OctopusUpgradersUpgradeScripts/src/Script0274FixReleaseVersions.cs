@@ -4,11 +4,7 @@ using System.Text.RegularExpressions;
 using DbUp.Engine.Output;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Initialization;
-using Octopus.Core.Json;
-using Octopus.Upgraders.Advanced;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.Serialization;
-using Octopus.Upgraders.Serialization.Project;
 
 namespace Octopus.Upgraders.UpgradeScripts
 {

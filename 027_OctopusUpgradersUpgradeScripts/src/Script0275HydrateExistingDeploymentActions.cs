@@ -1,12 +1,7 @@
 using DbUp.Engine.Output;
 using Newtonsoft.Json;
 using Octopus.Core.Initialization;
-using Octopus.Data.Document;
-using Octopus.Data.Model.DeploymentProcess;
-using Octopus.Upgraders.CommonUpgraders.Processes;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.Serialization;
-using Octopus.Upgraders.Serialization.Project;
 
 namespace Octopus.Upgraders.UpgradeScripts
 {

@@ -1,8 +1,6 @@
 using System.Linq;
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
-using Octopus.Core.Json;
-using Octopus.Upgraders.Advanced;
 using Octopus.Upgraders.ExportSet;
 
 namespace Octopus.Upgraders.UpgradeScripts

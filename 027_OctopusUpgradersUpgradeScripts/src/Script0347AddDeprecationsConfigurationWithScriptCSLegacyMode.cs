@@ -1,7 +1,6 @@
 using DbUp.Engine.Output;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Configuration;
-using Octopus.Core.Features.Configuration;
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
 

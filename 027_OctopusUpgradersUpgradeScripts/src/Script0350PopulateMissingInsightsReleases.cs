@@ -1,7 +1,5 @@
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
-using Octopus.Shared.Channels;
-using Octopus.Shared.Internals.Options;
 using Octopus.Upgraders.ExportSet;
 
 namespace Octopus.Upgraders.UpgradeScripts;

@@ -1,6 +1,5 @@
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
-using Octopus.Shared.Channels;
 using Octopus.Upgraders.ExportSet;
 
 namespace Octopus.Upgraders.UpgradeScripts;

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
-using Octopus.Shared.Channels;
 using Octopus.Upgraders.ExportSet;
 
 namespace Octopus.Upgraders.UpgradeScripts;

@@ -4,8 +4,6 @@ using Octopus.Core.Diagnostics;
 using Octopus.Core.Extensions;
 using Octopus.Core.Initialization;
 using Octopus.Shared.Configuration;
-using Octopus.Shared.Diagnostics;
-using Octopus.Shared.Extensions;
 using Octopus.Upgraders.ExportSet;
 using Octopus.Upgraders.UpgradeScripts;
 

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Extensions;
 using Octopus.Core.Initialization;
-using Octopus.Shared.Extensions;
 using Octopus.Upgraders.ExportSet;
 
 

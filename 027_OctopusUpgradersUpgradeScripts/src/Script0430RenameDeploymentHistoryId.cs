@@ -4,7 +4,6 @@ using DbUp.Engine;
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.ExportSet.Sanitization;
 
 namespace Octopus.Upgraders.UpgradeScripts;
 

@@ -4,8 +4,6 @@ using DbUp.Engine;
 using DbUp.Engine.Output;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Initialization;
-using Octopus.Data.Storage.User;
-using Octopus.Shared.Security;
 using Octopus.Upgraders.ExportSet;
 
 namespace Octopus.Upgraders.UpgradeScripts;

@@ -1,6 +1,5 @@
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.UpgraderScope;
 using DbUp.Engine.Output;
 
 namespace Octopus.Upgraders.UpgradeScripts

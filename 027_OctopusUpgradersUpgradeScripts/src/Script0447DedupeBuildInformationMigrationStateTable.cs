@@ -1,7 +1,6 @@
 using System;
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.UpgraderScope;
 using DbUp.Engine.Output;
 
 namespace Octopus.Upgraders.UpgradeScripts

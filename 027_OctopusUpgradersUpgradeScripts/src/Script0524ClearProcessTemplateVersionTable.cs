@@ -1,5 +1,4 @@
 using DbUp.Engine.Output;
-using Octopus.Core.Features.DataStore.DatabaseSetup;
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
 

@@ -1,11 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using DbUp;
 using DbUp.Engine.Output;
-using Octopus.Core.Db.Application.Migrations;
 using Octopus.Core.Extensions;
-using Octopus.Core.Features.Settings;
 using Octopus.Core.Initialization;
-using Octopus.Shared.Utilities;
 using Octopus.Upgraders.ExportSet;
 
 namespace Octopus.Upgraders.UpgradeScripts;

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using DbUp;
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
-using Octopus.Shared.Utilities;
 using Octopus.Upgraders.ExportSet;
 
 namespace Octopus.Upgraders.UpgradeScripts;

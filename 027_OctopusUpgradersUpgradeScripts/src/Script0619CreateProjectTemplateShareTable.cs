@@ -1,7 +1,6 @@
 using DbUp.Engine.Output;
 using Octopus.Core.Initialization;
 using Octopus.Upgraders.ExportSet;
-using Octopus.Upgraders.Migrations;
 
 namespace Octopus.Upgraders.UpgradeScripts;
 
