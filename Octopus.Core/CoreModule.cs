@@ -18,6 +18,7 @@ public class CoreModule : Module
             .As(typeof(IDocumentStore<,>))
             .As(typeof(IReadOnlyDocumentStore<,>))
             .InstancePerDependency();
+        builder.RegisterType<Configuration.ConfigurationStore>().As<Data.Storage.Configuration.IConfigurationStore>().SingleInstance();
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
     }
 }

@@ -4,6 +4,8 @@ using Autofac.Extensions.DependencyInjection;
 using Octopus.Diagnostics.Database;
 using Octopus.Logging;
 using Octopus.Server;
+using Octopus.Server.Extensibility.Extensions.Infrastructure;
+using Octopus.Server.Extensions;
 using Serilog;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -31,6 +33,10 @@ builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
 builder.Host.ConfigureContainer<ContainerBuilder>(container => container.RegisterModule<ServerModule>());
 
 var app = builder.Build();
+foreach (var initializer in app.Services.GetRequiredService<IEnumerable<IExecuteWhenDatabaseInitializes>>())
+    await initializer.Execute(CancellationToken.None);
+Plugins.Configure(app.Services, args);
+Plugins.MapEndpoints(app);
 app.Lifetime.ApplicationStarted.Register(() => Log.Information("Octopus Server started, listening on {Urls}", string.Join(", ", app.Urls)));
 app.Run();
 

@@ -122,6 +122,10 @@ namespace Octopus.Server.Extensibility.Authentication.GenericOidc
                 .As<IUseAuthenticationIdentities>()
                 .AsSelf()
                 .InstancePerDependency();
+
+            builder.RegisterType<GenericOidcFeatureToggle>()
+                .AsSelf()
+                .InstancePerDependency();
         }
     }
 

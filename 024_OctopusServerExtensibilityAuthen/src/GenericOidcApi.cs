@@ -22,8 +22,12 @@ namespace Octopus.Server.Extensibility.Authentication.GenericOidc
         /// routes that differ only by HTTP method.
         /// </summary>
         public GenericOidcApi(IGenericOidcConfigurationStore configurationStore,
-            GenericOidcAuthenticationProvider authenticationProvider) : base(configurationStore, authenticationProvider)
+            GenericOidcAuthenticationProvider authenticationProvider,
+            GenericOidcFeatureToggle featureToggle) : base(configurationStore, authenticationProvider)
         {
+            if (!featureToggle.IsEnabled)
+                return;
+
             Add<GenericOidcUserAuthenticationAction>("POST", authenticationProvider.AuthenticateUri, RouteCategory.Website, new AnonymousWhenEnabledEndpointInvocation<IGenericOidcConfigurationStore>(), feature: "OpenIDConnect");
             // The POST callback and the GET callback below share one path. If either path changes,
             // the two callbacks are split across different URIs.

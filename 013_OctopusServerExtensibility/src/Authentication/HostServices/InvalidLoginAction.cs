@@ -1,0 +1,9 @@
+namespace Octopus.Server.Extensibility.Authentication.HostServices
+{
+    public enum InvalidLoginAction
+    {
+        Continue,
+        Slow,
+        Ban
+    }
+}

@@ -1,0 +1,7 @@
+namespace Octopus.Server.Extensibility.HostServices.Web
+{
+    public interface IUrlEncoder
+    {
+        string UrlEncode(string value);
+    }
+}

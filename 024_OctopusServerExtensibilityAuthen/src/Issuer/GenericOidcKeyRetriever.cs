@@ -1,0 +1,11 @@
+using Octopus.Server.Extensibility.Authentication.OpenIDConnect.Common.Certificates;
+
+namespace Octopus.Server.Extensibility.Authentication.GenericOidc.Issuer
+{
+    class GenericOidcKeyRetriever : KeyRetriever, IGenericOidcKeyRetriever
+    {
+        public GenericOidcKeyRetriever(IKeyJsonParser keyParser) : base(keyParser)
+        {
+        }
+    }
+}
