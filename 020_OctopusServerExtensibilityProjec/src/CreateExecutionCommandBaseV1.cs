@@ -7,6 +7,7 @@ using Octopus.Server.MessageContracts.Base.Attributes;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using DebugModeValue = Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments.DebugModeValue;
 
 namespace Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts
 {

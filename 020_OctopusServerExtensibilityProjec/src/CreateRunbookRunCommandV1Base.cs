@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Base;
 using Octopus.Server.MessageContracts.Base.Attributes;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;

@@ -1,4 +1,3 @@
-using Octopus.Core.MessageContracts.ServiceBus.ServerToServer;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
 using Octopus.Server.MessageContracts.Features.Spaces;
 

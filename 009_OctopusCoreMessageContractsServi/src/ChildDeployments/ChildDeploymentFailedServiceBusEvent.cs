@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Octopus.Core.MessageContracts.ServiceBus.ServerToServer;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.ServerTasks;

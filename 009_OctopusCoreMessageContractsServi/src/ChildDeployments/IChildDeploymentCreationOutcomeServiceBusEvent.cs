@@ -1,8 +1,7 @@
-using Octopus.Core.MessageContracts.ServiceBus.ChildDeployments;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
-namespace Octopus.Core.MessageContracts.ServiceBus.ServerToServer
+namespace Octopus.Core.MessageContracts.ServiceBus.ChildDeployments
 {
     /// <summary>
     /// The outcome of asking for a child deployment: created, skipped, not to be deployed, or failed to create.

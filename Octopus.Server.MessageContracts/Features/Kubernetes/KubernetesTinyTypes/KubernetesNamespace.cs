@@ -1,0 +1,11 @@
+using Octopus.TinyTypes;
+
+namespace Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
+
+/// <summary>A Kubernetes namespace.</summary>
+public class KubernetesNamespace : CaseSensitiveStringTinyType
+{
+    public KubernetesNamespace(string value) : base(value)
+    {
+    }
+}

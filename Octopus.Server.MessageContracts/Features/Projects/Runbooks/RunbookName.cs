@@ -1,0 +1,11 @@
+using Octopus.TinyTypes;
+
+namespace Octopus.Server.MessageContracts.Features.Projects.Runbooks;
+
+/// <summary>The name of a runbook.</summary>
+public class RunbookName : CaseInsensitiveStringTinyType
+{
+    public RunbookName(string value) : base(value)
+    {
+    }
+}
