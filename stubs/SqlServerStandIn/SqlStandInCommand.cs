@@ -29,7 +29,7 @@ public class SqlStandInCommand(SqlStandInDatabase database) : IDbCommand
     public IDataReader ExecuteReader(CommandBehavior behavior)
     {
         database.Record(this);
-        return new DataTable().CreateDataReader();
+        return database.Read(this);
     }
 
     public object? ExecuteScalar()

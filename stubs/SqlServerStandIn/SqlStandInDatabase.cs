@@ -1,27 +1,21 @@
-// Stand-in for SQL Server: an empty database that records every statement sent to it. It holds no
-// rows: readers are empty, and a scalar query answers no row (null), except COUNT, which answers 0
-// as it does on an empty table. The names of the upgrade scripts run are kept for DbUp's journal.
+// Stand-in for SQL Server: a database that records every statement sent to it, with its
+// parameters. It keeps the rows of the plainest statements only (see SqlStandInTables): any other
+// query finds no rows, so a scalar query answers no row (null), except COUNT, which answers 0 as it
+// does on an empty table.
+using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn;
 
 public class SqlStandInDatabase
 {
-    static readonly Regex CountQuery = new(@"^\s*select\s+count(_big)?\s*\(", RegexOptions.IgnoreCase);
-
     readonly List<SqlStandInStatement> statements = new();
-    readonly List<string> schemaVersions = new();
+    readonly SqlStandInTables tables = new();
 
     public IReadOnlyList<SqlStandInStatement> Statements
     {
         get { lock (statements) return statements.ToArray(); }
-    }
-
-    public IReadOnlyList<string> SchemaVersions
-    {
-        get { lock (schemaVersions) return schemaVersions.ToArray(); }
     }
 
     public IDbConnection CreateConnection() => new SqlStandInConnection(this);
@@ -33,20 +27,24 @@ public class SqlStandInDatabase
             parameters[parameter.ParameterName] = parameter.Value;
 
         lock (statements)
+        {
             statements.Add(new SqlStandInStatement(command.CommandText, parameters));
+            tables.Execute(command);
+        }
+    }
+
+    internal IDataReader Read(IDbCommand command)
+    {
+        lock (statements)
+            return tables.Query(command).CreateDataReader();
     }
 
     internal object? Scalar(IDbCommand command)
     {
-        var count = CountQuery.Match(command.CommandText);
-        if (!count.Success)
-            return null;
-        return count.Groups[1].Success ? 0L : 0;
-    }
-
-    internal void AddSchemaVersion(string scriptName)
-    {
-        lock (schemaVersions)
-            schemaVersions.Add(scriptName);
+        lock (statements)
+        {
+            var result = tables.Query(command);
+            return result.Rows.Count == 0 || result.Rows[0][0] is DBNull ? null : result.Rows[0][0];
+        }
     }
 }

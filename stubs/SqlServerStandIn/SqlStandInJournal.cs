@@ -1,6 +1,5 @@
-// Stand-in for SQL Server: DbUp's journal kept in the stand-in database's SchemaVersions table.
-// The statements are sent as SQL Server's would be; the names are kept by the stand-in, since it
-// holds no rows to read them back from.
+// Stand-in for SQL Server: DbUp's journal, the SchemaVersions table, in the plain statements that the
+// stand-in database keeps rows for.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,7 +10,17 @@ namespace SqlServerStandIn;
 
 public class SqlStandInJournal(SqlStandInDatabase database) : IJournal
 {
-    public string[] GetExecutedScripts() => database.SchemaVersions.ToArray();
+    public string[] GetExecutedScripts()
+    {
+        using var connection = database.CreateConnection();
+        using var command = connection.CreateCommand();
+        command.CommandText = "select [ScriptName] from [dbo].[SchemaVersions]";
+        using var reader = command.ExecuteReader();
+        var names = new List<string>();
+        while (reader.Read())
+            names.Add(reader.GetString(0));
+        return names.ToArray();
+    }
 
     public void StoreExecutedScript(SqlScript script, Func<IDbCommand> dbCommandFactory)
     {
@@ -20,7 +29,6 @@ public class SqlStandInJournal(SqlStandInDatabase database) : IJournal
         AddParameter(command, "scriptName", script.Name);
         AddParameter(command, "applied", DateTime.UtcNow);
         command.ExecuteNonQuery();
-        database.AddSchemaVersion(script.Name);
     }
 
     public void EnsureTableExistsAndIsLatestVersion(Func<IDbCommand> dbCommandFactory)
