@@ -105,7 +105,7 @@ namespace Octopus.Variables.Special
 
                     // Hidden-category variables stay bindable but are left out of the binding
                     // list.
-                    yield return new SpecialVariable(variableName, null, define.Category == VariableCategory.Hidden ? BindingBehaviour.BindingOnly : BindingBehaviour.Visible, deprecatedAliases);
+                    yield return new SpecialVariable(variableName, null, define.Category == VariableCategory.Hidden ? BindingBehaviour.Hidden : BindingBehaviour.Visible, deprecatedAliases);
                 }
             }
 
