@@ -8,4 +8,10 @@ public class TagCanonicalName : CaseInsensitiveStringTinyType
     public TagCanonicalName(string value) : base(value)
     {
     }
+
+    /// <summary>The part before the first '/'.</summary>
+    public TagSetName TagSetName => new(Value.Substring(0, Value.IndexOf('/')));
+
+    /// <summary>The part after the first '/'.</summary>
+    public TagName TagName => new(Value.Substring(Value.IndexOf('/') + 1));
 }
