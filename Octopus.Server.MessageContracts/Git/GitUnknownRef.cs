@@ -1,9 +1,7 @@
-using Octopus.TinyTypes;
-
 namespace Octopus.Server.MessageContracts.Git;
 
-/// <summary>A Git reference not yet known to be a branch, a tag or a commit.</summary>
-public class GitUnknownRef : CaseSensitiveStringTinyType
+/// <summary>A ref given by a user, not yet resolved to a commit, branch or tag.</summary>
+public class GitUnknownRef : GitRef
 {
     public GitUnknownRef(string value) : base(value)
     {

@@ -1,0 +1,8 @@
+namespace Octopus.Server.MessageContracts.Git;
+
+public class GitTag : GitNamedRef
+{
+    public GitTag(string value) : base(value)
+    {
+    }
+}
