@@ -88,8 +88,10 @@ namespace Octopus.AI
             // Unset or non-integer values fall back to 5 retries and a 2-second base delay.
             var retryDelaySeconds = int.TryParse(Environment.GetEnvironmentVariable("OCTOPUS__AIClient__RetryDelaySeconds"), out var delaySeconds) ? delaySeconds : 2;
             
+            // The default client, which the chat-completion connectors take from the kernel's
+            // services, carries the retry policy.
             kernelBuilder.Services
-                .AddHttpClient("ai-client")
+                .AddHttpClient(Microsoft.Extensions.Options.Options.DefaultName)
                 .AddStandardResilienceHandler(SpecifyRetryPolicy(logger, maxRetryAttempts, retryDelaySeconds));
             
             // A non-empty direct deployment name switches to a direct connection and replaces the
@@ -148,7 +150,7 @@ namespace Octopus.AI
             // Add correlation ID pipeline policy to forward correlation ID from Activity chain
             openAIClientOptions.AddPolicy(new CorrelationIdPipelinePolicy(), PipelinePosition.PerCall);
 
-            return new OpenAIClient(apiKeyCredentials, openAIClientOptions).GetResponsesClient(deploymentName);
+            return new OpenAIClient(apiKeyCredentials, openAIClientOptions).GetResponsesClient();
         }
 
         /// <summary>
@@ -173,7 +175,7 @@ namespace Octopus.AI
                 var credential = new ClientSecretCredential(tenantId, clientId, clientSecret);
                 // Unlike the API-key branch, this goes through the Azure client, so the endpoint
                 // is treated as an Azure OpenAI resource.
-                return new AzureOpenAIClient(new Uri(openApiUri), credential).GetResponsesClient(deploymentName);
+                return new AzureOpenAIClient(new Uri(openApiUri), credential).GetResponsesClient();
             }
             else
             {
@@ -192,7 +194,7 @@ namespace Octopus.AI
 
                 // With an API key the endpoint goes through the plain OpenAI client with a custom
                 // Endpoint, not through the Azure client.
-                return new OpenAIClient(credentials, clientOptions).GetResponsesClient(deploymentName);
+                return new OpenAIClient(credentials, clientOptions).GetResponsesClient();
             }
         }
 

@@ -20,7 +20,6 @@ using Newtonsoft.Json.Linq;
 using OpenAI.Chat;
 using Octopus.AI.Configuration;
 using Octopus.AI.Plugins;
-using Octopus.AI.Serializers;
 using Octopus.Server.Extensibility.HostServices.AI;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
@@ -75,32 +74,24 @@ public class RecoveryAgent
         if (retry)
         {
             logger.Debug("Retrying Recovery Agent for ServerTask {ServerTaskId}", serverTaskId);
-            context = await contextFactory.CreateContext(serverTaskId, cancellationToken);
+            context = await contextFactory.GetProjectContextForServerTask(spaceId, serverTaskId, cancellationToken);
         }
         else
         {
             logger.Debug("Looking for cached Recovery Agent conversation for ServerTask {ServerTaskId}", serverTaskId);
-            var prevConversation = await conversationRepository.GetConversationForServerTask(serverTaskId, cancellationToken);
-            if (prevConversation != null)
+            var prevConversation = await conversationRepository.GetConversationEvents(spaceId, serverTaskId, cancellationToken);
+            if (prevConversation.Count > 0)
             {
                 logger.Debug("Found cached Recovery Agent conversation for ServerTask {ServerTaskId}", serverTaskId);
-                // Each stored element is deserialized on its own from its JSON text, so events of
-                // different types are restored through the custom serializer rather than as one
-                // list type.
-                var conversationEventsList = JsonConvert.DeserializeObject<List<JObject>>(prevConversation.ConversationJson);
-                cachedEvents = conversationEventsList.Select(eventJObject =>
-                        RecoveryAgentStreamEventSerializer.DeserializeRecoveryAgentStreamEvent(eventJObject.ToString()))
-                    .ToList();
                 // A cached conversation is replayed, and a fresh run still follows it below, so
-                // the replayed events are then followed by a new diagnosis. The context here is
-                // built with the extra argument 1, unlike the other two branches.
-                context = await contextFactory.CreateContext(serverTaskId, 1, cancellationToken);
+                // the replayed events are then followed by a new diagnosis.
+                cachedEvents = prevConversation;
             }
             else
             {
                 logger.Debug("Assembling context for Recovery Agent for ServerTask {ServerTaskId}", serverTaskId);
-                context = await contextFactory.CreateContext(serverTaskId, cancellationToken);
             }
+            context = await contextFactory.GetProjectContextForServerTask(spaceId, serverTaskId, cancellationToken);
         }
 
         // Cached events are yielded before the agent is built, so the consumer receives the saved

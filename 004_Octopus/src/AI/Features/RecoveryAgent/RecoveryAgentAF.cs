@@ -13,6 +13,7 @@ using Microsoft.Extensions.AI;
 using Microsoft.Agents.AI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Octopus.AI.Configuration;
 using Octopus.AI.Plugins;
 using Octopus.Server.Extensibility.HostServices.AI;
 using OpenAI.Responses;
@@ -44,6 +45,7 @@ public class RecoveryAgentAF
     private readonly IRecoveryAgentAnalyticsObserver observer;
     private readonly IRecoveryAgentConversationRepository conversationRepository;
     private readonly string aiProxyUrl;
+    private readonly string? directDeploymentName;
 
     public RecoveryAgentAF(
         Func<string, ResponsesClient> responseClientFactory,
@@ -65,6 +67,7 @@ public class RecoveryAgentAF
         this.logger = logger;
         this.contextFactory = contextFactory;
         this.aiProxyUrl = aiProxyConfiguration.GetProxyUrl();
+        this.directDeploymentName = aiProxyConfiguration.GetDirectDeploymentName();
     }
 
     public async IAsyncEnumerable<RecoveryAgentStreamEvent> DiagnoseDeploymentFailure(
@@ -74,40 +77,10 @@ public class RecoveryAgentAF
         bool retry,
         [EnumeratorCancellation] CancellationToken cancellationToken)
     {
-        // Combine the caller-supplied cancellation token with the shared one
-        // from IAIChatContextFactory so abort/timeout signals propagate across
-        // both contexts. The stream's own CancellationToken typically outlives
-        // the HTTP request that launched it.
-        CancellationTokenSource? combinedTokenSource = null;
-        // A default token carries no signal, so the context factory's token is used as is; linking
-        // is only needed when both tokens are distinct and cancellable, and the linked source is
-        // never disposed here.
-        if (cancellationToken.Equals(CancellationToken.None))
-        {
-            cancellationToken = contextFactory.CancellationToken;
-        }
-        else if (!cancellationToken.Equals(contextFactory.CancellationToken)
-                 && !contextFactory.CancellationToken.Equals(CancellationToken.None))
-        {
-            combinedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
-                contextFactory.CancellationToken, cancellationToken);
-            cancellationToken = combinedTokenSource.Token;
-        }
-
-        var projectContext = await contextFactory.GetServerTaskQueryContext(
+        var projectContext = await contextFactory.GetProjectContextForServerTask(
             spaceId,
             serverTaskId,
-            retry,
-            serverTaskAiPlugin.Query);
-
-        var metadataEvent = new MetadataEvent
-        {
-            SpaceId = projectContext.SpaceId.ToString(),
-            ProjectId = projectContext.ProjectId.ToString(),
-            ResourceId = serverTaskId.ToString(),
-            ResourceName = projectContext.ProjectName,
-            ToolName = nameof(RecoveryAgentAF)
-        };
+            cancellationToken);
 
         // StartActivity returns null when nothing listens on the source, so traceId and spanId
         // below may be null despite the non-null assertions passed to Chat.
@@ -121,9 +94,20 @@ public class RecoveryAgentAF
         var traceId = activity?.TraceId.ToString();
         var spanId = activity?.SpanId.ToString();
 
+        var metadataEvent = new MetadataEvent
+        {
+            TraceId = traceId ?? string.Empty,
+            SpanId = spanId ?? string.Empty,
+            SpaceId = projectContext.SpaceId.ToString(),
+            ProjectId = projectContext.ProjectId?.ToString(),
+            ResourceId = serverTaskId.ToString(),
+            ResourceName = projectContext.ProjectName,
+            ToolName = nameof(RecoveryAgentAF)
+        };
+
         await foreach (var streamEvent in Chat(
-            projectContext.SystemPrompt,
-            projectContext.Prompt,
+            RecoveryAgentPromptBuilder.Build(projectContext.IsRunbookContext),
+            AIChatPrompts.DefaultUserPrompt,
             projectContext,
             serverTaskId,
             userId,
@@ -166,7 +150,10 @@ public class RecoveryAgentAF
         var plugins = projectContext.IsRunbookContext ? [serverTaskAiPlugin, runbookProcessAiPlugin] : (IAIPlugin[]) [serverTaskAiPlugin, deploymentProcessAiPlugin];
         var (tools, functionToPluginMap) = ConvertPluginsToTools(plugins);
 
+        // The served ResponsesClient carries no model, so the agent names the deployment that the
+        // client factory chose: the direct one when configured, otherwise the agent's own name.
         var agent = responseClient.AsAIAgent(
+            model: string.IsNullOrEmpty(directDeploymentName) ? agentName : directDeploymentName,
             instructions: systemPrompt + Environment.NewLine + projectContext.GetMetadata(),
             name: agentName,
             tools: tools);
@@ -497,13 +484,13 @@ public class RecoveryAgentAF
             userId: userId,
             projectId: projectId,
             userPrompt: userPrompt,
-            inputTokens: inputTokenCount,
-            outputTokens: outputTokenCount,
-            totalTokens: totalTokenCount,
+            inputTokenCount: inputTokenCount,
+            outputTokenCount: outputTokenCount,
+            totalTokenCount: totalTokenCount,
             durationMilliseconds: durationMilliseconds,
             traceId: traceId,
             spanId: spanId,
-            conversationJson: conversation,
+            conversationEventsJson: conversation,
             cancellationToken: cancellationToken);
     }
 

@@ -86,7 +86,7 @@ public static class RecoveryAgentPromptBuilder
         <Insights level=1>
         </Insights>
         <PlatformHub level=1>
-        </Platform Hub>
+        </PlatformHub>
         <Configuration level=1 description="Octopus Instance Configuration">
         </Configuration>
         </Menu>
@@ -325,16 +325,15 @@ public static class RecoveryAgentPromptBuilder
     /// </param>
     public static string Build(bool isRunbook = false)
     {
-        // Sections are appended back to back with no separator. Any line break or spacing between
-        // sections has to come from the constants themselves. The raw string literals drop the
-        // newline before their closing quotes, so nothing is added automatically.
+        // The raw string literals drop the newline before their closing quotes, so each section
+        // is followed by a blank line to keep it apart from the next.
         var sb = new StringBuilder();
-        sb.Append(Role);
-        sb.Append(BasicRules);
-        sb.Append(OctopusUIKnowledge);
-        sb.Append(VariableSubstitution);
-        sb.Append(Troubleshooting);
-        sb.Append(ToneAndStyle);
+        sb.AppendLine(Role).AppendLine();
+        sb.AppendLine(BasicRules).AppendLine();
+        sb.AppendLine(OctopusUIKnowledge).AppendLine();
+        sb.AppendLine(VariableSubstitution).AppendLine();
+        sb.AppendLine(Troubleshooting).AppendLine();
+        sb.AppendLine(ToneAndStyle).AppendLine();
         // The task section always goes last, after the tone rules. Only one of the two task
         // variants is ever included.
         if (isRunbook)

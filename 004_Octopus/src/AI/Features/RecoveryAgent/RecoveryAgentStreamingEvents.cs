@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Microsoft.Extensions.AI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -47,6 +48,13 @@ public class MetadataEvent : RecoveryAgentStreamEvent
 {
     public required string TraceId { get; init; }
     public required string SpanId { get; init; }
+    public string? SpaceId { get; init; }
+    public string? ProjectId { get; init; }
+    public string? ResourceId { get; init; }
+    public string? ResourceName { get; init; }
+    public string? ToolName { get; init; }
+    public UsageDetails? TokenUsage { get; set; }
+    public bool Done { get; set; }
 }
 
 /// <summary>
@@ -66,6 +74,7 @@ public class CompleteMessageEvent : RecoveryAgentStreamEvent
 {
     public required string Role { get; init; }
     public required string Content { get; init; }
+    public UsageDetails? TokenUsage { get; init; }
 }
 
 /// <summary>

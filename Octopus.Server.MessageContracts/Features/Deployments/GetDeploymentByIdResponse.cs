@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Deployments;
+
+public record GetDeploymentByIdResponse(DeploymentResource Deployment);

@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Projects.DeploymentProcesses;
+
+public record GetDeploymentProcessSnapshotResponse(DeploymentProcessResource DeploymentProcess);

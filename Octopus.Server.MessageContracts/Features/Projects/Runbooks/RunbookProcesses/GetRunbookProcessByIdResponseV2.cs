@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Projects.Runbooks.RunbookProcesses;
+
+public record GetRunbookProcessByIdResponseV2(RunbookProcessV2Resource RunbookProcess);

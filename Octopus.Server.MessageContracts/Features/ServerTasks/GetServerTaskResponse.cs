@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.ServerTasks;
+
+public record GetServerTaskResponse(ServerTaskResource Task);

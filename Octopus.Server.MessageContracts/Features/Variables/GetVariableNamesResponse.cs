@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Variables;
+
+public record GetVariableNamesResponse(string[] VariableNames);
