@@ -12,6 +12,9 @@ namespace Octopus.Core.Extensions;
 /// </summary>
 public static class QueryableExtensions
 {
+    /// <summary>Documents read from memory are not tracked for changes, so this only keeps the query as it is.</summary>
+    public static IQueryable<T> AsNoTracking<T>(this IEnumerable<T> source) where T : class => source.AsQueryable();
+
     public static async Task<List<T>> ToListAsync<T>(this IEnumerable<T> source, CancellationToken cancellationToken = default)
     {
         if (source is IAsyncEnumerable<T> asyncSource)
