@@ -1,6 +1,12 @@
 using Autofac;
+using Octopus.Core.Features.Approvals;
 using Octopus.Core.Features.Licensing;
+using Octopus.Core.Features.Telemetry.BehaviouralTelemetry.Amplitude;
+using Octopus.Core.Http;
+using Octopus.Core.Infrastructure.DomainEvents;
+using Octopus.Core.Model.Events;
 using Octopus.Core.Persistence;
+using Octopus.Core.RelationalStorage;
 
 namespace Octopus.Core;
 
@@ -21,5 +27,11 @@ public class CoreModule : Module
         builder.RegisterType<Configuration.ConfigurationStore>().As<Data.Storage.Configuration.IConfigurationStore>().SingleInstance();
         builder.RegisterType<Diagnostics.TaskLogFactory>().AsSelf().As<Server.Extensibility.HostServices.Diagnostics.ITaskLogFactory>().SingleInstance();
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
+        builder.RegisterType<InMemoryRelationalStore>().As<IRawRelationalStore>().SingleInstance();
+        builder.RegisterType<EventStore>().As<IEventStore>().InstancePerLifetimeScope();
+        builder.RegisterType<DomainEventPublisher>().As<IDomainEventPublisher>().InstancePerLifetimeScope();
+        builder.RegisterType<ApprovalPolicyResolver>().As<IApprovalPolicyResolver>().InstancePerLifetimeScope();
+        builder.RegisterType<RecordingAmplitudeAnalyticsService>().As<IAmplitudeAnalyticsService>().SingleInstance();
+        builder.RegisterType<HttpClientProxyConfiguration>().AsSelf().SingleInstance();
     }
 }

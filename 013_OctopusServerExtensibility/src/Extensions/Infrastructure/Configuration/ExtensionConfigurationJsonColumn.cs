@@ -1,0 +1,11 @@
+namespace Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration
+{
+    /// <summary>
+    /// The settings an extension document keeps in its JSON column; extensions add their own.
+    /// </summary>
+    public class ExtensionConfigurationJsonColumn
+    {
+        public string? ConfigurationSchemaVersion { get; set; }
+        public bool IsEnabled { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Octopus.Server.Extensibility.Metadata
+{
+    public enum PropertyApplicabilityMode
+    {
+        ApplicableIfHasAnyValue,
+        ApplicableIfSpecificValue
+    }
+}

@@ -1,0 +1,8 @@
+namespace Octopus.Core.Model.Approvals
+{
+    public enum ApprovalStatusType
+    {
+        Approved,
+        Rejected
+    }
+}

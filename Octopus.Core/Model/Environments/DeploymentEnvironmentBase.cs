@@ -1,0 +1,16 @@
+using Octopus.Data.Model;
+
+namespace Octopus.Core.Model.Environments
+{
+    public class DeploymentEnvironmentBase : IId, INamed
+    {
+        public DeploymentEnvironmentBase(string id, string name)
+        {
+            Id = id;
+            Name = name;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Octopus.Core.Model.Events
+{
+    /// <summary>
+    /// The kind of an audit event.
+    /// </summary>
+    public enum EventCategory
+    {
+        ChangePreconditionCreatedOk
+    }
+}

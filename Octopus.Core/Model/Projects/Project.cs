@@ -1,0 +1,19 @@
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Spaces;
+
+namespace Octopus.Core.Model.Projects
+{
+    public class Project : IId, INamed
+    {
+        public Project(string id, string name, SpaceId spaceId)
+        {
+            Id = id;
+            Name = name;
+            SpaceId = spaceId;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+        public SpaceId SpaceId { get; }
+    }
+}

@@ -1,0 +1,31 @@
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Projects;
+
+namespace Octopus.Core.Model.Projects
+{
+    public class RunbookRun : IExecution, IId
+    {
+        public RunbookRun(string id, string name, string runbookName, string runbookSnapshotId, ProjectId projectId, DeploymentEnvironmentId environmentId, string taskId)
+        {
+            Id = id;
+            Name = name;
+            RunbookName = runbookName;
+            RunbookSnapshotId = runbookSnapshotId;
+            ProjectId = projectId;
+            EnvironmentId = environmentId;
+            TaskId = taskId;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+        public string? RunbookName { get; }
+        public string RunbookSnapshotId { get; }
+        public ProjectId ProjectId { get; }
+        public DeploymentEnvironmentId EnvironmentId { get; }
+        public string TaskId { get; }
+        public string? ManifestVariableSetId { get; set; }
+        public string? DeployedBy { get; set; }
+        public string? DeployedById { get; set; }
+    }
+}

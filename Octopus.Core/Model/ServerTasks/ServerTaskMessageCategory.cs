@@ -1,0 +1,10 @@
+namespace Octopus.Core.Model.ServerTasks
+{
+    public enum ServerTaskMessageCategory
+    {
+        Run,
+        Wait,
+        Terminate,
+        Error
+    }
+}

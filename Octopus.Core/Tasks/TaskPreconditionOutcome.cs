@@ -1,0 +1,9 @@
+namespace Octopus.Core.Tasks
+{
+    public enum TaskPreconditionOutcome
+    {
+        RunNow,
+        Wait,
+        Fail
+    }
+}
