@@ -1,6 +1,8 @@
 using System;
 using System.Net.Http.Headers;
 using System.Text;
+using LibGit2Sharp;
+using LibGit2Sharp.Handlers;
 
 namespace Octopus.Git.Credentials
 {
@@ -23,6 +25,15 @@ namespace Octopus.Git.Credentials
         /// Only the password is used, as a token; the username is ignored.
         /// </summary>
         public static Octokit.Credentials ToGitHubCredentials(this RepositoryUsernameAndPassword credentials) => new(credentials.Password);
+
+        /// <summary>
+        /// Answers libgit2's credential requests with the username and password, or with the default
+        /// credentials when there is none.
+        /// </summary>
+        public static CredentialsHandler ToLibGit2SharpCredentialHandler(this RepositoryUsernameAndPassword? credentials) =>
+            (_, _, _) => credentials is null
+                ? new DefaultCredentials()
+                : new UsernamePasswordCredentials { Username = credentials.Username, Password = credentials.Password };
 
         /// <summary>
         /// The password is used as the access token; the username is ignored.

@@ -2,7 +2,7 @@ namespace Octopus.Git.Repositories;
 
 public class GitCommitDefinition
 {
-    public GitCommitDefinition((string path, string contents)[] modified, string[] removed, string description,
+    public GitCommitDefinition((string Path, string Contents)[] modified, string[] removed, string description,
         CommitAuthor author, CommitAuthor committer)
     {
         Modified = modified;
@@ -12,7 +12,7 @@ public class GitCommitDefinition
         Committer = committer;
     }
 
-    public (string path, string contents)[] Modified { get; }
+    public (string Path, string Contents)[] Modified { get; }
 
     public string[] Removed { get; }
 

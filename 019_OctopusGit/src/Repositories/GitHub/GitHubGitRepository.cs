@@ -12,6 +12,7 @@ using Octopus.Git.Repositories.GitHub.Caching;
 using Octopus.Git.Repositories.References;
 using Octopus.Git.Telemetry;
 using Octopus.Server.MessageContracts.Git;
+using GitTag = Octopus.Server.MessageContracts.Git.GitTag;
 
 namespace Octopus.Git.Repositories.GitHub
 {
@@ -462,6 +463,8 @@ namespace Octopus.Git.Repositories.GitHub
             return result.ToGitBranch();
         }
 
+        public DirectoryInfo GetClonePath() => throw new NotSupportedException("A repository read through the GitHub API has no local clone.");
+
         public async Task CloneRepository(IRepositoryGitCredential credential, CancellationToken cancellationToken)
         {
             // Nothing is cloned. All reads go through the web API, so this method completes
@@ -476,7 +479,7 @@ namespace Octopus.Git.Repositories.GitHub
             var credentials = await credential.GetReadCredential(Uri, cancellationToken);
             // A new client is built on the shared connection for each call, so every request
             // carries the credential for that call. A null credential gives an anonymous client.
-            return new GitHubClient(connection) {Credentials = credentials?.ToGitHubCredentials()};
+            return new GitHubClient(connection) {Credentials = credentials is null ? Octokit.Credentials.Anonymous : RepositoryUsernameAndPasswordExtensionMethods.ToGitHubCredentials(credentials)};
         }
 
         async Task<IGitHubClient> GetWriteClient(IRepositoryGitCredential credential, CancellationToken cancellationToken)
@@ -485,7 +488,7 @@ namespace Octopus.Git.Repositories.GitHub
 
             var credentials = await credential.GetWriteCredential(Uri, cancellationToken);
             // Write operations use the separate write credential for this repository's URI.
-            return new GitHubClient(connection) {Credentials = credentials?.ToGitHubCredentials()};
+            return new GitHubClient(connection) {Credentials = credentials is null ? Octokit.Credentials.Anonymous : RepositoryUsernameAndPasswordExtensionMethods.ToGitHubCredentials(credentials)};
         }
     }
 }

@@ -134,8 +134,9 @@ public class GitHubContentCache : IDisposable
         // next call fetches again.
         if (obj == null)
         {
+            var cached = objectCache.Get(key);
             objectCache.Remove(key);
-            throw new InvalidOperationException($"Cached object {obj?.GetType()} does not match requested type {typeof(T)} (SHA '{key}')");
+            throw new InvalidOperationException($"Cached object {cached?.GetType()} does not match requested type {typeof(T)} (SHA '{key}')");
         }
 
         return obj;
