@@ -4,6 +4,7 @@ using Autofac.Extensions.DependencyInjection;
 using Octopus.Diagnostics.Database;
 using Octopus.Logging;
 using Octopus.Server;
+using Octopus.Server.Database;
 using Octopus.Server.Extensibility.Extensions.Infrastructure;
 using Octopus.Server.Extensions;
 using Serilog;
@@ -33,6 +34,7 @@ builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
 builder.Host.ConfigureContainer<ContainerBuilder>(container => container.RegisterModule<ServerModule>());
 
 var app = builder.Build();
+app.Services.GetRequiredService<DatabaseUpgrader>().Upgrade();
 foreach (var initializer in app.Services.GetRequiredService<IEnumerable<IExecuteWhenDatabaseInitializes>>())
     await initializer.Execute(CancellationToken.None);
 Plugins.Configure(app.Services, args);

@@ -1,13 +1,20 @@
+using System.Security.Cryptography;
 using Autofac;
 using Octopus.Core;
+using Octopus.Core.Security.MasterKey;
 using Octopus.Diagnostics;
 using Octopus.Server.Authentication;
+using Octopus.Server.Database;
 using Octopus.Server.Extensibility.Authentication.HostServices;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Api;
 using Octopus.Server.Extensibility.HostServices.Web;
 using Octopus.Server.Extensions;
 using Octopus.Server.Web;
+using Octopus.Shared.Configuration;
+using Octopus.Shared.Util;
 using Octopus.Time;
+using Octopus.Upgraders;
+using SqlServerStandIn;
 
 namespace Octopus.Server;
 
@@ -30,6 +37,19 @@ class ServerModule : Module
         builder.RegisterType<AuthenticationConfigurationStore>().As<IAuthenticationConfigurationStore>().SingleInstance();
         builder.RegisterType<UrlEncoder>().As<IUrlEncoder>().SingleInstance();
         builder.RegisterType<ApiActionModelBinder>().As<IApiActionModelBinder>().SingleInstance();
+
+        // The database (the SQL Server stand-in, unless the host gives one), brought up to date by the
+        // upgrade scripts at start-up.
+        builder.RegisterType<SqlStandInDatabase>().AsSelf().SingleInstance().IfNotRegistered(typeof(SqlStandInDatabase));
+        builder.RegisterModule<UpgradersModule>();
+        builder.RegisterType<DatabaseUpgrader>().AsSelf();
+        builder.RegisterType<DatabaseUpgradeScriptDependencies>().AsSelf().SingleInstance();
+        builder.Register(c => new HomeConfiguration(c.Resolve<IHostEnvironment>().ContentRootPath)).As<IHomeConfiguration>().SingleInstance();
+        builder.RegisterType<OctopusPhysicalFileSystem>().As<IOctopusFileSystem>().SingleInstance();
+        builder.Register(_ => new StoredMasterKeyEncryption(RandomNumberGenerator.GetBytes(32))).As<IMasterKeyEncryption>().SingleInstance();
+        builder.RegisterType<UpgradeScriptEncryption>().As<IUpgradeScriptEncryption>().SingleInstance();
+        builder.RegisterType<UpgradeScriptCertificateParser>().As<IUpgradeScriptCertificateParser>().SingleInstance();
+        builder.Register(_ => Serilog.Log.Logger).As<Serilog.ILogger>().ExternallyOwned();
 
         Plugins.Register(builder, Plugins.FindModules());
     }
