@@ -1,5 +1,6 @@
 using Autofac;
 using Octopus.Core.Features.Approvals;
+using Octopus.Core.Features.ExtensionSettings;
 using Octopus.Core.Features.Licensing;
 using Octopus.Core.Features.Telemetry.BehaviouralTelemetry.Amplitude;
 using Octopus.Core.Http;
@@ -30,6 +31,8 @@ public class CoreModule : Module
         builder.RegisterType<InMemoryRelationalStore>().As<IRawRelationalStore>().SingleInstance();
         builder.RegisterType<EventStore>().As<IEventStore>().InstancePerLifetimeScope();
         builder.RegisterType<DomainEventPublisher>().As<IDomainEventPublisher>().InstancePerLifetimeScope();
+        builder.RegisterType<ProjectSettingsValuesProvider>().As<Server.Extensibility.HostServices.Model.Projects.IProvideProjectSettingsValues>().InstancePerLifetimeScope();
+        builder.RegisterType<DeploymentEnvironmentSettingsValuesProvider>().As<Server.Extensibility.HostServices.Model.Environments.IProvideDeploymentEnvironmentSettingsValues>().InstancePerLifetimeScope();
         builder.RegisterType<ApprovalPolicyResolver>().As<IApprovalPolicyResolver>().InstancePerLifetimeScope();
         builder.RegisterType<RecordingAmplitudeAnalyticsService>().As<IAmplitudeAnalyticsService>().SingleInstance();
         builder.RegisterType<HttpClientProxyConfiguration>().AsSelf().SingleInstance();

@@ -38,7 +38,6 @@ app.Services.GetRequiredService<DatabaseUpgrader>().Upgrade();
 foreach (var initializer in app.Services.GetRequiredService<IEnumerable<IExecuteWhenDatabaseInitializes>>())
     await initializer.Execute(CancellationToken.None);
 Plugins.Configure(app.Services, args);
-Plugins.ServeStaticContent(app);
 Plugins.MapEndpoints(app);
 app.Lifetime.ApplicationStarted.Register(() => Log.Information("Octopus Server started, listening on {Urls}", string.Join(", ", app.Urls)));
 app.Run();

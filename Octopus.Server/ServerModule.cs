@@ -3,6 +3,7 @@ using Autofac;
 using Octopus.Core;
 using Octopus.Core.Security.MasterKey;
 using Octopus.Diagnostics;
+using Octopus.Server.Approvals;
 using Octopus.Server.Authentication;
 using Octopus.Server.Database;
 using Octopus.Server.Extensibility.Authentication.HostServices;
@@ -50,6 +51,8 @@ class ServerModule : Module
         builder.RegisterType<UpgradeScriptEncryption>().As<IUpgradeScriptEncryption>().SingleInstance();
         builder.RegisterType<UpgradeScriptCertificateParser>().As<IUpgradeScriptCertificateParser>().SingleInstance();
         builder.Register(_ => Serilog.Log.Logger).As<Serilog.ILogger>().ExternallyOwned();
+
+        ApprovalParts.Register(builder);
 
         Plugins.Register(builder, Plugins.FindModules());
     }

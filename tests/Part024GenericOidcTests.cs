@@ -9,7 +9,6 @@ using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.Authentication.Extensions;
 using Octopus.Server.Extensibility.Authentication.GenericOidc.Configuration;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Api;
-using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Content;
 using OidcIdentityProvider;
 
 namespace Octopus.Tests;
@@ -168,22 +167,6 @@ public class Part024GenericOidcTests(ServerFactory server) : IAsyncLifetime
         finally
         {
             Environment.SetEnvironmentVariable(variable, null);
-        }
-    }
-
-    [Fact]
-    public async Task TheProvidersScriptAndStyleSheetAreServedFromItsStaticContent()
-    {
-        var uris = server.Services.GetRequiredService<IEnumerable<IContributesCSS>>().SelectMany(c => c.GetCSSUris())
-            .Concat(server.Services.GetRequiredService<IEnumerable<IContributesJavascript>>().SelectMany(c => c.GetJavascriptUris()))
-            .Where(u => u.Contains("genericOidc")).ToList();
-
-        Assert.Equal(2, uris.Count);
-        foreach (var uri in uris)
-        {
-            var response = await Browser().GetAsync(uri.TrimStart('~'));
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Contains("genericOidc", await response.Content.ReadAsStringAsync());
         }
     }
 

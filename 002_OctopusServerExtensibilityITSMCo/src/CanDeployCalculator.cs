@@ -15,7 +15,7 @@ namespace Octopus.Server.Extensibility.ITSM.Core
 
         /// <summary>
         /// Rejected approval, or a window that has already ended, always terminates. Pending
-        /// approval waits. Authorized waits before the window and runs inside it. Any other
+        /// approval waits. Approved waits before the window and runs inside it. Any other
         /// approval state terminates.
         /// </summary>
         public CanDeployResult Calculate(Change change)
@@ -32,13 +32,13 @@ namespace Octopus.Server.Extensibility.ITSM.Core
             if (schedule == ChangeRequestScheduleOutcome.PostSchedule)
                 return new CanDeployResult(CanDeployResponseAction.Terminate, metadata );
 
-            if (approval == ChangeRequestApprovalState.PendingAuthorization)
+            if (approval is ChangeRequestApprovalState.AwaitingApproval or ChangeRequestApprovalState.Pending)
                 return new CanDeployResult(CanDeployResponseAction.Wait, metadata);
 
             // Default for approval states not handled above.
             var action = CanDeployResponseAction.Terminate;
 
-            if (approval == ChangeRequestApprovalState.Authorized)
+            if (approval == ChangeRequestApprovalState.Approved)
                 action = schedule switch
                 {
                     ChangeRequestScheduleOutcome.PreSchedule => CanDeployResponseAction.Wait,

@@ -3,17 +3,14 @@ using Autofac;
 using Autofac.Core;
 using Octopus.Server.Extensibility.Extensions;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration;
-using Microsoft.AspNetCore.StaticFiles;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Api;
-using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Content;
 using Octopus.Server.Extensibility.HostServices.Web;
 
 namespace Octopus.Server.Extensions;
 
 /// <summary>
 /// The plug-ins: every Autofac module marked [OctopusPlugin] in the server's assemblies. Each is
-/// registered with the routes that its assembly declares, and those routes and the parts' static
-/// content are served.
+/// registered with the routes that its assembly declares, and those routes are served.
 /// </summary>
 static class Plugins
 {
@@ -68,37 +65,6 @@ static class Plugins
         // The API's root document: the links that the parts contribute.
         app.MapGet("/api", (IEnumerable<IHomeLinksContributor> contributors) =>
             Results.Json(new { Links = contributors.SelectMany(c => c.GetLinksToContribute()).ToDictionary(l => l.Key, l => l.Value) }));
-    }
-
-    /// <summary>
-    /// Serves the files that the parts embed (their static content folders) on GET, below each
-    /// folder's site path: "/styles/a.css" is the resource "{namespace}.styles.a.css".
-    /// </summary>
-    public static void ServeStaticContent(WebApplication app)
-    {
-        var folders = app.Services.GetRequiredService<IEnumerable<IContributesStaticContentFolders>>().SelectMany(c => c.GetStaticContentFolders()).ToList();
-        var contentTypes = new FileExtensionContentTypeProvider();
-        app.Use(async (context, next) =>
-        {
-            var path = context.Request.Path.Value?.Trim('/') ?? string.Empty;
-            foreach (var folder in HttpMethods.IsGet(context.Request.Method) ? folders : [])
-            {
-                var basePath = folder.SiteBasePath.Trim('/');
-                if (basePath.Length > 0 && !path.StartsWith(basePath + "/", StringComparison.OrdinalIgnoreCase))
-                    continue;
-
-                var relative = path[(basePath.Length > 0 ? basePath.Length + 1 : 0)..];
-                await using var stream = folder.Assembly.GetManifestResourceStream($"{folder.ResourcesNamespace}.{relative.Replace('/', '.')}");
-                if (stream == null)
-                    continue;
-
-                context.Response.ContentType = contentTypes.TryGetContentType(relative, out var contentType) ? contentType : "application/octet-stream";
-                await stream.CopyToAsync(context.Response.Body, context.RequestAborted);
-                return;
-            }
-
-            await next(context);
-        });
     }
 
     /// <summary>

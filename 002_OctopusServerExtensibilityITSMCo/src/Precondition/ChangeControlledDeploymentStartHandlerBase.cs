@@ -39,7 +39,7 @@ public abstract class ChangeControlledDeploymentStartHandlerBase : IEventuallyHa
     public async Task Handle(DeploymentEvent @event, CancellationToken cancellationToken)
     {
         // Only the start event records approval detail; every other deployment event is ignored.
-        if (!@event.EventType.Equals(DeploymentEventType.DeploymentStarted))
+        if (!@event.EventType.Equals(DeploymentEventType.Started))
             return;
 
         var deployment = await deploymentDocumentStore.GetOrNullAsync(@event.DeploymentId, cancellationToken);

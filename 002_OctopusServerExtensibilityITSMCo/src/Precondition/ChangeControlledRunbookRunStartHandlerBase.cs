@@ -39,7 +39,7 @@ public abstract class ChangeControlledRunbookRunStartHandlerBase : IEventuallyHa
     public async Task Handle(RunbookRunEventV2 @event, CancellationToken cancellationToken)
     {
         // Only runbook run start events are handled; others return at once.
-        if (!@event.EventType.Equals(RunbookRunEventType.RunbookRunStarted))
+        if (!@event.EventType.Equals(RunbookRunEventType.Started))
             return;
 
         var runbookRun = await runbookRunDocumentStore.GetOrNullAsync(@event.RunbookRunId.Value, cancellationToken);

@@ -55,13 +55,14 @@ namespace Octopus.Server.Extensibility.ITSM.Core.Precondition
             message.Title = "Change request prevented execution";
 
 
-            // Only NotApproved or Approved after the window, and Implemented with any schedule,
-            // have terminate text. Every other state and outcome pair throws.
+            // Only a change awaiting approval or approved after the window, and a rejected or
+            // closed change with any schedule, have terminate text. Every other state and outcome
+            // pair throws.
             switch (approvalState)
             {
-                // The `when` guards mean NotApproved with PreSchedule or WithinSchedule fall
-                // through to the throw below.
-                case ChangeRequestApprovalState.NotApproved when scheduleOutcome ==
+                // The `when` guards mean an awaiting change with PreSchedule or WithinSchedule
+                // falls through to the throw below.
+                case ChangeRequestApprovalState.AwaitingApproval or ChangeRequestApprovalState.Pending when scheduleOutcome ==
                                                                  ChangeRequestScheduleOutcome.PostSchedule:
                     message.Message =
                         $"Change request {DisplayChangeNumber(approvalCheckResult.Change, useMarkdown)} is not approved and is after its planned time window";
@@ -71,7 +72,11 @@ namespace Octopus.Server.Extensibility.ITSM.Core.Precondition
                     message.Message =
                         $"Change request {DisplayChangeNumber(approvalCheckResult.Change, useMarkdown)} is after its planned time window";
                     return message;
-                case ChangeRequestApprovalState.Implemented:
+                case ChangeRequestApprovalState.Rejected:
+                    message.Message =
+                        $"Change request {DisplayChangeNumber(approvalCheckResult.Change, useMarkdown)} is rejected";
+                    return message;
+                case ChangeRequestApprovalState.Closed:
                     message.Message =
                         $"Change request {DisplayChangeNumber(approvalCheckResult.Change, useMarkdown)} has progressed beyond its implementation state";
                     return message;
@@ -97,15 +102,15 @@ namespace Octopus.Server.Extensibility.ITSM.Core.Precondition
             message.Title = "Awaiting change request";
 
 
-            // Wait text exists only for NotApproved before or within the window and Approved
-            // before the window. Every other pair throws.
+            // Wait text exists only for a change awaiting approval before or within the window and
+            // an approved one before the window. Every other pair throws.
             switch (approvalState)
             {
-                case ChangeRequestApprovalState.NotApproved when scheduleOutcome ==
+                case ChangeRequestApprovalState.AwaitingApproval or ChangeRequestApprovalState.Pending when scheduleOutcome ==
                                                              ChangeRequestScheduleOutcome.PreSchedule:
                     message.Message = $"Change request {DisplayChangeNumber(approvalCheckResult.Change, useMarkdown)} is awaiting approval and its planned time window";
                     return message;
-                case ChangeRequestApprovalState.NotApproved when scheduleOutcome ==
+                case ChangeRequestApprovalState.AwaitingApproval or ChangeRequestApprovalState.Pending when scheduleOutcome ==
                                                              ChangeRequestScheduleOutcome.WithinSchedule:
                     message.Message = $"Change request {DisplayChangeNumber(approvalCheckResult.Change, useMarkdown)} is awaiting approval";
                     return message;

@@ -109,14 +109,14 @@ namespace Octopus.Server.Extensibility.ITSM.Core.Precondition
         /// </summary>
         private static readonly DeploymentEventType[] DeploymentEventTypesHandled =
         {
-            DeploymentEventType.Succeeded,
+            DeploymentEventType.Completed,
             DeploymentEventType.Failed,
             DeploymentEventType.Cancelled
         };
 
         private static readonly RunbookRunEventType[] RunbookRunEventTypesHandled =
         {
-            RunbookRunEventType.Succeeded,
+            RunbookRunEventType.Completed,
             RunbookRunEventType.Failed,
             RunbookRunEventType.Cancelled
         };

@@ -37,7 +37,7 @@ namespace Octopus.Server.Extensibility.OctopusApprovals.Client
             (await serverTaskApprovalStore.Query().FirstOrDefaultAsync(sta => sta.ApprovalId == changeIdentifier, ctx))?.Change;
 
         public async Task<Change?> GetByChangeNumber(string changeNumber, CancellationToken ctx) =>
-            (await serverTaskApprovalStore.Query().FirstOrDefaultAsync(sta => sta.Change.ChangeNumber == changeNumber, ctx))?.Change;
+            (await serverTaskApprovalStore.Query().FirstOrDefaultAsync(sta => sta.Change.Number == changeNumber, ctx))?.Change;
 
         /// <summary>
         /// Looks up each number in turn; unknown numbers are skipped, so the result can be shorter

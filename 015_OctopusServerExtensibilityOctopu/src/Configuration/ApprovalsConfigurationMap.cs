@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Octopus.Data.Model;
-using Octopus.Data.Model.User;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration;
 
 namespace Octopus.Server.Extensibility.OctopusApprovals.Configuration

@@ -9,5 +9,7 @@ namespace Octopus.Server.Extensibility.OctopusApprovals.Configuration
     [Description("Integrate Octopus Approvals into your deployments. [Learn more](https://docs.example/approvals).")]
     public class OctopusApprovalsConfigurationResource : ExtensionConfigurationResource
     {
+        [DisplayName("Enabled")]
+        public bool IsEnabled { get; set; }
     }
 }

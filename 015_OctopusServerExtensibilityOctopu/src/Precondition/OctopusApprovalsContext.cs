@@ -73,7 +73,7 @@ public class OctopusApprovalsContext : ItsmExecutionContext
 
         // A null RunbookName becomes "unknown", but Release.Name here needs a release, which only
         // deployments supply.
-        return $"Octopus: Deploy {Quote(Project.Name)} version {Release.Name} to {Quote(Environment.Name)}";
+        return $"Octopus: Deploy {Quote(Project.Name)} version {Release.Version} to {Quote(Environment.Name)}";
     }
 
     public string Quote(string s)

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts;
 
 namespace Octopus.Core.Model.Environments
 {
@@ -12,5 +14,6 @@ namespace Octopus.Core.Model.Environments
 
         public string Id { get; }
         public string Name { get; }
+        public List<ExtensionSettingsValues> ExtensionSettings { get; } = new();
     }
 }

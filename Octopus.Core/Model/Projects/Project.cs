@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.Projects
@@ -14,6 +16,7 @@ namespace Octopus.Core.Model.Projects
 
         public string Id { get; }
         public string Name { get; }
+        public List<ExtensionSettingsValues> ExtensionSettings { get; } = new();
         public SpaceId SpaceId { get; }
     }
 }
