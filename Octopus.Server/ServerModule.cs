@@ -3,6 +3,8 @@ using Autofac;
 using Octopus.Core;
 using Octopus.Core.Security.MasterKey;
 using Octopus.Diagnostics;
+using Octopus.Git.Credentials;
+using Octopus.Git.Repositories.GitHub.Caching;
 using Octopus.Server.Approvals;
 using Octopus.Server.Authentication;
 using Octopus.Server.Database;
@@ -53,6 +55,10 @@ class ServerModule : Module
         builder.Register(_ => Serilog.Log.Logger).As<Serilog.ILogger>().ExternallyOwned();
 
         ApprovalParts.Register(builder);
+
+        // Part 019 (no module of its own): the caches shared by every Git repository the server reads.
+        builder.RegisterType<GitCredentialValidationCache>().As<IGitCredentialValidationCache>().SingleInstance();
+        builder.RegisterType<GitHubContentCache>().AsSelf().SingleInstance();
 
         Plugins.Register(builder, Plugins.FindModules());
     }

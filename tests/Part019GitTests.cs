@@ -1,5 +1,6 @@
 using LibGit2Sharp;
 using LocalGitHubApi;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Internal;
 using Octokit;
 using Octopus.Diagnostics.ExceptionErrorMapping;
@@ -19,8 +20,12 @@ using GitTag = Octopus.Server.MessageContracts.Git.GitTag;
 
 namespace Octopus.Tests;
 
-/// <summary>Part 019 (Octopus.Git): refs and files of real local repositories, and the GitHub API repository against the local replacement.</summary>
-public class Part019GitTests : IDisposable
+/// <summary>
+/// Part 019 (Octopus.Git): refs and files of real local repositories, and the GitHub API repository
+/// against the local replacement, with the caches the start registers.
+/// </summary>
+[Collection(ServerCollection.Name)]
+public class Part019GitTests(ServerFactory server) : IDisposable
 {
     readonly string dir = Directory.CreateTempSubdirectory("part019-").FullName;
     readonly IRepositoryGitCredential credential = new TestCredential();
@@ -60,7 +65,7 @@ public class Part019GitTests : IDisposable
     {
         var (path, first, second) = MakeRepository();
         var uri = new Uri(path);
-        var validation = new GitCredentialValidationCache();
+        var validation = server.Services.GetRequiredService<IGitCredentialValidationCache>();
         using var references = new GitRepositoryReferences(new GitReferenceRetriever(uri, Logger.None, validation));
 
         var branches = (await references.Branches(credential, ct)).ToDictionary(b => b.Reference.Value, b => b.Target.Value);
@@ -97,12 +102,12 @@ public class Part019GitTests : IDisposable
         var (work, first, second) = MakeRepository();
         var bare = Path.Combine(dir, "github", "owner", "repo.git");
         Repository.Clone(work, bare, new CloneOptions { IsBare = true });
-        await using var server = await LocalGitHubApiServer.Start(Path.Combine(dir, "github"));
+        await using var gitHub = await LocalGitHubApiServer.Start(Path.Combine(dir, "github"));
         Assert.True(GitHubRepositoryIdentity.TryFromGitHubUrl("https://github.com/Owner/Repo.git", out var identity));
         using var repository = new GitHubGitRepository(
-            new Connection(new ProductHeaderValue("Part019Tests"), server.BaseAddress), identity,
-            new GitRepositoryReferences(new GitReferenceRetriever(new Uri(bare), Logger.None, new GitCredentialValidationCache())),
-            new GitHubContentCache());
+            new Connection(new ProductHeaderValue("Part019Tests"), gitHub.BaseAddress), identity,
+            new GitRepositoryReferences(new GitReferenceRetriever(new Uri(bare), Logger.None, server.Services.GetRequiredService<IGitCredentialValidationCache>())),
+            server.Services.GetRequiredService<GitHubContentCache>());
 
         Assert.Equal("main", (await repository.GetDefaultBranch(credential, ct))!.Value);
         var branch = await repository.CreateBranch("work", "main".ToGitBranch(), credential, ct);
