@@ -21,10 +21,10 @@ public class CoreModule : Module
     {
         builder.RegisterType<Mediator.Mediator>().As<Server.Extensibility.Mediator.IMediator>().InstancePerLifetimeScope();
         builder.RegisterType<InMemoryDocumentStorage>().AsSelf().SingleInstance();
-        builder.RegisterGeneric(typeof(InMemoryDocumentStore<,>))
-            .As(typeof(IDocumentStore<,>))
-            .As(typeof(IReadOnlyDocumentStore<,>))
-            .InstancePerDependency();
+        // One registration a service: a closed generic first built for one of two services cannot
+        // be added again for the other once the host's keyed-service middleware has seen it.
+        builder.RegisterGeneric(typeof(InMemoryDocumentStore<,>)).As(typeof(IDocumentStore<,>)).InstancePerDependency();
+        builder.RegisterGeneric(typeof(InMemoryDocumentStore<,>)).As(typeof(IReadOnlyDocumentStore<,>)).InstancePerDependency();
         builder.RegisterType<Configuration.ConfigurationStore>().As<Data.Storage.Configuration.IConfigurationStore>().SingleInstance();
         builder.RegisterType<Diagnostics.TaskLogFactory>().AsSelf().As<Server.Extensibility.HostServices.Diagnostics.ITaskLogFactory>().SingleInstance();
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();

@@ -1,0 +1,95 @@
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Octopus.Core.Model.ServerTaskApproval;
+using Octopus.Core.Model.ServerTasks;
+using Octopus.Server.Extensibility.ITSM.Core;
+using Octopus.Server.Extensibility.ITSM.Core.Precondition;
+using Octopus.Server.Extensibility.ITSM.Core.Validation;
+using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Time;
+using FluentValidation;
+
+namespace Octopus.Tests;
+
+/// <summary>
+/// The ITSM engine's decisions: run, wait or terminate for a change, which change wins, the
+/// status text for each decision, and the project settings validation.
+/// </summary>
+[Collection(ServerCollection.Name)]
+public class Part002ItsmCoreTests(ServerFactory server)
+{
+    static readonly DateTimeOffset Now = DateTimeOffset.Now;
+
+    static Change NewChange(string number, ChangeRequestApprovalState state, int startInHours = -1, int endInHours = 1)
+        => new(number, number, "Deploy", state, true) { PlannedStart = Now.AddHours(startInHours), PlannedEnd = Now.AddHours(endInHours) };
+
+    [Theory]
+    [InlineData(ChangeRequestApprovalState.Approved, -1, 1, CanDeployResponseAction.Run, "'CHG1' has authorised this task to proceed")]
+    [InlineData(ChangeRequestApprovalState.Approved, 1, 2, CanDeployResponseAction.Wait, "'CHG1' is awaiting its planned time window")]
+    [InlineData(ChangeRequestApprovalState.Approved, -2, -1, CanDeployResponseAction.Terminate, "'CHG1' is after its planned time window")]
+    [InlineData(ChangeRequestApprovalState.AwaitingApproval, -1, 1, CanDeployResponseAction.Wait, "'CHG1' is awaiting approval")]
+    [InlineData(ChangeRequestApprovalState.Pending, 1, 2, CanDeployResponseAction.Wait, "'CHG1' is awaiting approval and its planned time window")]
+    [InlineData(ChangeRequestApprovalState.Pending, -2, -1, CanDeployResponseAction.Terminate, "'CHG1' is not approved and is after its planned time window")]
+    [InlineData(ChangeRequestApprovalState.Rejected, -1, 1, CanDeployResponseAction.Terminate, "'CHG1' is rejected")]
+    [InlineData(ChangeRequestApprovalState.Closed, -1, 1, CanDeployResponseAction.Terminate, "'CHG1' has progressed beyond its implementation state")]
+    public void EachApprovalStateAndWindowGivesItsActionAndStatusText(ChangeRequestApprovalState state, int startInHours, int endInHours, CanDeployResponseAction expected, string text)
+    {
+        var change = NewChange("CHG1", state, startInHours, endInHours);
+        var result = new CanDeployCalculator(new Clock()).Calculate(change);
+
+        Assert.Equal(expected, result.Action);
+        var message = server.Services.GetRequiredService<IServerTaskStatusMessageGenerator>()
+            .Generate(new ApprovalCheckResult(result.Action, change, result.Metadata!));
+        Assert.Equal("Change request " + text, message.Message);
+    }
+
+    [Fact]
+    public void ARunnableChangeWinsOverAHigherWaitingOneAndTheHighestWaitingOneWinsOtherwise()
+    {
+        var selector = server.Services.GetRequiredService<IChangeSelector>();
+        var run = NewChange("CHG0000009", ChangeRequestApprovalState.Approved);
+        var wait = NewChange("CHG0000010", ChangeRequestApprovalState.Pending);
+        var higherWait = NewChange("CHG0000011", ChangeRequestApprovalState.AwaitingApproval);
+        var rejected = NewChange("CHG0000012", ChangeRequestApprovalState.Rejected);
+
+        Assert.Same(run, selector.SelectBestChange([wait, run, higherWait, rejected]));
+        Assert.Same(higherWait, selector.SelectBestChange([wait, higherWait, rejected]));
+        Assert.Null(selector.SelectBestChange([rejected]));
+    }
+
+    [Fact]
+    public void WithNoChangeTheTaskWaitsForOne()
+    {
+        var message = server.Services.GetRequiredService<IServerTaskStatusMessageGenerator>()
+            .GenerateMarkdown(new ApprovalCheckResult(CanDeployResponseAction.Wait, null!, null!));
+
+        Assert.Equal(ServerTaskMessageCategory.Wait, message.Category);
+        Assert.Equal("Waiting on a change request to be created and approved", message.Message);
+    }
+
+    [Fact]
+    public void ProjectSettingsAreCheckedByEveryValidatorOfTheirExtension()
+    {
+        var validator = new ModifyProjectCommandValidator([
+            new RequiredSetting("itsm", "ConnectionId"), new RequiredSetting("itsm", "Template"), new RequiredSetting("other", "Unused")
+        ]);
+        var command = new ModifyProjectCommand("Projects-1".ToProjectId(), [
+            new ExtensionSettingsValues("itsm", JObject.Parse("""{ "Template": "Standard" }""")),
+            new ExtensionSettingsValues("unvalidated", JObject.Parse("{}"))
+        ]);
+
+        var result = validator.Validate(command);
+
+        Assert.Equal(["ConnectionId is required"], result.Errors.Select(e => e.ErrorMessage));
+    }
+
+    /// <summary>A provider's validator: fails when the named setting is absent.</summary>
+    class RequiredSetting(string extensionId, string name) : IProjectExtensionSettingsValidator
+    {
+        public string ExtensionId => extensionId;
+
+        public IEnumerable<string> Validate(JToken projectSettingsToken)
+            => projectSettingsToken[name] is null ? [$"{name} is required"] : [];
+    }
+}
