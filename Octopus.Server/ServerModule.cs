@@ -1,5 +1,7 @@
 using System.Security.Cryptography;
 using Autofac;
+using Octopus.AI;
+using Octopus.AI.Features.RecoveryAgent;
 using Octopus.Core;
 using Octopus.Core.Security.MasterKey;
 using Octopus.Diagnostics;
@@ -59,6 +61,13 @@ class ServerModule : Module
         // Part 019 (no module of its own): the caches shared by every Git repository the server reads.
         builder.RegisterType<GitCredentialValidationCache>().As<IGitCredentialValidationCache>().SingleInstance();
         builder.RegisterType<GitHubContentCache>().AsSelf().SingleInstance();
+
+        // 004: the recovery agent, its plugins and the services it calls.
+        builder.RegisterModule<AIModule>();
+        builder.RegisterType<AIChatContextFactory>().As<IAIChatContextFactory>().InstancePerDependency();
+        builder.RegisterType<AIProxyTokenProvider>().As<IAIProxyTokenProvider>().SingleInstance();
+        builder.RegisterType<RecoveryAgentConversationRepository>().As<IRecoveryAgentConversationRepository>().InstancePerDependency();
+        builder.RegisterType<RecoveryAgentAnalyticsObserver>().As<IRecoveryAgentAnalyticsObserver>().InstancePerDependency();
 
         Plugins.Register(builder, Plugins.FindModules());
     }

@@ -87,7 +87,7 @@ public sealed class LanguageModelEndpoint : IAsyncDisposable
         var properties = parameters?["properties"] as JsonObject ?? [];
         foreach (var (name, schema) in properties)
         {
-            if ((string?)schema!["type"] != "string")
+            if (schema!["type"] is not JsonValue type || type.ToString() != "string")
                 continue;
             var prefix = Regex.Replace(name, "Id$", "", RegexOptions.IgnoreCase);
             var named = Regex.Match(transcript, $@"\b{Regex.Escape(prefix)}s?-\d+\b", RegexOptions.IgnoreCase);

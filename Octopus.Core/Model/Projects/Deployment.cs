@@ -27,5 +27,6 @@ namespace Octopus.Core.Model.Projects
         public string? ManifestVariableSetId { get; set; }
         public string? DeployedBy { get; set; }
         public string? DeployedById { get; set; }
+        public string DeploymentProcessId { get; set; } = string.Empty;
     }
 }

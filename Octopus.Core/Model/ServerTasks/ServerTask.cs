@@ -4,6 +4,8 @@ using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Diagnostics;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.ServerTasks;
+using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.ServerTasks
 {
@@ -28,6 +30,10 @@ namespace Octopus.Core.Model.ServerTasks
         public ServerTaskState State { get; set; } = ServerTaskState.Queued;
         public ProjectId? ProjectId { get; set; }
         public DeploymentEnvironmentId? EnvironmentId { get; set; }
+        public SpaceId? SpaceId { get; set; }
+        public string Description { get; set; } = string.Empty;
+        public string? ErrorMessage { get; set; }
+        public ServerTaskId? ParentServerTaskId { get; set; }
 
         /// <summary>
         /// The task's log is kept under its id.
