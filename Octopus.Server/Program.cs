@@ -7,6 +7,10 @@ using Octopus.Server;
 using Octopus.Server.Database;
 using Octopus.Server.Extensibility.Extensions.Infrastructure;
 using Octopus.Server.Extensions;
+using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
+using Octopus.Server.Extensibility.Projects.CreateReleases.MessageContracts;
+using Octopus.Server.MessageContracts.HttpRoutes;
+using Octopus.Server.Web;
 using Serilog;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -39,6 +43,7 @@ foreach (var initializer in app.Services.GetRequiredService<IEnumerable<IExecute
     await initializer.Execute(CancellationToken.None);
 Plugins.Configure(app.Services, args);
 Plugins.MapEndpoints(app);
+CommandRoutes.Map(app, typeof(CreateChannelCommandRoute).Assembly, typeof(CreateReleaseCommandV1HttpRoute).Assembly, typeof(CreateDeploymentUntenantedCommandV1HttpRoute).Assembly);
 app.Lifetime.ApplicationStarted.Register(() => Log.Information("Octopus Server started, listening on {Urls}", string.Join(", ", app.Urls)));
 app.Run();
 

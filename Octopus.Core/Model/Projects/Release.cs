@@ -1,5 +1,6 @@
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Channels;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
 
 namespace Octopus.Core.Model.Projects
@@ -17,5 +18,6 @@ namespace Octopus.Core.Model.Projects
         public string Version { get; }
         public ProjectId ProjectId { get; }
         public string? ReleaseNotes { get; set; }
+        public ChannelId? ChannelId { get; set; }
     }
 }

@@ -1,0 +1,28 @@
+using Octopus.Core.Model.Spaces;
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Channels;
+using Octopus.Server.MessageContracts.Features.Spaces;
+
+namespace Octopus.Core.Model.Projects
+{
+    /// <summary>A channel of a project: a named line that its releases are created in.</summary>
+    public class Channel : IId<ChannelId>, INamed, IMayHaveSpace
+    {
+        public Channel(ChannelId id, string name, ProjectId projectId, SpaceId spaceId)
+        {
+            Id = id;
+            Name = name;
+            ProjectId = projectId;
+            SpaceId = spaceId;
+        }
+
+        public ChannelId Id { get; }
+        public string Name { get; }
+        public ProjectId ProjectId { get; }
+        public SpaceId SpaceId { get; }
+        public string? Description { get; set; }
+
+        SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+    }
+}
