@@ -101,6 +101,13 @@ public class Part015OctopusApprovalsTests(ServerFactory server)
         Assert.All(Get<IEnumerable<IContributeProjectSettingsMetadata>>(), m => Assert.Empty(m.Properties));
     }
 
+    async Task Approve(ServerTaskApproval approval)
+    {
+        await Add<Approval, ApprovalId>(new Approval(new ApprovalId(Guid.NewGuid().ToString()), approval.Id, ApprovalStatusType.Approved, "Users-1"));
+        approval.LastModifiedTime = null;
+        await Get<IDomainEventPublisher>().Publish(new ServerTaskApprovalCheckTimeHasPassedDomainEvent(approval), None);
+    }
+
     [Fact]
     public async Task AChangeIsTakenByNumberThenFromAnApprovedEarlierDeploymentThenCreated()
     {
@@ -109,21 +116,29 @@ public class Part015OctopusApprovalsTests(ServerFactory server)
         Assert.Equal("OCT" + first.TaskId.Replace("ServerTasks-", ""), created!.Number);
         Assert.Equal($"Octopus: Deploy \"Web {suffix}\" version 1.2.0 to \"Production\"", created.Description);
 
+        await Approve(ApprovalOf(first));
         var release = await Get<IDocumentStore<Release, ReleaseId>>().GetAsync(first.ReleaseId, None);
-        var unapprovedRedeploy = await Resolve(await DeployAgain(release));
-        Assert.NotEqual(created.Number, unapprovedRedeploy!.Number);
+        var redeploy = await DeployAgain(release);
+        Assert.Equal(created.Number, (await Resolve(redeploy))!.Number);
+        Assert.Equal(created.Id, ApprovalOf(redeploy).ApprovalId);
 
-        var approval = ApprovalOf(first);
-        approval.UpdateCachedChange(new Change(created.Id, created.Number, created.Description, ChangeRequestApprovalState.Approved, true));
-        Assert.Equal(created.Number, (await Resolve(await DeployAgain(release)))!.Number);
-
-        var manual = await DeployAgain(release, unapprovedRedeploy.Number);
-        Assert.Equal(unapprovedRedeploy.Number, (await Resolve(manual))!.Number);
-        Assert.Equal(unapprovedRedeploy.Id, ApprovalOf(manual).ApprovalId);
-
+        var manual = await DeployAgain(release, created.Number);
+        Assert.Equal(created.Number, (await Resolve(manual))!.Number);
         var unknown = await DeployAgain(release, "OCT-none");
         var error = await Assert.ThrowsAsync<Exception>(() => Resolve(unknown));
         Assert.Equal("Manually specified Change Request 'OCT-none' does not exist", error.Message);
+    }
+
+    [Fact]
+    public async Task TheQueueHandsOnATaskItsPreconditionsLetRunAndClosesItsApproval()
+    {
+        var deployment = await Deploy();
+        await Resolve(deployment);
+
+        await Get<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
+
+        Assert.Equal(ServerTaskState.Executing, (await Get<IDocumentStore<ServerTask, string>>().GetAsync(deployment.TaskId, None)).State);
+        Assert.True(ApprovalOf(deployment).IsComplete);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Octopus.Tests;
@@ -7,6 +8,10 @@ namespace Octopus.Tests;
 /// </summary>
 public class ServerFactory : WebApplicationFactory<Program>
 {
+    /// <summary>
+    /// The task queue's passes are run by the tests that need them, not on a timer.
+    /// </summary>
+    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseSetting("Octopus:ServerTaskQueue:IntervalSeconds", "86400");
 }
 
 [CollectionDefinition(Name)]

@@ -1,0 +1,87 @@
+using Autofac;
+using Octopus.Core.Infrastructure.DomainEvents;
+using Octopus.Core.Model.ServerTaskApproval;
+using Octopus.Core.Model.ServerTasks;
+using Octopus.Core.Persistence;
+using Octopus.Core.Tasks;
+using Octopus.Diagnostics;
+using Octopus.Server.Extensibility.HostServices.Diagnostics;
+using Octopus.Server.MessageContracts.Features.Approvals;
+
+namespace Octopus.Server.Tasks;
+
+/// <summary>
+/// The server task queue. Each pass runs the preconditions of the queued tasks (each is
+/// initialised once for a task, then checked on every pass): a task all of them let run is handed
+/// on to execution, one that any of them fails is failed, and the others wait. The pass also asks
+/// for every open change approval to be checked again. The engine that executes tasks is not
+/// rebuilt here, so a task handed on stays Executing. A pass runs every
+/// <c>Octopus:ServerTaskQueue:IntervalSeconds</c> (5 by default).
+/// </summary>
+public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, IConfiguration configuration) : BackgroundService
+{
+    readonly TimeSpan Interval = TimeSpan.FromSeconds(configuration.GetValue("Octopus:ServerTaskQueue:IntervalSeconds", 5));
+    readonly HashSet<string> initialised = new(StringComparer.OrdinalIgnoreCase);
+
+    protected override async Task ExecuteAsync(CancellationToken stoppingToken)
+    {
+        while (!stoppingToken.IsCancellationRequested)
+        {
+            await Task.Delay(Interval, stoppingToken);
+            try
+            {
+                await RunPass(stoppingToken);
+            }
+            catch (Exception ex) when (!stoppingToken.IsCancellationRequested)
+            {
+                systemLog.Error(ex, "The server task queue pass failed");
+            }
+        }
+    }
+
+    public async Task RunPass(CancellationToken cancellationToken)
+    {
+        await using var scope = rootScope.BeginLifetimeScope();
+        var tasks = scope.Resolve<IDocumentStore<ServerTask, string>>();
+        foreach (var task in tasks.Query().Where(t => t.State == ServerTaskState.Queued).ToList())
+        {
+            await using var taskScope = scope.BeginLifetimeScope();
+            task.State = await CheckPreconditions(task, taskScope, cancellationToken);
+            await tasks.Update(task, cancellationToken);
+        }
+
+        var publisher = scope.Resolve<IDomainEventPublisher>();
+        var approvals = scope.Resolve<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>();
+        foreach (var approval in approvals.Query().Where(a => !a.IsComplete).ToList())
+            await publisher.Publish(new ServerTaskApprovalCheckTimeHasPassedDomainEvent(approval), cancellationToken);
+    }
+
+    async Task<ServerTaskState> CheckPreconditions(ServerTask task, ILifetimeScope scope, CancellationToken cancellationToken)
+    {
+        var preconditions = scope.Resolve<IEnumerable<ITaskPrecondition>>().ToList();
+        try
+        {
+            if (initialised.Add(task.Id))
+                foreach (var precondition in preconditions)
+                    await precondition.Initialise(task, cancellationToken);
+
+            var results = new List<TaskPreconditionCheckResult>();
+            foreach (var precondition in preconditions)
+                results.Add(await precondition.Check(task, cancellationToken));
+
+            if (results.FirstOrDefault(r => r.Outcome == TaskPreconditionOutcome.Fail) is { } failed)
+                return Fail(task, scope, $"{failed.PreconditionName}: {failed.Message}");
+            return results.Any(r => r.Outcome == TaskPreconditionOutcome.Wait) ? ServerTaskState.Queued : ServerTaskState.Executing;
+        }
+        catch (Exception ex)
+        {
+            return Fail(task, scope, ex.Message);
+        }
+    }
+
+    static ServerTaskState Fail(ServerTask task, ILifetimeScope scope, string reason)
+    {
+        scope.Resolve<ITaskLogFactory>().Create(task.GetCorrelationId()).Error(reason);
+        return ServerTaskState.Failed;
+    }
+}
