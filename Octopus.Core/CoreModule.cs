@@ -38,5 +38,10 @@ public class CoreModule : Module
         builder.RegisterType<ApprovalPolicyResolver>().As<IApprovalPolicyResolver>().InstancePerLifetimeScope();
         builder.RegisterType<RecordingAmplitudeAnalyticsService>().As<IAmplitudeAnalyticsService>().SingleInstance();
         builder.RegisterType<HttpClientProxyConfiguration>().AsSelf().SingleInstance();
+        builder.RegisterType<Features.AI.AIProxyConfiguration>().As<Server.Extensibility.HostServices.AI.IAIProxyConfiguration>().SingleInstance();
+
+        // The core's own handlers of the requests and commands that the parts send.
+        builder.RegisterAssemblyTypes(ThisAssembly).AsClosedTypesOf(typeof(Server.Extensibility.Mediator.IHandleRequest<,>)).InstancePerDependency();
+        builder.RegisterAssemblyTypes(ThisAssembly).AsClosedTypesOf(typeof(Server.Extensibility.Mediator.IHandleCommand<,>)).InstancePerDependency();
     }
 }
