@@ -28,8 +28,6 @@ public class CoreModule : Module
         builder.RegisterType<Configuration.ConfigurationStore>().As<Data.Storage.Configuration.IConfigurationStore>().SingleInstance();
         builder.RegisterType<Diagnostics.TaskLogFactory>().AsSelf().As<Server.Extensibility.HostServices.Diagnostics.ITaskLogFactory>().SingleInstance();
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
-        builder.RegisterType<Features.Projects.Channels.CreateChannelCommandHandler>().As<Server.Extensibility.Mediator.IHandleCommand<Server.MessageContracts.Features.Projects.Channels.CreateChannelCommand, Server.MessageContracts.Features.Projects.Channels.CreateChannelResponse>>().InstancePerLifetimeScope();
-        builder.RegisterType<Features.Projects.Releases.CreateReleaseCommandV1Handler>().As<Server.Extensibility.Mediator.IHandleCommand<Server.Extensibility.Projects.CreateReleases.MessageContracts.CreateReleaseCommandV1, Server.Extensibility.Projects.CreateReleases.MessageContracts.CreateReleaseResponseV1>>().InstancePerLifetimeScope();
         builder.RegisterType<InMemoryRelationalStore>().As<IRawRelationalStore>().SingleInstance();
         builder.RegisterType<EventStore>().As<IEventStore>().InstancePerLifetimeScope();
         builder.RegisterType<DomainEventPublisher>().As<IDomainEventPublisher>().InstancePerLifetimeScope();
