@@ -65,13 +65,13 @@ public class OctopusApprovalsContext : ItsmExecutionContext
     public override string GenerateShortDescription()
     {
         // A runbook run is built with no release, so this branch yields a runbook title and does
-        // not reach Release.Name.
+        // not reach Release.Version.
         if (Release == null && Execution is RunbookRun r)
         {
             return $"Octopus: Run {Quote(r.RunbookName ?? "unknown")} runbook to {Quote(Environment.Name)}";
         }
 
-        // A null RunbookName becomes "unknown", but Release.Name here needs a release, which only
+        // A null RunbookName becomes "unknown", but Release.Version here needs a release, which only
         // deployments supply.
         return $"Octopus: Deploy {Quote(Project.Name)} version {Release.Version} to {Quote(Environment.Name)}";
     }
