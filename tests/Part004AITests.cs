@@ -7,6 +7,7 @@ using Octopus.AI.Plugins;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
+using Octopus.Core.Model.Variables;
 using Octopus.Core.Persistence;
 using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;
@@ -46,7 +47,11 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         var ct = CancellationToken.None;
         var project = new ProjectId("Projects-4001");
         await Container.Resolve<IDocumentStore<Space, string>>().Add(new Space(Space.Value, "Default"), ct);
-        await Container.Resolve<IDocumentStore<Project, string>>().Add(new Project(project.Value, "Hello World", Space), ct);
+        await Container.Resolve<IDocumentStore<Project, string>>().Add(new Project(project.Value, "Hello World", Space) { VariableSetId = "variableset-Projects-4001" }, ct);
+        var variables = new VariableSet(new VariableSetDatabaseId("variableset-Projects-4001"));
+        variables.AddOrReplaceVariable("Greeting", "Hello");
+        variables.AddOrReplaceVariable("Audience", "World");
+        await Container.Resolve<IDocumentStore<VariableSet, VariableSetIdentifier>>().Add(variables, ct);
         await Container.Resolve<IDocumentStore<DeploymentProcess, string>>().Add(new DeploymentProcess("DeploymentProcess-4001-s1", Space, project)
         {
             Steps = [new DeploymentStepResource { Name = "Run a Script", Actions = [new DeploymentActionResource { Name = "Run a Script", ActionType = "Octopus.Script" }] }]
@@ -97,6 +102,8 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         Assert.Equal("Run a Script", step.Name);
         var runbookStep = await Container.Resolve<RunbookProcessAIPlugin>().GetRunbookStep(RunbookTask, "RESTART", ct);
         Assert.Equal("Restart the service", runbookStep!.Name);
+
+        Assert.Equal(["Audience", "Greeting"], (await Container.Resolve<VariableNameAIPlugin>().Invoke(Space.Value, "Projects-4001", "", ct))!.VariableNames);
 
         var wrongKind = await Assert.ThrowsAsync<InvalidOperationException>(() => Container.Resolve<DeploymentProcessAIPlugin>().GetDeploymentProcessSnapshot(RunbookTask, ct));
         Assert.Contains("is not a deployment task", wrongKind.Message);

@@ -18,5 +18,6 @@ namespace Octopus.Core.Model.Projects
         public string Name { get; }
         public List<ExtensionSettingsValues> ExtensionSettings { get; } = new();
         public SpaceId SpaceId { get; }
+        public string? VariableSetId { get; set; }
     }
 }
