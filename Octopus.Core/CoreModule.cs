@@ -41,5 +41,7 @@ public class CoreModule : Module
         // The core's own handlers of the requests and commands that the parts send.
         builder.RegisterAssemblyTypes(ThisAssembly).AsClosedTypesOf(typeof(Server.Extensibility.Mediator.IHandleRequest<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(ThisAssembly).AsClosedTypesOf(typeof(Server.Extensibility.Mediator.IHandleCommand<,>)).InstancePerDependency();
+        builder.RegisterType<Configuration.OctopusPaths>().As<Configuration.IOctopusPaths>().SingleInstance();
+        builder.RegisterType<Packages.PackageConversion.Archives.OctopusArchiveExtractor>().As<Packages.PackageConversion.Archives.IOctopusArchiveExtractor>().SingleInstance();
     }
 }

@@ -11,4 +11,8 @@ public class ControlledFailureException : Exception
     public ControlledFailureException(string message) : base(message)
     {
     }
+
+    public ControlledFailureException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using Octopus.Core.Model;
 using Octopus.Core.RelationalStorage;
 using Octopus.Data.Model;
-using Octopus.Data.RelationalStore;
 
 namespace Octopus.ImportExport.DocumentSources
 {

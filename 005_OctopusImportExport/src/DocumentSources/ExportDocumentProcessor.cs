@@ -5,7 +5,6 @@ using Octopus.CoreUtilities.Extensions;
 using Octopus.Data.Model;
 using Octopus.Core.Persistence;
 using Octopus.Core.RelationalStorage;
-using Octopus.Data.Storage.Model;
 
 namespace Octopus.ImportExport.DocumentSources
 {
@@ -26,7 +25,7 @@ namespace Octopus.ImportExport.DocumentSources
         {
             // TryAdd keeps this processor's entry when both hold the same id, and does not throw
             // on duplicates.
-            foreach (var document in other.Documents) cache.TryAdd(document.Document.Id.ToString(), document);
+            foreach (var document in other.Documents) cache.TryAdd((string)((dynamic)document.Document).Id.ToString(), document);
         }
 
         /// <summary>

@@ -149,6 +149,6 @@ internal class ImportExportBreadcrumb<TModel> : ImportExportBreadcrumb
         // An empty name leaves just the spaced type name, for example "Deployment Process" instead
         // of "Deployment Process 'X'".
         var name = documentName.IsNullOrEmpty() ? "" : $" '{documentName}'";
-        return $"{FluentValidation.Internal.Extensions.SplitPascalCase(typeof(TModel).Name)}{name}";
+        return $"{typeof(TModel).Name.SplitPascalCase()}{name}";
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Util;
 using Octopus.Data.Model;
-using Octopus.Server.MessageContracts.Logging;
 
 namespace Octopus.ImportExport.DocumentSources
 {

@@ -6,6 +6,7 @@ namespace Octopus.ImportExport.DocumentSources
     enum LoggingBlockOwnership
     {
         HasOwnBlock,
-        UsesParentBlock
+        UsesParentBlock,
+        Default = HasOwnBlock
     }
 }

@@ -1,3 +1,8 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace Octopus.Shared.Util;
 
 /// <summary>
@@ -5,4 +10,16 @@ namespace Octopus.Shared.Util;
 /// </summary>
 public interface IOctopusFileSystem
 {
+    string CreateTemporaryDirectory();
+    void EnsureDirectoryExists(string directoryPath);
+    void DeleteDirectory(string path, DeletionOptions options);
+    Task DeleteDirectoryAsync(string path, CancellationToken cancellationToken, DeletionOptions options);
+    void DeleteFile(string path, DeletionOptions options);
+    bool FileExists(string path);
+    IEnumerable<string> EnumerateFiles(string parentDirectoryPath, params string[] searchPatterns);
+    Stream OpenFile(string path, FileAccess access = FileAccess.ReadWrite, FileShare share = FileShare.Read);
+    Stream OpenFile(string path, FileMode mode, FileAccess access = FileAccess.ReadWrite, FileShare share = FileShare.Read);
+    string ReadFile(string path);
+    string ReadAllText(string path);
+    void OverwriteFile(string path, string contents);
 }
