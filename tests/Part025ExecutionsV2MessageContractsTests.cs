@@ -41,4 +41,18 @@ public class Part025ExecutionsV2MessageContractsTests
 
         Assert.Equal(new[] { KnownExecutionErrorType.TaskCancelled, KnownExecutionErrorType.OperationCanceled }, cancellations);
     }
+
+    [Fact]
+    public void AScriptIsFoundByItsShellAndTheCollectionPrintsOnlyWhenItHoldsOne()
+    {
+        var scripts = new ScriptCollection(Octopus.Variables.ScriptSyntax.Bash, "echo hi");
+
+        Assert.True(scripts.TryGetValue(Octopus.Extensibility.Actions.SupportedShell.Bash, out var bash));
+        Assert.Equal("echo hi", bash);
+        Assert.False(scripts.TryGetValue(Octopus.Extensibility.Actions.SupportedShell.PowerShell, out _));
+        Assert.Equal("echo hi", scripts.ToString());
+        Assert.Throws<NotSupportedException>(() => scripts.TryGetValue((Octopus.Extensibility.Actions.SupportedShell)99, out _));
+        scripts.Add(Octopus.Variables.ScriptSyntax.PowerShell, "Write-Host hi");
+        Assert.Throws<Exception>(() => scripts.ToString());
+    }
 }
