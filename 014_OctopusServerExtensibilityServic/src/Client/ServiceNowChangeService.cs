@@ -9,8 +9,6 @@ using Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.ITSM.Core;
 using Octopus.Server.Extensibility.ITSM.Core.Client;
-using Octopus.Server.Extensibility.ITSM.Core.Client.Exceptions;
-using Octopus.Server.Extensibility.ServiceNowIntegration.Client.Exceptions;
 using Octopus.Server.Extensibility.ServiceNowIntegration.Client.Model;
 using Octopus.Server.Extensibility.ServiceNowIntegration.Mapper;
 using Octopus.Server.Extensibility.ServiceNowIntegration.Metadata;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.ITSM.Core.Client;
-using Octopus.Server.Extensibility.ITSM.Core.Client.Exceptions;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Api;
 using Octopus.Server.Extensibility.ServiceNowIntegration.Domain;
 

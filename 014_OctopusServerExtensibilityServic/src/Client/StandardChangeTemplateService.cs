@@ -25,8 +25,8 @@ namespace Octopus.Server.Extensibility.ServiceNowIntegration.Client
             // Builds an encoded sysparm_query whose clauses are joined with "^", which ServiceNow
             // reads as AND, so only active templates with an exact name match are returned.
             var filter = new QueryStringBuilder("^", new SysParmQueryComponentRenderer())
-                .WithQuery(queryKey: "active", operation: QueryOperator.Equals, true)
-                .WithQuery(queryKey: "name", operation: QueryOperator.Equals, templateName);
+                .WithQuery(field: "active", queryOperator: QueryOperator.Equals, true)
+                .WithQuery(field: "name", queryOperator: QueryOperator.Equals, templateName);
 
             var result = await client.Get<ServiceNowResult<StandardChangeTemplate>>("sn_chg_rest/change/standard/template",
                 new[]

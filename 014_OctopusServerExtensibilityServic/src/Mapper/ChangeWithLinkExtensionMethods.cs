@@ -38,20 +38,24 @@ internal static class ChangeWithLinkExtensionMethods
     }
 
     /// <summary>
-    /// States reached after approval; canceled still maps to approved.
+    /// States reached after approval (a change is implemented once approved); canceled still maps to approved.
     /// </summary>
     static readonly string[] PostApprovalStates =
     [
+        "Implement",
         "Review",
         "Closed",
         "Canceled"
     ];
 
     /// <summary>
-    /// Implement is the one state treated as awaiting approval.
+    /// The states before Implement, in which a change awaits approval.
     /// </summary>
     static readonly string[] ApprovalState =
     [
-        "Implement"
+        "New",
+        "Assess",
+        "Authorize",
+        "Scheduled"
     ];
 }

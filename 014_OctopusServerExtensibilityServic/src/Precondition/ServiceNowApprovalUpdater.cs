@@ -38,12 +38,12 @@ internal class ServiceNowApprovalUpdater : ApprovalUpdaterBase
     {
         // The connection is looked up by the id saved on the approval, so a connection deleted or
         // renamed since the approval was recorded makes this lookup fail.
-        var connectionParameters = GetConnection(serverTaskApproval.ApprovalConnectionId);
+        var connectionParameters = GetConnection(serverTaskApproval.ConnectionId);
         if (connectionParameters == null)
         {
             // Thrown rather than returning null so the base updater sees the failure instead of
             // treating the change as missing or unapproved.
-            throw new Exception($"Cannot find ServiceNow Service Management connection {serverTaskApproval.ApprovalConnectionId}");
+            throw new Exception($"Cannot find ServiceNow Service Management connection {serverTaskApproval.ConnectionId}");
         }
 
         // A change service is built per call from the connection, so edited connection details

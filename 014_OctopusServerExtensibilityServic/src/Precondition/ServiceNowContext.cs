@@ -42,7 +42,7 @@ public class ServiceNowContext : ItsmExecutionContext
     /// change template.
     /// </summary>
     public override bool IsContinuousDeploymentRecord => ProjectExtensionSettings?.AutomaticStateTransitionTarget is
-        StateTransitionTarget.StartTaskChangeInProgress or StateTransitionTarget.CompleteTaskReview &&
+        StateTransitionTarget.Review or StateTransitionTarget.Closed &&
                                                          IsUsingStandardChangeTemplate;
 
     /// <summary>
@@ -111,7 +111,7 @@ public class ServiceNowContext : ItsmExecutionContext
 
         if (VariableSet is null)
         {
-            return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Name} to {Quote(Environment.Name)}";
+            return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Version} to {Quote(Environment.Name)}";
         }
 
         var variables = VariableSet.Variables.ToDictionary();
@@ -139,7 +139,7 @@ public class ServiceNowContext : ItsmExecutionContext
             }
         }
 
-        return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Name} to {Quote(Environment.Name)}";
+        return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Version} to {Quote(Environment.Name)}";
     }
 
     public string Quote(string s)

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Extensions;
-using Octopus.Core.Features.Extensibility.Extensions;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Core.Model.Variables;
@@ -94,10 +93,10 @@ namespace Octopus.Server.Extensibility.ServiceNowIntegration.Precondition
             // The connection comes from the id stored on the approval, not the current context, so
             // the change is moved on the same instance that created it. A deleted connection
             // throws a plain exception, which the handler does not catch.
-            var connection = configurationStore.GetConnections().FirstOrDefault(c => c.Id == serverTaskApproval.ApprovalConnectionId);
+            var connection = configurationStore.GetConnections().FirstOrDefault(c => c.Id == serverTaskApproval.ConnectionId);
             if (connection == null)
             {
-                throw new Exception($"Cannot find {serverTaskApproval.ApprovalProviderId.Value} connection {serverTaskApproval.ApprovalConnectionId}");
+                throw new Exception($"Cannot find {serverTaskApproval.ApprovalProviderId.Value} connection {serverTaskApproval.ConnectionId}");
             }
             return connection;
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Extensions;
-using Octopus.Core.Features.Extensibility.Extensions;
 using Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Core.Persistence;
 using Octopus.Server.Extensibility.ITSM.Core;
@@ -60,10 +59,10 @@ namespace Octopus.Server.Extensibility.ServiceNowIntegration.Precondition
 
         ServiceNowIntegrationConnection GetConnection(ServerTaskApproval serverTaskApproval)
         {
-            var connection = configurationStore.GetConnections().FirstOrDefault(c => c.Id == serverTaskApproval.ApprovalConnectionId);
+            var connection = configurationStore.GetConnections().FirstOrDefault(c => c.Id == serverTaskApproval.ConnectionId);
             if (connection == null)
             {
-                throw new Exception($"Cannot find {serverTaskApproval.ApprovalProviderId.Value} connection {serverTaskApproval.ApprovalConnectionId}");
+                throw new Exception($"Cannot find {serverTaskApproval.ApprovalProviderId.Value} connection {serverTaskApproval.ConnectionId}");
             }
             return connection;
         }

@@ -1,4 +1,3 @@
-using Octopus.Core.Features.Extensibility.Extensions;
 using Octopus.Core.Features.Licensing;
 using Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Core.Model.Variables;

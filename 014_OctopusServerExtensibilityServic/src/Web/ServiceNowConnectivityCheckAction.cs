@@ -10,6 +10,7 @@ using Octopus.Server.Extensibility.Web.Extensions;
 using Octopus.Server.MessageContracts.Features.Users;
 using Octopus.Server.Extensibility.Authentication.HostServices;
 using Microsoft.AspNetCore.Mvc;
+using Octopus.Data.Model;
 
 namespace Octopus.Server.Extensibility.ServiceNowIntegration.Web;
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -27,6 +29,7 @@ namespace Octopus.Core.Model.Projects
         public string? ManifestVariableSetId { get; set; }
         public string? DeployedBy { get; set; }
         public string? DeployedById { get; set; }
+        public IReadOnlyList<ChangeRequestSettings>? ChangeRequestSettings { get; set; }
         public string DeploymentProcessId { get; set; } = string.Empty;
     }
 }

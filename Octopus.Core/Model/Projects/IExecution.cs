@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 
@@ -15,5 +17,6 @@ namespace Octopus.Core.Model.Projects
         string? ManifestVariableSetId { get; }
         string? DeployedBy { get; }
         string? DeployedById { get; }
+        IReadOnlyList<ChangeRequestSettings>? ChangeRequestSettings { get; }
     }
 }

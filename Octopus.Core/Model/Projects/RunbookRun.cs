@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -20,6 +22,7 @@ namespace Octopus.Core.Model.Projects
         public string Id { get; }
         public string Name { get; }
         public string? RunbookName { get; }
+        public string RunbookId { get; set; } = string.Empty;
         public string RunbookSnapshotId { get; }
         public ProjectId ProjectId { get; }
         public DeploymentEnvironmentId EnvironmentId { get; }
@@ -27,6 +30,7 @@ namespace Octopus.Core.Model.Projects
         public string? ManifestVariableSetId { get; set; }
         public string? DeployedBy { get; set; }
         public string? DeployedById { get; set; }
+        public IReadOnlyList<ChangeRequestSettings>? ChangeRequestSettings { get; set; }
         public string FrozenRunbookProcessId { get; set; } = string.Empty;
     }
 }

@@ -19,9 +19,9 @@ namespace Octopus.Core.Model.Variables
         /// <summary>
         /// An unscoped variable of the same name is replaced.
         /// </summary>
-        public void AddOrReplaceVariable(string name, string value)
+        public void AddOrReplaceVariable(string name, string? value, bool isSensitive = false)
         {
-            Variables.AddOrReplace(new VariableDeclaration(name, value, false));
+            Variables.AddOrReplace(new VariableDeclaration(name, value, isSensitive));
         }
     }
 }

@@ -1,0 +1,8 @@
+namespace Octopus.Server.Extensibility.Resources.Configuration;
+
+public enum ConnectivityCheckMessageCategory
+{
+    Info,
+    Warning,
+    Error
+}

@@ -1,0 +1,7 @@
+namespace Octopus.Core.Resources;
+
+/// <summary>The permissions that the parts check.</summary>
+public enum Permission
+{
+    ConfigureServer
+}
