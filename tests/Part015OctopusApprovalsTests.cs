@@ -14,6 +14,7 @@ using Octopus.Core.Tasks;
 using Octopus.Server.Extensibility.Extensions.Model.Projects;
 using Octopus.Server.Extensibility.ITSM.Core.Precondition;
 using Octopus.Server.Extensibility.OctopusApprovals.Configuration;
+using Octopus.Server.Extensibility.OctopusApprovals.Metadata;
 using Octopus.Server.Extensibility.OctopusApprovals.Model;
 using Octopus.Server.Extensibility.OctopusApprovals.Precondition;
 using Octopus.Server.MessageContracts;
@@ -98,7 +99,7 @@ public class Part015OctopusApprovalsTests(ServerFactory server)
         Assert.Equal("OctopusApprovals Approval", result.PreconditionName);
         Assert.DoesNotContain(Get<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>().Query(), a => a.ServerTaskId.Value == task.Id);
         Assert.False(Get<IOctopusApprovalsConfigurationStore>().GetConfiguration()!.IsEnabled);
-        Assert.All(Get<IEnumerable<IContributeProjectSettingsMetadata>>(), m => Assert.Empty(m.Properties));
+        Assert.Empty(Get<IEnumerable<IContributeProjectSettingsMetadata>>().OfType<OctopusApprovalsProjectExtensionSettingsMetadata>().Single().Properties);
     }
 
     async Task Approve(ServerTaskApproval approval)
