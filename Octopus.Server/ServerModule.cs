@@ -71,6 +71,10 @@ class ServerModule : Module
         builder.RegisterType<RecoveryAgentConversationRepository>().As<IRecoveryAgentConversationRepository>().InstancePerDependency();
         builder.RegisterType<RecoveryAgentAnalyticsObserver>().As<IRecoveryAgentAnalyticsObserver>().InstancePerDependency();
 
+        // 016: the handlers of the create-deployment and runbook-run commands that the start's routes send.
+        builder.RegisterAssemblyTypes(typeof(Octopus.Server.Extensibility.Projects.CreateExecutions.IPackageVersionResolver).Assembly)
+            .AsClosedTypesOf(typeof(Octopus.Server.Extensibility.Mediator.IHandleCommand<,>)).InstancePerDependency();
+
         Plugins.Register(builder, Plugins.FindModules());
     }
 }

@@ -7,6 +7,7 @@ using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
 using Octopus.Server.MessageContracts.Base;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
+using Octopus.Server.MessageContracts.Features.Deployments;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Versioning;
 using Octopus.Versioning.Octopus;

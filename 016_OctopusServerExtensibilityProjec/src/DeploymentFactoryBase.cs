@@ -11,6 +11,7 @@ using Octopus.Server.MessageContracts.Features.Forms;
 using Octopus.Server.MessageContracts.Features.Machines;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
+using Octopus.Server.MessageContracts.Features.Deployments;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.TagSets;
 using Octopus.Server.MessageContracts.Features.Tenants;

@@ -1,6 +1,7 @@
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Deployments;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Server.MessageContracts.Features.TagSets;

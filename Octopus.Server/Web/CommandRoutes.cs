@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Base.HttpRoutes;
@@ -20,6 +21,7 @@ static class CommandRoutes
     static readonly JsonSerializerSettings Json = new()
     {
         ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
+        ContractResolver = new GetOnlyPropertiesResolver(),
         Converters = { new TinyTypeJsonConverter() }
     };
 
@@ -73,6 +75,25 @@ static class CommandRoutes
         catch (DomainException e)
         {
             await Write(context, StatusCodes.Status400BadRequest, new { ErrorMessage = e.Message });
+        }
+    }
+
+    /// <summary>
+    /// Fills a command's get-only auto-properties (such as 020's ReleaseVersion) through their
+    /// backing fields, as the commands are made with their non-public parameterless constructors.
+    /// </summary>
+    class GetOnlyPropertiesResolver : DefaultContractResolver
+    {
+        protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+        {
+            var property = base.CreateProperty(member, memberSerialization);
+            var field = member.DeclaringType?.GetField($"<{member.Name}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (!property.Writable && field != null)
+            {
+                property.ValueProvider = new ReflectionValueProvider(field);
+                property.Writable = true;
+            }
+            return property;
         }
     }
 

@@ -1,5 +1,6 @@
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
+using Octopus.Server.MessageContracts.Features.ServerTasks;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Server.MessageContracts.Features.Deployments;
@@ -10,4 +11,6 @@ public class DeploymentResource
     public required SpaceId SpaceId { get; init; }
     public required ProjectId ProjectId { get; init; }
     public required string DeploymentProcessId { get; init; }
+    public ServerTaskId? TaskId { get; init; }
+    public bool UseGuidedFailure { get; init; }
 }

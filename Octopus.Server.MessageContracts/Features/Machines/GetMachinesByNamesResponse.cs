@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Machines;
+
+public record GetMachinesByNamesResponse(MachineResource[] Machines);

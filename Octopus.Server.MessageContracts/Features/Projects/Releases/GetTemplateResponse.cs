@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Projects.Releases;
+
+public record GetTemplateResponse(DeploymentTemplateResource DeploymentTemplate);

@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Projects.Releases;
+
+public record UpdateReleaseVariablesSnapshotCommandV1(ReleaseId? ReleaseId) : ICommand<UpdateReleaseVariablesSnapshotCommandV1, UpdateReleaseVariablesSnapshotResponseV1>;

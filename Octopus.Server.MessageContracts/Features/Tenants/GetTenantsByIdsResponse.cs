@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Tenants;
+
+public record GetTenantsByIdsResponse(TenantResource[] Resources);
