@@ -14,6 +14,7 @@ using Octopus.Server.Extensibility.Authentication.HostServices;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Api;
 using Octopus.Server.Extensibility.HostServices.Web;
 using Octopus.Server.Extensions;
+using Octopus.Server.Sagas;
 using Octopus.Server.Tasks;
 using Octopus.Server.Web;
 using Octopus.Shared.Configuration;
@@ -59,6 +60,7 @@ class ServerModule : Module
 
         ApprovalParts.Register(builder);
         builder.RegisterType<ServerTaskQueue>().AsSelf().As<IHostedService>().SingleInstance();
+        SagaParts.Register(builder);
 
         // Part 019 (no module of its own): the caches shared by every Git repository the server reads.
         builder.RegisterType<GitCredentialValidationCache>().As<IGitCredentialValidationCache>().SingleInstance();

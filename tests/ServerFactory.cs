@@ -9,9 +9,10 @@ namespace Octopus.Tests;
 public class ServerFactory : WebApplicationFactory<Program>
 {
     /// <summary>
-    /// The task queue's passes are run by the tests that need them, not on a timer.
+    /// The task queue's passes, and the bus's messages, are run by the tests that need them, not on a timer.
     /// </summary>
-    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseSetting("Octopus:ServerTaskQueue:IntervalSeconds", "86400");
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+        => builder.UseSetting("Octopus:ServerTaskQueue:IntervalSeconds", "86400").UseSetting("Octopus:ServiceBus:IntervalMilliseconds", "86400000");
 }
 
 [CollectionDefinition(Name)]

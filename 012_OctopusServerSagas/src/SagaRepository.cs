@@ -9,7 +9,6 @@ using Octopus.Core.Model;
 using Octopus.Core.Persistence.Database;
 using Octopus.Core.Persistence.Database.Functions.Relational.Queryable;
 using Octopus.Core.Sagas;
-using Octopus.Server.Extensibility.Extensions.Domain.Model.Sagas;
 using Octopus.Server.MessageContracts.Diagnostics;
 using ICommand = NServiceBus.ICommand;
 

@@ -49,6 +49,7 @@ public class CleanUpDeletedSpaceCommandHandler : IHandleMessages<CleanUpDeletedS
         if (deletedSpace is null)
         {
             logger.Debug("Space {SpaceId} is already cleaned up, skipping", command.SpaceId);
+            await context.Publish(new SpaceCleanupCompletedEvent(command.CorrelationId, command.SpaceId));
             return;
         }
 
@@ -66,8 +67,7 @@ public class CleanUpDeletedSpaceCommandHandler : IHandleMessages<CleanUpDeletedS
         // leaves the DeletedSpace row in place for a retry.
         await using var transaction = await db.Database.BeginTransactionAsync(context.CancellationToken);
 
-        var taskId = await GetCleanupTaskId(db, context.CancellationToken);
-        var taskLog = taskLogFactory.Create(taskId);
+        var taskLog = taskLogFactory.Create(command.CorrelationId);
 
         // The log is flushed before cleanup starts so the opening entry is written even if cleanup
         // fails.
@@ -86,6 +86,8 @@ public class CleanUpDeletedSpaceCommandHandler : IHandleMessages<CleanUpDeletedS
 
             await transaction.CommitAsync(context.CancellationToken);
         }
+
+        await context.Publish(new SpaceCleanupCompletedEvent(command.CorrelationId, command.SpaceId));
     }
 
     /// <summary>

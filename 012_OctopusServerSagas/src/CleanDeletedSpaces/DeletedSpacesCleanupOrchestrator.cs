@@ -54,7 +54,7 @@ namespace Octopus.Server.Sagas.CleanDeletedSpaces
         {
             var dbContext = await dbContextProvider.GetAsync(context.CancellationToken);
             var spaceIds = await dbContext.Set<DeletedSpace>()
-                .Select(s => s.Id.ToSpaceId())
+                .Select(s => s.SpaceId)
                 .ToListAsync(context.CancellationToken);
             // With no deleted spaces, no saga or server task is created, so a repeated start with
             // nothing to clean leaves no trace.

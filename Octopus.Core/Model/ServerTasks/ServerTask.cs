@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using Octopus.Core.Infrastructure.DomainEvents;
+using Octopus.Core.Model.Exceptions;
 using Newtonsoft.Json.Linq;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Diagnostics;
@@ -23,6 +26,18 @@ namespace Octopus.Core.Model.ServerTasks
             QueueTime = queueTime;
         }
 
+        /// <summary>A task made by the server itself, such as the one that shows a saga's work.</summary>
+        public ServerTask(SpaceId? spaceId, ServerTaskId serverTaskId, string taskName, string description, DateTimeOffset queuedAt, int weight, CorrelationId? correlationId = null)
+            : this(serverTaskId.Value, taskName, new JObject(), queuedAt)
+        {
+            SpaceId = spaceId;
+            Description = description;
+            Weight = weight;
+            CorrelationId = correlationId;
+        }
+
+        readonly List<DomainEvent> domainEvents = new();
+
         public string Id { get; }
         public string Name { get; }
         public JObject Arguments { get; }
@@ -34,10 +49,61 @@ namespace Octopus.Core.Model.ServerTasks
         public string Description { get; set; } = string.Empty;
         public string? ErrorMessage { get; set; }
         public ServerTaskId? ParentServerTaskId { get; set; }
+        public int Weight { get; }
+        public CorrelationId? CorrelationId { get; set; }
+        public string? ServerNodeId { get; set; }
+        public string? ServerVersion { get; private set; }
+        public ExecutionPipeline? ExecutionPipeline { get; private set; }
+        public DateTimeOffset? StartTime { get; private set; }
+        public DateTimeOffset? CompletedTime { get; private set; }
 
         /// <summary>
-        /// The task's log is kept under its id.
+        /// The task's log is kept under its correlation id, or under its id where it has none.
         /// </summary>
-        public CorrelationId GetCorrelationId() => new(Id);
+        public CorrelationId GetCorrelationId() => CorrelationId ?? new(Id);
+
+        public void Queue() => State = ServerTaskState.Queued;
+
+        public void StartExecuting(string serverVersion, DateTimeOffset startTime, ExecutionPipeline executionPipeline)
+        {
+            ServerVersion = serverVersion;
+            StartTime = startTime;
+            ExecutionPipeline = executionPipeline;
+            State = ServerTaskState.Executing;
+        }
+
+        /// <summary>
+        /// A task that has not started, or whose processor has taken the cancel in, is cancelled at
+        /// once; a running one is Cancelling until its processor stops it.
+        /// </summary>
+        public void Cancel(bool hasBeenPickedUpByProcessor, DateTimeOffset now)
+        {
+            if (State.IsCompleted())
+                throw new DomainException($"The task {Id} has already finished.");
+            if (hasBeenPickedUpByProcessor || State == ServerTaskState.Queued)
+            {
+                State = ServerTaskState.Canceled;
+                CompletedTime = now;
+                return;
+            }
+            State = ServerTaskState.Cancelling;
+            domainEvents.Add(new ServerTaskCancellingDomainEvent(this));
+        }
+
+        public void Complete(DateTimeOffset now)
+        {
+            if (State.IsCompleted())
+                throw new DomainException($"The task {Id} has already finished.");
+            State = ServerTaskState.Success;
+            CompletedTime = now;
+        }
+
+        /// <summary>The domain events raised since last taken.</summary>
+        public IReadOnlyList<DomainEvent> TakeDomainEvents()
+        {
+            var taken = domainEvents.ToArray();
+            domainEvents.Clear();
+            return taken;
+        }
     }
 }

@@ -1,0 +1,9 @@
+namespace Octopus.Core.Model.Clustering
+{
+    /// <summary>A node of the server cluster.</summary>
+    public class OctopusServerNode
+    {
+        /// <summary>The id of the node with the given name.</summary>
+        public static string BuildId(string name) => $"OctopusServerNodes-{name}";
+    }
+}

@@ -1,0 +1,8 @@
+namespace Octopus.Core.Persistence.Database.Functions.Relational.Queryable;
+
+/// <summary>SQL Server table hints.</summary>
+public enum TableHint
+{
+    RowLock,
+    UpdLock
+}
