@@ -2,8 +2,10 @@ using System.Security.Cryptography;
 using Autofac;
 using Octopus.AI;
 using Octopus.AI.Features.RecoveryAgent;
+using Newtonsoft.Json;
 using Octopus.Core;
 using Octopus.Core.Security.MasterKey;
+using Octopus.Data.Model.Cloning;
 using Octopus.Diagnostics;
 using Octopus.Git.Credentials;
 using Octopus.Git.Repositories.GitHub.Caching;
@@ -13,6 +15,10 @@ using Octopus.Server.Database;
 using Octopus.Server.Extensibility.Authentication.HostServices;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Web.Api;
 using Octopus.Server.Extensibility.HostServices.Web;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts.ActionHandlers;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts.ActionHandlers.Validation;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts.DeploymentTools;
 using Octopus.Server.Extensions;
 using Octopus.Server.Sagas;
 using Octopus.Server.Tasks;
@@ -57,6 +63,17 @@ class ServerModule : Module
         builder.RegisterType<UpgradeScriptEncryption>().As<IUpgradeScriptEncryption>().SingleInstance();
         builder.RegisterType<UpgradeScriptCertificateParser>().As<IUpgradeScriptCertificateParser>().SingleInstance();
         builder.Register(_ => Serilog.Log.Logger).As<Serilog.ILogger>().ExternallyOwned();
+        // Kubernetes targets and steps: the module registers the target type and cloud templates;
+        // the step handlers, validators, tools, the authentication resolver and the container
+        // cloner are registered by the interfaces they implement.
+        builder.RegisterType<FormatIdentifier>().As<IFormatIdentifier>().SingleInstance();
+        builder.RegisterModule<Kubernetes.KubernetesModule>();
+        var kubernetes = typeof(Kubernetes.KubernetesModule).Assembly;
+        builder.RegisterAssemblyTypes(kubernetes).AssignableTo<IActionHandler>().As<IActionHandler>().SingleInstance();
+        builder.RegisterAssemblyTypes(kubernetes).AssignableTo<IDeploymentActionValidator>().As<IDeploymentActionValidator>().SingleInstance();
+        builder.RegisterAssemblyTypes(kubernetes).AssignableTo<IDeploymentTool>().As<IDeploymentTool>().SingleInstance();
+        builder.RegisterType<Kubernetes.EndpointWithMultipleAuthenticationResolver>().As<JsonConverter>().SingleInstance();
+        builder.RegisterAssemblyTypes(kubernetes).Where(t => t.IsDefined(typeof(DefaultDeepClonerAttribute), false)).AsImplementedInterfaces().SingleInstance();
 
         ApprovalParts.Register(builder);
         builder.RegisterType<ServerTaskQueue>().AsSelf().As<IHostedService>().SingleInstance();

@@ -11,7 +11,7 @@ namespace Octopus.Kubernetes
     /// </summary>
     [GenerateIDeepCloneable]
     [GenerateIEquatable]
-    public class KubernetesAwsAuthentication
+    public partial class KubernetesAwsAuthentication
         : KubernetesStandardAccountAuthentication,
             IDeepCloneable<KubernetesAwsAuthentication>,
             IEquatable<KubernetesAwsAuthentication>

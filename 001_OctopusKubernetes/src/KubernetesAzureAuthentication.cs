@@ -10,7 +10,7 @@ namespace Octopus.Kubernetes
     /// </summary>
     [GenerateIDeepCloneable]
     [GenerateIEquatable]
-    public class KubernetesAzureAuthentication
+    public partial class KubernetesAzureAuthentication
         : KubernetesStandardAccountAuthentication,
             IDeepCloneable<KubernetesAzureAuthentication>,
             IEquatable<KubernetesAzureAuthentication>

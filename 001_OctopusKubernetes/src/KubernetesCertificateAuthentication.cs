@@ -10,7 +10,7 @@ namespace Octopus.Kubernetes;
 /// </summary>
 [GenerateIDeepCloneable]
 [GenerateIEquatable]
-public class KubernetesCertificateAuthentication : IKubernetesAuthentication
+public partial class KubernetesCertificateAuthentication : IKubernetesAuthentication
 {
     public string ClientCertificate { get; set; }
 

@@ -162,7 +162,7 @@ namespace Octopus.Kubernetes
             // Reached when no authentication property was supplied, or when a client certificate
             // name did not resolve.
             if (authentication == null)
-                throw new Exception($"Unable to resolve authentication method: {ServiceMessagePropertyNames.ClientCertificateIdOrNameAttribute} or {ServiceMessagePropertyNames.AccountIdOrNameAttribute} or {ServiceMessagePropertyNames.DefaultWorkerPoolAttribute} must be provided.");
+                throw new Exception($"Unable to resolve authentication method: {ServiceMessagePropertyNames.ClientCertificateIdOrNameAttribute} or {ServiceMessagePropertyNames.AccountIdOrNameAttribute} or {ServiceMessagePropertyNames.AwsUseWorkerCredentials} must be provided.");
 
             var healthCheckContainerFeedIdOrName = messageProperties.GetValueOrNull(ServiceMessagePropertyNames.HealthCheckImageFeed);
             var healthCheckContainerImageName = messageProperties.GetValueOrNull(ServiceMessagePropertyNames.HealthCheckImage);

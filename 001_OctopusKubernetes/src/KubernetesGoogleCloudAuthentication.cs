@@ -10,7 +10,7 @@ namespace Octopus.Kubernetes
     /// </summary>
     [GenerateIDeepCloneable]
     [GenerateIEquatable]
-    public class KubernetesGoogleCloudAuthentication : KubernetesStandardAccountAuthentication
+    public partial class KubernetesGoogleCloudAuthentication : KubernetesStandardAccountAuthentication
     {
         public string ClusterName { get; set; }
         public bool UseVmServiceAccount { get; set; }

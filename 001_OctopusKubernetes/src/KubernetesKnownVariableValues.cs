@@ -1,5 +1,4 @@
 using System;
-using Octopus.Data.Model.Validation;
 
 namespace Octopus.Kubernetes
 {

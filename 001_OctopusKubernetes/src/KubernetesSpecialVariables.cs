@@ -1,4 +1,3 @@
-using Octopus.Data.Model.Validation;
 
 namespace Octopus.Kubernetes
 {

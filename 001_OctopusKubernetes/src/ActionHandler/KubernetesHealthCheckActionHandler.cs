@@ -74,10 +74,8 @@ namespace Octopus.Kubernetes.ActionHandler
             var type = GetType();
             var resourceName = type.Namespace + ".Scripts." + fileName;
             var stream = type.Assembly.GetManifestResourceStream(resourceName);
-            // A missing resource throws without a message, so the resource name is the first thing
-            // to check.
             if (stream == null)
-                throw new InvalidOperationException();
+                throw new InvalidOperationException($"The script resource {resourceName} does not exist.");
 
             using var reader = new StreamReader(stream);
             return reader.ReadToEnd();

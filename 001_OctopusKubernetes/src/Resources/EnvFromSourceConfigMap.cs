@@ -1,3 +1,4 @@
+using Octopus.Kubernetes.Resources.Deployment;
 using YamlDotNet.Serialization;
 
 namespace Octopus.Kubernetes.Resources

@@ -1,3 +1,5 @@
+using Octopus.Kubernetes.Resources.Deployment;
+
 namespace Octopus.Kubernetes.Resources
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Octopus.Kubernetes.Resources.Deployment;
 using System.Collections.Generic;
 
 namespace Octopus.Kubernetes.Resources

@@ -1,3 +1,4 @@
+using Octopus.Kubernetes.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,9 @@ internal static class YamlPropertyExtensionMethods
     /// Only the prefix is checked, not the whole text, so "[1" passes and then fails in the JSON
     /// parser; anything else, including null or blanks, becomes "[]".
     /// </summary>
+    /// <summary>The separator of the names in a step's enabled-features list.</summary>
+    public const char FeatureDelimiter = ',';
+
     public static string GetJsonArray(this string? value) => value.GetTrimmedOrNullField()?.StartsWith("[") ?? false ? value! : "[]";
     public static string GetJsonObject(this string? value) => value.GetTrimmedOrNullField()?.StartsWith("{") ?? false ? value! : "{}";
 

@@ -17,7 +17,7 @@ namespace Octopus.Kubernetes.Validation
             validator.RuleFor(ctx => BuildService(ctx.Properties)).Must(a => a?.Metadata?.NameValid ?? false).OverridePropertyName("Octopus.Action.KubernetesContainers.ServiceName").WithMessage("The service resource name must consist of lower case alphanumeric characters, '-' or '.', and must start and end with an alphanumeric character.");
 
             // Null or empty port list fails; the All checks below also fail on a null list.
-            validator.RuleFor(ctx => BuildService(ctx.Properties)).Must(a => a?.Spec?.Ports?.Count > 0).OverridePropertyName("Octopus.Action.KubernetesContainers.ServicePorts").WithMessage("There must be at least one service port exposed.");
+            validator.RuleFor(ctx => BuildService(ctx.Properties)).Must(a => a?.Spec?.Ports?.Count() > 0).OverridePropertyName("Octopus.Action.KubernetesContainers.ServicePorts").WithMessage("There must be at least one service port exposed.");
             // Combined check: a port fails here if any of port, node port or target port is
             // invalid, so one bad node port reports both this message and the node port message
             // below.

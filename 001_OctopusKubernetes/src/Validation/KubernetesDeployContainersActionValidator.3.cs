@@ -32,10 +32,10 @@ namespace Octopus.Kubernetes.Validation
         {
             var yamlPropertyParts = new ResourceYamlPropertyParameters("Spec", "Template", "Spec", "Affinity", "NodeAffinity",
                 "RequiredDuringSchedulingIgnoredDuringExecution", "NodeSelectorTerms", "MatchExpressions");
-            var requiredAffinityNodeSelectors = new AffinityValidation("required_node_affinity_values", name, yamlPropertyParts);
+            var requiredAffinityNodeSelectors = new AffinityValidation("required_node_affinity_operator", name, yamlPropertyParts);
             Validate(requiredAffinityNodeSelectors,
                 resource => resource?.Spec?.Template?.Spec?.Affinity?.NodeAffinity?.RequiredDuringSchedulingIgnoredDuringExecution?.NodeSelectorTerms?
-                    .All(nodeSelectorTerm => nodeSelectorTerm.MatchExpressions?.All(selector => selector.ValuesValid) ?? true) ?? true);
+                    .All(nodeSelectorTerm => nodeSelectorTerm.MatchExpressions?.All(selector => selector.OperatorValid) ?? true) ?? true);
         }
 
         public override void ValidateRequiredAffinityValues(string name)

@@ -1,7 +1,5 @@
-using Octopus.Kubernetes.Models.Deployment;
 using Octopus.Kubernetes.Resources;
 using Octopus.Kubernetes.Resources.Deployment;
-using Octopus.Kubernetes.Resources.Metadata.Serialization;
 
 // ReSharper disable StringLiteralTypo
 // ReSharper disable ArrangeObjectCreationWhenTypeEvident

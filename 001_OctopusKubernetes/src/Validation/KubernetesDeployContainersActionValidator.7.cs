@@ -213,7 +213,7 @@ namespace Octopus.Kubernetes.Validation
                     .WithMessage("ConfigMap: ConfigMap name must be a valid DNS name.");
                 RuleFor(ctx => BuildConfigMap(ctx.Properties))
                     .Must(a => a?.Metadata?.AnnotationsValid ?? true)
-                    .WithMessage("Ingress: Annotations must not have whitespace as a prefix.");
+                    .WithMessage("ConfigMap: Annotations must not have whitespace as a prefix.");
                 const string key = "Octopus.Action.KubernetesContainers.ConfigMapData";
                 // The raw property string is passed to ValidYaml, including when it is null.
                 RuleFor(ctx => ctx.Properties.GetValueOrDefault(key))

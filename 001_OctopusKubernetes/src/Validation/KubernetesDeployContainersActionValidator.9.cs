@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using FluentValidation;
 using Octopus.Kubernetes.Resources.Deployment;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts.ActionHandlers.Validation;
@@ -93,4 +95,22 @@ namespace Octopus.Kubernetes.Validation;
                         .OverridePropertyName("Octopus.Action.KubernetesContainers.ServiceType");
                 });
         }
+        // The predicates of the rules above. A missing stateful set, spec or claim list passes, so
+        // only values that are present can fail.
+        static bool HasValidReplicas(StatefulSet statefulSet) => statefulSet?.Spec?.ReplicasValid ?? true;
+        static bool HasValidPodManagementPolicy(StatefulSet statefulSet) => statefulSet?.Spec?.PodManagementPolicyValid ?? true;
+        static bool HasValidServiceType(StatefulSet statefulSet) => statefulSet?.Spec?.ServiceTypeValid ?? true;
+        static bool HasValidServiceName(StatefulSet statefulSet) => statefulSet?.Spec?.ServiceNameValid ?? true;
+        static bool HasValidPartition(StatefulSet statefulSet) => statefulSet?.Spec?.UpdateStrategy?.RollingUpdateValid ?? true;
+        static bool HasValidStorageRequests(StatefulSet statefulSet) => AllClaims(statefulSet, c => c.Spec?.Resources?.Requests?.StorageValid ?? true);
+        static bool HasValidStorageLimits(StatefulSet statefulSet) => AllClaims(statefulSet, c => c.Spec?.Resources?.Limits?.StorageValid ?? true);
+        static bool HasStorageRequestOrLimit(StatefulSet statefulSet) => AllClaims(statefulSet, c => !string.IsNullOrWhiteSpace(c.Spec?.Resources?.Requests?.Storage) || !string.IsNullOrWhiteSpace(c.Spec?.Resources?.Limits?.Storage));
+        static bool HasValidAccessModes(StatefulSet statefulSet) => AllClaims(statefulSet, c => c.Spec?.AccessModesValid ?? false);
+        static bool HasValidVolumeModes(StatefulSet statefulSet) => AllClaims(statefulSet, c => c.Spec?.VolumeModeValid ?? true);
+        static bool HasValidClaimNames(StatefulSet statefulSet) => AllClaims(statefulSet, c => c.Metadata?.NameValid ?? false);
+        static bool HasValidStorageClassNames(StatefulSet statefulSet) => AllClaims(statefulSet, c => c.Spec?.StorageClassNameValid ?? true);
+        static bool AllClaims(StatefulSet statefulSet, Func<PersistentVolumeClaim, bool> valid) => statefulSet?.Spec?.VolumeClaimTemplates?.All(valid) ?? true;
+
+        /// <summary>The managed service type needs the service feature, so its rule applies while that feature is off.</summary>
+        static bool RequiresServiceFeature(DeploymentActionValidationContext ctx) => !ServiceFeatureEnabled(ctx);
     }

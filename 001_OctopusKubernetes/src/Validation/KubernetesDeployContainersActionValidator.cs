@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Octopus.Kubernetes.Resources;
 using Octopus.Kubernetes.Resources.Configmap;
 using Octopus.Kubernetes.Resources.Deployment;
+using Octopus.Kubernetes.Resources.Job;
 using Octopus.Kubernetes.TypeConverters;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts.ActionHandlers.Validation;
 using Octopus.Variables;
@@ -28,6 +29,10 @@ namespace Octopus.Kubernetes.Validation
                 ctx => ctx.ActionType == "Octopus.KubernetesDeployContainers",
                 () =>
                 {
+                    validator.When(ctx => ctx.Properties.TryGetValue("Octopus.Action.KubernetesContainers.DeploymentResourceType", out var resourceType)
+                                          && "StatefulSet".Equals(resourceType, StringComparison.OrdinalIgnoreCase),
+                                   () => AddStatefulSetRules(validator));
+                    validator.When(HasServiceDefinition, () => AddServiceRules(validator));
                 });
         }
 

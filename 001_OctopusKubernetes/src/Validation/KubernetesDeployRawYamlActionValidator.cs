@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using FluentValidation;
+using Octopus.Variables;
 using Octopus.Server.Extensibility.HostServices.Model;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts.ActionHandlers.Validation;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FluentValidation;
+using Octopus.Variables;
 using Newtonsoft.Json;
 using Octopus.Kubernetes.Resources;
 using Octopus.Kubernetes.Resources.CustomResource;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Octopus.CoreUtilities.Extensions;
-using Octopus.Kubernetes.Serialization;
 using Octopus.Kubernetes.TypeConverters;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts.Variables;
 using YamlDotNet.Serialization;

@@ -1,3 +1,4 @@
+using Octopus.Kubernetes.Util;
 using System.Collections.Generic;
 using System.Linq;
 using YamlDotNet.Serialization;

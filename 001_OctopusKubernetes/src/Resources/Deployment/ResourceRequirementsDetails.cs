@@ -1,3 +1,4 @@
+using Octopus.Kubernetes.Util;
 using YamlDotNet.Serialization;
 
 namespace Octopus.Kubernetes.Resources.Deployment;

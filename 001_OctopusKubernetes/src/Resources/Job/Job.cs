@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Octopus.CoreUtilities.Extensions;
+using Octopus.Kubernetes.Resources.Deployment;
 using Octopus.Kubernetes.TypeConverters;
 
 namespace Octopus.Kubernetes.Resources.Job

@@ -1,3 +1,4 @@
+using Octopus.Kubernetes.Resources.Deployment;
 using YamlDotNet.Core;
 using YamlDotNet.Serialization;
 

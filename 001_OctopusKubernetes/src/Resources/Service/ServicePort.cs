@@ -1,3 +1,4 @@
+using Octopus.Kubernetes.Util;
 using YamlDotNet.Core;
 using YamlDotNet.Serialization;
 
