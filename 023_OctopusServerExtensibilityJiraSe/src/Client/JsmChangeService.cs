@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Model;
+using ServerTaskApproval = Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.ITSM.Core.Client;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Client.Model;

@@ -5,7 +5,6 @@ using Octopus.Data.Model.Cloning;
 using Octopus.Data.Model.Equatable;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Model;
-using Octopus.Server.Extensibility.Mapping;
 
 namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Configuration;
 

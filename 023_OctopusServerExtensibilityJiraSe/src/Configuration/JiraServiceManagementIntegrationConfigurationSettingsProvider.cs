@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration;
-using Octopus.Server.Extensibility.HostServices.Mapping;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Model;
 
 namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Configuration;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Octopus.Data.Model;
 using Octopus.Data.Storage.Configuration;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration;
-using Octopus.Server.Extensibility.HostServices.Extensions;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Model;
 
 namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Configuration;

@@ -27,7 +27,7 @@ internal class JsmProjectExtensionSettingsMetadata : JsmMetadataBase, IContribut
         // The connection and service desk fields apply only while the change-controlled value is
         // true.
         var changeControlledPropertyApplicability = new PropertyApplicability(
-            MessageContracts.Attributes.PropertyApplicabilityMode.ApplicableIfSpecificValue,
+            PropertyApplicabilityMode.ApplicableIfSpecificValue,
             ChangeControlledPropertyMetadataName)
         {
             DependsOnPropertyValue = true

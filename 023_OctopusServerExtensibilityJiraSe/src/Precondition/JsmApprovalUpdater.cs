@@ -13,8 +13,6 @@ using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Model;
 using Octopus.Time;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Server.MessageContracts.Features.Approvals;
-using Octopus.Server.MessageContracts.Shared.ITSM;
-using Octopus.Server.MessageContracts.Shared.Users;
 
 namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondition
 {

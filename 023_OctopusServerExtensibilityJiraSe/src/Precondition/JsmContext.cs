@@ -112,7 +112,7 @@ namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondi
             if (VariableSet is null)
             {
                 // This text and the fallback below must be kept the same.
-                return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Name} to {Quote(Environment.Name)}";
+                return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Version} to {Quote(Environment.Name)}";
             }
 
             var variables = VariableSet.Variables.ToDictionary();
@@ -138,7 +138,7 @@ namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondi
                 }
             }
 
-            return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Name} to {Quote(Environment.Name)}";
+            return $"Octopus: Deploy {Quote(Project.Name)} version {Release!.Version} to {Quote(Environment.Name)}";
         }
 
         public string Quote(string s)

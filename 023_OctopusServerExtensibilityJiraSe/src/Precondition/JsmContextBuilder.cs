@@ -15,7 +15,6 @@ using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondition
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
-using Octopus.Server.MessageContracts.Shared.Variables;
 
 namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondition
 {

@@ -11,7 +11,6 @@ using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Client;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Configuration;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Model;
 using Octopus.Server.MessageContracts.Features.Approvals;
-using Octopus.Server.MessageContracts.Shared.Users;
 
 namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondition
 {

@@ -1,0 +1,7 @@
+using Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration;
+
+namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Configuration;
+
+public interface IJiraServiceManagementIntegrationConfigurationSettings : IConfigurationSettingsProvider
+{
+}

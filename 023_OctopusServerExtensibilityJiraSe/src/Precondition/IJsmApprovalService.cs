@@ -1,0 +1,11 @@
+using Octopus.Server.Extensibility.ITSM.Core.Precondition;
+
+namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondition;
+
+/// <summary>
+/// The approval service bound to this provider, so the precondition and contributor get this
+/// provider's service rather than another ITSM provider's.
+/// </summary>
+public interface IJsmApprovalService : IApprovalService
+{
+}

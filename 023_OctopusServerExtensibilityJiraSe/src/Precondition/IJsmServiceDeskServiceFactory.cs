@@ -1,0 +1,10 @@
+using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Client;
+
+namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondition;
+
+/// <summary>
+/// Creates the service-desk service for one Jira Service Management connection.
+/// </summary>
+internal interface IJsmServiceDeskServiceFactory : IJsmFactory<IJsmServiceDeskService>
+{
+}
