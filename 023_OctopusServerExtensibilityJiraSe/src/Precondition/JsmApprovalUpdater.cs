@@ -51,10 +51,10 @@ namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondi
         {
             // The connection is matched by the id stored on the approval, so removing that
             // connection from configuration makes every later poll of the approval throw.
-            var connection = GetConnection(serverTaskApproval.ApprovalConnectionId);
+            var connection = GetConnection(serverTaskApproval.ConnectionId);
             if (connection == null)
             {
-                throw new Exception("Cannot find Jira Service Management connection " + serverTaskApproval.ApprovalConnectionId);
+                throw new Exception("Cannot find Jira Service Management connection " + serverTaskApproval.ConnectionId);
             }
             
             // A change service is built on each call, so the service always uses the connection's

@@ -52,10 +52,10 @@ namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondi
         /// </summary>
         private Connection GetConnection(ServerTaskApproval serverTaskApproval)
         {
-            var connection = this.configurationStore.GetConnections().FirstOrDefault(c => c.Id == serverTaskApproval.ApprovalConnectionId);
+            var connection = this.configurationStore.GetConnections().FirstOrDefault(c => c.Id == serverTaskApproval.ConnectionId);
             if (connection is null)
             {
-                throw new Exception("Cannot find " + serverTaskApproval.ApprovalProviderId.Value + " connection " + serverTaskApproval.ApprovalConnectionId);
+                throw new Exception("Cannot find " + serverTaskApproval.ApprovalProviderId.Value + " connection " + serverTaskApproval.ConnectionId);
             }
 
             return connection;

@@ -24,7 +24,6 @@ namespace Octopus.Core.Model.Projects
         public string? RunbookName { get; }
         public string RunbookId { get; set; } = string.Empty;
         public string RunbookSnapshotId { get; }
-        public string? RunbookId { get; set; }
         public ProjectId ProjectId { get; }
         public DeploymentEnvironmentId EnvironmentId { get; }
         public string TaskId { get; }

@@ -25,7 +25,7 @@ namespace Octopus.Core.Model.ServerTaskApproval
             ApprovalId = approvalId;
             SpaceId = spaceId;
             ApprovalProviderId = approvalProviderId;
-            ApprovalConnectionId = connectionId;
+            ConnectionId = connectionId;
             Change = change;
         }
 
@@ -34,7 +34,7 @@ namespace Octopus.Core.Model.ServerTaskApproval
         public string ApprovalId { get; }
         public SpaceId SpaceId { get; }
         public ApprovalProviderId ApprovalProviderId { get; }
-        public string? ApprovalConnectionId { get; }
+        public string? ConnectionId { get; }
         public Change Change { get; private set; }
         public string ApprovalSummary => Change.Description;
         public DateTimeOffset? LastModifiedTime { get; set; }
