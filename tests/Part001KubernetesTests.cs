@@ -332,7 +332,7 @@ public class Part001KubernetesTests(ServerFactory server)
     }
 
     [Fact]
-    public void DeployContainersValidatorChecksStatefulSetAndServiceRules()
+    public void DeployContainersValidatorChecksStatefulSetJobAndServiceRules()
     {
         var statefulSet = new Dictionary<string, string>
         {
@@ -353,5 +353,15 @@ public class Part001KubernetesTests(ServerFactory server)
         Assert.Empty(Validate("Octopus.KubernetesDeployContainers", service));
         Assert.Contains(Validate("Octopus.KubernetesDeployContainers", new(service) { ["Octopus.Action.KubernetesContainers.ServicePorts"] = "[{\"name\":\"http\",\"port\":\"99999\"}]" }).Select(e => e.ErrorMessage),
             m => m == "The service ports must all be numbers between 1 and 65535.");
+
+        var job = new Dictionary<string, string>
+        {
+            ["Octopus.Action.KubernetesContainers.DeploymentResourceType"] = "Job",
+            ["Octopus.Action.KubernetesContainers.DeploymentName"] = "migrate",
+            ["Octopus.Action.KubernetesContainers.Completions"] = "1",
+        };
+        Assert.Empty(Validate("Octopus.KubernetesDeployContainers", job));
+        Assert.Single(Validate("Octopus.KubernetesDeployContainers", new(job) { ["Octopus.Action.KubernetesContainers.BackoffLimit"] = "often" }),
+            e => e.PropertyName == "Octopus.Action.KubernetesContainers.BackoffLimit");
     }
 }

@@ -1,11 +1,6 @@
 using System;
 using FluentValidation;
-using Octopus.Kubernetes.Models;
-using Octopus.Kubernetes.Models.Converters;
-using Octopus.Kubernetes.Resources.Containers;
 using Octopus.Kubernetes.Resources.Deployment;
-using Octopus.Kubernetes.Resources.Kubernetes;
-using Octopus.Server.Extensibility.Extensions.Infrastructure.Store.PropertyMappings;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts.ActionHandlers.Validation;
 using YamlDotNet.Core;
@@ -16,17 +11,10 @@ namespace Octopus.Kubernetes.Validation
     partial class KubernetesDeployContainersActionValidator : KubernetesDeploymentActionValidator
     {
         /// <summary>
-        /// The YAML tester goes unused here and is passed through to the base validator.
+        /// Adds the job checks to the given validator.
         /// </summary>
-        public KubernetesDeployContainersActionValidator(IYamlValuesTester yamlTester)
-            : base(yamlTester)
+        static void AddJobRules(AbstractValidator<DeploymentActionValidationContext> validator)
         {
-        }
-
-        protected override AbstractValidator<DeploymentActionValidationContext> BuildValidator()
-        {
-            // The base rules come first, and the job rules below are added to that same validator.
-            var validator = base.BuildValidator();
 
              // Only this rule reports a missing job; the later rules treat a null job or spec as
              // passing, so a missing job yields this one error rather than six.
@@ -61,7 +49,6 @@ namespace Octopus.Kubernetes.Validation
                 .Must(a=>a?.Spec?.TtlSecondsAfterFinishedValid ?? true)
                 .OverridePropertyName("Octopus.Action.KubernetesContainers.TtlSecondsAfterFinished")
                 .WithMessage("The TTL seconds after finished value must be a whole number.");
-            return validator;
         }
     }
 }

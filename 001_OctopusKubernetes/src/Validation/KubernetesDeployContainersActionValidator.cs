@@ -32,6 +32,9 @@ namespace Octopus.Kubernetes.Validation
                     validator.When(ctx => ctx.Properties.TryGetValue("Octopus.Action.KubernetesContainers.DeploymentResourceType", out var resourceType)
                                           && "StatefulSet".Equals(resourceType, StringComparison.OrdinalIgnoreCase),
                                    () => AddStatefulSetRules(validator));
+                    validator.When(ctx => ctx.Properties.TryGetValue("Octopus.Action.KubernetesContainers.DeploymentResourceType", out var resourceType)
+                                          && "Job".Equals(resourceType, StringComparison.OrdinalIgnoreCase),
+                                   () => AddJobRules(validator));
                     validator.When(HasServiceDefinition, () => AddServiceRules(validator));
                 });
         }
