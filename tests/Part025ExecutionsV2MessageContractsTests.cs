@@ -23,15 +23,21 @@ public class Part025ExecutionsV2MessageContractsTests
             new CommandContextDto("{}"), logs);
         var startedV1 = new ScriptStartedServiceBusEvent(new ScriptExecutionId(), new ProcessExecutionId(), new StepExecutionId(), new MachineExecutionId(), new ActionExecutionId(),
             new CalamariExecutionId(), CalamariExecutionPhase.Precheck, Instant.FromUnixTimeSeconds(2), target, "Actions-1", onBehalfOf, new CommandContextDto("{}"), ProcessState.Running, 0, output, logs);
+        var cancelV1 = new ScriptCancellationAttemptedServiceBusEvent(new ScriptExecutionId(), new ProcessExecutionId(), new StepExecutionId(), new MachineExecutionId(), new ActionExecutionId(),
+            new CalamariExecutionId(), CalamariExecutionPhase.RunScript, Instant.FromUnixTimeSeconds(3), "Actions-1", onBehalfOf, new CommandContextDto("{}"), ProcessState.Complete, -1, output, logs);
 
         var checkedV2 = ScriptStatusCheckedServiceBusEventV2.FromV1(checkedV1);
         var startedV2 = ScriptStartedServiceBusEventV2.FromV1(startedV1);
+        var cancelV2 = ScriptCancellationAttemptedServiceBusEventV2.FromV1(cancelV1);
 
         Assert.Equal((checkedV1.ScriptExecutionId, target, onBehalfOf, 3, ProcessState.Complete), (checkedV2.ScriptExecutionId, checkedV2.MachineId, checkedV2.DeploymentTargetOnBehalfOf, checkedV2.ExitCode, checkedV2.ProcessState));
         Assert.Same(output, checkedV2.Output.ScriptOutput);
         Assert.Same(logs, checkedV2.TaskLogs);
         Assert.Equal((startedV1.CalamariExecutionId, target, onBehalfOf, ProcessState.Running), (startedV2.CalamariExecutionId, startedV2.MachineId, startedV2.DeploymentTargetOnBehalfOf, startedV2.ProcessState));
         Assert.Same(output, startedV2.Output.ScriptOutput);
+        Assert.Equal((cancelV1.ActionExecutionId, (CalamariExecutionPhase?)CalamariExecutionPhase.RunScript, cancelV1.Timestamp, onBehalfOf, -1), (cancelV2.ActionExecutionId, cancelV2.CalamariExecutionPhase, cancelV2.Timestamp, cancelV2.DeploymentTargetOnBehalfOf, cancelV2.ExitCode));
+        Assert.Same(output, cancelV2.Output.ScriptOutput);
+        Assert.Same(logs, cancelV2.TaskLogs);
     }
 
     [Fact]

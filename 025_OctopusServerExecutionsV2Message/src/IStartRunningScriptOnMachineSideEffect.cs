@@ -1,4 +1,5 @@
 using System;
+using ScriptFileSpec = Octopus.Server.Extensibility.Sashimi.Server.Contracts.ScriptFileSpec;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
 
 namespace Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus

@@ -1,5 +1,4 @@
 using System;
-using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.Shared;
 using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.StartExecution;
 using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.StartExecution.Endpoints;
 using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.TinyType;

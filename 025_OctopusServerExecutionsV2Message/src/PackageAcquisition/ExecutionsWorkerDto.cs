@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.Shared;
 using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.StartExecution;
 using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.StartExecution.Endpoints;
 using Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.TinyType;

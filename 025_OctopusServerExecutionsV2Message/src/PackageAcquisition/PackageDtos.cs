@@ -1,6 +1,5 @@
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Machines;
-using Octopus.Server.MessageContracts.Features.Packages;
 
 namespace Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.PackageAcquisition;
 

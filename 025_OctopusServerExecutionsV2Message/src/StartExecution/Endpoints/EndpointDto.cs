@@ -8,6 +8,11 @@ namespace Octopus.Server.ExecutionsV2.MessageContracts.ServiceBus.StartExecution
 /// </summary>
 public class EndpointDto
 {
+    // For StepPackageEndpointDto, which declares no constructor of its own.
+    protected EndpointDto()
+    {
+    }
+
     public EndpointDto(
         DeploymentTargetType deploymentTargetType,
         bool hasDeploymentJournal,
