@@ -29,6 +29,12 @@ public class CoreModule : Module
         builder.RegisterType<Diagnostics.TaskLogFactory>().AsSelf().As<Server.Extensibility.HostServices.Diagnostics.ITaskLogFactory>().SingleInstance();
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
         builder.RegisterType<InMemoryRelationalStore>().As<IRawRelationalStore>().SingleInstance();
+        builder.RegisterType<RelationalStorageSerializationConvertersRegistry>().As<IRelationalStorageSerializationConvertersRegistry>().SingleInstance();
+        builder.RegisterType<Infrastructure.UnitsOfWork.UnitOfWorkExecutor>().As<Infrastructure.UnitsOfWork.IUnitOfWorkExecutor>().InstancePerLifetimeScope();
+        builder.RegisterType<DiskAttachmentStore>().As<IAttachmentStore>().SingleInstance();
+        builder.RegisterType<Orchestration.Artifacts.ArtifactFactory>().As<Orchestration.Artifacts.IArtifactFactory>().InstancePerLifetimeScope();
+        builder.RegisterType<Orchestration.Artifacts.ArtifactStore>().As<Orchestration.Artifacts.IArtifactStore>().InstancePerLifetimeScope();
+        builder.RegisterType<Orchestration.ServerTasks.ServerTaskFactory>().As<Orchestration.ServerTasks.IServerTaskFactory>().InstancePerLifetimeScope();
         builder.RegisterType<EventStore>().As<IEventStore>().InstancePerLifetimeScope();
         builder.RegisterType<DomainEventPublisher>().As<IDomainEventPublisher>().InstancePerLifetimeScope();
         builder.RegisterType<ProjectSettingsValuesProvider>().As<Server.Extensibility.HostServices.Model.Projects.IProvideProjectSettingsValues>().InstancePerLifetimeScope();

@@ -78,6 +78,7 @@ class ServerModule : Module
         ApprovalParts.Register(builder);
         builder.RegisterType<ServerTaskQueue>().AsSelf().As<IHostedService>().SingleInstance();
         SagaParts.Register(builder);
+        ImportExport.ImportExportParts.Register(builder);
 
         // Part 019 (no module of its own): the caches shared by every Git repository the server reads.
         builder.RegisterType<GitCredentialValidationCache>().As<IGitCredentialValidationCache>().SingleInstance();

@@ -1,13 +1,112 @@
+using System.IO.Compression;
+using Autofac;
+using Microsoft.Extensions.DependencyInjection;
 using Octopus.Core.Configuration;
+using Octopus.Core.Features.Projects.MessageContracts;
+using Octopus.Core.Model.Events;
+using Octopus.Core.Model.Exceptions;
+using Octopus.Core.Model.Projects;
+using Octopus.Core.Model.ServerTasks;
+using Octopus.Core.Model.Spaces;
+using Octopus.Core.Persistence;
+using Octopus.Core.RelationalStorage;
+using Octopus.Core.Resources;
+using Octopus.Data.Model;
+using Octopus.ImportExport;
+using Octopus.ImportExport.Export;
 using Octopus.ImportExport.Import;
+using Octopus.Server.Extensibility.Mediator;
+using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Shared.Configuration;
 
 namespace Octopus.Tests;
 
-/// <summary>Project export and import (part 005).</summary>
-public class Part005ImportExportTests
+/// <summary>Project export and import (part 005), through the start's container and mediator.</summary>
+[Collection(ServerCollection.Name)]
+public class Part005ImportExportTests(ServerFactory server)
 {
+    static readonly CancellationToken None = CancellationToken.None;
+    readonly ILifetimeScope scope = server.Services.GetRequiredService<ILifetimeScope>();
+    IMediator Mediator => scope.Resolve<IMediator>();
+
+    async Task<SpaceId> NewSpace()
+    {
+        var spaceId = new SpaceId("Spaces-" + Guid.NewGuid().ToString("N")[..8]);
+        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(spaceId.Value, spaceId.Value), None);
+        return spaceId;
+    }
+
+    /// <summary>An archive holding only a manifest (one project with one channel), written with the password.</summary>
+    byte[] Archive(string password)
+    {
+        var serializer = new ExportSerializer(null!, scope.Resolve<IRelationalStorageSerializationConvertersRegistry>(), password.ToSensitiveString());
+        var manifest = new ExportManifest([], [
+            new ManifestEntry { Id = "Projects-1", Name = "Web", DocumentType = "Project" },
+            new ManifestEntry { Id = "Channels-1", Name = "Default", DocumentType = "Channel", ParentId = "Projects-1" }
+        ]);
+        using var buffer = new MemoryStream();
+        using (var zip = new ZipArchive(buffer, ZipArchiveMode.Create, true))
+        using (var writer = new StreamWriter(zip.CreateEntry("manifest.json").Open()))
+            writer.Write(serializer.SerializeObject(manifest));
+        return buffer.ToArray();
+    }
+
+    [Fact]
+    public async Task UploadedArchiveIsListedAndPreviewedOnlyWithItsPassword()
+    {
+        var spaceId = await NewSpace();
+        var bytes = Archive("Corr3ct-Horse");
+        var uploaded = await Mediator.Do(new UploadImportFileCommand { SpaceId = spaceId, File = new UploadedFile("export.zip", bytes.Length, () => new MemoryStream(bytes)) }, None);
+        await Assert.ThrowsAsync<DomainException>(() => Mediator.Do(new UploadImportFileCommand { SpaceId = spaceId, File = new UploadedFile("empty.zip", 0, () => new MemoryStream()) }, None));
+
+        var listed = await Mediator.Request(new GetProjectsImportFilesListRequest { SpaceId = spaceId }, None);
+        Assert.Equal("export.zip", Assert.Single(listed.Files).Name);
+        Assert.Equal(Path.Combine(scope.Resolve<UploadedFilePathProvider>().UploadedProjectImportFileDirectory(spaceId), "export.zip"), uploaded.File.Name);
+
+        GetProjectsImportPreviewCommand Preview(string password) => new()
+        {
+            SpaceId = spaceId, ImportSource = new ProjectImportFromUploadSource { UploadedFileId = "export.zip" }, Password = new SensitiveValue { NewValue = password }
+        };
+        var preview = await Mediator.Do(Preview("Corr3ct-Horse"), None);
+        var project = Assert.Single(preview.Projects);
+        Assert.Equal("Web", project.Name);
+        Assert.Equal(["Default"], project.Channels);
+
+        var wrong = await Assert.ThrowsAsync<DomainException>(() => Mediator.Do(Preview("Wrong-Horse1"), None));
+        Assert.Contains("password provided was incorrect", wrong.Message);
+    }
+
+    [Fact]
+    public async Task ExportIsQueuedOnlyWithAStrongPassword()
+    {
+        var spaceId = await NewSpace();
+        var projectId = "Projects-" + Guid.NewGuid().ToString("N")[..8];
+        await scope.Resolve<IDocumentStore<Project, string>>().Add(new Project(projectId, "Web", spaceId), None);
+        ExportProjectCommand Export(string password) => new() { IncludedProjectIds = [new ProjectId(projectId)], Password = new SensitiveValue { NewValue = password } };
+
+        var weak = await Assert.ThrowsAsync<DomainException>(() => Mediator.Do(Export("password"), None));
+        Assert.Contains("too weak", weak.Message);
+
+        var response = await Mediator.Do(Export("Corr3ct-Horse"), None);
+        var task = await scope.Resolve<IDocumentStore<ServerTask, string>>().GetAsync(response.TaskId, None);
+        Assert.Equal(("ExportProjects", ServerTaskState.Queued, spaceId), (task.Name, task.State, task.SpaceId));
+        Assert.Contains(scope.Resolve<IDocumentStore<Event, string>>().Query(), e => e.SpaceId == spaceId && e.Message == "Export queued for projects Web");
+    }
+
+    [Fact]
+    public async Task ImportIsQueuedWithAPassword()
+    {
+        var spaceId = await NewSpace();
+        ImportProjectCommand Import(string password) => new() { SpaceId = spaceId, ImportSource = new ProjectImportFromUploadSource { UploadedFileId = "export.zip" }, Password = password };
+
+        await Assert.ThrowsAsync<DomainException>(() => Mediator.Do(Import(" "), None));
+        var response = await Mediator.Do(Import("Corr3ct-Horse"), None);
+        var task = await scope.Resolve<IDocumentStore<ServerTask, string>>().GetAsync(response.TaskId!.Value, None);
+        Assert.Equal(("ImportProjects", spaceId), (task.Name, task.SpaceId));
+    }
+
     [Fact]
     public void UploadedFilePathStaysInTheSpaceUploadFolder()
     {

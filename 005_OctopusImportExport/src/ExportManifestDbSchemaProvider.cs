@@ -5,11 +5,6 @@ using Octopus.Core.RelationalStorage;
 
 namespace Octopus.ImportExport;
 
-internal interface IExportManifestDbSchemaProvider
-{
-    string[] GetSchemaVersions([CallerMemberName] string callerName = "");
-}
-
 internal class ExportManifestDbSchemaProvider : IExportManifestDbSchemaProvider
 {
     private readonly IRawRelationalStore store;

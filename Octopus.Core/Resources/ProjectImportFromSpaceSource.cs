@@ -4,4 +4,5 @@ namespace Octopus.Core.Resources;
 public class ProjectImportFromSpaceSource : ProjectImportSource
 {
     public string TaskId { get; set; } = null!;
+    public string SpaceId { get; set; } = null!;
 }

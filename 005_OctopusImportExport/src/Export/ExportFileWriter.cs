@@ -47,7 +47,7 @@ public class ExportFileWriter : IExportFileWriter
             {
                 // Only normal entries with a document are written; the rest stay in the manifest
                 // without a source file or hash.
-                foreach (var entry in manifest.Entries.Where(e => e is { ExportType: ExportType.Normal, Document: not null }))
+                foreach (var entry in manifest.Entries.Where(e => e is { ExportType: ExportType.FullDocument, Document: not null }))
                 {
                     // Source and hash are set on the entry before the manifest is serialized, so
                     // the manifest records them.

@@ -8,6 +8,8 @@ namespace Octopus.Core.Model.Events;
 /// <summary>An entry of the audit log.</summary>
 public class Event : IId
 {
+    public static EventBuilder Build(EventCategory category, SpaceId? spaceId) => new(category, spaceId);
+
     public Event(string id, EventCategory category, SpaceId? spaceId, string message, DateTimeOffset occurred, IReadOnlyList<EventReference> messageReferences, IReadOnlyList<string> relatedDocumentIds)
     {
         Id = id;

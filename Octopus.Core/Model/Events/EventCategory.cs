@@ -5,6 +5,9 @@ namespace Octopus.Core.Model.Events
     /// </summary>
     public enum EventCategory
     {
-        ChangePreconditionCreatedOk
+        ChangePreconditionCreatedOk,
+        General,
+        ProjectExported,
+        ProjectImported
     }
 }

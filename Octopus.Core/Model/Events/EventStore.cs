@@ -24,4 +24,6 @@ public class EventStore : IEventStore
         await events.Add(new Event(id, eventBuilder.Category, eventBuilder.SpaceId, eventBuilder.Message, clock.GetUtcTime(),
             eventBuilder.References.ToList(), eventBuilder.RelatedDocumentIds.ToList()), cancellationToken);
     }
+
+    public void Store(EventBuilder eventBuilder) => StoreAsync(eventBuilder, CancellationToken.None).GetAwaiter().GetResult();
 }

@@ -9,5 +9,6 @@ namespace Octopus.Core.Model.Events
     public interface IEventStore
     {
         Task StoreAsync(EventBuilder eventBuilder, CancellationToken cancellationToken);
+        void Store(EventBuilder eventBuilder);
     }
 }

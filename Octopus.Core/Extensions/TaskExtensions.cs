@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Octopus.Core.Extensions;
+
+public static class TaskExtensions
+{
+    /// <summary>Waits for the task and gives its result, for callers that cannot await.</summary>
+    public static T AsSync<T>(this Task<T> task) => task.GetAwaiter().GetResult();
+}

@@ -1,0 +1,3 @@
+namespace Octopus.Core.Features.Projects.MessageContracts;
+
+public record GetProjectsImportFilesListResponse(ProjectImportFile[] Files);

@@ -1,0 +1,6 @@
+namespace Octopus.Core.Model.Triggers;
+
+/// <summary>The base of the stored TriggerFilter kinds, told apart by their FilterType.</summary>
+public abstract class TriggerFilter
+{
+}

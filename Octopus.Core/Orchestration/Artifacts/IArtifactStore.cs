@@ -1,0 +1,13 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Halibut;
+using Octopus.Core.Model.Artifacts;
+
+namespace Octopus.Core.Orchestration.Artifacts;
+
+/// <summary>Stores an artifact with its content.</summary>
+public interface IArtifactStore
+{
+    Task Save(Artifact artifact, string localFilePath, CancellationToken cancellationToken);
+    Task Save(Artifact artifact, DataStream content, CancellationToken cancellationToken);
+}

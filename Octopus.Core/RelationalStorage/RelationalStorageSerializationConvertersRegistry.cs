@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Octopus.Core.RelationalStorage.Converters;
+using Octopus.Core.Security.MasterKey;
+
+namespace Octopus.Core.RelationalStorage;
+
+/// <summary>Sensitive values are written encrypted with the given encryption.</summary>
+public class RelationalStorageSerializationConvertersRegistry : IRelationalStorageSerializationConvertersRegistry
+{
+    public void AddRelationalStorageSerializerSettings(JsonSerializerSettings settings, IMasterKeyEncryption encryption)
+    {
+        settings.Converters.Add(new EncryptedSensitiveStringConverter(encryption));
+    }
+}
