@@ -91,7 +91,10 @@ class ServerModule : Module
         builder.RegisterType<RecoveryAgentConversationRepository>().As<IRecoveryAgentConversationRepository>().InstancePerDependency();
         builder.RegisterType<RecoveryAgentAnalyticsObserver>().As<IRecoveryAgentAnalyticsObserver>().InstancePerDependency();
 
-        // 016: the handlers of the create-deployment and runbook-run commands that the start's routes send.
+        // 016: its module (web contributors, the Git runbook-run plan builder, the package-version and
+        // Git-ref resolvers, one of each per request) and the handlers of the create-deployment and
+        // runbook-run commands that the start's routes send.
+        builder.RegisterModule<Octopus.Server.Extensibility.Projects.CreateExecutions.CreateExecutionsModule>();
         builder.RegisterAssemblyTypes(typeof(Octopus.Server.Extensibility.Projects.CreateExecutions.IPackageVersionResolver).Assembly)
             .AsClosedTypesOf(typeof(Octopus.Server.Extensibility.Mediator.IHandleCommand<,>)).InstancePerDependency();
 

@@ -5,11 +5,15 @@ using Newtonsoft.Json.Linq;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
+using Octopus.Core.Model.Tenants;
 using Octopus.Core.Persistence;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Features.TagSets;
+using Octopus.Variables;
 
 namespace Octopus.Tests;
 
@@ -59,8 +63,70 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         var noProject = await client.PostAsJsonAsync("/api/Spaces-16/deployments/create/untenanted/v1",
             new { ReleaseVersion = "1.2.0", EnvironmentNames = new[] { "Devx" } });
 
+        Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
         Assert.Contains("cannot be deployed to environments 'Prod', 'Staging' because the environments are", await unknown.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.BadRequest, noProject.StatusCode);
         Assert.Contains("Please specify the project for the release to deploy.", await noProject.Content.ReadAsStringAsync());
+    }
+
+    async Task Tenant(string id, string tag, string project, params string[] environments)
+        => await server.Services.GetRequiredService<IDocumentStore<Tenant, string>>().Add(new Tenant(id, id)
+        {
+            ProjectEnvironments = { [new ProjectId(project)] = environments.Select(e => new DeploymentEnvironmentId(e)).ToList() },
+            TenantTags = { new TenantTag(new TagCanonicalId($"TagSets-16/{tag}"), new TagCanonicalName($"Region/{tag}")) }
+        }, CancellationToken.None);
+
+    [Fact]
+    public async Task ATenantedDeploymentByTagGoesToTheTaggedTenantsThatCanDeployToTheEnvironment()
+    {
+        await Seed("t");
+        await Tenant("Tenants-16east", "East", "Projects-16t", "Environments-16ta");
+        await Tenant("Tenants-16west", "West", "Projects-16t", "Environments-16ta");
+        await Tenant("Tenants-16eastTestOnly", "East", "Projects-16t", "Environments-16tb");
+
+        var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/deployments/create/tenanted/v1",
+            new { ProjectName = "Tillt", ReleaseVersion = "1.2.0", EnvironmentName = "Devt", TenantTags = new[] { "Region/East" } });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var created = (JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["DeploymentServerTasks"]!;
+        var deployment = await server.Services.GetRequiredService<IDocumentStore<Deployment, DeploymentId>>().GetAsync(new DeploymentId(Assert.Single(created)["DeploymentId"]!.ToString()), CancellationToken.None);
+        Assert.Equal(("Tenants-16east", "Environments-16ta"), (deployment.TenantId?.Value, deployment.EnvironmentId.Value));
+    }
+
+    async Task SeedRunbook(string n)
+    {
+        await Seed(n);
+        await server.Services.GetRequiredService<IDocumentStore<RunbookSnapshot, string>>().Add(new RunbookSnapshot($"RunbookSnapshots-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}"), "Snapshot 1"), CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<Runbook, string>>().Add(new Runbook($"Runbooks-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}"), "Restart") { PublishedRunbookSnapshotId = $"RunbookSnapshots-16{n}" }, CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task ARunbookRunForATenantRunsThePublishedSnapshotInTheEnvironmentsTheTenantIsConnectedTo()
+    {
+        await SeedRunbook("r");
+        await Tenant("Tenants-16r", "North", "Projects-16r", "Environments-16ra");
+
+        var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/runbook-runs/create/v1",
+            new { ProjectName = "Tillr", RunbookName = "restart", EnvironmentNames = new[] { "Devr", "Testr" }, Tenants = new[] { "Tenants-16r" } });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var created = Assert.Single((JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["RunbookRunServerTasks"]!);
+        var run = await server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().GetAsync(created["RunbookRunId"]!.ToString(), CancellationToken.None);
+        var task = await server.Services.GetRequiredService<IDocumentStore<ServerTask, string>>().GetAsync(created["ServerTaskId"]!.ToString(), CancellationToken.None);
+        Assert.Equal(("RunbookSnapshots-16r", "Environments-16ra", "Tenants-16r", "Runbooks-16r"), (run.RunbookSnapshotId, run.EnvironmentId.Value, run.TenantId?.Value, run.RunbookId));
+        Assert.Equal(("RunbookRun", run.TaskId, run.Id), (task.Name, task.Id, task.Arguments["RunbookRunId"]!.ToString()));
+    }
+
+    [Fact]
+    public async Task AGitRunbookRunOnAProjectWhoseRunbooksAreNotInGitIsRefused()
+    {
+        await SeedRunbook("g");
+
+        var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/runbook-runs/git/create/v1",
+            new { ProjectName = "Tillg", RunbookName = "Restart", EnvironmentNames = new[] { "Devg" }, GitRef = "refs/heads/main" });
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Contains("for project 'Tillg' that does not have Runbooks in Git", await response.Content.ReadAsStringAsync());
+        Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().Query(), r => r.ProjectId.Value == "Projects-16g");
     }
 }

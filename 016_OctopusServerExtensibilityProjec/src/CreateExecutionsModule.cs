@@ -1,4 +1,3 @@
-using System.Reflection;
 using Autofac;
 using Octopus.Server.Extensibility.HostServices.Web;
 using Octopus.Server.Extensibility.Web.Api;

@@ -74,6 +74,7 @@ public class CreateGitRunbookRunCommandV1Handler(
             SpecificMachineIds = command.SpecificMachineNames?.ToArray() ?? Array.Empty<string>(),
             ExcludedMachineIds = command.ExcludedMachineNames?.ToArray() ?? Array.Empty<string>(),
 
+            Priority = command.Priority,
             UseGuidedFailure = command.UseGuidedFailure ?? false,
             DebugMode = command.DebugMode,
 

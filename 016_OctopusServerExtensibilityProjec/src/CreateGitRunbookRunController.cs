@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using Octopus.Server.Extensibility.HostServices.Mediator;
 using Octopus.Server.Extensibility.Web.Extensions;
 using System.Threading;
 using System.Threading.Tasks;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
-using Octopus.Server.Extensibility.Result;
 using Octopus.Server.MessageContracts.Base;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;

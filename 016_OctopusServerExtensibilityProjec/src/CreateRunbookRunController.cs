@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
-using Octopus.Server.Extensibility.HostServices.Mediator;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
 using Octopus.Server.Extensibility.Web.Extensions;

@@ -26,9 +26,9 @@ namespace Octopus.Server.Extensibility.Projects.CreateExecutions
         public GitUnknownRef GitRef { get; }
 
         /// <summary>
-        /// The label depends only on whether the ref value is blank, not on where the ref came
-        /// from.
+        /// A blank ref cannot be resolved; the resolver answers the default branch where the user
+        /// gave no ref (or "*").
         /// </summary>
-        public string GitRefSource => !string.IsNullOrWhiteSpace(GitRef.Value) ? "User specified" : "Cannot resolve";
+        public string GitRefSource => string.IsNullOrWhiteSpace(GitRef.Value) ? "Cannot resolve" : GitRef.Value == DefaultBranch ? "Default branch" : "User specified";
     }
 }

@@ -124,7 +124,7 @@ namespace Octopus.Server.Extensibility.Projects.CreateExecutions
             // three characters to fit the "---" rule.
             var format = "  {0,-3} {1,-" + nameColumnWidth + "} {2,-" + versionColumnWidth + "} {3,-" + sourceColumnWidth + "}";
             result
-                .AppendFormat(format, "#", "Name", "Version", "Source", "Version rules")
+                .AppendFormat(format, "#", "Name", "Version", "Source")
                 .AppendLine();
 
             result
@@ -143,7 +143,7 @@ namespace Octopus.Server.Extensibility.Projects.CreateExecutions
         {
             var format = "  {0,-3} {1,-" + nameColumnWidth + "} {2,-" + packageNameWidth + "} {3,-" + versionColumnWidth + "} {4,-" + sourceColumnWidth + "}";
             result
-                .AppendFormat(format, "#", "Name", "Package Name", "Version", "Source", "Version rules")
+                .AppendFormat(format, "#", "Name", "Package Name", "Version", "Source")
                 .AppendLine();
 
             result

@@ -72,8 +72,11 @@ static class CommandRoutes
         {
             await Write(context, StatusCodes.Status404NotFound, new { ErrorMessage = e.Message });
         }
-        catch (DomainException e)
+        catch (Exception e) when (e is DomainException or InvalidOperationException or ArgumentException)
         {
+            // The handlers refuse a request they cannot carry out (unknown environments or tenants, a
+            // route that does not fit the project, a missing prompted value) with these, their
+            // messages written for the caller.
             await Write(context, StatusCodes.Status400BadRequest, new { ErrorMessage = e.Message });
         }
     }

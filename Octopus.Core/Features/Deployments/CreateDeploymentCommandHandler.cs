@@ -42,7 +42,7 @@ public class CreateDeploymentCommandHandler(
         };
         await tasks.Add(task, cancellationToken);
 
-        var deployment = new Deployment(deploymentId, $"Deploy to {environment.Name}", release.ProjectId, release.Id, command.EnvironmentId, task.Id);
+        var deployment = new Deployment(deploymentId, $"Deploy to {environment.Name}", release.ProjectId, release.Id, command.EnvironmentId, task.Id) { TenantId = command.TenantId };
         await deployments.Add(deployment, cancellationToken);
 
         return new CreateDeploymentResponse(new DeploymentResource

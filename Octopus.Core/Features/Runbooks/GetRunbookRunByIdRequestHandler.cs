@@ -4,6 +4,7 @@ using Octopus.Core.Model.Projects;
 using Octopus.Core.Persistence;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.Projects.Runbooks.RunbookRuns;
+using Octopus.Server.MessageContracts.Features.ServerTasks;
 
 namespace Octopus.Core.Features.Runbooks;
 
@@ -14,11 +15,12 @@ public class GetRunbookRunByIdRequestHandler(IReadOnlyDocumentStore<RunbookRun, 
         var run = await runbookRuns.GetAsync(request.RunbookRunId.Value, cancellationToken);
         return new GetRunbookRunByIdResponse(new RunbookRunResource
         {
-            Id = run.Id.ToRunbookRunId(),
+            Id = run.Id,
             SpaceId = request.SpaceId,
             ProjectId = run.ProjectId,
             RunbookSnapshotId = run.RunbookSnapshotId,
-            FrozenRunbookProcessId = run.FrozenRunbookProcessId
+            FrozenRunbookProcessId = run.FrozenRunbookProcessId,
+            TaskId = run.TaskId.ToServerTaskId()
         });
     }
 }

@@ -3,6 +3,7 @@ using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 
@@ -31,5 +32,6 @@ namespace Octopus.Core.Model.Projects
         public string? DeployedById { get; set; }
         public IReadOnlyList<ChangeRequestSettings>? ChangeRequestSettings { get; set; }
         public string DeploymentProcessId { get; set; } = string.Empty;
+        public TenantId? TenantId { get; set; }
     }
 }

@@ -3,6 +3,7 @@ using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Core.Model.Projects
 {
@@ -32,5 +33,6 @@ namespace Octopus.Core.Model.Projects
         public string? DeployedById { get; set; }
         public IReadOnlyList<ChangeRequestSettings>? ChangeRequestSettings { get; set; }
         public string FrozenRunbookProcessId { get; set; } = string.Empty;
+        public TenantId? TenantId { get; set; }
     }
 }

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Octopus.Core.Model.Tenants;
+using Octopus.Core.Persistence;
+using Octopus.Server.Extensibility.Mediator;
+using Octopus.Server.MessageContracts.Features.TagSets;
+using Octopus.Server.MessageContracts.Features.Tenants;
+using Octopus.Variables;
+
+namespace Octopus.Core.Features.Tenants;
+
+/// <summary>
+/// The tenants whose tags satisfy the tags given (by canonical id or name): one of the tags given of
+/// each tag set named. The tags known are those the tenants carry.
+/// </summary>
+public class GetTenantsByTagsRequestV1Handler(IReadOnlyDocumentStore<Tenant, string> tenants) : IHandleRequest<GetTenantsByTagsRequestV1, GetTenantsByTagsResponseV1>
+{
+    public Task<GetTenantsByTagsResponseV1> Handle(GetTenantsByTagsRequestV1 request, CancellationToken cancellationToken)
+    {
+        var all = tenants.Query().AsEnumerable().ToArray();
+        var allTags = new AllTags(all.SelectMany(t => t.TenantTags).DistinctBy(t => t.Id).ToArray());
+        var rules = new HashSet<TagCanonicalIdOrName>(request.Tags);
+        return Task.FromResult(new GetTenantsByTagsResponseV1(all
+            .Where(t => new TagTester(new AvailableTags(allTags, t.TenantTags.ToArray())).AreRulesSatisfied(rules))
+            .Select(t => t.ToResource())
+            .ToArray()));
+    }
+}

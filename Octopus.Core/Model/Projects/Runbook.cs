@@ -1,0 +1,15 @@
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Spaces;
+
+namespace Octopus.Core.Model.Projects;
+
+/// <summary>A runbook of a project, and the snapshot of it that is published (run by default).</summary>
+public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed
+{
+    public string Id { get; } = id;
+    public SpaceId SpaceId { get; } = spaceId;
+    public ProjectId ProjectId { get; } = projectId;
+    public string Name { get; } = name;
+    public string? PublishedRunbookSnapshotId { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+
+public record GetDeploymentEnvironmentsByNamesResponse(DeploymentEnvironmentResource[] Resources);

@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Projects.Runbooks;
+
+public record GetRunbookByNameResponseV1(RunbookResource Resource);

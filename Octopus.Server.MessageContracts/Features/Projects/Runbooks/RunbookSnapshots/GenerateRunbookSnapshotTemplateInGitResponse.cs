@@ -1,0 +1,3 @@
+namespace Octopus.Server.MessageContracts.Features.Projects.Runbooks.RunbookSnapshots;
+
+public record GenerateRunbookSnapshotTemplateInGitResponse(RunbookSnapshotTemplateResource SnapshotTemplate);
