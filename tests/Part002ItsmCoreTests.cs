@@ -1,12 +1,26 @@
+using Autofac;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using Octopus.Core.Diagnostics;
+using Octopus.Core.Features.Runbooks.MessageContracts;
+using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Core.Model.ServerTasks;
+using Octopus.Core.Persistence;
+using Octopus.Core.Tasks;
+using Octopus.Diagnostics;
+using Octopus.Server.Extensibility.HostServices.Diagnostics;
+using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.Extensibility.ITSM.Core;
 using Octopus.Server.Extensibility.ITSM.Core.Precondition;
 using Octopus.Server.Extensibility.ITSM.Core.Validation;
 using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Releases;
+using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
+using Octopus.Server.ServiceBus;
+using Octopus.Server.Tasks;
 using Octopus.Time;
 using FluentValidation;
 
@@ -91,5 +105,79 @@ public class Part002ItsmCoreTests(ServerFactory server)
 
         public IEnumerable<string> Validate(JToken projectSettingsToken)
             => projectSettingsToken[name] is null ? [$"{name} is required"] : [];
+    }
+
+    [Fact]
+    public async Task TheStartAndTheEndOfAnExecutionsTaskReachTheStartAndWorkNotesHandlersOverTheBus()
+    {
+        var id = Guid.NewGuid().ToString("N")[..8];
+        var notes = new RecordingWorkNotesAppender();
+        await using var scope = server.BeginScopeWithOwnTaskQueue(builder =>
+        {
+            builder.RegisterType<StartHandler>().As<IEventuallyHandleEvent<DeploymentEvent>>();
+            builder.RegisterType<WorkNotesHandler>().As<IEventuallyHandleEvent<DeploymentEvent>>().As<IEventuallyHandleEvent<RunbookRunEventV2>>();
+            builder.RegisterInstance(notes).As<IWorkNotesAppender>();
+            builder.RegisterInstance(new FailsTask("ServerTasks-run" + id)).As<ITaskPrecondition>();
+        });
+        var deployment = new Deployment(("Deployments-" + id).ToDeploymentId(), "Deploy", "Projects-1".ToProjectId(), "Releases-1".ToReleaseId(), "Environments-1".ToDeploymentEnvironmentId(), "ServerTasks-deploy" + id);
+        var run = new RunbookRun("RunbookRuns-" + id, "Run", "Restart", "RunbookSnapshots-1", "Projects-1".ToProjectId(), "Environments-1".ToDeploymentEnvironmentId(), "ServerTasks-run" + id);
+        await scope.Resolve<IDocumentStore<Deployment, DeploymentId>>().Add(deployment, CancellationToken.None);
+        await scope.Resolve<IDocumentStore<RunbookRun, string>>().Add(run, CancellationToken.None);
+        var tasks = scope.Resolve<IDocumentStore<ServerTask, string>>();
+        await tasks.Add(new ServerTask(deployment.TaskId, "Deploy", JObject.FromObject(new { DeploymentId = deployment.Id.Value }), DateTimeOffset.UtcNow), CancellationToken.None);
+        await tasks.Add(new ServerTask(run.TaskId, "RunbookRun", JObject.FromObject(new { RunbookRunId = run.Id }), DateTimeOffset.UtcNow), CancellationToken.None);
+
+        await scope.Resolve<ServerTaskQueue>().RunPass(CancellationToken.None);
+        while (await scope.Resolve<InProcessServiceBus>().DispatchNext(CancellationToken.None))
+        {
+        }
+
+        var log = (TaskLogFactory.TaskLog)scope.Resolve<TaskLogFactory>().Get(new(deployment.TaskId));
+        Assert.Contains(log.Entries, e => e.Message == $"{deployment.TaskId} started");
+        Assert.Equal([$"{run.Id} {RunbookRunEventType.Failed}"], notes.Notes.Where(n => n.Contains(id)));
+    }
+
+    /// <summary>A provider's start handler, with an appender that writes the execution's task id.</summary>
+    class StartHandler(ITaskLogFactory taskLogFactory, IDocumentStore<Deployment, DeploymentId> deployments, ISystemLog systemLog)
+        : ChangeControlledDeploymentStartHandlerBase(taskLogFactory, deployments, new StartLineAppender(), systemLog);
+
+    class StartLineAppender : IStartTaskLogAppender
+    {
+        public Task AppendToTaskLog(IExecution execution, ITaskLog taskLog, CancellationToken ctx)
+        {
+            taskLog.Info($"{execution.TaskId} started");
+            return Task.CompletedTask;
+        }
+    }
+
+    class WorkNotesHandler(IReadOnlyDocumentStore<Deployment, DeploymentId> deployments, IReadOnlyDocumentStore<RunbookRun, string> runs, IWorkNotesAppender appender, ISystemLog systemLog)
+        : WorkNotesAppenderEventHandler(deployments, runs, appender, systemLog);
+
+    class RecordingWorkNotesAppender : IWorkNotesAppender
+    {
+        public List<string> Notes { get; } = [];
+
+        public Task AppendWorkNotes(Deployment deployment, DeploymentEventType eventType, CancellationToken cancellationToken)
+        {
+            Notes.Add($"{deployment.Id} {eventType}");
+            return Task.CompletedTask;
+        }
+
+        public Task AppendWorkNotes(RunbookRun runbookRun, RunbookRunEventType eventType, CancellationToken cancellationToken)
+        {
+            Notes.Add($"{runbookRun.Id} {eventType}");
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>Fails the one task named, and lets the others run.</summary>
+    class FailsTask(string taskId) : ITaskPrecondition
+    {
+        public string PreconditionName => "Test";
+
+        public Task Initialise(ServerTask task, CancellationToken cancellationToken) => Task.CompletedTask;
+
+        public Task<TaskPreconditionCheckResult> Check(ServerTask task, CancellationToken cancellationToken)
+            => Task.FromResult(task.Id == taskId ? TaskPreconditionCheckResult.Fail("refused", PreconditionName) : TaskPreconditionCheckResult.RunNow(PreconditionName));
     }
 }

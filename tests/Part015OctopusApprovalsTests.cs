@@ -38,7 +38,7 @@ public class Part015OctopusApprovalsTests(ServerFactory server)
     static readonly CancellationToken None = CancellationToken.None;
     readonly string suffix = Guid.NewGuid().ToString("N")[..8];
 
-    readonly ILifetimeScope scope = server.Services.GetRequiredService<ILifetimeScope>().BeginLifetimeScope();
+    readonly ILifetimeScope scope = server.BeginScopeWithOwnTaskQueue();
 
     T Get<T>() where T : notnull => scope.Resolve<T>();
     Task Add<TDocument, TKey>(TDocument document) where TDocument : class, Octopus.Data.Model.IId<TKey> => Get<IDocumentStore<TDocument, TKey>>().Add(document, None);

@@ -1,5 +1,9 @@
+using Autofac;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Octopus.Server.ServiceBus;
+using Octopus.Server.Tasks;
 
 namespace Octopus.Tests;
 
@@ -13,6 +17,18 @@ public class ServerFactory : WebApplicationFactory<Program>
     /// </summary>
     protected override void ConfigureWebHost(IWebHostBuilder builder)
         => builder.UseSetting("Octopus:ServerTaskQueue:IntervalSeconds", "86400").UseSetting("Octopus:ServiceBus:IntervalMilliseconds", "86400000");
+
+    /// <summary>
+    /// A scope with a task queue and a bus of its own, so the events that its queue passes publish
+    /// stay on its bus, for the test that ran them.
+    /// </summary>
+    public ILifetimeScope BeginScopeWithOwnTaskQueue(Action<ContainerBuilder>? configure = null)
+        => Services.GetRequiredService<ILifetimeScope>().BeginLifetimeScope(builder =>
+        {
+            builder.RegisterType<InProcessServiceBus>().AsSelf().SingleInstance();
+            builder.RegisterType<ServerTaskQueue>().AsSelf().SingleInstance();
+            configure?.Invoke(builder);
+        });
 }
 
 [CollectionDefinition(Name)]

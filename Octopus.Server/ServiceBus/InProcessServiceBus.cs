@@ -5,12 +5,13 @@ using Octopus.Core.ExecutionsV2.Infrastructure;
 using Octopus.Core.Infrastructure.ServiceBus;
 using Octopus.Core.Persistence.Database;
 using Octopus.Diagnostics;
+using Octopus.Server.Extensibility.Mediator;
 
 namespace Octopus.Server.ServiceBus;
 
 /// <summary>
 /// The bus, in process: a message sent or published is queued, then handed to every handler of its
-/// type (<see cref="IHandleMessages{T}"/>) in the container, one message at a time, each in its own
+/// type (<see cref="IHandleMessages{T}"/>, and <see cref="IEventuallyHandleEvent{TEvent}"/> for an event) in the container, one message at a time, each in its own
 /// unit of work whose database context is saved once its handlers end. The queue is worked through
 /// every <c>Octopus:ServiceBus:IntervalMilliseconds</c> (100); a message whose handler fails is logged
 /// and dropped.
@@ -46,6 +47,13 @@ public class InProcessServiceBus(ILifetimeScope rootScope, ISystemLog systemLog,
         var context = new InProcessMessageHandlerContext(this, next.Headers, cancellationToken);
         foreach (var handler in (IEnumerable<object>)scope.Resolve(typeof(IEnumerable<>).MakeGenericType(handlerType)))
             await (Task)handle.Invoke(handler, [next.Message, context])!;
+        if (next.Message is Octopus.Server.MessageContracts.IEvent)
+        {
+            var eventHandlerType = typeof(IEventuallyHandleEvent<>).MakeGenericType(next.Message.GetType());
+            var handleEvent = eventHandlerType.GetMethod(nameof(IEventuallyHandleEvent<Octopus.Server.MessageContracts.IEvent>.Handle))!;
+            foreach (var handler in (IEnumerable<object>)scope.Resolve(typeof(IEnumerable<>).MakeGenericType(eventHandlerType)))
+                await (Task)handleEvent.Invoke(handler, [next.Message, cancellationToken])!;
+        }
         await scope.Resolve<OctopusDbContextProvider>().SaveChangesAsync(cancellationToken);
         return true;
     }

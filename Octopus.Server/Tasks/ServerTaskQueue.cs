@@ -1,12 +1,18 @@
 using Autofac;
+using Newtonsoft.Json.Linq;
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Persistence;
 using Octopus.Core.Tasks;
+using Octopus.Core.Features.Runbooks.MessageContracts;
 using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Approvals;
+using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
+using Octopus.Server.MessageContracts.Features.Projects.Runbooks.RunbookRuns;
+using Octopus.Server.ServiceBus;
 
 namespace Octopus.Server.Tasks;
 
@@ -15,7 +21,9 @@ namespace Octopus.Server.Tasks;
 /// initialised once for a task, then checked on every pass): a task all of them let run is handed
 /// on to execution, one that any of them fails is failed, and the others wait. The pass also asks
 /// for every open change approval to be checked again. The engine that executes tasks is not
-/// rebuilt here, so a task handed on stays Executing. A pass runs every
+/// rebuilt here, so a task handed on stays Executing. A deployment's or runbook run's task that
+/// starts (is handed on) or ends (is failed) has its <see cref="DeploymentEvent"/> or
+/// <see cref="RunbookRunEventV2"/> published on the bus. A pass runs every
 /// <c>Octopus:ServerTaskQueue:IntervalSeconds</c> (5 by default).
 /// </summary>
 public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, IConfiguration configuration) : BackgroundService
@@ -48,6 +56,8 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
             await using var taskScope = scope.BeginLifetimeScope();
             task.State = await CheckPreconditions(task, taskScope, cancellationToken);
             await tasks.Update(task, cancellationToken);
+            if (ExecutionEvent(task) is { } fact)
+                scope.Resolve<InProcessServiceBus>().Enqueue(fact);
         }
 
         var publisher = scope.Resolve<IDomainEventPublisher>();
@@ -77,6 +87,32 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
         {
             return Fail(task, scope, ex.Message);
         }
+    }
+
+    /// <summary>
+    /// The bus event of a deployment or runbook run whose task has started or ended; null for other
+    /// tasks, for one that names no execution, and for one still queued.
+    /// </summary>
+    static IEvent? ExecutionEvent(ServerTask task)
+    {
+        var eventType = task.State switch
+        {
+            ServerTaskState.Executing => "Started",
+            ServerTaskState.Success => "Completed",
+            ServerTaskState.Failed => "Failed",
+            ServerTaskState.Canceled => "Cancelled",
+            _ => null
+        };
+        if (eventType == null)
+            return null;
+        return task.Name switch
+        {
+            "Deploy" when task.Arguments.Value<string>("DeploymentId") is { } deploymentId
+                => new DeploymentEvent(new DeploymentId(deploymentId), Enum.Parse<DeploymentEventType>(eventType), task.GetCorrelationId()),
+            "RunbookRun" when task.Arguments.Value<string>("RunbookRunId") is { } runbookRunId
+                => new RunbookRunEventV2(new RunbookRunId(runbookRunId), Enum.Parse<RunbookRunEventType>(eventType), task.GetCorrelationId()),
+            _ => null
+        };
     }
 
     static ServerTaskState Fail(ServerTask task, ILifetimeScope scope, string reason)
