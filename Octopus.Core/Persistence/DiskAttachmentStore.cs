@@ -5,17 +5,28 @@ using Octopus.Core.Configuration;
 
 namespace Octopus.Core.Persistence;
 
-/// <summary>Attachments kept as files in the server's artifacts folder.</summary>
+/// <summary>Attachments kept as files in the server's artifacts folder (a key's folders under it).</summary>
 public class DiskAttachmentStore(IOctopusPaths paths) : IAttachmentStore
 {
     public async Task Save(string key, Stream content, CancellationToken cancellationToken)
     {
-        Directory.CreateDirectory(paths.ArtifactsDirectory);
-        await using var file = File.Create(PathOf(key));
+        var path = PathOf(key);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        await using var file = File.Create(path);
         await content.CopyToAsync(file, cancellationToken);
     }
 
     public Stream Get(string key) => File.OpenRead(PathOf(key));
 
-    string PathOf(string key) => Path.Combine(paths.ArtifactsDirectory, Path.GetFileName(key));
+    public bool Exists(string key) => File.Exists(PathOf(key));
+
+    public void Delete(string key) => File.Delete(PathOf(key));
+
+    /// <summary>A key's folders are kept under the artifacts folder; none may lead out of it.</summary>
+    string PathOf(string key)
+    {
+        var root = Path.GetFullPath(paths.ArtifactsDirectory);
+        var path = Path.GetFullPath(Path.Combine(root, key));
+        return path.StartsWith(root + Path.DirectorySeparatorChar) ? path : Path.Combine(root, Path.GetFileName(key));
+    }
 }

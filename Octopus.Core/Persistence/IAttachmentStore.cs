@@ -9,4 +9,6 @@ public interface IAttachmentStore
 {
     Task Save(string key, Stream content, CancellationToken cancellationToken);
     Stream Get(string key);
+    bool Exists(string key);
+    void Delete(string key);
 }

@@ -3,7 +3,6 @@ using System.IO;
 using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Attachments;
-using Octopus.Core.Search;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Server.MessageContracts.Features;
 using Octopus.Server.MessageContracts.Features.Kubernetes;

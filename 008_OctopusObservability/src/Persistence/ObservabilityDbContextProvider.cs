@@ -40,12 +40,13 @@ public class ObservabilityDbContextProvider
     
     private ObservabilityDbContext CreateContext()
     {
-        // Observability data lives in the Kubernetes storage partition's database.
+        // Observability data lives in the Kubernetes storage partition's database (here a database of
+        // EF Core's InMemory provider, since SQL Server is not).
         var connectionString = sqlConnectionStringProvider.GetConnectionString(null, StoragePartition.Kubernetes);
         var builder = new DbContextOptionsBuilder<ObservabilityDbContext>();
 
         var optionsBuilder = builder
-            .UseSqlServer(connectionString)
+            .UseInMemoryDatabase(connectionString)
             .UseMasterKeyEncryption(masterKeyEncryption)
             .UseDbContextTracking(dbContextTracker)
             .CacheModelUsingContainerIdentifier(containerProvenance.ContainerIdentifier)

@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+using Microsoft.EntityFrameworkCore;
+
 namespace Octopus.Observability.Persistence.Migrations
 {
     /// <summary>

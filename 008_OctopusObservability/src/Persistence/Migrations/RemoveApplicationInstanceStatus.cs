@@ -2,7 +2,6 @@
 
 using Microsoft.EntityFrameworkCore.Migrations;
 using Octopus.Observability.Models;
-using Octopus.Observability.Persistence.Converters;
 using System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;

@@ -1,0 +1,5 @@
+namespace Octopus.Core.Features.Kubernetes;
+
+public interface IAttachmentStoreManifestRepository : IManifestRepository
+{
+}

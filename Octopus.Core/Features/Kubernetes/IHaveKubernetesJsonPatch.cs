@@ -1,0 +1,6 @@
+namespace Octopus.Core.Features.Kubernetes;
+
+public interface IHaveKubernetesJsonPatch
+{
+    JsonPatchAttachmentKey GetJsonPatchAttachmentKey();
+}

@@ -1,0 +1,6 @@
+namespace Octopus.Core.Features.Kubernetes;
+
+public interface IHaveKubernetesManifest
+{
+    ManifestAttachmentKey GetManifestAttachmentKey();
+}

@@ -1,0 +1,6 @@
+namespace Octopus.Core.RelationalStorage;
+
+public interface ISqlConnectionStringProvider
+{
+    string GetConnectionString(string? applicationName, StoragePartition partition);
+}
