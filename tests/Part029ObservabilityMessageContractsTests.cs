@@ -13,7 +13,7 @@ public class Part029ObservabilityMessageContractsTests
     {
         var request = new ReplaceMonitoredResourcesRequest
         {
-            ApplicationInstanceId = new ApplicationInstanceId { Value = Guid.NewGuid().ToString() },
+            ApplicationInstanceId = new Octopus.Observability.MessageContracts.ApplicationInstanceId { Value = Guid.NewGuid().ToString() },
             ClusterId = new ClusterId { Value = "Machines-1" },
             PresentMonitoredResources =
             {
