@@ -36,6 +36,7 @@ public class CoreModule : Module
         builder.RegisterType<Orchestration.Artifacts.ArtifactStore>().As<Orchestration.Artifacts.IArtifactStore>().InstancePerLifetimeScope();
         builder.RegisterType<Orchestration.ServerTasks.ServerTaskFactory>().As<Orchestration.ServerTasks.IServerTaskFactory>().InstancePerLifetimeScope();
         builder.RegisterType<EventStore>().As<IEventStore>().InstancePerLifetimeScope();
+        builder.RegisterType<RawEventStore>().As<IRawEventStore>().InstancePerLifetimeScope();
         builder.RegisterType<DomainEventPublisher>().As<IDomainEventPublisher>().InstancePerLifetimeScope();
         builder.RegisterType<ProjectSettingsValuesProvider>().As<Server.Extensibility.HostServices.Model.Projects.IProvideProjectSettingsValues>().InstancePerLifetimeScope();
         builder.RegisterType<DeploymentEnvironmentSettingsValuesProvider>().As<Server.Extensibility.HostServices.Model.Environments.IProvideDeploymentEnvironmentSettingsValues>().InstancePerLifetimeScope();

@@ -7,6 +7,7 @@ using Octopus.Server;
 using Octopus.Server.Database;
 using Octopus.Server.Extensibility.Extensions.Infrastructure;
 using Octopus.Server.Extensions;
+using Octopus.Server.Migrator;
 using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
 using Octopus.Server.Extensibility.Projects.CreateReleases.MessageContracts;
 using Octopus.Server.MessageContracts.HttpRoutes;
@@ -42,6 +43,13 @@ app.Services.GetRequiredService<DatabaseUpgrader>().Upgrade();
 foreach (var initializer in app.Services.GetRequiredService<IEnumerable<IExecuteWhenDatabaseInitializes>>())
     await initializer.Execute(CancellationToken.None);
 Plugins.Configure(app.Services, args);
+if (MigratorCommands.IsMigratorCommand(args))
+{
+    // The migrator's verbs run against the store and exit; the server is not started.
+    Environment.ExitCode = MigratorCommands.Run(app.Services, args);
+    return;
+}
+
 Plugins.MapEndpoints(app);
 CommandRoutes.Map(app, typeof(CreateChannelCommandRoute).Assembly, typeof(CreateReleaseCommandV1HttpRoute).Assembly, typeof(CreateDeploymentUntenantedCommandV1HttpRoute).Assembly);
 app.Lifetime.ApplicationStarted.Register(() => Log.Information("Octopus Server started, listening on {Urls}", string.Join(", ", app.Urls)));

@@ -98,6 +98,9 @@ class ServerModule : Module
         builder.RegisterAssemblyTypes(typeof(Octopus.Server.Extensibility.Projects.CreateExecutions.IPackageVersionResolver).Assembly)
             .AsClosedTypesOf(typeof(Octopus.Server.Extensibility.Mediator.IHandleCommand<,>)).InstancePerDependency();
 
+        // 011: the migrator's module (its Kubernetes API host service).
+        builder.RegisterModule<Octopus.Migrator.Core.Extensibility.MigratorExtensibilityModule>();
+
         Plugins.Register(builder, Plugins.FindModules());
     }
 }

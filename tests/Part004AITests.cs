@@ -54,7 +54,7 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         await Container.Resolve<IDocumentStore<VariableSet, VariableSetIdentifier>>().Add(variables, ct);
         await Container.Resolve<IDocumentStore<DeploymentProcess, string>>().Add(new DeploymentProcess("DeploymentProcess-4001-s1", Space, project)
         {
-            Steps = [new DeploymentStepResource { Name = "Run a Script", Actions = [new DeploymentActionResource { Name = "Run a Script", ActionType = "Octopus.Script" }] }]
+            Steps = [new DeploymentStep { Name = "Run a Script", Actions = [new DeploymentAction { Name = "Run a Script", ActionType = "Octopus.Script" }] }]
         }, ct);
         await Container.Resolve<IDocumentStore<Deployment, DeploymentId>>().Add(new Deployment(new DeploymentId("Deployments-4001"), "Deploy to Development", project, new ReleaseId("Releases-4001"), new DeploymentEnvironmentId("Environments-4001"), DeployTask)
         {
@@ -62,7 +62,7 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         }, ct);
         await Container.Resolve<IDocumentStore<RunbookProcess, string>>().Add(new RunbookProcess("RunbookProcess-4001", Space, project)
         {
-            Steps = [new DeploymentStepResource { Name = "Restart the service", Actions = [new DeploymentActionResource { Name = "Restart", ActionType = "Octopus.Script" }] }]
+            Steps = [new DeploymentStep { Name = "Restart the service", Actions = [new DeploymentAction { Name = "Restart", ActionType = "Octopus.Script" }] }]
         }, ct);
         await Container.Resolve<IDocumentStore<RunbookSnapshot, string>>().Add(new RunbookSnapshot("RunbookSnapshots-4001", Space, project, "Restart") { GitRef = "refs/heads/main", GitCommit = "0a1b2c" }, ct);
         await Container.Resolve<IDocumentStore<RunbookRun, string>>().Add(new RunbookRun("RunbookRuns-4001", "Run Restart", "Restart", "RunbookSnapshots-4001", project, new DeploymentEnvironmentId("Environments-4001"), RunbookTask)

@@ -5,4 +5,5 @@ public interface IOctopusPaths
 {
     string ImportsDirectory { get; }
     string ArtifactsDirectory { get; }
+    string TaskLogDirectory { get; }
 }

@@ -7,4 +7,5 @@ public class OctopusPaths(IHomeConfiguration home) : IOctopusPaths
 {
     public string ImportsDirectory => Path.Combine(home.HomeDirectory, "Imports");
     public string ArtifactsDirectory => Path.Combine(home.HomeDirectory, "Artifacts");
+    public string TaskLogDirectory => Path.Combine(home.HomeDirectory, "TaskLogs");
 }

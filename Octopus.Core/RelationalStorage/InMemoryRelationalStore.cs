@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Persistence;
 using Octopus.Data.Model;
+using SqlServerStandIn;
 
 namespace Octopus.Core.RelationalStorage;
 
@@ -16,11 +17,16 @@ namespace Octopus.Core.RelationalStorage;
 public class InMemoryRelationalStore : IRawRelationalStore
 {
     readonly InMemoryDocumentStorage storage;
+    readonly SqlStandInDatabase database;
 
-    public InMemoryRelationalStore(InMemoryDocumentStorage storage)
+    public InMemoryRelationalStore(InMemoryDocumentStorage storage, SqlStandInDatabase database)
     {
         this.storage = storage;
+        this.database = database;
     }
+
+    public IRawRelationalTransaction BeginTransaction(string name, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted)
+        => new RawTransaction(storage, new RawDbContext(database.CreateConnection));
 
     public Task<IRelationalTransaction> BeginTransactionAsync(string name, CancellationToken cancellationToken, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted)
         => Task.FromResult<IRelationalTransaction>(new Transaction(storage));

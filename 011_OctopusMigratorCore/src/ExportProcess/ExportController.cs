@@ -13,14 +13,12 @@ using Octopus.Core.Configuration;
 using Octopus.Core.Extensions;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Artifacts;
+using Octopus.Core.Model.Attachments;
 using Octopus.Core.Model.Configuration;
 using Octopus.Core.Model.Configuration.Server;
-using Octopus.Core.Model.Configuration.ServerNode;
 using Octopus.Core.Model.Events;
-using Octopus.Core.Model.Extensions;
 using Octopus.Core.Model.Features;
 using Octopus.Core.Model.Installation;
-using Octopus.Core.Model.Packages;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Projects.ProjectTrigger;
 using Octopus.Core.Model.Smtp;
@@ -30,19 +28,14 @@ using Octopus.Core.Model.TagSets;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.Model.Users;
 using Octopus.Core.Model.Variables;
-using Octopus.Core.Model.Workers;
+using Octopus.Core.Persistence;
 using Octopus.Core.Properties;
-using Octopus.Core.Queries;
 using Octopus.Core.RelationalStorage;
 using Octopus.Core.Resources;
 using Octopus.Core.Serialization.ExportModel;
-using Octopus.Core.Spaces;
 using Octopus.Core.Validation;
-using Octopus.Core.Versioning;
 using Octopus.Core.WebPortal;
 using Octopus.Data.Model;
-using Octopus.Data.Model.Configuration;
-using Octopus.Data.Storage.Configuration.FileSystem;
 using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.Extensions.Infrastructure.Configuration;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -646,7 +639,7 @@ public class ExportController
         // Two levels up from Releases/<project>/<channel>/<version> gives
         // Releases/<project>/LibraryVariableSetSnapshots. All channels and versions of a project
         // share that folder.
-        var libraryDirectoryPath = Path.Combine(directoryPath, @"..\..\LibraryVariableSetSnapshots");
+        var libraryDirectoryPath = Path.Combine(directoryPath, "..", "..", "LibraryVariableSetSnapshots");
 
         // Does the project reference a library variable set? If so, include the snapshots too.
         foreach (var librarySnapshot in release.LibraryVariableSetSnapshots)
@@ -711,7 +704,7 @@ public class ExportController
 
         // Runbook snapshots live at RunbookSnapshots/<project>/<name>, so one level up gives
         // RunbookSnapshots/<project>/LibraryVariableSetSnapshots.
-        var libraryDirectoryPath = Path.Combine(directoryPath, @"..\LibraryVariableSetSnapshots");
+        var libraryDirectoryPath = Path.Combine(directoryPath, "..", "LibraryVariableSetSnapshots");
 
         // Does the project reference a library variable set? If so, include the snapshots too.
         foreach (var librarySnapshot in runbookSnapshot.LibraryVariableSetSnapshots)

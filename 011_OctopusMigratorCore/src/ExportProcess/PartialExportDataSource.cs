@@ -6,7 +6,6 @@ using Octopus.Core.BuiltInReleaseFeed;
 using Octopus.Core.Extensions;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Accounts.Spaces;
-using Octopus.Core.Model.Certificates;
 using Octopus.Core.Model.Configuration;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Events;

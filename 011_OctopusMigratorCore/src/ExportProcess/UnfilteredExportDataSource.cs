@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Accounts.Spaces;
 using Octopus.Core.Model.Configuration;
 using Octopus.Core.Model.Environments;
+using Octopus.Core.Model.Events;
 using Octopus.Core.Model.Feeds;
 using Octopus.Core.Model.Installation;
 using Octopus.Core.Model.Lifecycles;
@@ -216,6 +218,13 @@ namespace Octopus.Migrator.Core.ExportProcess
         {
             systemLog.Info("Loading tenant variables...");
             return transaction.Query<TenantVariable>().Where(tv => tv.TenantId == tenantId).ToArray();
+        }
+
+        public Event[] GetEventsInSpaces(IEnumerable<Space> spaces)
+        {
+            systemLog.Info("Loading events...");
+            var spaceIds = spaces.Select(s => s.Id).ToList();
+            return transaction.Query<Event>().AsEnumerable().Where(e => e.SpaceId != null && spaceIds.Contains(e.SpaceId.Value)).ToArray();
         }
 
         public UserRole[] GetUserRoles()

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Model.Projects;
@@ -17,7 +18,7 @@ public class GetDeploymentProcessSnapshotRequestHandler(IReadOnlyDocumentStore<D
         {
             Id = process.Id.ToDeploymentProcessId(),
             ProjectId = process.ProjectId,
-            Steps = process.Steps
+            Steps = process.Steps.Select(s => s.ToResource()).ToList()
         });
     }
 }

@@ -1,9 +1,11 @@
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Persistence;
 using Octopus.Server.Extensibility.Mediator;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Runbooks.RunbookProcesses;
 
@@ -28,6 +30,6 @@ public class GetRunbookProcessByIdRequestV2Handler(IReadOnlyDocumentStore<Runboo
         var process = await processes.GetAsync(id.Value, cancellationToken);
         if (process.ProjectId != projectId)
             throw new EntityNotFoundException($"The runbook process {id} does not belong to the project {projectId}.");
-        return new GetRunbookProcessByIdResponseV2(new RunbookProcessV2Resource { Id = id, Steps = process.Steps });
+        return new GetRunbookProcessByIdResponseV2(new RunbookProcessV2Resource { Id = id, Steps = process.Steps.Select(s => (ProcessElementResource)s.ToResource()).ToList() });
     }
 }

@@ -10,6 +10,8 @@ public class Event : IId
 {
     public static EventBuilder Build(EventCategory category, SpaceId? spaceId) => new(category, spaceId);
 
+    public static EventBuilder Build(EventCategory category) => new(category, null);
+
     public Event(string id, EventCategory category, SpaceId? spaceId, string message, DateTimeOffset occurred, IReadOnlyList<EventReference> messageReferences, IReadOnlyList<string> relatedDocumentIds)
     {
         Id = id;
@@ -28,4 +30,5 @@ public class Event : IId
     public DateTimeOffset Occurred { get; }
     public IReadOnlyList<EventReference> MessageReferences { get; }
     public IReadOnlyList<string> RelatedDocumentIds { get; }
+    public string? Details { get; init; }
 }

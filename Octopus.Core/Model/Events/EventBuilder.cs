@@ -50,6 +50,14 @@ namespace Octopus.Core.Model.Events
             return this;
         }
 
+        public string? Details { get; private set; }
+
+        public EventBuilder WithDetails(string details)
+        {
+            Details = details;
+            return this;
+        }
+
         public EventBuilder WithDeploymentId(DeploymentId deploymentId)
         {
             DeploymentId = deploymentId;

@@ -6,7 +6,9 @@ namespace Octopus.Core.Model.Events
     public enum EventCategory
     {
         ChangePreconditionCreatedOk,
+        Completed,
         General,
+        Importing,
         ProjectExported,
         ProjectImported
     }

@@ -1,6 +1,27 @@
+using Octopus.Core.Model.Spaces;
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Feeds;
+using Octopus.Server.MessageContracts.Features.Spaces;
+
 namespace Octopus.Core.Model.Feeds;
 
-/// <summary>The base of the stored Feed kinds, told apart by their FeedType.</summary>
-public abstract class Feed
+/// <summary>A package feed of a space; its FeedType names the concrete kind it is stored as.</summary>
+public abstract class Feed : IId, INamed, IMayHaveSpace
 {
+    public static readonly FeedId BuiltIn = new("feeds-builtin");
+    public static readonly FeedId BuiltInReleases = new("feeds-builtin-releases");
+
+    protected Feed(SpaceId? spaceId, FeedId id, string name, string slug)
+    {
+        SpaceId = spaceId;
+        Id = id.Value;
+        Name = name;
+        Slug = slug;
+    }
+
+    public string Id { get; private set; }
+    public SpaceId? SpaceId { get; private set; }
+    public string Name { get; private set; }
+    public string Slug { get; private set; }
+    public abstract FeedType FeedType { get; }
 }

@@ -1,3 +1,4 @@
+using Octopus.Core.Model.Lifecycles;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -7,7 +8,7 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Projects
 {
     /// <summary>A channel of a project: a named line that its releases are created in.</summary>
-    public class Channel : IId<ChannelId>, INamed, IMayHaveSpace
+    public class Channel : IId<ChannelId>, IId<string>, INamed, IMayHaveSpace
     {
         public Channel(ChannelId id, string name, ProjectId projectId, SpaceId spaceId)
         {
@@ -23,6 +24,10 @@ namespace Octopus.Core.Model.Projects
         public SpaceId SpaceId { get; }
         public string? Description { get; set; }
 
+        public LifecycleId? LifecycleId { get; set; }
+
         SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+
+        string IId<string>.Id => Id.Value;
     }
 }

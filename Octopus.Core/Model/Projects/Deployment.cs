@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Tenants;
@@ -33,5 +34,6 @@ namespace Octopus.Core.Model.Projects
         public IReadOnlyList<ChangeRequestSettings>? ChangeRequestSettings { get; set; }
         public string DeploymentProcessId { get; set; } = string.Empty;
         public TenantId? TenantId { get; set; }
+        public ReferenceCollection DeployedToMachineIds { get; init; } = new();
     }
 }

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.Projects
 {
-    public class Project : IId, INamed
+    public class Project : IId, INamed, IMayHaveSpace
     {
         public Project(string id, string name, SpaceId spaceId)
         {
@@ -19,5 +20,10 @@ namespace Octopus.Core.Model.Projects
         public List<ExtensionSettingsValues> ExtensionSettings { get; } = new();
         public SpaceId SpaceId { get; }
         public string? VariableSetId { get; set; }
+        public string? ProjectGroupId { get; set; }
+        public string? LifecycleId { get; set; }
+        public ReferenceCollection IncludedLibraryVariableSetIds { get; init; } = new();
+
+        SpaceId? IMayHaveSpace.SpaceId => SpaceId;
     }
 }

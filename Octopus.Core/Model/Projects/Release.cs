@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Channels;
@@ -19,5 +20,8 @@ namespace Octopus.Core.Model.Projects
         public ProjectId ProjectId { get; }
         public string? ReleaseNotes { get; set; }
         public ChannelId? ChannelId { get; set; }
+        public DeploymentProcessIdentifier? ProjectDeploymentProcessSnapshotId { get; set; }
+        public string? ProjectVariableSetSnapshotId { get; set; }
+        public List<LibraryVariableSetSnapshot> LibraryVariableSetSnapshots { get; init; } = [];
     }
 }

@@ -5,11 +5,14 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Projects;
 
 /// <summary>A runbook of a project, and the snapshot of it that is published (run by default).</summary>
-public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed
+public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed, IId<RunbookIdentifier>
 {
     public string Id { get; } = id;
     public SpaceId SpaceId { get; } = spaceId;
     public ProjectId ProjectId { get; } = projectId;
     public string Name { get; } = name;
     public string? PublishedRunbookSnapshotId { get; set; }
+    public string RunbookProcessId { get; init; } = string.Empty;
+
+    RunbookIdentifier IId<RunbookIdentifier>.Id => new(Id);
 }

@@ -9,10 +9,12 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>
 /// A runbook's process, or the frozen copy of it that a snapshot or run used.
 /// </summary>
-public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IId
+public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IId, IId<RunbookProcessIdentifier>, IProcess
 {
     public string Id { get; } = id;
     public SpaceId SpaceId { get; } = spaceId;
     public ProjectId ProjectId { get; } = projectId;
-    public List<ProcessElementResource> Steps { get; init; } = [];
+    public List<DeploymentStep> Steps { get; init; } = [];
+
+    RunbookProcessIdentifier IId<RunbookProcessIdentifier>.Id => new RunbookProcessDatabaseId(Id);
 }

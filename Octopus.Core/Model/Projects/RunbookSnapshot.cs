@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -15,5 +16,9 @@ public class RunbookSnapshot(string id, SpaceId spaceId, ProjectId projectId, st
     public ProjectId ProjectId { get; } = projectId;
     public string Name { get; } = name;
     public string? GitRef { get; init; }
+    public string RunbookId { get; init; } = string.Empty;
+    public RunbookProcessIdentifier? FrozenRunbookProcessId { get; init; }
+    public string? FrozenProjectVariableSetId { get; init; }
+    public List<LibraryVariableSetSnapshot> LibraryVariableSetSnapshots { get; init; } = [];
     public string? GitCommit { get; init; }
 }

@@ -13,4 +13,6 @@ public class Space : IId, INamed
 
     public string Id { get; }
     public string Name { get; }
+    public bool IsDefault { get; set; }
+    public bool IsPrivate { get; set; }
 }

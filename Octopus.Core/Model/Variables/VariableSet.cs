@@ -15,6 +15,7 @@ namespace Octopus.Core.Model.Variables
 
         public VariableSetIdentifier Id { get; }
         public VariableCollection Variables { get; } = new();
+        public int Version { get; set; }
 
         /// <summary>
         /// An unscoped variable of the same name is replaced.

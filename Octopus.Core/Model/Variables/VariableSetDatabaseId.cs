@@ -1,3 +1,4 @@
+using Octopus.Server.MessageContracts.Features.Projects;
 namespace Octopus.Core.Model.Variables
 {
     /// <summary>
@@ -8,5 +9,8 @@ namespace Octopus.Core.Model.Variables
         public VariableSetDatabaseId(string value) : base(value)
         {
         }
+
+        /// <summary>A project's own variable set is named after the project.</summary>
+        public static VariableSetDatabaseId DeriveFromProjectId(ProjectId projectId) => new("variableset-" + projectId.Value);
     }
 }

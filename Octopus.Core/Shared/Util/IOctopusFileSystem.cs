@@ -22,4 +22,10 @@ public interface IOctopusFileSystem
     string ReadFile(string path);
     string ReadAllText(string path);
     void OverwriteFile(string path, string contents);
+    bool DirectoryExists(string path);
+    bool DirectoryIsEmpty(string path);
+    IEnumerable<string> EnumerateFilesRecursively(string parentDirectoryPath, params string[] searchPatterns);
+    Task PurgeDirectory(string path, CancellationToken cancellationToken, DeletionOptions options);
+    void CopyDirectory(string sourcePath, string targetPath, int overwriteFileRetryAttempts);
+    ReplaceStatus Replace(string path, Stream stream, int overwriteFileRetryAttempts);
 }

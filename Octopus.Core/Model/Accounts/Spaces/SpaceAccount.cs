@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using Octopus.Core.Model.Spaces;
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Features.Tenants;
+
+namespace Octopus.Core.Model.Accounts.Spaces;
+
+/// <summary>An account (cloud credentials, SSH key, token, …) of a space, scoped to environments and tenants.</summary>
+public class SpaceAccount(string id, SpaceId spaceId, string name) : IId, INamed, IMayHaveSpace
+{
+    public string Id { get; private set; } = id;
+    public SpaceId SpaceId { get; private set; } = spaceId;
+    public string Name { get; private set; } = name;
+    public HashSet<DeploymentEnvironmentId> EnvironmentIds { get; private set; } = [];
+    public HashSet<TenantId> TenantIds { get; private set; } = [];
+    public HashSet<string> TenantTags { get; private set; } = [];
+
+    SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+
+    public void ChangeEnvironmentIds(IEnumerable<DeploymentEnvironmentId> environmentIds) => EnvironmentIds = [.. environmentIds];
+
+    public void ChangeTenantIds(IEnumerable<TenantId> tenantIds) => TenantIds = [.. tenantIds];
+}

@@ -1,0 +1,10 @@
+using Octopus.Data.Model;
+
+namespace Octopus.Core.Model.Projects;
+
+/// <summary>A step template from the community library, kept by the server for every space.</summary>
+public class CommunityActionTemplate(string id, string name) : IId, INamed
+{
+    public string Id { get; private set; } = id;
+    public string Name { get; private set; } = name;
+}

@@ -1,0 +1,3 @@
+namespace Octopus.Core.Model.Projects;
+
+public class RunbookProcessDatabaseId(string value) : RunbookProcessIdentifier(value);

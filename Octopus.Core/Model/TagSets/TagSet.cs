@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Octopus.Core.Model.Spaces;
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Spaces;
+
+namespace Octopus.Core.Model.TagSets;
+
+/// <summary>A set of tags that tenants are tagged with.</summary>
+public class TagSet(string id, SpaceId spaceId, string name) : IId, INamed, IMayHaveSpace
+{
+    public string Id { get; private set; } = id;
+    public SpaceId SpaceId { get; private set; } = spaceId;
+    public string Name { get; private set; } = name;
+    public List<Tag> Tags { get; private set; } = [];
+
+    SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+}

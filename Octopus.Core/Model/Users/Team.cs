@@ -1,0 +1,33 @@
+using Octopus.Core.Model.Spaces;
+using Octopus.Data.Model;
+using Octopus.Core.Model;
+using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Features.Teams;
+
+namespace Octopus.Core.Model.Users;
+
+/// <summary>A team of users, of the system or of one space; the built-in teams have fixed ids.</summary>
+public abstract class Team : IId, INamed, IMayHaveSpace
+{
+    public const string EveryoneTeamId = "teams-everyone";
+    public const string OctopusAdministratorsTeamId = "teams-administrators";
+    public const string OctopusManagersTeamId = "teams-managers";
+    public const string SpaceManagersTeamIdPrefix = "teams-spacemanagers-";
+    public const string SpaceManagerTeamName = "Space Managers";
+    public static readonly string DefaultSpaceManagersTeamId = SpaceManagersTeamIdFor(DefaultIdentifiers.DefaultSpaceId);
+
+    protected Team(SpaceId? spaceId, TeamId id, string name, string slug)
+    {
+        SpaceId = spaceId;
+        Id = id.Value;
+        Name = name;
+        Slug = slug;
+    }
+
+    public string Id { get; private set; }
+    public SpaceId? SpaceId { get; private set; }
+    public string Name { get; private set; }
+    public string Slug { get; private set; }
+
+    public static string SpaceManagersTeamIdFor(SpaceId spaceId) => SpaceManagersTeamIdPrefix + spaceId.Value;
+}

@@ -1,0 +1,19 @@
+using Octopus.Core.Model.Spaces;
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Features.Tenants;
+
+namespace Octopus.Core.Model.Variables;
+
+/// <summary>The value a tenant gives a template of a project or library variable set (its owner).</summary>
+public class TenantVariable(string id, SpaceId spaceId, TenantId tenantId, string ownerId, string templateId, string? value) : IId, IMayHaveSpace
+{
+    public string Id { get; private set; } = id;
+    public SpaceId SpaceId { get; private set; } = spaceId;
+    public TenantId TenantId { get; private set; } = tenantId;
+    public string OwnerId { get; private set; } = ownerId;
+    public string TemplateId { get; private set; } = templateId;
+    public string? Value { get; private set; } = value;
+
+    SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+}

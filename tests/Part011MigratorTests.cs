@@ -1,0 +1,114 @@
+using Autofac;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Octopus.Core.Configuration;
+using Octopus.Core.Model.Projects;
+using Octopus.Core.Model.ServerTasks;
+using Octopus.Core.Model.Spaces;
+using Octopus.Core.Model.Variables;
+using Octopus.Core.Persistence;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.Migrator;
+using Octopus.Variables;
+using Octopus.Variables.Special;
+
+namespace Octopus.Tests;
+
+/// <summary>
+/// The migrator's export and import verbs (part 011), run on the start's command line against
+/// servers of their own, each with an empty store and its own home folder.
+/// </summary>
+public class Part011MigratorTests : IDisposable
+{
+    const string Password = "Migrat0r-Secret";
+    static readonly CancellationToken None = CancellationToken.None;
+    static readonly SpaceId Space = new("Spaces-1");
+    readonly string root = Path.Combine(Path.GetTempPath(), "p011-" + Guid.NewGuid().ToString("N"));
+    readonly List<IDisposable> servers = [];
+
+    string Folder(string name) => Path.Combine(root, name);
+
+    IServiceProvider NewServer(string home)
+    {
+        Directory.CreateDirectory(Folder(home));
+        var factory = new ServerFactory().WithWebHostBuilder(b => b.UseContentRoot(Folder(home)));
+        servers.Add(factory);
+        return factory.Services;
+    }
+
+    static T Store<T>(IServiceProvider services) where T : notnull => services.GetRequiredService<ILifetimeScope>().Resolve<T>();
+
+    /// <summary>A project with its variable set and a deployment process whose one step runs an inline script.</summary>
+    static async Task AddProject(IServiceProvider services, string id, string name)
+    {
+        var projectId = new ProjectId(id);
+        await Store<IDocumentStore<Project, string>>(services).Add(new Project(id, name, Space) { VariableSetId = "variableset-" + id }, None);
+        var variables = new VariableSet(VariableSetDatabaseId.DeriveFromProjectId(projectId));
+        variables.AddOrReplaceVariable("Greeting", "Hello from " + name);
+        await Store<IDocumentStore<VariableSet, VariableSetIdentifier>>(services).Add(variables, None);
+        var action = new DeploymentAction { Name = "Run", ActionType = "Octopus.Script" };
+        action.Properties[SpecialVariables.Action.Script.ScriptBody] = new PropertyValue("echo " + name);
+        action.Properties[SpecialVariables.Action.Script.Syntax] = new PropertyValue("Bash");
+        await Store<IDocumentStore<DeploymentProcess, string>>(services).Add(
+            new DeploymentProcess(DeploymentProcessDatabaseId.DeriveFromProjectId(projectId).Value, Space, projectId) { Steps = [new DeploymentStep { Name = "Greet", Actions = [action] }] }, None);
+    }
+
+    /// <summary>A source server holding two projects and a server task with its log.</summary>
+    async Task<IServiceProvider> SourceWithTwoProjectsAndATaskLog()
+    {
+        var source = NewServer("source");
+        await Store<IDocumentStore<Space, string>>(source).Add(new Space(Space.Value, "Default") { IsDefault = true }, None);
+        await AddProject(source, "Projects-1", "Web");
+        await AddProject(source, "Projects-2", "Api");
+        await Store<IDocumentStore<ServerTask, string>>(source).Add(new ServerTask("ServerTasks-7", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space }, None);
+        var logs = Store<IOctopusPaths>(source).TaskLogDirectory;
+        Directory.CreateDirectory(logs);
+        File.WriteAllLines(Path.Combine(logs, "servertasks-7_abc.txt"), [
+            """["ServerTasks-7_abc","Info","2026-01-01T10:00:00+00:00","Deploying Web"]""",
+            """["ServerTasks-7_abc/1","Info","2026-01-01T10:00:01+00:00","Step 1"]"""
+        ]);
+        return source;
+    }
+
+    [Fact]
+    public async Task WholeStoreIsExportedToAFolderWithItsScriptsAndTaskLogs()
+    {
+        var source = await SourceWithTwoProjectsAndATaskLog();
+
+        var exitCode = MigratorCommands.Run(source, ["export", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs", "--inlineScripts=ExtractToFiles"]);
+
+        Assert.Equal(0, exitCode);
+        var web = Path.Combine(Folder("export"), "Projects", "Spaces-1.Web");
+        Assert.True(File.Exists(Path.Combine(web, "Web.json")));
+        Assert.True(File.Exists(Path.Combine(Folder("export"), "Projects", "Spaces-1.Api", "Api-VariableSet.json")));
+        Assert.Equal("echo Web", File.ReadAllText(Path.Combine(web, "Web - Greet - Run - Script.sh")));
+        var process = JObject.Parse(File.ReadAllText(Path.Combine(web, "Web-DeploymentProcess.json")));
+        Assert.Contains("Web - Greet - Run - Script.sh", process.ToString());
+        Assert.True(File.Exists(Path.Combine(Folder("export"), "metadata.json")));
+        Assert.Single(Directory.GetFiles(Path.Combine(Folder("export"), "ServerTasks"), "*.ServerTasks-7.json"));
+        Assert.True(File.Exists(Path.Combine(Folder("export"), "TaskLogs", "servertasks-7_abc.txt")));
+    }
+
+    [Fact]
+    public async Task PartialExportByProjectWritesOnlyThatProject()
+    {
+        var source = await SourceWithTwoProjectsAndATaskLog();
+
+        var exitCode = MigratorCommands.Run(source, ["export", "--directory=" + Folder("partial"), "--password=" + Password, "--project=Api"]);
+
+        Assert.Equal(0, exitCode);
+        Assert.Equal(["Spaces-1.Api"], Directory.GetDirectories(Path.Combine(Folder("partial"), "Projects")).Select(Path.GetFileName));
+        Assert.False(Directory.Exists(Path.Combine(Folder("partial"), "ServerTasks")));
+        Assert.Equal(1, MigratorCommands.Run(source, ["export", "--directory=" + Folder("missing"), "--password=" + Password, "--project=Shop"]));
+    }
+
+    public void Dispose()
+    {
+        foreach (var server in servers)
+            server.Dispose();
+        if (Directory.Exists(root))
+            Directory.Delete(root, true);
+    }
+}
