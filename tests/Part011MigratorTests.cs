@@ -104,6 +104,16 @@ public class Part011MigratorTests : IDisposable
         Assert.Equal(1, MigratorCommands.Run(source, ["export", "--directory=" + Folder("missing"), "--password=" + Password, "--project=Shop"]));
     }
 
+    [Fact]
+    public void ExportConfigurationWithoutAFolderOrPasswordIsRefused()
+    {
+        var server = NewServer("refused");
+
+        Assert.Equal(1, MigratorCommands.Run(server, ["export", "--directory= ", "--password=" + Password]));
+        Assert.Equal(1, MigratorCommands.Run(server, ["export", "--directory=" + Folder("export")]));
+        Assert.False(Directory.Exists(Folder("export")));
+    }
+
     public void Dispose()
     {
         foreach (var server in servers)
