@@ -50,6 +50,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
             typeof(DashboardConfigurationImporter),
             typeof(ApiKeyImporter),
             typeof(SpaceAccountImporter),
+            typeof(AccountImporter),
             typeof(DeploymentTargetImporter),
             typeof(WorkerImporter),
             typeof(ProjectVariablesImporter),

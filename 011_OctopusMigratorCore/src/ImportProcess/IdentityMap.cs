@@ -457,9 +457,9 @@ namespace Octopus.Migrator.Core.ImportProcess
                 return null;
             }
 
-            // This passes true whatever the caller asked for, so this overload never throws for a
-            // missing id; a missing id yields null and is counted by the collection overload.
-            var remapped = Remap(spaceId, id.Value, true);
+            // A missing id throws unless the caller asked for an optional mapping, in which case it
+            // yields null and is counted by the collection overload.
+            var remapped = Remap(spaceId, id.Value, optional);
 
             // optional mapping
             if (remapped == null)

@@ -71,8 +71,8 @@ class TaskLogImporter
             // each file is written by one consumer, with up to 10 files at once and at most 200
             // items buffered.
             Pipeline.Start(context.Backup.GetTaskLogLines(), 4, cancellation.Token)
-                .Then(x => converter.Process(splitter.Split(x)), concurrency: 1)
-                .SegmentParallel(x => x!.FileName, maxConcurrency: 10, boundedCapacity: 200)
+                .Then(x => converter.Process(splitter.Split(x)), bufferSize: 1)
+                .SegmentParallel(x => x!.FileName, outerBufferSize: 10, innerBufferSize: 200)
                 .Then(p =>
                 {
                     var totalLines = 0;
@@ -89,18 +89,18 @@ class TaskLogImporter
 
                     var elapsedMilliseconds = elapsed.ElapsedMilliseconds;
                     // Several consumers can pass this check together. The compare-exchange lets
-                    // only the one whose elapsed time matches move the deadline on by one period,
+                    // only the one that still sees the deadline it read move it on by one period,
                     // so reports are not doubled.
-                    if (elapsedMilliseconds > nextReportMilliseconds)
+                    var deadline = Interlocked.Read(ref nextReportMilliseconds);
+                    if (elapsedMilliseconds > deadline)
                     {
-                        var comparand = nextReportMilliseconds + ReportPeriodMilliseconds;
-                        if (Interlocked.CompareExchange(ref nextReportMilliseconds, comparand, elapsedMilliseconds) == elapsedMilliseconds)
+                        if (Interlocked.CompareExchange(ref nextReportMilliseconds, deadline + ReportPeriodMilliseconds, deadline) == deadline)
                         {
                             ReportProgress();
                         }
                     }
                     return totalLines;
-                }, concurrency: 1)
+                }, bufferSize: 1)
                 .Sum();
         }
         catch (ControlledFailureException ex)
