@@ -69,6 +69,24 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         Assert.Contains("Please specify the project for the release to deploy.", await noProject.Content.ReadAsStringAsync());
     }
 
+    [Fact]
+    public async Task ATenantedDeploymentOrARunbookRunToAnUnknownEnvironmentIsRefusedWithNothingQueued()
+    {
+        await SeedRunbook("e");
+        var client = server.CreateClient();
+
+        var tenanted = await client.PostAsJsonAsync("/api/Spaces-16/deployments/create/tenanted/v1",
+            new { ProjectName = "Tille", ReleaseVersion = "1.2.0", EnvironmentName = "Prod", Tenants = new[] { "*" } });
+        var run = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/create/v1",
+            new { ProjectName = "Tille", RunbookName = "Restart", EnvironmentNames = new[] { "Deve", "Prod" } });
+
+        Assert.Equal(HttpStatusCode.NotFound, tenanted.StatusCode);
+        Assert.Contains("The environment 'Prod' was not found.", await tenanted.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, run.StatusCode);
+        Assert.Contains("The environment 'Prod' was not found.", await run.Content.ReadAsStringAsync());
+        Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().Query(), r => r.ProjectId.Value == "Projects-16e");
+    }
+
     async Task Tenant(string id, string tag, string project, params string[] environments)
         => await server.Services.GetRequiredService<IDocumentStore<Tenant, string>>().Add(new Tenant(id, id)
         {

@@ -1,4 +1,4 @@
 namespace Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 
-/// <summary>The environments of the names given that exist; unknown names are left out.</summary>
+/// <summary>The environments of the names given; a name that no environment has fails the lookup.</summary>
 public record GetDeploymentEnvironmentsByNamesRequest(DeploymentEnvironmentName[] Names) : IRequest<GetDeploymentEnvironmentsByNamesRequest, GetDeploymentEnvironmentsByNamesResponse>;
