@@ -1,3 +1,4 @@
+using System;
 using Octopus.Data.Model;
 
 namespace Octopus.Core.Persistence;
@@ -11,4 +12,11 @@ public static class FullTableCacheExtensions
     public static IReadOnlyDocumentStore<TDocument, TKey> WithFullTableCache<TDocument, TKey>(this IReadOnlyDocumentStore<TDocument, TKey> store, string reason)
         where TDocument : class, IId<TKey>
         => store;
+
+    /// <summary>
+    /// As above; a null filter caches every row (the only form the parts use).
+    /// </summary>
+    public static IReadOnlyDocumentStore<TDocument, TKey> WithFullTableCache<TDocument, TKey>(this IReadOnlyDocumentStore<TDocument, TKey> store, string reason, Func<TDocument, bool>? filter)
+        where TDocument : class, IId<TKey>
+        => filter == null ? store : throw new NotSupportedException("A full-table cache of some rows is not kept here.");
 }

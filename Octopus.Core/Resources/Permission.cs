@@ -3,5 +3,6 @@ namespace Octopus.Core.Resources;
 /// <summary>The permissions that the parts check.</summary>
 public enum Permission
 {
-    ConfigureServer
+    ConfigureServer,
+    AdministerSystem
 }

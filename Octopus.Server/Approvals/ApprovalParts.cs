@@ -4,6 +4,7 @@ using Octopus.Core.Features.Licensing.Features;
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.FeatureToggles;
 using Octopus.Server.Extensibility.ITSM.Core;
+using Octopus.Server.Extensibility.JiraServiceManagementIntegration;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.Extensibility.OctopusApprovals;
 
@@ -16,12 +17,13 @@ namespace Octopus.Server.Approvals;
 /// </summary>
 static class ApprovalParts
 {
-    static readonly Assembly[] Assemblies = [typeof(ItsmCoreModule).Assembly, typeof(OctopusApprovalsModule).Assembly];
+    static readonly Assembly[] Assemblies = [typeof(ItsmCoreModule).Assembly, typeof(OctopusApprovalsModule).Assembly, typeof(JiraServiceManagementIntegrationModule).Assembly];
 
     public static void Register(ContainerBuilder builder)
     {
         builder.RegisterModule<ItsmCoreModule>();
         builder.RegisterModule<OctopusApprovalsModule>();
+        builder.RegisterModule<JiraServiceManagementIntegrationModule>();
 
         builder.RegisterAssemblyTypes(Assemblies).AsClosedTypesOf(typeof(IHandleDomainEvent<>)).InstancePerLifetimeScope();
         builder.RegisterAssemblyTypes(Assemblies).AsClosedTypesOf(typeof(IEventuallyHandleEvent<>)).InstancePerLifetimeScope();

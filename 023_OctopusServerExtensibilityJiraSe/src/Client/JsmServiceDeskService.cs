@@ -5,7 +5,7 @@ using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Client.Model
 
 namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Client;
 
-internal interface IJsmServiceDeskService
+public interface IJsmServiceDeskService
 {
     Task<JsmCollectionModel<JsmServiceDesk>> GetAll(CancellationToken ctx);
 }

@@ -5,6 +5,6 @@ namespace Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondi
 /// <summary>
 /// Creates the service-desk service for one Jira Service Management connection.
 /// </summary>
-internal interface IJsmServiceDeskServiceFactory : IJsmFactory<IJsmServiceDeskService>
+public interface IJsmServiceDeskServiceFactory : IJsmFactory<IJsmServiceDeskService>
 {
 }

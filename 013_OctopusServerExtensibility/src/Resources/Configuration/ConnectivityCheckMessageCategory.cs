@@ -4,5 +4,7 @@ public enum ConnectivityCheckMessageCategory
 {
     Info,
     Warning,
-    Error
+    Error,
+    Success,
+    ErrorShortCircuit
 }
