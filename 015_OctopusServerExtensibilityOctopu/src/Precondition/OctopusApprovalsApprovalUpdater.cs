@@ -40,7 +40,7 @@ class OctopusApprovalsApprovalUpdater : ApprovalUpdaterBase
         ISystemLog logger,
         IApprovalExpiryCalculator expiryCalculator,
         IClock clock,
-        IItsmProviderDescriptor providerDescriptor,
+        OctopusApprovalsProviderDescriptor providerDescriptor,
         IReadOnlyDocumentStore<Approval, ApprovalId> approvalStore,
         IReadOnlyDocumentStore<Project, string> projectStore,
         IReadOnlyDocumentStore<DeploymentEnvironmentBase, string> environmentStore,
