@@ -71,8 +71,8 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         }, ct);
 
         var tasks = Container.Resolve<IDocumentStore<ServerTask, string>>();
-        await tasks.Add(new ServerTask(DeployTask, "Deploy", new JObject { ["DeploymentId"] = "Deployments-4001" }, DateTimeOffset.UtcNow) { SpaceId = Space }, ct);
-        await tasks.Add(new ServerTask(RunbookTask, "RunbookRun", new JObject { ["RunbookRunId"] = "RunbookRuns-4001" }, DateTimeOffset.UtcNow) { SpaceId = Space }, ct);
+        await tasks.Add(new ServerTask(DeployTask, "Deploy", new JObject { ["DeploymentId"] = "Deployments-4001" }, DateTimeOffset.UtcNow) { SpaceId = Space, State = ServerTaskState.Failed }, ct);
+        await tasks.Add(new ServerTask(RunbookTask, "RunbookRun", new JObject { ["RunbookRunId"] = "RunbookRuns-4001" }, DateTimeOffset.UtcNow) { SpaceId = Space, State = ServerTaskState.Failed }, ct);
         await tasks.Add(new ServerTask("ServerTasks-4003", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space, ParentServerTaskId = DeployTask.ToServerTaskId(), ErrorMessage = "Child failed" }, ct);
 
         var log = Container.Resolve<ITaskLogFactory>().Create(new CorrelationId(DeployTask));
