@@ -224,10 +224,10 @@ public class ApplicationInstanceStatusCache
                                                                .ToListAsync(cancellationToken: cancellationToken);
 
         // The Cast to Instant? makes DefaultIfEmpty yield a single null when there are no
-        // timestamps, so Min returns null rather than throwing. For example, an instance with no
+        // timestamps, so Max returns null rather than throwing. For example, an instance with no
         // resources and no matching ArgoCD apps gives null, and the caller then falls back to the
         // current time.
-        var mostRecentUpdate = lastUpdated.Concat(appsLastModified.Select(dto => dto.ToInstant())).Cast<Instant?>().DefaultIfEmpty().Min();
+        var mostRecentUpdate = lastUpdated.Concat(appsLastModified.Select(dto => dto.ToInstant())).Cast<Instant?>().DefaultIfEmpty().Max();
 
         return new(deploymentStatus, octopusHealthStatuses, octopusSyncStatuses, mostRecentUpdate);
     }

@@ -49,6 +49,7 @@ namespace Octopus.Observability.Features.LiveStatus
         {
             { SyncStatusCode.Unknown, ApplicationInstanceLiveStatus.Unknown },
             { SyncStatusCode.OutOfSync, ApplicationInstanceLiveStatus.OutOfSync },
+            { SyncStatusCode.GitDrift, ApplicationInstanceLiveStatus.OutOfSync },
             { SyncStatusCode.InSync, ApplicationInstanceLiveStatus.Healthy },
         };
 
