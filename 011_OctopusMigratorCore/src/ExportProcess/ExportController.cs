@@ -14,6 +14,7 @@ using Octopus.Core.Extensions;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Artifacts;
 using Octopus.Core.Model.Attachments;
+using Octopus.Core.Model.Extensions;
 using Octopus.Core.Model.Configuration;
 using Octopus.Core.Model.Configuration.Server;
 using Octopus.Core.Model.Events;

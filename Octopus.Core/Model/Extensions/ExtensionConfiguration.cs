@@ -1,6 +1,6 @@
 using Octopus.Data.Model;
 
-namespace Octopus.Core.Model;
+namespace Octopus.Core.Model.Extensions;
 
 /// <summary>The settings of one extension, kept as JSON under the extension's name.</summary>
 public class ExtensionConfiguration(string id, string name, string? json) : IId, INamed
