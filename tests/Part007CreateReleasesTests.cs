@@ -18,9 +18,9 @@ public class Part007CreateReleasesTests(ServerFactory server)
     public async Task AReleaseIsCreatedInTheNamedChannelAndAVersionTakenTwiceIsRefusedUnlessIgnored()
     {
         await server.Services.GetRequiredService<IDocumentStore<Project, string>>().Add(new Project("Projects-7", "Shop", new SpaceId("Spaces-7")), CancellationToken.None);
-        var channels = server.Services.GetRequiredService<IDocumentStore<Channel, ChannelId>>();
-        await channels.Add(new Channel(new ChannelId("Channels-7a"), "Default", new ProjectId("Projects-7"), new SpaceId("Spaces-7")), CancellationToken.None);
-        await channels.Add(new Channel(new ChannelId("Channels-7b"), "Beta", new ProjectId("Projects-7"), new SpaceId("Spaces-7")), CancellationToken.None);
+        var channels = server.Services.GetRequiredService<IDocumentStore<Channel, string>>();
+        await channels.Add(new Channel("Channels-7a", "Default", new ProjectId("Projects-7"), new SpaceId("Spaces-7")), CancellationToken.None);
+        await channels.Add(new Channel("Channels-7b", "Beta", new ProjectId("Projects-7"), new SpaceId("Spaces-7")), CancellationToken.None);
         var client = server.CreateClient();
 
         var created = await client.PostAsJsonAsync("/api/Spaces-7/releases/create/v1", new { ProjectName = "shop", ChannelName = "Beta", ReleaseVersion = "1.0.0" });

@@ -22,7 +22,7 @@ public class Part018HttpRoutesTests(ServerFactory server)
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var id = JObject.Parse(await response.Content.ReadAsStringAsync())["Id"]!.ToString();
-        var channel = await server.Services.GetRequiredService<IDocumentStore<Channel, ChannelId>>().GetAsync(new ChannelId(id), CancellationToken.None);
+        var channel = await server.Services.GetRequiredService<IDocumentStore<Channel, string>>().GetAsync(id, CancellationToken.None);
         Assert.Equal(("Hotfix", "Projects-18", "Spaces-18"), (channel.Name, channel.ProjectId.Value, channel.SpaceId.Value));
     }
 

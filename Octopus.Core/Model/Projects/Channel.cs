@@ -8,9 +8,9 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Projects
 {
     /// <summary>A channel of a project: a named line that its releases are created in.</summary>
-    public class Channel : IId<ChannelId>, IId<string>, INamed, IMayHaveSpace
+    public class Channel : IId, INamed, IMayHaveSpace
     {
-        public Channel(ChannelId id, string name, ProjectId projectId, SpaceId spaceId)
+        public Channel(string id, string name, ProjectId projectId, SpaceId spaceId)
         {
             Id = id;
             Name = name;
@@ -18,7 +18,7 @@ namespace Octopus.Core.Model.Projects
             SpaceId = spaceId;
         }
 
-        public ChannelId Id { get; }
+        public string Id { get; }
         public string Name { get; }
         public ProjectId ProjectId { get; }
         public SpaceId SpaceId { get; }
@@ -27,7 +27,5 @@ namespace Octopus.Core.Model.Projects
         public LifecycleId? LifecycleId { get; set; }
 
         SpaceId? IMayHaveSpace.SpaceId => SpaceId;
-
-        string IId<string>.Id => Id.Value;
     }
 }

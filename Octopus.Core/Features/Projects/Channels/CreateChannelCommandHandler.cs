@@ -13,9 +13,9 @@ namespace Octopus.Core.Features.Projects.Channels;
 public class CreateChannelCommandHandler : IHandleCommand<CreateChannelCommand, CreateChannelResponse>
 {
     readonly IDocumentStore<Project, string> projects;
-    readonly IDocumentStore<Channel, ChannelId> channels;
+    readonly IDocumentStore<Channel, string> channels;
 
-    public CreateChannelCommandHandler(IDocumentStore<Project, string> projects, IDocumentStore<Channel, ChannelId> channels)
+    public CreateChannelCommandHandler(IDocumentStore<Project, string> projects, IDocumentStore<Channel, string> channels)
     {
         this.projects = projects;
         this.channels = channels;
@@ -32,6 +32,6 @@ public class CreateChannelCommandHandler : IHandleCommand<CreateChannelCommand, 
         };
         await channels.Add(channel, cancellationToken);
 
-        return new CreateChannelResponse(channel.Id, channel.Name);
+        return new CreateChannelResponse(channel.Id.ToChannelId(), channel.Name);
     }
 }

@@ -21,10 +21,10 @@ namespace Octopus.Core.Features.Projects.Releases;
 public class CreateReleaseCommandV1Handler : IHandleCommand<CreateReleaseCommandV1, CreateReleaseResponseV1>
 {
     readonly IDocumentStore<Project, string> projects;
-    readonly IDocumentStore<Channel, ChannelId> channels;
+    readonly IDocumentStore<Channel, string> channels;
     readonly IDocumentStore<Release, ReleaseId> releases;
 
-    public CreateReleaseCommandV1Handler(IDocumentStore<Project, string> projects, IDocumentStore<Channel, ChannelId> channels, IDocumentStore<Release, ReleaseId> releases)
+    public CreateReleaseCommandV1Handler(IDocumentStore<Project, string> projects, IDocumentStore<Channel, string> channels, IDocumentStore<Release, ReleaseId> releases)
     {
         this.projects = projects;
         this.channels = channels;
@@ -58,7 +58,7 @@ public class CreateReleaseCommandV1Handler : IHandleCommand<CreateReleaseCommand
         var release = new Release(await releases.AllocateId(cancellationToken), command.ReleaseVersion, projectId)
         {
             ReleaseNotes = command.ReleaseNotes,
-            ChannelId = channel?.Id
+            ChannelId = channel?.Id.ToChannelId()
         };
         await releases.Add(release, cancellationToken);
 
