@@ -12,11 +12,15 @@ namespace Octopus.Tests;
 /// </summary>
 public class ServerFactory : WebApplicationFactory<Program>
 {
+    /// <summary>The home folder (uploads, artifacts), the start's content root: a temporary folder, not the source tree.</summary>
+    public string HomeDirectory { get; } = Directory.CreateTempSubdirectory("octopus-home-").FullName;
+
     /// <summary>
     /// The task queue's passes, and the bus's messages, are run by the tests that need them, not on a timer.
     /// </summary>
     protected override void ConfigureWebHost(IWebHostBuilder builder)
-        => builder.UseSetting("Octopus:ServerTaskQueue:IntervalSeconds", "86400").UseSetting("Octopus:ServiceBus:IntervalMilliseconds", "86400000");
+        => builder.UseSetting("Octopus:ServerTaskQueue:IntervalSeconds", "86400").UseSetting("Octopus:ServiceBus:IntervalMilliseconds", "86400000")
+            .UseContentRoot(HomeDirectory);
 
     /// <summary>
     /// A scope with a task queue and a bus of its own, so the events that its queue passes publish
@@ -29,6 +33,12 @@ public class ServerFactory : WebApplicationFactory<Program>
             builder.RegisterType<ServerTaskQueue>().AsSelf().SingleInstance();
             configure?.Invoke(builder);
         });
+
+    public override async ValueTask DisposeAsync()
+    {
+        await base.DisposeAsync();
+        Directory.Delete(HomeDirectory, true);
+    }
 }
 
 [CollectionDefinition(Name)]
