@@ -30,6 +30,9 @@ public class CoreModule : Module
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
         builder.RegisterType<InMemoryRelationalStore>().As<IRawRelationalStore>().SingleInstance();
         builder.RegisterType<RelationalStorageSerializationConvertersRegistry>().As<IRelationalStorageSerializationConvertersRegistry>().SingleInstance();
+        builder.RegisterType<Model.Variables.VariableTypeRegistry>().As<Model.Variables.IVariableTypeRegistry>().SingleInstance();
+        builder.RegisterType<InMemoryQueryExecutor>().As<IOctopusQueryExecutor>().As<IWriteQueryExecutor>().InstancePerLifetimeScope();
+        builder.RegisterType<Orchestration.ServerTasks.TaskLogStackFactory>().As<Orchestration.ServerTasks.ITaskLogStackFactory>().InstancePerLifetimeScope();
         builder.RegisterType<Infrastructure.UnitsOfWork.UnitOfWorkExecutor>().As<Infrastructure.UnitsOfWork.IUnitOfWorkExecutor>().InstancePerLifetimeScope();
         builder.RegisterType<DiskAttachmentStore>().As<IAttachmentStore>().SingleInstance();
         builder.RegisterType<Orchestration.Artifacts.ArtifactFactory>().As<Orchestration.Artifacts.IArtifactFactory>().InstancePerLifetimeScope();

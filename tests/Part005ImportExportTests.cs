@@ -18,7 +18,10 @@ using Octopus.ImportExport.Import;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Diagnostics;
+using Octopus.Server.Extensibility.HostServices.Diagnostics;
 using Octopus.Shared.Configuration;
 
 namespace Octopus.Tests;
@@ -105,6 +108,23 @@ public class Part005ImportExportTests(ServerFactory server)
         var response = await Mediator.Do(Import("Corr3ct-Horse"), None);
         var task = await scope.Resolve<IDocumentStore<ServerTask, string>>().GetAsync(response.TaskId!.Value, None);
         Assert.Equal(("ImportProjects", spaceId), (task.Name, task.SpaceId));
+    }
+
+    [Fact]
+    public void ExportObscuresTheIdsOfTheExportedDocumentsButNotTheirNames()
+    {
+        var spaceId = new SpaceId("Spaces-1");
+        var project = new Project("Projects-12", "Projects-12 site", spaceId) { VariableSetId = "variableset-Projects-12" };
+        var runbook = new Runbook("Runbooks-3", spaceId, new ProjectId("Projects-12"), "Tidy") { Environments = { new DeploymentEnvironmentId("Environments-1") } };
+        var log = scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-export-ids"));
+
+        scope.Resolve<IExportDocumentIdWriter>().UpdateDocumentIds([new ExportDocument<Project>(project), new ExportDocument<Runbook>(runbook)], log);
+
+        const string obscured = "-" + ExportDocumentIdBase.WellKnownIdSuffix;
+        Assert.Equal(("Projects-12" + obscured, "Projects-12 site", "variableset-Projects-12"), (project.Id, project.Name, project.VariableSetId));
+        Assert.Equal(("Runbooks-3" + obscured, "Projects-12" + obscured), (runbook.Id, runbook.ProjectId.Value));
+        Assert.Equal(["Environments-1" + obscured], runbook.Environments.Select(e => e.Value));
+        Assert.Equal("Projects-12", ExportDocumentIdBase.UnobscureId(project.Id));
     }
 
     [Fact]

@@ -30,6 +30,10 @@ namespace Octopus.Variables
         ProcessOwner,
         ProjectTemplate,
         TemplatedProject,
-        ProcessTemplateStep
+        ProcessTemplateStep,
+        Step,
+        MachineRole,
+        AzureCloudServiceName,
+        Slot
     }
 }

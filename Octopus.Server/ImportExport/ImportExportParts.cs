@@ -1,5 +1,6 @@
 using Autofac;
 using Octopus.ImportExport;
+using Octopus.ImportExport.Export;
 using Octopus.Server.Extensibility.Mediator;
 
 namespace Octopus.Server.ImportExport;
@@ -24,5 +25,6 @@ static class ImportExportParts
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleRequest<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(part).Where(t => Services.Contains(t.Name)).AsSelf();
         builder.RegisterAssemblyTypes(part).Where(t => t.Name == "ExportExtractorFactory").AsImplementedInterfaces();
+        builder.RegisterType<ExportDocumentIdWriter>().As<IExportDocumentIdWriter>();
     }
 }

@@ -2,17 +2,12 @@
 
 using System.Collections.Generic;
 using Octopus.Core.Model.Feeds;
-using Octopus.Core.Model.Licenses;
-using Octopus.Core.Model.Native;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Variables;
 using Octopus.Core.Persistence;
 using Octopus.Core.RelationalStorage;
 using Octopus.Data.Model;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;
-using Octopus.Server.Extensibility.HostServices.Identities;
-using Octopus.Server.Extensibility.HostServices.Model.ProjectAggregate;
-using Octopus.Server.Extensibility.HostServices.Variables;
 using Octopus.Server.MessageContracts.Diagnostics;
 using Octopus.Server.MessageContracts.Features.Spaces;
 

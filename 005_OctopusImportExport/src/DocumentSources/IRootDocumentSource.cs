@@ -14,4 +14,11 @@ namespace Octopus.ImportExport.DocumentSources
         void ProcessDocumentsForExport(ExportContext context, string[] ids);
         (Project Project, ImportedDocumentMapping<Project, string> ProjectImportResult)[] ImportDocuments(ImportContext context);
     }
+
+    /// <summary>
+    /// The root source of one entry-point model, which a dependency spider picks by its type.
+    /// </summary>
+    interface IRootDocumentSource<TModel, TKey> : IRootDocumentSource
+    {
+    }
 }

@@ -86,7 +86,7 @@ namespace Octopus.ImportExport.DocumentSources
         /// </summary>
         public void ProcessWithRevisit<TModel, TKey>(
             ImportDocument<TModel, TKey>[] items,
-            Func<(ImportDocument<TModel, TKey> original, ImportedDocumentMapping<TModel, TKey> mapped)[], ImportedDocumentMapping<TModel, TKey>[]> callbackOnRevisit,
+            Func<(ImportDocument<TModel, TKey> original, ImportedDocumentMapping<TModel, TKey> existing)[], ImportedDocumentMapping<TModel, TKey>[]> callbackOnRevisit,
             Func<ImportDocument<TModel, TKey>[], ImportedDocumentMapping<TModel, TKey>[]> callbackOnCacheMiss) where TModel : class, IId<TKey>
         {
             var allCacheMisses = items.Where(x => !cache.ContainsKey<TModel, TKey>(x.OriginalId)).ToArray();

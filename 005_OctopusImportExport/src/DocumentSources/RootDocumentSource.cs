@@ -1,14 +1,8 @@
 using System;
 using Octopus.Core.Model.Feeds;
-using Octopus.Core.Model.MachinePolicies;
-using Octopus.Core.Model.Packages;
 using Octopus.Core.Model.Projects;
-using Octopus.Core.Model.Retention;
-using Octopus.Core.Model.Runbooks;
 using Octopus.Core.Model.Tenants;
-using Octopus.Core.Queries;
 using Octopus.Data.Model;
-using Octopus.Server.MessageContracts.Features.Scripting;
 
 namespace Octopus.ImportExport.DocumentSources
 {

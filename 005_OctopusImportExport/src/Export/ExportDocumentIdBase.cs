@@ -11,14 +11,15 @@ using Octopus.Core.Model.Feeds;
 using Octopus.Core.Model.Lifecycles;
 using Octopus.Core.Model.Packages;
 using Octopus.Core.Model.Projects;
-using Octopus.Core.Model.Runbooks;
 using Octopus.Core.Model.TagSets;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.Model.Variables;
+using Octopus.Core.Model.WorkerPools;
 using Octopus.Core.Persistence;
 using Octopus.Diagnostics;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;
 using Octopus.Server.Extensibility.HostServices.Model;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts.Endpoints;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts.Lifecycles;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Certificates;
@@ -54,7 +55,7 @@ namespace Octopus.ImportExport.Export
         /// matches only partly is left unchanged.
         /// </summary>
         static readonly Regex idRegex = new Regex(
-            "^(" +
+            "^(?:(" +
             "(" + typeof(TagSet).NonAbstractPrefixedTypeNames() + ")-[a-zA-Z0-9]+-[1-9][0-9]*" + ")|(" +
             "(" + typeof(IUserPassword).NonAbstractPrefixedTypeNames() + ")-[a-zA-Z0-9]+" + ")|((" +
             "(" + typeof(IUser).NonAbstractPrefixedTypeNames() + ")|(" +
@@ -86,7 +87,7 @@ namespace Octopus.ImportExport.Export
             EnvironmentSortOrder.Manual.GetEnumDescription() + ")" +
             ")-[a-zA-Z0-9]+" + ")|(" + "(" +
             typeof(IMachine).NonAbstractPrefixedTypeNames() + ")-" +
-            "[a-zA-Z0-9-]+-[a-zA-Z0-9]+" + ")" + "$");
+            "[a-zA-Z0-9-]+-[a-zA-Z0-9]+" + ")" + ")$");
 
         /// <summary>
         /// Matches the "tagset/tag" canonical form. Any number of TagSet prefixes come before the

@@ -24,7 +24,7 @@ namespace Octopus.ImportExport.Export
         /// under any other ScopeField key are copied unchanged.
         /// </summary>
         private static readonly ScopeField[] IncludedScopes = {ScopeField.Project, ScopeField.Step, ScopeField.Machine};
-        private static readonly Type[] TypesThatShouldNotHaveIdPropertiesGenericallyObscured;
+        private static readonly Type[] TypesThatShouldNotHaveIdPropertiesGenericallyObscured = [];
 
         public ExportDocumentIdWriter(IVariableTypeRegistry variableTypeRegistry) : base(variableTypeRegistry)
         {

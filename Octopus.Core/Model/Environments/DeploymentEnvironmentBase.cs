@@ -4,7 +4,7 @@ using Octopus.Server.MessageContracts;
 
 namespace Octopus.Core.Model.Environments
 {
-    public class DeploymentEnvironmentBase : IId, INamed
+    public class DeploymentEnvironmentBase : IId, INamed, Server.MessageContracts.Features.DeploymentEnvironments.IDeploymentEnvironment
     {
         public DeploymentEnvironmentBase(string id, string name)
         {

@@ -6,7 +6,7 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Feeds;
 
 /// <summary>A package feed of a space; its FeedType names the concrete kind it is stored as.</summary>
-public abstract class Feed : IId, INamed, IMayHaveSpace
+public abstract class Feed : IId, INamed, IMayHaveSpace, IFeed
 {
     public static readonly FeedId BuiltIn = new("feeds-builtin");
     public static readonly FeedId BuiltInReleases = new("feeds-builtin-releases");

@@ -8,7 +8,7 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Projects
 {
     /// <summary>A channel of a project: a named line that its releases are created in.</summary>
-    public class Channel : IId, INamed, IMayHaveSpace
+    public class Channel : IId, INamed, IMayHaveSpace, Server.MessageContracts.Features.Channels.IChannel
     {
         public Channel(string id, string name, ProjectId projectId, SpaceId spaceId)
         {

@@ -1,7 +1,11 @@
 using System.Linq;
+using Octopus.Core.Model.Packages;
 using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Projects.Channels;
 using Octopus.Server.MessageContracts.Features.WorkerPools;
 using Octopus.Variables;
+using Octopus.Variables.Special;
 
 namespace Octopus.Core.Model.Projects;
 
@@ -13,6 +17,13 @@ public class DeploymentAction
     public required string ActionType { get; init; }
     public PropertiesDictionary Properties { get; init; } = new();
     public WorkerPoolIdOrName? WorkerPoolIdOrName { get; init; }
+    public PackageReferenceCollection Packages { get; init; } = new();
+    public ReferenceCollection<ChannelId> Channels { get; init; } = new();
+    public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
+    public ReferenceCollection<DeploymentEnvironmentId> ExcludedEnvironments { get; init; } = new();
+
+    /// <summary>The step template the action is based on, if any.</summary>
+    public string? GetActionTemplateId() => Properties.TryGetValue(SpecialVariables.Action.Template.Id, out var id) ? id.Value : null;
 
     public DeploymentActionResource ToResource() => new()
     {

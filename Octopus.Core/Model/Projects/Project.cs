@@ -2,11 +2,12 @@ using System.Collections.Generic;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.Projects
 {
-    public class Project : IId, INamed, IMayHaveSpace
+    public class Project : IId, INamed, IMayHaveSpace, IProject
     {
         public Project(string id, string name, SpaceId spaceId)
         {

@@ -1,11 +1,14 @@
 using Octopus.Data.Model;
+using Octopus.Server.Extensibility.HostServices.Model;
+using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.Projects;
 
 /// <summary>A runbook of a project, and the snapshot of it that is published (run by default).</summary>
-public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed, IId<RunbookIdentifier>
+public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed, IId<RunbookIdentifier>, IRunbook
 {
     public string Id { get; } = id;
     public SpaceId SpaceId { get; } = spaceId;
@@ -13,6 +16,7 @@ public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string nam
     public string Name { get; } = name;
     public string? PublishedRunbookSnapshotId { get; set; }
     public string RunbookProcessId { get; init; } = string.Empty;
+    public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
 
     RunbookIdentifier IId<RunbookIdentifier>.Id => new(Id);
 }

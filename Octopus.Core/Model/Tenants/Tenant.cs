@@ -5,6 +5,7 @@ using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Variables;
 
 namespace Octopus.Core.Model.Tenants;
@@ -12,7 +13,7 @@ namespace Octopus.Core.Model.Tenants;
 /// <summary>
 /// A tenant: the projects it is connected to, with the environments of each, and its tags.
 /// </summary>
-public class Tenant(string id, string name) : IId, INamed, IMayHaveSpace
+public class Tenant(string id, string name) : IId, INamed, IMayHaveSpace, ITenant
 {
     public string Id { get; } = id;
     public string Name { get; } = name;

@@ -4,7 +4,11 @@ namespace Octopus.Server.MessageContracts.Features.Feeds;
 public enum FeedType
 {
     Unknown,
-    NuGet,
+    Nuget,
     BuiltIn,
-    OctopusProject
+    OctopusProject,
+    Docker,
+    Maven,
+    GitHub,
+    ArtifactoryGeneric
 }

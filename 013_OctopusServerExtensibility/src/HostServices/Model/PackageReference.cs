@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
+using Octopus.Server.MessageContracts.Features.Feeds;
 
 namespace Octopus.Server.Extensibility.HostServices.Model;
 
@@ -7,8 +9,12 @@ namespace Octopus.Server.Extensibility.HostServices.Model;
 public class PackageReference
 {
     public string? Name { get; init; }
-    public string? PackageId { get; init; }
-    public string? FeedId { get; init; }
+    public string? PackageId { get; set; }
+    public string? FeedId { get; set; }
+
+    /// <summary>The feed, as the id (or name) kept in <see cref="FeedId"/>.</summary>
+    [JsonIgnore]
+    public FeedIdOrName? FeedIdOrName { get => FeedId.ToFeedIdOrName(); set => FeedId = value?.Value; }
     public bool IsPrimaryPackage => string.IsNullOrEmpty(Name);
     public IDictionary<string, string> Properties { get; init; } = new Dictionary<string, string>();
 

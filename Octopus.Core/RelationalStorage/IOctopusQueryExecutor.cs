@@ -1,0 +1,9 @@
+using Octopus.Core.Spaces;
+
+namespace Octopus.Core.RelationalStorage;
+
+/// <summary>The query executor of a unit of work, which can be narrowed to one space partition.</summary>
+public interface IOctopusQueryExecutor : IReadQueryExecutor
+{
+    IOctopusQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions);
+}

@@ -1,0 +1,6 @@
+namespace Octopus.Server.MessageContracts.Features.Users;
+
+/// <summary>The document of a user's password; its id prefix is that of the non-abstract documents that implement it.</summary>
+public interface IUserPassword
+{
+}
