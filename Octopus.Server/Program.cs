@@ -4,12 +4,14 @@ using Autofac.Extensions.DependencyInjection;
 using Octopus.Diagnostics.Database;
 using Octopus.Logging;
 using Octopus.Server;
+using Octopus.Server.Authentication;
 using Octopus.Server.Database;
 using Octopus.Server.Extensibility.Extensions.Infrastructure;
 using Octopus.Server.Extensions;
 using Octopus.Server.Migrator;
 using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
 using Octopus.Server.Extensibility.Projects.CreateReleases.MessageContracts;
+using Octopus.Server.Extensibility.ServiceNowIntegration;
 using Octopus.Server.MessageContracts.HttpRoutes;
 using Octopus.Server.Web;
 using Serilog;
@@ -35,6 +37,7 @@ builder.Host.UseSerilog();
 
 DiagnosticListener.AllListeners.Subscribe(new DiagnosticListenerSubscriber());
 
+Controllers.Add(builder.Services, typeof(ServiceNowIntegrationModule).Assembly);
 builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
 builder.Host.ConfigureContainer<ContainerBuilder>(container => container.RegisterModule<ServerModule>());
 
@@ -50,6 +53,8 @@ if (MigratorCommands.IsMigratorCommand(args))
     return;
 }
 
+OctopusPrincipal.Use(app);
+Controllers.Map(app);
 Plugins.MapEndpoints(app);
 CommandRoutes.Map(app, typeof(CreateChannelCommandRoute).Assembly, typeof(CreateReleaseCommandV1HttpRoute).Assembly, typeof(CreateDeploymentUntenantedCommandV1HttpRoute).Assembly);
 app.Lifetime.ApplicationStarted.Register(() => Log.Information("Octopus Server started, listening on {Urls}", string.Join(", ", app.Urls)));

@@ -4,6 +4,7 @@ using Octopus.AI;
 using Octopus.AI.Features.RecoveryAgent;
 using Newtonsoft.Json;
 using Octopus.Core;
+using Octopus.Core.Features.UserPermissions;
 using Octopus.Core.Security.MasterKey;
 using Octopus.Data.Model.Cloning;
 using Octopus.Diagnostics;
@@ -45,7 +46,8 @@ class ServerModule : Module
 
         // Host services of the sign-in providers and of the routes that extensions add.
         builder.RegisterType<UserService>().As<IUserService>().SingleInstance();
-        builder.RegisterType<AuthCookieCreator>().As<IAuthCookieCreator>().SingleInstance();
+        builder.RegisterType<AuthCookieCreator>().AsSelf().As<IAuthCookieCreator>().SingleInstance();
+        builder.RegisterType<UserPermissionService>().As<IUserPermissionService>().SingleInstance();
         builder.RegisterType<InvalidLoginTracker>().As<IInvalidLoginTracker>().SingleInstance();
         builder.RegisterType<AuthenticationConfigurationStore>().As<IAuthenticationConfigurationStore>().SingleInstance();
         builder.RegisterType<UrlEncoder>().As<IUrlEncoder>().SingleInstance();

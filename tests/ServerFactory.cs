@@ -17,9 +17,11 @@ public class ServerFactory : WebApplicationFactory<Program>
 
     /// <summary>
     /// The task queue's passes, and the bus's messages, are run by the tests that need them, not on a timer.
+    /// Users-1 is the server's administrator.
     /// </summary>
     protected override void ConfigureWebHost(IWebHostBuilder builder)
         => builder.UseSetting("Octopus:ServerTaskQueue:IntervalSeconds", "86400").UseSetting("Octopus:ServiceBus:IntervalMilliseconds", "86400000")
+            .UseSetting("Octopus:Authentication:Administrators", "Users-1")
             .UseContentRoot(HomeDirectory);
 
     /// <summary>

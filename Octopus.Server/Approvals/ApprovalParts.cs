@@ -7,6 +7,7 @@ using Octopus.Server.Extensibility.ITSM.Core;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.Extensibility.OctopusApprovals;
+using Octopus.Server.Extensibility.ServiceNowIntegration;
 
 namespace Octopus.Server.Approvals;
 
@@ -17,13 +18,14 @@ namespace Octopus.Server.Approvals;
 /// </summary>
 static class ApprovalParts
 {
-    static readonly Assembly[] Assemblies = [typeof(ItsmCoreModule).Assembly, typeof(OctopusApprovalsModule).Assembly, typeof(JiraServiceManagementIntegrationModule).Assembly];
+    static readonly Assembly[] Assemblies = [typeof(ItsmCoreModule).Assembly, typeof(OctopusApprovalsModule).Assembly, typeof(JiraServiceManagementIntegrationModule).Assembly, typeof(ServiceNowIntegrationModule).Assembly];
 
     public static void Register(ContainerBuilder builder)
     {
         builder.RegisterModule<ItsmCoreModule>();
         builder.RegisterModule<OctopusApprovalsModule>();
         builder.RegisterModule<JiraServiceManagementIntegrationModule>();
+        builder.RegisterModule<ServiceNowIntegrationModule>();
 
         builder.RegisterAssemblyTypes(Assemblies).AsClosedTypesOf(typeof(IHandleDomainEvent<>)).InstancePerLifetimeScope();
         builder.RegisterAssemblyTypes(Assemblies).AsClosedTypesOf(typeof(IEventuallyHandleEvent<>)).InstancePerLifetimeScope();

@@ -27,4 +27,17 @@ class AuthCookieCreator : IAuthCookieCreator
         var signature = Convert.ToBase64String(HMACSHA256.HashData(key, Encoding.UTF8.GetBytes(payload)));
         return new[] { new AuthCookie(CookieName, $"{payload}|{signature}", expires) };
     }
+
+    /// <summary>
+    /// The user of a session cookie that this server signed and that has not expired; else null.
+    /// </summary>
+    public string? ReadUserId(string cookie)
+    {
+        var parts = cookie.Split('|');
+        if (parts.Length != 3 || !long.TryParse(parts[1], out var expires))
+            return null;
+        var signature = Convert.ToBase64String(HMACSHA256.HashData(key, Encoding.UTF8.GetBytes($"{parts[0]}|{parts[1]}")));
+        var valid = CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(signature), Encoding.ASCII.GetBytes(parts[2]));
+        return valid && clock.GetUtcTime().ToUnixTimeSeconds() < expires ? parts[0] : null;
+    }
 }
