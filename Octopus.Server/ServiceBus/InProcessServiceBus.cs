@@ -45,14 +45,22 @@ public class InProcessServiceBus(ILifetimeScope rootScope, ISystemLog systemLog,
         var handlerType = typeof(IHandleMessages<>).MakeGenericType(next.Message.GetType());
         var handle = handlerType.GetMethod(nameof(IHandleMessages<object>.Handle))!;
         var context = new InProcessMessageHandlerContext(this, next.Headers, cancellationToken);
-        foreach (var handler in (IEnumerable<object>)scope.Resolve(typeof(IEnumerable<>).MakeGenericType(handlerType)))
-            await (Task)handle.Invoke(handler, [next.Message, context])!;
-        if (next.Message is Octopus.Server.MessageContracts.IEvent)
+        try
         {
-            var eventHandlerType = typeof(IEventuallyHandleEvent<>).MakeGenericType(next.Message.GetType());
-            var handleEvent = eventHandlerType.GetMethod(nameof(IEventuallyHandleEvent<Octopus.Server.MessageContracts.IEvent>.Handle))!;
-            foreach (var handler in (IEnumerable<object>)scope.Resolve(typeof(IEnumerable<>).MakeGenericType(eventHandlerType)))
-                await (Task)handleEvent.Invoke(handler, [next.Message, cancellationToken])!;
+            foreach (var handler in (IEnumerable<object>)scope.Resolve(typeof(IEnumerable<>).MakeGenericType(handlerType)))
+                await (Task)handle.Invoke(handler, [next.Message, context])!;
+            if (next.Message is Octopus.Server.MessageContracts.IEvent)
+            {
+                var eventHandlerType = typeof(IEventuallyHandleEvent<>).MakeGenericType(next.Message.GetType());
+                var handleEvent = eventHandlerType.GetMethod(nameof(IEventuallyHandleEvent<Octopus.Server.MessageContracts.IEvent>.Handle))!;
+                foreach (var handler in (IEnumerable<object>)scope.Resolve(typeof(IEnumerable<>).MakeGenericType(eventHandlerType)))
+                    await (Task)handleEvent.Invoke(handler, [next.Message, cancellationToken])!;
+            }
+        }
+        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
+        {
+            systemLog.Error(ex, $"A handler of {next.Message.GetType().Name} failed; the message is dropped");
+            return true;
         }
         await scope.Resolve<OctopusDbContextProvider>().SaveChangesAsync(cancellationToken);
         return true;
