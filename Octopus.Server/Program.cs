@@ -11,6 +11,7 @@ using Octopus.Server.Extensions;
 using Octopus.Server.Migrator;
 using Octopus.Server.Extensibility.Projects.CreateExecutions.MessageContracts;
 using Octopus.Server.Extensibility.Projects.CreateReleases.MessageContracts;
+using Octopus.Server.Extensibility.JiraServiceManagementIntegration;
 using Octopus.Server.Extensibility.ServiceNowIntegration;
 using Octopus.Server.MessageContracts.HttpRoutes;
 using Octopus.Server.Web;
@@ -37,7 +38,7 @@ builder.Host.UseSerilog();
 
 DiagnosticListener.AllListeners.Subscribe(new DiagnosticListenerSubscriber());
 
-Controllers.Add(builder.Services, typeof(ServiceNowIntegrationModule).Assembly);
+Controllers.Add(builder.Services, typeof(ServiceNowIntegrationModule).Assembly, typeof(JiraServiceManagementIntegrationModule).Assembly);
 builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
 builder.Host.ConfigureContainer<ContainerBuilder>(container => container.RegisterModule<ServerModule>());
 

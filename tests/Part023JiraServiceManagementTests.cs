@@ -1,5 +1,8 @@
+using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text;
+using System.Text.Json.Nodes;
 using Autofac;
 using JiraServiceManagement;
 using Microsoft.Extensions.DependencyInjection;
@@ -13,6 +16,7 @@ using Octopus.Core.Model.Variables;
 using Octopus.Core.Persistence;
 using Octopus.Core.Tasks;
 using Octopus.Data.Model;
+using Octopus.Server.Extensibility.Authentication.HostServices;
 using Octopus.Server.Extensibility.Extensions.Model.Projects;
 using Octopus.Server.Extensibility.ITSM.Core;
 using Octopus.Server.Extensibility.ITSM.Core.Client;
@@ -140,6 +144,40 @@ public class Part023JiraServiceManagementTests(ServerFactory server) : IAsyncLif
         var refused = await factory.Create(badToken, None);
         await Assert.ThrowsAsync<HttpRequestException>(() => refused.Create(request, None));
         Assert.StartsWith("HR-", (await (await factory.Create(connection, None)).Create(request, None)).Number);
+    }
+
+    async Task<HttpResponseMessage> CheckConnectivity(object request, string? userId = "Users-1")
+    {
+        var message = new HttpRequestMessage(HttpMethod.Post, "/api/jiraservicemanagement-integration/connectivity-test") { Content = JsonContent.Create(request) };
+        if (userId != null)
+        {
+            var cookie = server.Services.GetRequiredService<IAuthCookieCreator>().CreateAuthCookies(userId, TimeSpan.FromMinutes(5)).Single();
+            message.Headers.Add("Cookie", $"{cookie.Name}={cookie.Value}");
+        }
+        return await server.CreateClient().SendAsync(message);
+    }
+
+    static async Task<string> MessageOf(HttpResponseMessage response)
+    {
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return (string)JsonNode.Parse(await response.Content.ReadAsStringAsync())!["messages"]![0]!["message"]!;
+    }
+
+    [Fact]
+    public async Task TheStartServesTheConnectivityTestForAdministratorsAgainstTheReplacement()
+    {
+        var request = new { BaseUrl = jsm.BaseAddress.ToString(), Username = User, Token };
+
+        Assert.Equal("Connection successful", await MessageOf(await CheckConnectivity(request)));
+        var refused = await MessageOf(await CheckConnectivity(request with { Token = "wrong" }));
+        Assert.StartsWith("Failed: ", refused);
+        Assert.EndsWith("(Unauthorized)", refused);
+        Assert.Equal("Connection details missing: Token", await MessageOf(await CheckConnectivity(request with { Token = "" })));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await CheckConnectivity(request, userId: "Users-2")).StatusCode);
+
+        // A saved connection is tested with its stored token when the request gives none.
+        Assert.Equal("Connection successful", await MessageOf(await CheckConnectivity(new { connection.Id, request.BaseUrl, request.Username })));
+        Assert.Equal("Could not find connection with Id 'JsmConnections-none'", await MessageOf(await CheckConnectivity(new { Id = "JsmConnections-none", request.BaseUrl, request.Username })));
     }
 
     [Fact]
