@@ -103,6 +103,9 @@ class ServerModule : Module
         // 011: the migrator's module (its Kubernetes API host service).
         builder.RegisterModule<Octopus.Migrator.Core.Extensibility.MigratorExtensibilityModule>();
 
+        // 008: live status (see ObservabilityParts).
+        Observability.ObservabilityParts.Register(builder);
+
         Plugins.Register(builder, Plugins.FindModules());
     }
 }

@@ -31,6 +31,9 @@ public static class QueryableExtensions
     public static async Task<T[]> ToArrayAsync<T>(this IEnumerable<T> source, CancellationToken cancellationToken = default)
         => (await source.ToListAsync(cancellationToken)).ToArray();
 
+    public static async Task<HashSet<T>> ToHashSetAsync<T>(this IEnumerable<T> source, CancellationToken cancellationToken = default)
+        => (await source.ToListAsync(cancellationToken)).ToHashSet();
+
     public static async Task<Dictionary<TKey, T>> ToDictionaryAsync<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, CancellationToken cancellationToken = default)
         where TKey : notnull
         => (await source.ToListAsync(cancellationToken)).ToDictionary(keySelector);

@@ -6,6 +6,7 @@ using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
 using Octopus.Server.MessageContracts.Features.Machines;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
+using DesiredResource = Octopus.Observability.MessageContracts.DesiredResource;
 
 namespace Octopus.Observability.Mappers;
 

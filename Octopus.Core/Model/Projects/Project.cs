@@ -21,6 +21,7 @@ namespace Octopus.Core.Model.Projects
         public List<ExtensionSettingsValues> ExtensionSettings { get; } = new();
         public SpaceId SpaceId { get; }
         public string? VariableSetId { get; set; }
+        public bool CombineHealthAndSyncStatusInDashboardLiveStatus { get; set; }
         public string? ProjectGroupId { get; set; }
         public string? LifecycleId { get; set; }
         public ReferenceCollection IncludedLibraryVariableSetIds { get; init; } = new();

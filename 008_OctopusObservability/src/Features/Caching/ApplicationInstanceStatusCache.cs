@@ -14,7 +14,6 @@ using Octopus.Core.Persistence;
 using Octopus.CoreUtilities.Extensions;
 using Octopus.Observability.Features.LiveStatus;
 using Octopus.Observability.Features.LiveStatus.ArgoCD;
-using Octopus.Observability.Features.LiveStatus.Kubernetes;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
 using Octopus.Observability.Persistence;
@@ -164,7 +163,7 @@ public class ApplicationInstanceStatusCache
         if (await filterCompletedJobsToggle.IsEnabled(cancellationToken))
             resources = resources.FilterMissingJobs();
 
-        resources = resources.Where(resource => resource.ResourceSourceType == AppliedKubernetesResourceSourceType.ArgoCD);
+        resources = resources.Where(resource => resource.ResourceSourceType == ResourceSourceType.KubernetesMonitor);
 
         var octopusHealthStatuses = await resources
                                          .Select(s => s.HealthStatus.Code)

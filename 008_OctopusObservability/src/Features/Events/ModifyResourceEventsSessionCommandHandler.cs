@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Extensions;
 using Octopus.Core.Features.Kubernetes;
-using Octopus.Core.Features.Kubernetes.Extensions;
 using Octopus.Core.Model.Kubernetes;
 using Octopus.Core.Persistence;
 using Octopus.Observability.Features.Session;
@@ -66,7 +65,7 @@ public class ModifyResourceEventsSessionCommandHandler : IHandleCommand<ModifyRe
         {
             var error = new MonitorErrorResource(
                 "We couldn't determine if your resource's events include sensitive values. To keep your data secure, we won't display events for this resource",
-                MonitorErrorCode.MissingSensitiveValues.ToString()
+                MonitorErrorCode.NotFound.ToString()
             );
             session.SetError(error);
             await sessionRepository.Store(session, cancellationToken);

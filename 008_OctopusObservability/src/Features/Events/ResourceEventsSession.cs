@@ -5,7 +5,6 @@ using Octopus.Core.Features.Kubernetes;
 using Octopus.Observability.Features.Session;
 using Octopus.Observability.MessageContracts.Features.Events;
 using Octopus.Observability.MessageContracts.Features.Monitor;
-using Octopus.Observability.MessageContracts.Features.Session;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Kubernetes;
 using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;

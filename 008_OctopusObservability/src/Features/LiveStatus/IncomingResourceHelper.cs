@@ -17,7 +17,7 @@ namespace Octopus.Observability.Features.LiveStatus;
 public static class IncomingResourceHelper
 {
     /// <summary>
-    /// Every write is tagged as polled and with the given application instance and resource source.
+    /// Every write is tagged as coming from the Kubernetes monitor and with the given application instance and resource source.
     /// Empty collections simply skip their loop.
     /// </summary>
     public static async Task UpsertAll(AppliedKubernetesMonitoredResourceRepository appliedResourceRepository,
@@ -46,7 +46,7 @@ public static class IncomingResourceHelper
                     new SyncStatus(presentResource.SyncStatus.Code.ToSyncStatusCode(), presentResource.SyncStatus.Message),
                     applicationInstanceId,
                     resourceSourceId,
-                    ResourceSourceType.Polled,
+                    ResourceSourceType.KubernetesMonitor,
                     ParseAndNormalizeManifest(manifestNormalizer, presentResource.Manifest, presentResource.KubernetesNamespace),
                     presentResource.SyncStatus.JsonPatch), cancellationToken);
         }
@@ -65,7 +65,7 @@ public static class IncomingResourceHelper
                     new SyncStatus(missingResource.SyncStatus.Code.ToSyncStatusCode(), missingResource.SyncStatus.Message),
                     applicationInstanceId,
                     resourceSourceId,
-                    ResourceSourceType.Polled), cancellationToken);
+                    ResourceSourceType.KubernetesMonitor), cancellationToken);
         }
         
         // Unknown resources are keyed only by the desired resource id and carry just health and
@@ -79,7 +79,7 @@ public static class IncomingResourceHelper
                     new SyncStatus(unknownResource.SyncStatus.Code.ToSyncStatusCode(), unknownResource.SyncStatus.Message),
                     applicationInstanceId,
                     resourceSourceId,
-                    ResourceSourceType.Polled), cancellationToken);
+                    ResourceSourceType.KubernetesMonitor), cancellationToken);
         }
 
         // Child resources go to their own repository, linked by parent and root parent ids, and
@@ -97,7 +97,7 @@ public static class IncomingResourceHelper
                     childMonitoredResource.ParentResourceId,
                     applicationInstanceId,
                     resourceSourceId,
-                    ResourceSourceType.Polled,
+                    ResourceSourceType.KubernetesMonitor,
                     ParseAndNormalizeManifest(manifestNormalizer, childMonitoredResource.Manifest.ToManifestWithSensitiveValues(), childMonitoredResource.KubernetesNamespace)), cancellationToken);
         }
     }

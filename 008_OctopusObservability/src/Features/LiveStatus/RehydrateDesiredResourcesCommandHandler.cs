@@ -11,6 +11,7 @@ using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.Machines;
 using Octopus.Server.MessageContracts.Features.Observability;
 using Serilog;
+using DesiredResource = Octopus.Observability.MessageContracts.DesiredResource;
 
 namespace Octopus.Observability.Features.LiveStatus;
 

@@ -20,6 +20,8 @@ using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Extensions;
 using Octopus.Observability.Mappers;
 using Serilog;
+using DesiredResource = Octopus.Observability.MessageContracts.DesiredResource;
+using GroupVersionKind = Octopus.Observability.Models.GroupVersionKind;
 
 namespace Octopus.Observability.Features.LiveStatus;
 
@@ -55,14 +57,14 @@ public class UpdateDesiredResourceCommandHandler : IHandleCommand<UpdateDesiredR
         // are both keyed by it; nothing is parsed or stored without one.
         if (command.DeploymentId == null)
         {
-            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.MissingDeploymentId);
+            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.RunbooksNotSupported);
         }
 
         KubernetesResourceDetails resourceModel;
         YamlDotNet.RepresentationModel.YamlMappingNode parsedResource;
         try
         {
-            // Parsing failures of any kind are swallowed and reported as CouldNotParseResource, so
+            // Parsing failures of any kind are swallowed and reported as InvalidManifest, so
             // a bad manifest never fails the deployment; the resource simply goes untracked.
             var result = appliedManifestProcessor.ParseAndProcessManifest(
                 command.Manifest,
@@ -76,7 +78,7 @@ public class UpdateDesiredResourceCommandHandler : IHandleCommand<UpdateDesiredR
         {
             logger.Warning(ex, "Error parsing manifest, resource will not be tracked by live object status");
 
-            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.CouldNotParseResource);
+            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.InvalidManifest);
         }
 
         // The manifest stored and sent to the monitor is the re-serialized parsed tree, not the
@@ -110,7 +112,7 @@ public class UpdateDesiredResourceCommandHandler : IHandleCommand<UpdateDesiredR
         // A missing monitor is not an error: the resource is already stored, so the response still
         // carries UpdatedResource.
         if (cluster == null)
-            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.KubernetesMonitorNotFound)
+            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.ResourceUpdated)
             {
                 UpdatedResource = updatedResource
             };
@@ -132,7 +134,7 @@ public class UpdateDesiredResourceCommandHandler : IHandleCommand<UpdateDesiredR
         {
             await SendGrpcMessage(cluster.InstallationId, sendUpdateCommand, cancellationToken);
 
-            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.Success)
+            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.ResourceUpdatedAndSentToKubernetesMonitor)
             {
                 UpdatedResource = updatedResource
             };
@@ -140,7 +142,7 @@ public class UpdateDesiredResourceCommandHandler : IHandleCommand<UpdateDesiredR
         catch (StreamConnectionNotFoundException streamConnectionNotFoundException)
         {
             logger.Warning(streamConnectionNotFoundException, "Failed to send update resources command to Kubernetes Monitor due to missing grpc connection");
-            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.CouldNotSendGrpcMessage)
+            return new UpdateDesiredResourceResponse(UpdateDesiredResourceResponseResultEnum.NoConnectionToKubernetesMonitor)
             {
                 UpdatedResource = updatedResource
             };

@@ -8,7 +8,6 @@ using Octopus.Core.Model.Grpc;
 using Octopus.Core.Model.Observability;
 using Octopus.Core.Persistence;
 using Octopus.Server.Extensibility.Mediator;
-using Octopus.Server.Extensibility.Mediator.Requests;
 using Octopus.Server.MessageContracts.Grpc;
 using Octopus.Server.MessageContracts.Features.Observability;
 using Octopus.Core.Extensions;

@@ -119,7 +119,7 @@ namespace Octopus.Observability.Persistence.Repositories
                 .AsNoTracking()
                 .Where(app => applicationInstanceIds.Contains(app.Id))
                 .SelectMany(app => app.DesiredResources)
-                .Select(dr => dr is KubernetesDesiredResource ? ResourceSourceType.Octopus : ResourceSourceType.Argo)
+                .Select(dr => dr is KubernetesDesiredResource ? ResourceSourceType.KubernetesMonitor : ResourceSourceType.ArgoCDApplication)
                 .Distinct()
                 .ToListAsync(cancellationToken);
         }

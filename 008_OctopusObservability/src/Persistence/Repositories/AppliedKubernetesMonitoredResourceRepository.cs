@@ -562,7 +562,7 @@ namespace Octopus.Observability.Persistence.Repositories
                                         .Where(r => r.ApplicationInstanceId == applicationInstanceId
                                                     && r.ResourceSourceId == resourceSourceId
                                                     && allIds.Contains(r.DesiredResourceId))
-                                        .ToDictionaryAsync(x => x.DesiredResourceId, x => x.Type, cancellationToken);
+                                        .ToDictionaryAsync(x => x.DesiredResourceId, x => EF.Property<string>(x, "AppliedKubernetesMonitoredResourceType"), cancellationToken);
 
             static UnexpectedAppliedResource? TryGetMismatch(Dictionary<DesiredResourceId, string> actualTypes, DesiredResourceId expectedId, ObservabilityDbContext.AppliedKubernetesMonitoredResourceType expectedType)
             {

@@ -17,6 +17,7 @@ using Octopus.Server.MessageContracts.Features.Kubernetes;
 using Octopus.Time;
 using Serilog;
 using ApplicationInstanceId = Octopus.Observability.MessageContracts.Features.Kubernetes.ApplicationInstanceId;
+using IClock = Octopus.Time.IClock;
 
 namespace Octopus.Observability.Persistence.Repositories
 {

@@ -10,6 +10,7 @@ using Octopus.Observability.Models;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Server.MessageContracts.Features.Kubernetes;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using KubernetesTinyTypes = Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 
 namespace Octopus.Observability.Persistence.Repositories
 {

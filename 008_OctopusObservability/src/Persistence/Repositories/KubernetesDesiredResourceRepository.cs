@@ -4,7 +4,6 @@ using Octopus.CoreUtilities.Extensions;
 using Octopus.Data.Model;
 using Octopus.Observability.Models;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
-using Octopus.Observability.Persistence.SqlDb;
 using Octopus.Server.MessageContracts.Features.Kubernetes;
 using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;

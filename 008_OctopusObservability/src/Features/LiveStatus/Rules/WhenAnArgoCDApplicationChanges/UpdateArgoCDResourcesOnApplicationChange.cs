@@ -7,7 +7,6 @@ using Octopus.Core.Features.Kubernetes.ArgoCD.MessageContracts;
 using Octopus.Core.Infrastructure.ServiceBus;
 using Octopus.Core.Model.Kubernetes.ArgoCD;
 using Octopus.Core.Persistence;
-using Octopus.Observability.Features.LiveStatus.Rules.WhenDriftDetected;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
 using Octopus.Observability.Persistence.Repositories;
@@ -40,6 +39,9 @@ namespace Octopus.Observability.Features.LiveStatus.Rules.WhenAnArgoCDApplicatio
             this.applicationDocumentStore = applicationDocumentStore;
             this.logger = logger;
         }
+
+        public Task Handle(ArgoCDApplicationModifiedEventV1 message, IMessageHandlerContext context)
+            => Handle(message, context.CancellationToken);
 
         public async Task Handle(ArgoCDApplicationModifiedEventV1 e, CancellationToken cancellationToken)
         {

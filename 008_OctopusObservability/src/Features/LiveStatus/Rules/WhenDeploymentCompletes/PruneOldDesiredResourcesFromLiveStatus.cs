@@ -17,7 +17,7 @@ using Octopus.Server.MessageContracts.Grpc;
 using Polly;
 using Serilog;
 using KubernetesMonitorInstallationId = Octopus.Server.MessageContracts.Features.Observability.KubernetesMonitorInstallationId;
-using MachineId = Octopus.Server.MessageContracts.Features.Observability.MachineId;
+using MachineId = Octopus.Server.MessageContracts.Features.Machines.MachineId;
 using ApplicationInstanceId = Octopus.Observability.MessageContracts.ApplicationInstanceId;
 using ClusterId = Octopus.Observability.MessageContracts.ClusterId;
 using Version = Octopus.Observability.MessageContracts.Version;
@@ -55,7 +55,7 @@ public class PruneOldDesiredResourcesFromLiveStatus : IEventuallyHandleEvent<Dep
     {
         // Only Complete events prune; events for deployments that are still running or that failed
         // leave the previous resources in place.
-        if (@event.EventType != DeploymentEventType.Complete)
+        if (@event.EventType != DeploymentEventType.Completed)
             return;
 
         var result = await kubernetesDesiredResourceRepository.GetResourcesThatAreNotDeployedInTheLatestDeployment(@event.DeploymentId, cancellationToken);

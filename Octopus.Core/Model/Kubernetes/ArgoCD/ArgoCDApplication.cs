@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
+using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
+using Octopus.Server.MessageContracts.Features.Spaces;
+using YamlDotNet.Serialization;
+using YamlDotNet.Serialization.NamingConventions;
+
+namespace Octopus.Core.Model.Kubernetes.ArgoCD;
+
+/// <summary>An Argo CD application that a gateway reports, with its manifest and the scopes of its sources.</summary>
+public class ArgoCDApplication(
+    ArgoCDApplicationId id,
+    SpaceId spaceId,
+    ArgoCDGatewayId argoCDGatewayId,
+    string name,
+    KubernetesNamespace kubernetesNamespace,
+    Guid uid,
+    string manifest) : IId<ArgoCDApplicationId>
+{
+    public ArgoCDApplicationId Id { get; } = id;
+    public SpaceId SpaceId { get; } = spaceId;
+    public ArgoCDGatewayId ArgoCDGatewayId { get; } = argoCDGatewayId;
+    public string Name { get; } = name;
+    public KubernetesNamespace KubernetesNamespace { get; } = kubernetesNamespace;
+    public Guid Uid { get; } = uid;
+    public string Manifest { get; set; } = manifest;
+    public ArgoCDApplicationHealthStatus HealthStatusCode { get; set; }
+    public ArgoCDApplicationSyncStatus SyncStatusCode { get; set; }
+    public DateTimeOffset LastModified { get; set; }
+    public List<ArgoCDApplicationSource> ApplicationSources { get; set; } = new();
+
+    /// <summary>The distinct scopes of its sources.</summary>
+    public ArgoCDApplicationScopingIds[] GetApplicationScopingIds()
+        => ApplicationSources.Select(s => new ArgoCDApplicationScopingIds(s.ProjectId, s.EnvironmentId, s.TenantId)).Distinct().ToArray();
+
+    /// <summary>Reads its manifest (YAML or JSON) as an Argo CD Application resource.</summary>
+    public ArgoCDApplicationDefinition ParseApplicationManifest()
+        => new DeserializerBuilder()
+               .WithNamingConvention(CamelCaseNamingConvention.Instance)
+               .IgnoreUnmatchedProperties()
+               .Build()
+               .Deserialize<ArgoCDApplicationDefinition?>(Manifest)
+           ?? new ArgoCDApplicationDefinition();
+}

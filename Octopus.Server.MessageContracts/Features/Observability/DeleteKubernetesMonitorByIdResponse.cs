@@ -1,0 +1,5 @@
+namespace Octopus.Server.MessageContracts.Features.Observability;
+
+public class DeleteKubernetesMonitorByIdResponse
+{
+}

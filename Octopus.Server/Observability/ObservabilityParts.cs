@@ -1,0 +1,83 @@
+using Autofac;
+using Microsoft.Extensions.Caching.Distributed;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Options;
+using NServiceBus;
+using Octopus.Core.Features.Kubernetes;
+using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
+using Octopus.Core.Grpc.Authentication;
+using Octopus.Core.Grpc.Stream;
+using Octopus.Core.Infrastructure.OpenTelemetry.MetricProducers;
+using Octopus.Core.Infrastructure.ResolutionTracking;
+using Octopus.Core.Model.Users;
+using Octopus.Core.Persistence.Database;
+using Octopus.Core.RelationalStorage;
+using Octopus.Core.Security.Permissions;
+using Octopus.Core.Security.Restrictions.ModelRestrictionMap.Observability;
+using Octopus.FeatureToggles;
+using Octopus.Observability;
+using Octopus.Observability.Caching;
+using Octopus.Observability.Features.Caching;
+using Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens;
+using Octopus.Observability.Features.Session;
+using Octopus.Observability.Persistence;
+using Octopus.Observability.Persistence.Repositories;
+using Octopus.Server.Extensibility.Mediator;
+
+namespace Octopus.Server.Observability;
+
+/// <summary>
+/// Part 008 until its ObservabilityModule can come in (it registers the dashboard data source, the
+/// monitor cache, the cascading deleter and the artifact-size recorder, which are still left out of the
+/// build): what the module registers of the rest, the handlers of its commands, requests and events,
+/// and the core services they take. The agents' and gateways' streams are the core's recording stand-in.
+/// </summary>
+static class ObservabilityParts
+{
+    public static void Register(ContainerBuilder builder)
+    {
+        var part = typeof(ObservabilityDbContext).Assembly;
+
+        // As ObservabilityModule registers them.
+        builder.RegisterType<ObservabilityDbContextProvider>().AsSelf().InstancePerLifetimeScope();
+        builder.Register(c => c.Resolve<ObservabilityDbContextProvider>().Get()).AsSelf().InstancePerLifetimeScope();
+        builder.RegisterType<ApplicationInstanceRepository>().AsSelf().As<IApplicationInstanceRepository>().InstancePerLifetimeScope();
+        // One registration a service (see CoreModule: a closed generic built for one of two services
+        // cannot be added again for the other).
+        builder.RegisterGeneric(typeof(DesiredResourceRepository<>)).AsSelf().InstancePerLifetimeScope();
+        builder.RegisterGeneric(typeof(DesiredResourceRepository<>)).As(typeof(IDesiredResourceRepository<>)).InstancePerLifetimeScope();
+        builder.RegisterType<KubernetesDesiredResourceRepository>().AsSelf().As<IKubernetesDesiredResourceRepository>().InstancePerLifetimeScope();
+        builder.RegisterType<ArgoCDDesiredResourceRepository>().AsSelf().As<IArgoCDDesiredResourceRepository>().InstancePerLifetimeScope();
+        builder.RegisterType<ChildKubernetesMonitoredResourceRepository>().AsSelf().As<IChildKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
+        builder.RegisterType<AppliedKubernetesMonitoredResourceRepository>().AsSelf().As<IAppliedKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
+        builder.RegisterType<ApplicationInstanceStatusCache>().InstancePerLifetimeScope();
+        // The database-kept manifests are still left out, so the attachment store keeps them (as
+        // the module does while StoreKLOSManifestsInTheDatabaseFeatureToggle is off, its default).
+        builder.RegisterType<AttachmentStoreManifestRepository>().As<IAttachmentStoreManifestRepository>().As<IManifestRepository>();
+        builder.RegisterType<AttachmentStoreJsonPatchRepository>().As<IAttachmentStoreJsonPatchRepository>().As<IJsonPatchRepository>();
+        builder.RegisterType<EncryptedCacheSerializer>().AsSelf().InstancePerRootLifetimeScope();
+        builder.RegisterGeneric(typeof(KubernetesSessionRepository<,>)).As(typeof(IKubernetesSessionRepository<,>)).InstancePerRootLifetimeScope();
+        builder.RegisterType<ArgoCDLiveResourceDeleter>().As<IArgoCDLiveResourceDeleter>().InstancePerLifetimeScope();
+
+        builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleCommand<,>)).InstancePerDependency();
+        builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleRequest<,>)).InstancePerDependency();
+        builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IEventuallyHandleEvent<>)).InstancePerLifetimeScope();
+        builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleMessages<>)).InstancePerLifetimeScope();
+        builder.RegisterAssemblyTypes(part, typeof(StoreKLOSManifestsInTheDatabaseFeatureToggle).Assembly).AssignableTo<FeatureToggle>().AsSelf().InstancePerLifetimeScope();
+
+        // The core services they take.
+        builder.RegisterType<ContainerProvenance>().AsSelf().SingleInstance();
+        builder.RegisterType<InMemorySqlConnectionStringProvider>().As<ISqlConnectionStringProvider>().SingleInstance();
+        builder.RegisterType<DbContextTracker>().AsSelf().SingleInstance();
+        builder.Register(_ => new MemoryCache(new MemoryCacheOptions())).As<IMemoryCache>().SingleInstance();
+        builder.Register(_ => new MemoryDistributedCache(Options.Create(new MemoryDistributedCacheOptions()))).As<IDistributedCache>().SingleInstance();
+        builder.RegisterType<LiveStatusMetricProducer>().AsSelf().SingleInstance();
+        builder.RegisterType<ManifestNormalizer>().AsSelf().SingleInstance();
+        builder.RegisterType<AppliedManifestProcessor>().AsSelf().SingleInstance();
+        builder.RegisterType<GrpcClientCache>().As<IGrpcClientCache>().SingleInstance();
+        builder.RegisterType<SpaceAccessChecker>().As<IAccessChecker<ViewLiveStatusRequest>>().InstancePerLifetimeScope();
+        builder.RegisterType<SystemPrincipal>().As<IOctopusPrincipalInternal>().SingleInstance();
+        builder.RegisterGeneric(typeof(RecordingStreamConnectionManager<,>)).As(typeof(IStreamConnectionManager<,>)).SingleInstance();
+        builder.RegisterGeneric(typeof(RecordingStreamConnectionManager<,>)).As(typeof(IUnaryStreamConnectionManager<,>)).SingleInstance();
+    }
+}
