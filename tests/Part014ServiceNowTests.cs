@@ -25,6 +25,7 @@ using Octopus.Server.Extensibility.ServiceNowIntegration.Domain;
 using Octopus.Server.Extensibility.ServiceNowIntegration.Model;
 using Octopus.Server.Extensibility.ServiceNowIntegration.Precondition;
 using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Diagnostics;
 using Octopus.Server.MessageContracts.Features.Approvals;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -138,5 +139,95 @@ public class Part014ServiceNowTests(ServerFactory server) : IAsyncLifetime
         // A saved connection is tested with its stored password when the request gives none.
         SaveConnection();
         Assert.Equal("Connection successful", await MessageOf(await CheckConnectivity(new { Id = "snow-" + suffix, request.BaseUrl, request.Username, request.OAuthClientId })));
+    }
+
+    ServerTaskApproval ApprovalOf(Deployment deployment)
+        => Get<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>().Query().Single(a => a.ServerTaskId.Value == deployment.TaskId);
+
+    JsonObject OnServiceNow(string number) => serviceNow.Changes.Single(c => (string?)c["number"] == number);
+
+    [Fact]
+    public async Task AChangeControlledDeploymentIsFailedByTheQueueWithoutALicence()
+    {
+        var deployment = await Deploy();
+        await using var own = server.BeginScopeWithOwnTaskQueue();
+
+        await own.Resolve<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
+
+        Assert.Equal(ServerTaskState.Failed, (await Get<IDocumentStore<ServerTask, string>>().GetAsync(deployment.TaskId, None)).State);
+        var log = (Octopus.Core.Diagnostics.TaskLogFactory.TaskLog)own.Resolve<Octopus.Core.Diagnostics.TaskLogFactory>().Get(new(deployment.TaskId));
+        Assert.Contains(log.Entries, e => e.Message.Contains("ServiceNow Integration licence feature is missing or expired"));
+        Assert.Empty(serviceNow.Changes);
+    }
+
+    [Fact]
+    public async Task ANormalChangeIsCreatedForAChangeControlledDeploymentAndFoundByTitleAndNumber()
+    {
+        var deployment = await Deploy();
+
+        var change = (await Resolve(deployment))!;
+
+        var title = $"Octopus: Deploy \"Web {suffix}\" version 1.2.0 to \"Production\"";
+        Assert.Equal((title, ChangeRequestApprovalState.AwaitingApproval), (change.Description, change.State));
+        Assert.Equal(("normal", title, -5), ((string)OnServiceNow(change.Number)["type"]!, (string)OnServiceNow(change.Number)["short_description"]!, (int)OnServiceNow(change.Number)["state"]!));
+        Assert.Equal(("snow-" + suffix, change.Id), (ApprovalOf(deployment).ConnectionId, ApprovalOf(deployment).ApprovalId));
+
+        var changes = await Get<IServiceNowFactory<IItsmChangeService<ServiceNowCreateChangeRequest>>>().Create(Connection(), None);
+        Assert.Equal(change.Number, (await changes.FindByTitle(title, None)).Single().Number);
+        Assert.Equal(change.Id, (await changes.GetByChangeNumber(change.Number, None))!.Id);
+        Assert.Empty(await changes.FindByTitle(title + " again", None));
+    }
+
+    [Fact]
+    public async Task AContinuousDeploymentGetsAnApprovedStandardChangeWithWorkNotesThatIsClosedOnceItCompletes()
+    {
+        var deployment = await Deploy(new
+        {
+            ServiceNowChangeControlled = true, ServiceNowConnectionId = "snow-" + suffix, StandardChangeTemplateName = "Deploy web app", AutomaticStateTransitionTarget = "Closed"
+        });
+
+        var change = (await Resolve(deployment))!;
+
+        Assert.Equal(ChangeRequestApprovalState.Approved, change.State);
+        Assert.Equal(("standard", -1), ((string)OnServiceNow(change.Number)["type"]!, (int)OnServiceNow(change.Number)["state"]!));
+
+        await using var own = server.BeginScopeWithOwnTaskQueue();
+        var bus = own.Resolve<Octopus.Server.ServiceBus.InProcessServiceBus>();
+        foreach (var eventType in new[] { DeploymentEventType.Started, DeploymentEventType.Completed })
+        {
+            Assert.Equal(-1, (int)OnServiceNow(change.Number)["state"]!);
+            bus.Enqueue(new DeploymentEvent(deployment.Id, eventType, new CorrelationId(deployment.TaskId)));
+            while (await bus.DispatchNext(None))
+            {
+            }
+        }
+
+        Assert.Equal((3, "successful"), ((int)OnServiceNow(change.Number)["state"]!, (string)OnServiceNow(change.Number)["close_code"]!));
+        Assert.Contains("completed successfully", (string)OnServiceNow(change.Number)["work_notes"]!.AsArray().Single()!);
+    }
+
+    [Fact]
+    public async Task AStandardChangeNeedsExactlyOneActiveTemplateOfItsName()
+    {
+        var changes = await Get<IServiceNowFactory<IItsmChangeService<ServiceNowCreateChangeRequest>>>().Create(Connection(), None);
+        Task<Change?> Create(string template) => changes.Create(new ServiceNowCreateChangeRequest("Deploy", "Standard", new Dictionary<string, string> { ["description"] = "By template" }, template), None);
+
+        Assert.Equal("By template", (string)OnServiceNow((await Create("Deploy web app"))!.Number)["description"]!);
+        Assert.Equal("No active standard change template exists with the name \"Missing\"", (await Assert.ThrowsAsync<ArgumentException>(() => Create("Missing"))).Message);
+        Assert.Equal("Multiple active standard change templates exist with the name \"Twice\"", (await Assert.ThrowsAsync<ArgumentException>(() => Create("Twice"))).Message);
+    }
+
+    [Fact]
+    public void ChangeControlledProjectSettingsNeedAConnectionAndATemplateForAutomaticTransition()
+    {
+        var validator = Get<FluentValidation.IValidator<ModifyProjectCommand>>();
+        IEnumerable<string> Validate(object settings) => validator.Validate(new ModifyProjectCommand("Projects-1".ToProjectId(), [
+            new ExtensionSettingsValues("servicenow-integration", JObject.FromObject(settings))
+        ])).Errors.Select(e => e.ErrorMessage);
+
+        Assert.Equal(["ServiceNow connection must be selected.", "A standard change template name must be specified in order to enable Automatic Transition."],
+            Validate(new { ServiceNowChangeControlled = true, AutomaticStateTransitionTarget = "Review" }));
+        Assert.Empty(Validate(new { ServiceNowChangeControlled = true, ServiceNowConnectionId = "snow-1", StandardChangeTemplateName = "Deploy web app", AutomaticStateTransitionTarget = "Review" }));
+        Assert.Empty(Validate(new { ServiceNowChangeControlled = false, AutomaticStateTransitionTarget = "Review" }));
     }
 }

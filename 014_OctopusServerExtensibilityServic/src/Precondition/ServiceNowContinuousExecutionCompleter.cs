@@ -24,7 +24,7 @@ using Octopus.Server.MessageContracts.Features.ServerTasks;
 namespace Octopus.Server.Extensibility.ServiceNowIntegration.Precondition
 {
     /// <summary>
-    /// Moves the change request behind a continuous run to review or closed once the run is queued.
+    /// Moves the change request behind a continuous run to review or closed once the run has completed.
     /// Only records that are continuous and need approval are touched; every other execution
     /// returns without a query.
     /// </summary>

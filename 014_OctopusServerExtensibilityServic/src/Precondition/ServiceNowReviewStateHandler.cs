@@ -13,7 +13,7 @@ using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 namespace Octopus.Server.Extensibility.ServiceNowIntegration.Precondition
 {
     /// <summary>
-    /// Reacts only to Queued events for deployments and runbook runs, handing the stored record to
+    /// Reacts only to Completed events for deployments and runbook runs, handing the stored record to
     /// the completer.
     /// </summary>
     [Endpoint("MessageBusEndpoint")]
@@ -39,9 +39,9 @@ namespace Octopus.Server.Extensibility.ServiceNowIntegration.Precondition
 
         public async Task Handle(DeploymentEvent e, CancellationToken cancellationToken)
         {
-            // Only the Queued event triggers completion. Any other event type would otherwise
+            // Only the Completed event triggers completion. Any other event type would otherwise
             // attempt the move again.
-            if (!e.EventType.Equals(DeploymentEventType.Queued))
+            if (!e.EventType.Equals(DeploymentEventType.Completed))
                 return;
 
             //need to get the connection from the approval
@@ -68,8 +68,8 @@ namespace Octopus.Server.Extensibility.ServiceNowIntegration.Precondition
 
         public async Task Handle(RunbookRunEventV2 e, CancellationToken cancellationToken)
         {
-            // Same rule as for deployments: only Queued runbook runs move the change.
-            if (!e.EventType.Equals(RunbookRunEventType.Queued))
+            // Same rule as for deployments: only Completed runbook runs move the change.
+            if (!e.EventType.Equals(RunbookRunEventType.Completed))
                 return;
 
             //need to get the connection from the approval
