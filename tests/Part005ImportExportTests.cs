@@ -10,6 +10,7 @@ using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Persistence;
 using Octopus.Core.RelationalStorage;
+using Octopus.Shared.Util;
 using Octopus.Core.Resources;
 using Octopus.Data.Model;
 using Octopus.ImportExport;
@@ -125,6 +126,30 @@ public class Part005ImportExportTests(ServerFactory server)
         Assert.Equal(("Runbooks-3" + obscured, "Projects-12" + obscured), (runbook.Id, runbook.ProjectId.Value));
         Assert.Equal(["Environments-1" + obscured], runbook.Environments.Select(e => e.Value));
         Assert.Equal("Projects-12", ExportDocumentIdBase.UnobscureId(project.Id));
+    }
+
+    [Fact]
+    public void ImportedDocumentsGetNewIdsAndKeepTheIdsTheyWereExportedUnder()
+    {
+        var password = "Corr3ct-Horse".ToSensitiveString();
+        var exported = new ExportDocument<Project>(new Project("Projects-12", "Web", new SpaceId("Spaces-1")));
+        var serializer = new ExportSerializer(scope.Resolve<IExportDocumentIdWriter>(), scope.Resolve<IRelationalStorageSerializationConvertersRegistry>(), password);
+        serializer.CreateExportModelsAndUpdateIds([exported], scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-export-set")));
+
+        var staging = Directory.CreateTempSubdirectory().FullName;
+        var manifestReaderWriter = scope.Resolve<ManifestReaderWriterFactory>().Create(password);
+        manifestReaderWriter.WriteManifest(new ExportManifest([], []), staging);
+        var exportSet = new ExportSet(scope.Resolve<IOctopusFileSystem>(), staging, manifestReaderWriter);
+        exportSet.AddExportSetFile(exported.Document.Id, "Project", "Web", serializer.SerializeDocument(exported));
+
+        var documents = scope.Resolve<ImportDocumentProvider.Factory>()(exportSet, password, scope.Resolve<IIdAllocator>());
+        var imported = Assert.Single(documents.GetAll<Project, string>());
+
+        Assert.Equal("Projects-12-" + ExportDocumentIdBase.WellKnownIdSuffix, imported.OriginalId);
+        Assert.Equal("Web", imported.Document.Name);
+        Assert.StartsWith("Projects-", imported.Document.Id);
+        Assert.NotEqual(imported.OriginalId, imported.Document.Id);
+        Directory.Delete(staging, true);
     }
 
     [Fact]

@@ -8,4 +8,5 @@ namespace Octopus.Core.Persistence;
 public interface IIdAllocator
 {
     Task<TKey> AllocateIdAsync<TDocument, TKey>(CancellationToken cancellationToken) where TDocument : class, IId<TKey>;
+    TKey AllocateId<TDocument, TKey>() where TDocument : class, IId<TKey>;
 }

@@ -9,4 +9,7 @@ public class IdAllocator(InMemoryDocumentStorage documents) : IIdAllocator
 {
     public Task<TKey> AllocateIdAsync<TDocument, TKey>(CancellationToken cancellationToken) where TDocument : class, IId<TKey>
         => new InMemoryDocumentStore<TDocument, TKey>(documents).AllocateId(cancellationToken);
+
+    public TKey AllocateId<TDocument, TKey>() where TDocument : class, IId<TKey>
+        => new InMemoryDocumentStore<TDocument, TKey>(documents).AllocateId(CancellationToken.None).GetAwaiter().GetResult();
 }

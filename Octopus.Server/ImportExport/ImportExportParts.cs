@@ -15,7 +15,7 @@ static class ImportExportParts
     static readonly string[] Services =
     [
         "ManifestReaderWriter", "ManifestReaderWriterFactory", "TaskArtifactExportSetExtractor", "UploadedFileExportSetExtractor",
-        "ExportPackageVersionReader", "ZipEntryReader", "UploadedFilePathProvider"
+        "ExportPackageVersionReader", "ZipEntryReader", "UploadedFilePathProvider", "ImportDocumentProvider"
     ];
 
     public static void Register(ContainerBuilder builder)

@@ -16,7 +16,7 @@ namespace Octopus.Core.Model.Projects
             SpaceId = spaceId;
         }
 
-        public string Id { get; }
+        public string Id { get; private set; }
         public string Name { get; }
         public List<ExtensionSettingsValues> ExtensionSettings { get; } = new();
         public SpaceId SpaceId { get; }
