@@ -5,6 +5,7 @@ using Autofac;
 using LocalServiceNow;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTaskApproval;
@@ -38,7 +39,7 @@ namespace Octopus.Tests;
 
 /// <summary>
 /// The ServiceNow integration in the start's container, against the local ServiceNow replacement: the
-/// connectivity test served by the start, changes created for change-controlled deployments (normal,
+/// connectivity test served by the start, changes created for change-controlled deployments (normal, refreshed once approved,
 /// or standard and approved for a continuous deployment, moved on once it completes), the standard
 /// change template lookup, the project settings validation, and the licence in force.
 /// </summary>
@@ -161,7 +162,7 @@ public class Part014ServiceNowTests(ServerFactory server) : IAsyncLifetime
     }
 
     [Fact]
-    public async Task ANormalChangeIsCreatedForAChangeControlledDeploymentAndFoundByTitleAndNumber()
+    public async Task ANormalChangeIsCreatedForAChangeControlledDeploymentFoundByTitleAndNumberAndRefreshedOnceApproved()
     {
         var deployment = await Deploy();
 
@@ -176,6 +177,26 @@ public class Part014ServiceNowTests(ServerFactory server) : IAsyncLifetime
         Assert.Equal(change.Number, (await changes.FindByTitle(title, None)).Single().Number);
         Assert.Equal(change.Id, (await changes.GetByChangeNumber(change.Number, None))!.Id);
         Assert.Empty(await changes.FindByTitle(title + " again", None));
+
+        // Approved on ServiceNow: the next check refreshes the approval's change.
+        await MoveOnServiceNow(change.Id, "Assess", "Authorize", "Scheduled", "Implement");
+        var approval = ApprovalOf(deployment);
+        approval.LastModifiedTime = null;
+        await Get<IDomainEventPublisher>().Publish(new ServerTaskApprovalCheckTimeHasPassedDomainEvent(approval), None);
+        Assert.Equal(ChangeRequestApprovalState.Approved, ApprovalOf(deployment).Change.State);
+    }
+
+    /// <summary>Moves a change through these states on ServiceNow, as its approvers do.</summary>
+    async Task MoveOnServiceNow(string sysId, params string[] states)
+    {
+        using var http = new HttpClient { BaseAddress = new Uri(serviceNow.BaseUrl) };
+        var token = await (await http.PostAsync("/oauth_token.do", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = "password", ["username"] = "octopus", ["password"] = "pa55", ["client_id"] = "client", ["client_secret"] = "s3cret"
+        }))).Content.ReadFromJsonAsync<JsonObject>();
+        http.DefaultRequestHeaders.Authorization = new("Bearer", (string)token!["access_token"]!);
+        foreach (var state in states)
+            (await http.PatchAsJsonAsync($"/api/sn_chg_rest/change/{sysId}", new { state })).EnsureSuccessStatusCode();
     }
 
     [Fact]
