@@ -52,7 +52,7 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         variables.AddOrReplaceVariable("Greeting", "Hello");
         variables.AddOrReplaceVariable("Audience", "World");
         await Container.Resolve<IDocumentStore<VariableSet, VariableSetIdentifier>>().Add(variables, ct);
-        await Container.Resolve<IDocumentStore<DeploymentProcess, string>>().Add(new DeploymentProcess("DeploymentProcess-4001-s1", Space, project)
+        await Container.Resolve<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>().Add(new DeploymentProcess("DeploymentProcess-4001-s1", Space, project)
         {
             Steps = [new DeploymentStep { Name = "Run a Script", Actions = [new DeploymentAction { Name = "Run a Script", ActionType = "Octopus.Script" }] }]
         }, ct);
@@ -60,7 +60,7 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         {
             DeploymentProcessId = "DeploymentProcess-4001-s1"
         }, ct);
-        await Container.Resolve<IDocumentStore<RunbookProcess, string>>().Add(new RunbookProcess("RunbookProcess-4001", Space, project)
+        await Container.Resolve<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>().Add(new RunbookProcess("RunbookProcess-4001", Space, project)
         {
             Steps = [new DeploymentStep { Name = "Restart the service", Actions = [new DeploymentAction { Name = "Restart", ActionType = "Octopus.Script" }] }]
         }, ct);

@@ -51,7 +51,7 @@ public class Part011MigratorTests : IDisposable
         var action = new DeploymentAction { Name = "Run", ActionType = "Octopus.Script" };
         action.Properties[SpecialVariables.Action.Script.ScriptBody] = new PropertyValue("echo " + name);
         action.Properties[SpecialVariables.Action.Script.Syntax] = new PropertyValue("Bash");
-        await Store<IDocumentStore<DeploymentProcess, string>>(services).Add(
+        await Store<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>(services).Add(
             new DeploymentProcess(DeploymentProcessDatabaseId.DeriveFromProjectId(projectId).Value, Space, projectId) { Steps = [new DeploymentStep { Name = "Greet", Actions = [action] }] }, None);
     }
 

@@ -13,7 +13,7 @@ namespace Octopus.Core.Features.Deployments;
 /// What a deployment of the release would run: each action of its project's deployment process.
 /// No prompted variables are kept here, so the preview has no form.
 /// </summary>
-public class GetPreviewRequestHandler(IReadOnlyDocumentStore<Release, ReleaseId> releases, IReadOnlyDocumentStore<DeploymentProcess, string> processes)
+public class GetPreviewRequestHandler(IReadOnlyDocumentStore<Release, ReleaseId> releases, IReadOnlyDocumentStore<DeploymentProcess, DeploymentProcessIdentifier> processes)
     : IHandleRequest<GetPreviewRequest, GetPreviewResponse>
 {
     public async Task<GetPreviewResponse> Handle(GetPreviewRequest request, CancellationToken cancellationToken)

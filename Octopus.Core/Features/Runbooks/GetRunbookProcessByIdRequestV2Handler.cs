@@ -15,7 +15,7 @@ namespace Octopus.Core.Features.Runbooks;
 /// A project's runbook process by id. The frozen copy that a run used is kept in the store whether
 /// the runbook lives in the database or in Git, so both requests read it there.
 /// </summary>
-public class GetRunbookProcessByIdRequestV2Handler(IReadOnlyDocumentStore<RunbookProcess, string> processes)
+public class GetRunbookProcessByIdRequestV2Handler(IReadOnlyDocumentStore<RunbookProcess, RunbookProcessIdentifier> processes)
     : IHandleRequest<GetRunbookProcessByIdWithProjectIdInDatabaseRequestV2, GetRunbookProcessByIdResponseV2>,
       IHandleRequest<GetRunbookProcessByIdWithProjectIdInGitRequestV2, GetRunbookProcessByIdResponseV2>
 {
@@ -27,7 +27,7 @@ public class GetRunbookProcessByIdRequestV2Handler(IReadOnlyDocumentStore<Runboo
 
     async Task<GetRunbookProcessByIdResponseV2> Get(RunbookProcessId id, ProjectId projectId, CancellationToken cancellationToken)
     {
-        var process = await processes.GetAsync(id.Value, cancellationToken);
+        var process = await processes.GetAsync(new RunbookProcessDatabaseId(id.Value), cancellationToken);
         if (process.ProjectId != projectId)
             throw new EntityNotFoundException($"The runbook process {id} does not belong to the project {projectId}.");
         return new GetRunbookProcessByIdResponseV2(new RunbookProcessV2Resource { Id = id, Steps = process.Steps.Select(s => (ProcessElementResource)s.ToResource()).ToList() });

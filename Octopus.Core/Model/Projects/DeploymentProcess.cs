@@ -9,12 +9,10 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>
 /// A project's deployment process, or the snapshot of it that a release froze (their ids differ).
 /// </summary>
-public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) : IId, IId<DeploymentProcessIdentifier>, IProcess
+public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) : IId<DeploymentProcessIdentifier>, IProcess
 {
-    public string Id { get; } = id;
+    public DeploymentProcessIdentifier Id { get; } = new DeploymentProcessDatabaseId(id);
     public SpaceId SpaceId { get; } = spaceId;
     public ProjectId ProjectId { get; } = projectId;
     public List<DeploymentStep> Steps { get; init; } = [];
-
-    DeploymentProcessIdentifier IId<DeploymentProcessIdentifier>.Id => new DeploymentProcessDatabaseId(Id);
 }

@@ -9,12 +9,10 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>
 /// A runbook's process, or the frozen copy of it that a snapshot or run used.
 /// </summary>
-public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IId, IId<RunbookProcessIdentifier>, IProcess
+public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IId<RunbookProcessIdentifier>, IProcess
 {
-    public string Id { get; } = id;
+    public RunbookProcessIdentifier Id { get; } = new RunbookProcessDatabaseId(id);
     public SpaceId SpaceId { get; } = spaceId;
     public ProjectId ProjectId { get; } = projectId;
     public List<DeploymentStep> Steps { get; init; } = [];
-
-    RunbookProcessIdentifier IId<RunbookProcessIdentifier>.Id => new RunbookProcessDatabaseId(Id);
 }
