@@ -27,6 +27,8 @@ using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Configuratio
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Model;
 using Octopus.Server.Extensibility.JiraServiceManagementIntegration.Precondition;
 using Octopus.Server.MessageContracts;
+using Octopus.Server.Extensibility.Mediator;
+using Octopus.Server.MessageContracts.Diagnostics;
 using Octopus.Server.MessageContracts.Features.Approvals;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -131,6 +133,23 @@ public class Part023JiraServiceManagementTests(ServerFactory server) : IAsyncLif
     }
 
     [Fact]
+    public async Task TheEndOfAChangeControlledDeploymentIsNotedOnItsRequest()
+    {
+        var deployment = await Deploy();
+        var change = await Resolve(deployment);
+        Configuration.SetIsEnabled(true);
+        var handler = Get<IEnumerable<IEventuallyHandleEvent<DeploymentEvent>>>().OfType<JsmWorkNotesAppenderEventHandler>().Single();
+
+        await handler.Handle(new DeploymentEvent(deployment.Id, DeploymentEventType.Failed, new CorrelationId(deployment.TaskId)), None);
+
+        using var http = Jsm();
+        var note = JsonNode.Parse(await http.GetStringAsync($"rest/servicedeskapi/request/{change!.Number}/comment"))!["values"]![0]!;
+        Assert.StartsWith("Deployment failed", (string)note["body"]!);
+        Assert.Contains($"Project: Web {suffix}", (string)note["body"]!);
+        Assert.True((bool)note["public"]!);
+    }
+
+    [Fact]
     public async Task TheRequestIsRefusedForAnUnknownServiceDeskOrWithABadToken()
     {
         var factory = Get<IJsmFactory<IItsmChangeService<JsmCreateChangeRequest>>>();
@@ -144,6 +163,14 @@ public class Part023JiraServiceManagementTests(ServerFactory server) : IAsyncLif
         var refused = await factory.Create(badToken, None);
         await Assert.ThrowsAsync<HttpRequestException>(() => refused.Create(request, None));
         Assert.StartsWith("HR-", (await (await factory.Create(connection, None)).Create(request, None)).Number);
+    }
+
+    /// <summary>A client of the replacement, signed in as its user.</summary>
+    HttpClient Jsm()
+    {
+        var http = new HttpClient { BaseAddress = jsm.BaseAddress };
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"{User}:{Token}")));
+        return http;
     }
 
     async Task<HttpResponseMessage> CheckConnectivity(object request, string? userId = "Users-1")
@@ -191,8 +218,7 @@ public class Part023JiraServiceManagementTests(ServerFactory server) : IAsyncLif
         var error = await Assert.ThrowsAsync<DomainException>(() => precondition.Initialise(task, None));
 
         Assert.Contains("Jira Service Management Integration licence feature is missing or expired", error.Message);
-        using var http = new HttpClient { BaseAddress = jsm.BaseAddress };
-        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"{User}:{Token}")));
+        using var http = Jsm();
         Assert.Contains("\"size\":0", await http.GetStringAsync($"rest/servicedeskapi/request?searchTerm={suffix}"));
     }
 
