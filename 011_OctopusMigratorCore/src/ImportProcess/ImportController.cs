@@ -190,7 +190,7 @@ namespace Octopus.Migrator.Core.ImportProcess
         /// </summary>
         void CommitOperation(bool hasErrors, ImportContext context, IRawRelationalTransaction transaction)
         {
-            if (configuration.CommitBehavior == ImportCommitBehavior.Force)
+            if (configuration.CommitBehavior == ImportCommitBehavior.CommitDespiteValidationErrors)
             {
                 ReportHeading(hasErrors
                     ? "Document import complete, committing transaction despite errors"
