@@ -10,6 +10,10 @@ using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Persistence;
 using Octopus.Core.RelationalStorage;
+using Octopus.Core.Persistence.Database;
+using Octopus.Core.Spaces;
+using Octopus.ImportExport.DocumentSources;
+using Microsoft.EntityFrameworkCore;
 using Octopus.Shared.Util;
 using Octopus.Core.Resources;
 using Octopus.Data.Model;
@@ -128,19 +132,26 @@ public class Part005ImportExportTests(ServerFactory server)
         Assert.Equal("Projects-12", ExportDocumentIdBase.UnobscureId(project.Id));
     }
 
+    /// <summary>The documents, exported with the password (their ids obscured), staged as an import stages an archive.</summary>
+    ExportSet Stage(SensitiveString password, params ExportDocument[] documents)
+    {
+        var serializer = new ExportSerializer(scope.Resolve<IExportDocumentIdWriter>(), scope.Resolve<IRelationalStorageSerializationConvertersRegistry>(), password);
+        serializer.CreateExportModelsAndUpdateIds(documents, scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-export-set")));
+        var staging = Path.Combine(server.HomeDirectory, "Staging-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(staging);
+        var manifestReaderWriter = scope.Resolve<ManifestReaderWriterFactory>().Create(password);
+        manifestReaderWriter.WriteManifest(new ExportManifest([], []), staging);
+        var exportSet = new ExportSet(scope.Resolve<IOctopusFileSystem>(), staging, manifestReaderWriter);
+        foreach (var document in documents)
+            exportSet.AddExportSetFile(((IId)document.Document).Id, document.DocumentType.Name, ((INamed)document.Document).Name, serializer.SerializeDocument(document));
+        return exportSet;
+    }
+
     [Fact]
     public void ImportedDocumentsGetNewIdsAndKeepTheIdsTheyWereExportedUnder()
     {
         var password = "Corr3ct-Horse".ToSensitiveString();
-        var exported = new ExportDocument<Project>(new Project("Projects-12", "Web", new SpaceId("Spaces-1")));
-        var serializer = new ExportSerializer(scope.Resolve<IExportDocumentIdWriter>(), scope.Resolve<IRelationalStorageSerializationConvertersRegistry>(), password);
-        serializer.CreateExportModelsAndUpdateIds([exported], scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-export-set")));
-
-        var staging = Directory.CreateTempSubdirectory().FullName;
-        var manifestReaderWriter = scope.Resolve<ManifestReaderWriterFactory>().Create(password);
-        manifestReaderWriter.WriteManifest(new ExportManifest([], []), staging);
-        var exportSet = new ExportSet(scope.Resolve<IOctopusFileSystem>(), staging, manifestReaderWriter);
-        exportSet.AddExportSetFile(exported.Document.Id, "Project", "Web", serializer.SerializeDocument(exported));
+        var exportSet = Stage(password, new ExportDocument<Project>(new Project("Projects-12", "Web", new SpaceId("Spaces-1"))));
 
         var documents = scope.Resolve<ImportDocumentProvider.Factory>()(exportSet, password, scope.Resolve<IIdAllocator>());
         var imported = Assert.Single(documents.GetAll<Project, string>());
@@ -149,7 +160,31 @@ public class Part005ImportExportTests(ServerFactory server)
         Assert.Equal("Web", imported.Document.Name);
         Assert.StartsWith("Projects-", imported.Document.Id);
         Assert.NotEqual(imported.OriginalId, imported.Document.Id);
-        Directory.Delete(staging, true);
+    }
+
+    [Fact]
+    public async Task ImportedProjectGroupsAreMatchedByNameInTheTargetSpaceOrCreatedInIt()
+    {
+        var target = await NewSpace();
+        var groups = scope.Resolve<IDocumentStore<ProjectGroup, string>>();
+        var existing = new ProjectGroup("ProjectGroups-" + Guid.NewGuid().ToString("N")[..8], target, "Web", "web");
+        await groups.Add(existing, None);
+        var source = new SpaceId("Spaces-1");
+        var password = "Corr3ct-Horse".ToSensitiveString();
+        var exportSet = Stage(password,
+            new ExportDocument<ProjectGroup>(new ProjectGroup("ProjectGroups-901", source, "Web", "web")),
+            new ExportDocument<ProjectGroup>(new ProjectGroup("ProjectGroups-902", source, "Tools", "tools")));
+
+        var idAllocator = scope.Resolve<IIdAllocator>();
+        await using var db = await scope.Resolve<IDbContextFactory<OctopusDbContext>>().CreateDbContextAsync(None);
+        using var context = new ImportContext(scope.Resolve<ImportDocumentProvider.Factory>()(exportSet, password, idAllocator), scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-import-groups")),
+            target, scope.Resolve<IWriteQueryExecutor>(), scope.Resolve<ITaskLogFactory>(), QueryOptions.ForSpaceContext(SpacePartitionsDefinition.SpecificSpace(target)), db, idAllocator);
+        var result = new ProjectGroupDocumentSource(groups).ImportDocuments(context, ["ProjectGroups-901", "ProjectGroups-902"], null!);
+
+        Assert.Equal(existing.Id, result.GetMapping("ProjectGroups-901").TargetId);
+        var created = await groups.GetAsync(result.GetMapping("ProjectGroups-902").TargetId, None);
+        Assert.Equal(("Tools", target), (created.Name, created.SpaceId));
+        Assert.NotEqual("ProjectGroups-902", created.Id);
     }
 
     [Fact]

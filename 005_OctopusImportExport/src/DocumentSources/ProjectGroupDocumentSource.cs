@@ -7,7 +7,6 @@ using Octopus.ImportExport.Export;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Channels;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
-using Octopus.Server.MessageContracts.Features.Lifecycles;
 
 namespace Octopus.ImportExport.DocumentSources;
 
@@ -38,7 +37,7 @@ class ProjectGroupDocumentSource : DocumentSourceBase<ProjectGroup, string>
 
     public ImportProcessingResult<ProjectGroup, string> ImportDocuments(ImportContext context, string[] ids, ImportExportBreadcrumb<Project> importBreadcrumb)
     {
-        return context.DocumentProcessor.Process(
+        return context.DocumentProcessor.Process<ProjectGroup, string>(
             ids,
             importedProjectGroup =>
             {

@@ -17,5 +17,7 @@ public class ProjectGroup(string id, SpaceId spaceId, string name, string slug) 
 
     public void ChangeName(string name) => Name = name;
 
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
+
     public void ChangeDescription(string? description) => Description = description;
 }
