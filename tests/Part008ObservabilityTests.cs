@@ -1,14 +1,37 @@
 using Autofac;
 using Microsoft.Extensions.DependencyInjection;
 using NodaTime;
+using Octopus.Core.Features.Kubernetes.ArgoCD.MessageContracts;
+using Octopus.Core.Grpc.Stream;
 using Octopus.Core.Model.Configuration;
+using Octopus.Core.Model.Kubernetes;
+using Octopus.Core.Model.Kubernetes.ArgoCD;
+using Octopus.Core.Model.Spaces;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Model.Machines.DeploymentTargets;
 using Octopus.Core.Model.Observability;
 using Octopus.Core.Persistence;
+using Octopus.Observability.Features.Events;
 using Octopus.Observability.Features.LiveStatus;
+using Octopus.Observability.Features.Session;
+using ClientToServerStream = Octopus.Observability.MessageContracts.ClientToServerStream;
+using ServerToClientStream = Octopus.Observability.MessageContracts.ServerToClientStream;
+using Octopus.Observability.MessageContracts.Features.Events;
+using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
+using Octopus.Observability.Persistence.Repositories;
 using Octopus.Server.Extensibility.Mediator;
+using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Diagnostics;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
+using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
+using Octopus.Server.MessageContracts.Features.Users;
+using Octopus.Server.ServiceBus;
+using ApplicationInstanceId = Octopus.Observability.MessageContracts.Features.Kubernetes.ApplicationInstanceId;
+using DesiredResourceId = Octopus.Observability.MessageContracts.Features.Kubernetes.DesiredResourceId;
 using Octopus.Server.MessageContracts.Features.Machines;
 using Octopus.Server.MessageContracts.Features.Observability;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -34,6 +57,149 @@ public class Part008ObservabilityTests(ServerFactory server)
         if (await certificates.GetOrNullAsync(GrpcCertificateConfiguration.SingletonId, None) == null)
             await certificates.Add(new GrpcCertificateConfiguration("AB12CD34"), None);
         return (space, machine);
+    }
+
+    static string Manifest(string kind, string name) => $"apiVersion: apps/v1\nkind: {kind}\nmetadata:\n  name: {name}\n  namespace: web\n  uid: 0d9c\nspec:\n  replicas: 1\nstatus:\n  readyReplicas: 1\n";
+
+    /// <summary>A Kubernetes target with its monitor registered, and the project and environment deployed to it.</summary>
+    async Task<(SpaceId Space, MachineId Machine, KubernetesMonitorInstallationId Installation, ProjectId Project, DeploymentEnvironmentId Environment)> MonitoredTarget()
+    {
+        var (space, machine) = await KubernetesTarget();
+        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
+        var installation = new KubernetesMonitorInstallationId(Guid.NewGuid().ToString());
+        await Mediator.Do(new RegisterKubernetesMonitorCommand(space, installation, machine.Id.ToMachineId()), None);
+        return (space, machine.Id.ToMachineId(), installation, new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")));
+    }
+
+    async Task<UpdateDesiredResourceResponse> Deploy(SpaceId space, ProjectId project, DeploymentEnvironmentId environment, MachineId machine, DeploymentId deployment, string kind, string name)
+        => await Mediator.Do(new UpdateDesiredResourceCommand(space, project, environment, machine, DateTimeOffset.UtcNow, new ManifestWithSensitiveValues(Manifest(kind, name))) { DeploymentId = deployment }, None);
+
+    IReadOnlyList<ServerToClientStream> QueuedFor(KubernetesMonitorInstallationId installation)
+        => ((RecordingStreamConnectionManager<ClientToServerStream, ServerToClientStream>)scope.Resolve<IStreamConnectionManager<ClientToServerStream, ServerToClientStream>>())
+            .Queued.Where(q => q.ConnectionId.Value == installation.Value).Select(q => q.Message).ToList();
+
+    [Fact]
+    public async Task DesiredResourcesOfADeploymentGoToItsMonitorAndThoseTheNextDeploymentDropsArePrunedWhenItCompletes()
+    {
+        var (space, machine, installation, project, environment) = await MonitoredTarget();
+        var first = new DeploymentId(Unique("Deployments"));
+        var second = new DeploymentId(Unique("Deployments"));
+
+        var web = await Deploy(space, project, environment, machine, first, "Deployment", "web");
+        await Deploy(space, project, environment, machine, first, "ConfigMap", "settings");
+        await Deploy(space, project, environment, machine, second, "Deployment", "web");
+
+        Assert.Equal(nameof(UpdateDesiredResourceResponseResultEnum.ResourceUpdatedAndSentToKubernetesMonitor), web.Result.Value);
+        var sent = QueuedFor(installation).Select(m => m.UpdateDesiredResourcesCommand).Where(c => c != null).ToList();
+        Assert.Equal(3, sent.Count);
+        var desired = sent[0].DesiredResources.Single();
+        Assert.Equal("web", desired.ResourceDetails.Name);
+        Assert.Equal("apps", desired.ResourceDetails.GroupVersionKind.Group);
+        Assert.DoesNotContain("status:", desired.Manifest.Value);
+        Assert.DoesNotContain("uid:", desired.Manifest.Value);
+
+        await using var own = server.BeginScopeWithOwnTaskQueue();
+        var bus = own.Resolve<InProcessServiceBus>();
+        bus.Enqueue(new DeploymentEvent(second, DeploymentEventType.Completed, new CorrelationId(Unique("Correlation"))));
+        while (await bus.DispatchNext(None))
+        {
+        }
+
+        var remaining = await own.Resolve<KubernetesDesiredResourceRepository>().List(web.UpdatedResource!.ApplicationInstanceId, None);
+        Assert.Equal("web", Assert.Single(remaining).Name.Value);
+        Assert.Equal(second, remaining.Single().DeploymentId);
+        Assert.Equal(second.Value, QueuedFor(installation).Last().PruneOtherVersionsCommand.Version.Value);
+    }
+
+    [Fact]
+    public async Task ResourcesAnAgentReportsMakeTheLiveStatusOfTheirInstanceAndItsRollup()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var deployment = new DeploymentId(Unique("Deployments"));
+        var web = (await Deploy(space, project, environment, machine, deployment, "Deployment", "web")).UpdatedResource!;
+        var settings = (await Deploy(space, project, environment, machine, deployment, "ConfigMap", "settings")).UpdatedResource!;
+        // As the server-task handler does once the deployment's task succeeds.
+        await scope.Resolve<ApplicationInstanceRepository>().UpdateDeploymentStatus(web.ApplicationInstanceId, ApplicationInstanceDeploymentStatus.Live, None);
+
+        async Task Report(StatusCodeResource settingsStatus)
+        {
+            var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+                new ResourceStatusResource(StatusCodeResource.Healthy, "ready"), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
+            var missing = new MissingMonitoredResourceResource(settings.DesiredResourceId, new KubernetesResourceName("settings"), new GroupVersionKindResource("", "v1", "ConfigMap"),
+                new ResourceStatusResource(settingsStatus, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.OutOfSync, "")) { KubernetesNamespace = new KubernetesNamespace("web") };
+            await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [missing], []), None);
+        }
+
+        await Report(StatusCodeResource.Missing);
+
+        var applied = await scope.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(web.ApplicationInstanceId, None);
+        Assert.Equal(HealthStatusCode.Healthy, Assert.IsType<PresentKubernetesMonitoredResource>(applied.Single(r => r.DesiredResourceId == web.DesiredResourceId)).HealthStatus.Code);
+        Assert.Equal(HealthStatusCode.Missing, Assert.IsType<MissingKubernetesMonitoredResource>(applied.Single(r => r.DesiredResourceId == settings.DesiredResourceId)).HealthStatus.Code);
+        var rollup = await Mediator.Request(new GetLiveStatusRollupBffRequest(space, project, environment, null), None);
+        Assert.Equal(nameof(ApplicationInstanceLiveStatus.Missing), rollup.Status);
+
+        await Report(StatusCodeResource.Degraded);
+        Assert.Equal(nameof(ApplicationInstanceLiveStatus.Degraded), (await Mediator.Request(new GetLiveStatusRollupBffRequest(space, project, environment, null), None)).Status);
+        Assert.Equal(nameof(ApplicationInstanceLiveStatus.NotSupported), (await Mediator.Request(new GetLiveStatusRollupBffRequest(space, project, new DeploymentEnvironmentId(Unique("Environments")), null), None)).Status);
+    }
+
+    [Fact]
+    public async Task AnArgoCDApplicationsResourcesBecomeTheDesiredResourcesOfTheInstancesItIsScopedTo()
+    {
+        var space = new SpaceId(Unique("Spaces"));
+        var project = new ProjectId(Unique("Projects"));
+        var environment = new DeploymentEnvironmentId(Unique("Environments"));
+        string Status(params string[] names) => "status:\n  resources:\n" + string.Concat(names.Select(n => $"  - group: apps\n    version: v1\n    kind: Deployment\n    namespace: web\n    name: {n}\n"));
+        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, new ArgoCDGatewayId(Unique("ArgoCDGateways")), "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), Status("web", "worker"))
+        {
+            ApplicationSources = [new ArgoCDApplicationSource(project, environment, null), new ArgoCDApplicationSource(null, null, null)]
+        };
+        var applications = scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>();
+        await applications.Add(application, None);
+
+        await using var own = server.BeginScopeWithOwnTaskQueue();
+        var bus = own.Resolve<InProcessServiceBus>();
+        async Task Changed()
+        {
+            bus.Enqueue(new ArgoCDApplicationModifiedEventV1(space, application.Id));
+            while (await bus.DispatchNext(None))
+            {
+            }
+        }
+
+        await Changed();
+        var instance = await own.Resolve<ApplicationInstanceRepository>().TryGet(space, project, environment, null, None);
+        Assert.NotNull(instance);
+        var desired = own.Resolve<IArgoCDDesiredResourceRepository>();
+        Assert.Equal(["web", "worker"], (await desired.List(instance.Id, None)).Select(r => r.Name.Value).Order());
+
+        application.Manifest = Status("web");
+        await applications.Update(application, None);
+        await Changed();
+        Assert.Equal("web", Assert.Single(await desired.List(instance.Id, None)).Name.Value);
+    }
+
+    [Fact]
+    public async Task EventsAMonitorSendsToASessionAreMaskedWithTheDeploymentsSensitiveValuesAndOnlyItsOwnMonitorMaySend()
+    {
+        var deployment = new DeploymentId(Unique("Deployments"));
+        await scope.Resolve<IDocumentStore<KubernetesExecutionSensitiveValues, KubernetesExecutionSensitiveValuesId>>()
+            .Add(new KubernetesDeploymentSensitiveValues(new KubernetesExecutionSensitiveValuesId(Unique("Sensitive")), deployment, new SensitiveStringArray(["s3cret"])), None);
+        var installation = new KubernetesMonitorInstallationId(Guid.NewGuid().ToString());
+        var sessions = scope.Resolve<IKubernetesSessionRepository<ResourceEventsSession, ResourceEventsSessionId>>();
+        var session = new ResourceEventsSession(new ResourceEventsSessionId(Guid.NewGuid()), new UserId("Users-1"), installation, deployment);
+        await sessions.Store(session, None);
+        var seen = Instant.FromUtc(2026, 1, 1, 12, 0);
+        var pulled = new KubernetesEventResource(seen, seen, 1, "Pulled", "Pulled", "image pulled", "kubelet", "node-1", "Normal", "apiVersion: v1\nkind: Event\nmessage: token s3cret\n");
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            Mediator.Do(new ModifyResourceEventsSessionCommand(session.SessionId, new KubernetesMonitorInstallationId(Guid.NewGuid().ToString()), [pulled]), None));
+        await Mediator.Do(new ModifyResourceEventsSessionCommand(session.SessionId, installation, [pulled]), None);
+
+        var stored = await sessions.Get(session.SessionId, None);
+        Assert.True(stored.IsCompleted);
+        Assert.Contains("********", Assert.Single(stored.Events).Manifest);
+        Assert.DoesNotContain("s3cret", stored.Events.Single().Manifest);
     }
 
     [Fact]

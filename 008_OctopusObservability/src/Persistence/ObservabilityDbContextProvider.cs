@@ -41,12 +41,13 @@ public class ObservabilityDbContextProvider
     private ObservabilityDbContext CreateContext()
     {
         // Observability data lives in the Kubernetes storage partition's database (here a database of
-        // EF Core's InMemory provider, since SQL Server is not).
+        // EF Core's InMemory provider, since SQL Server is not; as in SQL Server, the columns the
+        // database fills, such as the row versions, are not required of a new row).
         var connectionString = sqlConnectionStringProvider.GetConnectionString(null, StoragePartition.Kubernetes);
         var builder = new DbContextOptionsBuilder<ObservabilityDbContext>();
 
         var optionsBuilder = builder
-            .UseInMemoryDatabase(connectionString)
+            .UseInMemoryDatabase(connectionString, inMemory => inMemory.EnableNullChecks(false))
             .UseMasterKeyEncryption(masterKeyEncryption)
             .UseDbContextTracking(dbContextTracker)
             .CacheModelUsingContainerIdentifier(containerProvenance.ContainerIdentifier)

@@ -19,7 +19,8 @@ public class AttachmentStoreJsonPatchRepository(IAttachmentStore attachmentStore
 
     public Task TryDeleteJsonPatch(JsonPatchAttachmentKey key, CancellationToken cancellationToken)
     {
-        attachmentStore.Delete(key.Key);
+        if (attachmentStore.Exists(key.Key))
+            attachmentStore.Delete(key.Key);
         return Task.CompletedTask;
     }
 }

@@ -22,7 +22,8 @@ public class AttachmentStoreManifestRepository(IAttachmentStore attachmentStore,
 
     public Task TryDeleteManifest(ManifestAttachmentKey key, CancellationToken cancellationToken)
     {
-        attachmentStore.Delete(key.Key);
+        if (attachmentStore.Exists(key.Key))
+            attachmentStore.Delete(key.Key);
         return Task.CompletedTask;
     }
 

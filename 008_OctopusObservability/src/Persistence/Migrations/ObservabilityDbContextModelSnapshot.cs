@@ -253,7 +253,7 @@ namespace Octopus.Observability.Persistence.Migrations
                     .HasColumnType("nvarchar(50)");
 
                 // Every discriminator value for DesiredResource has to fit in 21 characters.
-                // "KubernetesMonitor" is 17 and "ArgoCDInstance" is 14.
+                // "KubernetesMonitor" and "ArgoCDApplication" are 17.
                 b.Property<string>("ResourceSourceType")
                     .IsRequired()
                     .HasMaxLength(21)
@@ -344,7 +344,7 @@ namespace Octopus.Observability.Persistence.Migrations
             {
                 b.HasBaseType("Octopus.Observability.Models.DesiredResource");
 
-                b.HasDiscriminator().HasValue("ArgoCDInstance");
+                b.HasDiscriminator().HasValue("ArgoCDApplication");
             });
 
             modelBuilder.Entity("Octopus.Observability.Models.KubernetesDesiredResource", b =>

@@ -136,6 +136,18 @@ namespace Octopus.Observability.Persistence.Repositories
             // creates no duplicate. The explicit IS NULL pair is needed because in SQL "NULL =
             // NULL" is not true, so without it an untenanted instance would never match and a new
             // row would be inserted on every call.
+            // EF Core's InMemory provider (which the context runs on here) runs no SQL: there the row is
+            // added through the context when none matches.
+            if (!dbContext.Database.IsRelational())
+            {
+                if (await TryGet(spaceId, projectId, environmentId, tenantId, cancellationToken) == null)
+                {
+                    dbContext.ApplicationInstances.Add(new ApplicationInstance(new ApplicationInstanceId(SequentialGuidValueGenerator.Single()), spaceId, projectId, environmentId, tenantId!,
+                        clock.GetUtcTime().ToInstant(), ApplicationInstanceDeploymentStatus.Waiting));
+                    await dbContext.SaveChangesAsync(cancellationToken);
+                }
+            }
+            else
             await dbContext.Database.ExecuteSqlAsync(
                 $""" 
                  MERGE INTO [Observability].[ApplicationInstances] AS dest
@@ -163,10 +175,7 @@ namespace Octopus.Observability.Persistence.Repositories
             // null instead.
             var rowsAffected = await dbContext.ApplicationInstances
                 .Where(a => a.Id == applicationInstanceId)
-                .ExecuteUpdateAsync(
-                    setters => setters.SetProperty(a => a.LastUpdated, clock.GetUtcTime().ToInstant()),
-                    cancellationToken
-                );
+                .ExecuteUpdateOnAnyProviderAsync(dbContext, a => a.LastUpdated, clock.GetUtcTime().ToInstant(), cancellationToken);
 
             // Read without tracking so the returned entity reflects the value just written by
             // ExecuteUpdateAsync rather than any copy already tracked by this context.
@@ -190,10 +199,7 @@ namespace Octopus.Observability.Persistence.Repositories
             // below.
             await dbContext.ApplicationInstances
                 .Where(a => a.Id == applicationInstanceId)
-                .ExecuteUpdateAsync(
-                    setters => setters.SetProperty(a => a.DeploymentStatus, status),
-                    cancellationToken
-                );
+                .ExecuteUpdateOnAnyProviderAsync(dbContext, a => a.DeploymentStatus, status, cancellationToken);
             // Reload copies the database values into the tracked entity so the returned object
             // shows the new status.
             await dbContext.Entry(applicationInstance).ReloadAsync(cancellationToken);
@@ -204,10 +210,7 @@ namespace Octopus.Observability.Persistence.Repositories
         {
             await dbContext.ApplicationInstances
                 .Where(a => a.Id == applicationInstanceId)
-                .ExecuteUpdateAsync(
-                    setters => setters.SetProperty(a => a.IsDeleting, true),
-                    cancellationToken
-                );
+                .ExecuteUpdateOnAnyProviderAsync(dbContext, a => a.IsDeleting, true, cancellationToken);
 
             // Read without tracking so the returned entity shows IsDeleting as true even if this
             // context already tracks an older copy.
@@ -231,7 +234,7 @@ namespace Octopus.Observability.Persistence.Repositories
             // throw.
             await dbContext.ApplicationInstances
                 .Where(ai => ai.Id == id)
-                .ExecuteDeleteAsync(cancellationToken);
+                .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
         }
     }
 }

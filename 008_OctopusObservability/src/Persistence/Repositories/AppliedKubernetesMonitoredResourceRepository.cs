@@ -245,7 +245,11 @@ namespace Octopus.Observability.Persistence.Repositories
             // null is not sent as SQL NULL. Health and sync codes and the resource type are stored
             // as their enum names, and the comparisons in UpdateOrInsertResult depend on that
             // string form.
-            List<UpdateOrInsertResult> result = await dbContext.Database
+            // EF Core's InMemory provider (which the context runs on here) runs no SQL: there the same
+            // update or insert is made through the context.
+            List<UpdateOrInsertResult> result = !dbContext.Database.IsRelational()
+                ? [await UpdateOrInsertThroughContext(resourceUpdate, manifestId, jsonPatchId, now, cancellationToken)]
+                : await dbContext.Database
                                                                .SqlQueryRaw<UpdateOrInsertResult>(query,
                                                                                                   new SqlParameter("@DesiredResourceId", resourceUpdate.DesiredResourceId.Value),
                                                                                                   new SqlParameter("@Id", (object?)resourceUpdate.ResourceId?.Value ?? DBNull.Value),
@@ -284,6 +288,46 @@ namespace Octopus.Observability.Persistence.Repositories
             // The SQL commit has already happened by now, so a failure in attachment storage does
             // not roll back the row.
             return firstResult.GetAttachmentChanges();
+        }
+
+        async Task<UpdateOrInsertResult> UpdateOrInsertThroughContext(AppliedResourceUpdate update, ManifestId? newManifestId, JsonPatchId? newJsonPatchId, DateTimeOffset now, CancellationToken cancellationToken)
+        {
+            var previous = await dbContext.AppliedKubernetesMonitoredResources.FirstOrDefaultAsync(r => r.DesiredResourceId == update.DesiredResourceId, cancellationToken);
+            var previousPresent = previous as PresentKubernetesMonitoredResource;
+            var previousType = previous == null ? null : (string)dbContext.Entry(previous).Property("AppliedKubernetesMonitoredResourceType").CurrentValue!;
+            // As the SQL does: an attachment id once set is kept, unless it is reset.
+            var manifestId = previousPresent?.ManifestId != null && newManifestId != null ? previousPresent.ManifestId : newManifestId;
+            var jsonPatchId = previousPresent?.JsonPatchId != null && newJsonPatchId != null ? previousPresent.JsonPatchId : newJsonPatchId;
+            if (previous != null)
+            {
+                dbContext.Remove(previous);
+                await dbContext.SaveChangesAsync(cancellationToken);
+            }
+
+            var lastUpdated = NodaTime.Instant.FromDateTimeOffset(now);
+            AppliedKubernetesMonitoredResource row = update.Type switch
+            {
+                ObservabilityDbContext.AppliedKubernetesMonitoredResourceType.Present => new PresentKubernetesMonitoredResource(update.DesiredResourceId, update.ResourceId, update.Name, update.KubernetesNamespace, update.GroupVersionKind,
+                    update.HealthStatus, update.SyncStatus, update.ApplicationInstanceId, update.ResourceSourceId, update.ResourceSourceType, lastUpdated, manifestId!, jsonPatchId!),
+                ObservabilityDbContext.AppliedKubernetesMonitoredResourceType.Missing => new MissingKubernetesMonitoredResource(update.DesiredResourceId, update.Name, update.KubernetesNamespace, update.GroupVersionKind,
+                    update.HealthStatus, update.SyncStatus, update.ApplicationInstanceId, update.ResourceSourceId, update.ResourceSourceType, lastUpdated),
+                _ => new UnknownKubernetesMonitoredResource(update.DesiredResourceId, update.HealthStatus, update.SyncStatus, update.ApplicationInstanceId, update.ResourceSourceId, update.ResourceSourceType, lastUpdated)
+            };
+            dbContext.Add(row);
+            await dbContext.SaveChangesAsync(cancellationToken);
+            return new UpdateOrInsertResult
+            {
+                UpdatedHealthStatusCode = update.HealthStatus.Code.ToString(),
+                UpdatedSyncStatusCode = update.SyncStatus.Code.ToString(),
+                UpdatedManifestId = update.Type == ObservabilityDbContext.AppliedKubernetesMonitoredResourceType.Present ? manifestId?.Value : null,
+                UpdatedJsonPatchId = update.Type == ObservabilityDbContext.AppliedKubernetesMonitoredResourceType.Present ? jsonPatchId?.Value : null,
+                UpdatedType = update.Type.ToString(),
+                PreviousHealthStatusCode = previous?.HealthStatus.Code.ToString(),
+                PreviousSyncStatusCode = previous?.SyncStatus.Code.ToString(),
+                PreviousManifestId = previousPresent?.ManifestId?.Value,
+                PreviousJsonPatchId = previousPresent?.JsonPatchId?.Value,
+                PreviousType = previousType
+            };
         }
 
         async Task HandleManifestChange(AppliedResourceUpdate resourceUpdate, AttachmentChange change, CancellationToken cancellationToken)
@@ -454,7 +498,7 @@ namespace Octopus.Observability.Persistence.Repositories
                 .Where(r => r.ApplicationInstanceId == applicationInstanceId
                             && r.ResourceSourceId == resourceSourceId
                             && desiredResourceIds.Contains(r.DesiredResourceId))
-                .ExecuteDeleteAsync(cancellationToken);
+                .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
 
             // The cache is cleared only when rows were actually removed, so deleting IDs that do
             // not exist leaves the cached status in place.
@@ -498,7 +542,7 @@ namespace Octopus.Observability.Persistence.Repositories
             var numRemoved = await dbContext.AppliedKubernetesMonitoredResources
                 .Where(r => r.ApplicationInstanceId == applicationInstanceId
                             && desiredResourceIds.Contains(r.DesiredResourceId))
-                .ExecuteDeleteAsync(cancellationToken);
+                .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
 
             if (numRemoved > 0)
                 applicationInstanceStatusCache.Remove(applicationInstanceId);

@@ -316,7 +316,7 @@ namespace Octopus.Observability.Persistence.Repositories
             var sqlResourceKeys = resourcesToDelete.Select(l => SqlResourceKey.FromResourceKey(l.ResourceKey)).ToList();
             return await dbContext.ChildKubernetesMonitoredResources
                 .Where(r => r.ApplicationInstanceId == applicationInstanceId && r.ResourceSourceId == resourceSourceId && sqlResourceKeys.Contains(r.SqlResourceKey))
-                .ExecuteDeleteAsync(cancellationToken);
+                .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
         }
 
         /// <summary>

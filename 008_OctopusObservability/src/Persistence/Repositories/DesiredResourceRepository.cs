@@ -131,7 +131,7 @@ namespace Octopus.Observability.Persistence.Repositories
         {
             return await _dbContext.DesiredResources
                 .Where(r => r.ApplicationInstanceId == applicationInstanceId && idsToDelete.Contains(r.Id))
-                .ExecuteDeleteAsync(cancellationToken);
+                .ExecuteDeleteOnAnyProviderAsync(_dbContext, cancellationToken);
         }
     }
 }

@@ -113,6 +113,24 @@ namespace Octopus.Observability.Persistence.Repositories
             // resource would otherwise get a new row on every upsert. Every value in the
             // interpolated string, including the constant source type, is sent as a SQL parameter
             // by ExecuteSqlAsync.
+            // EF Core's InMemory provider (which the context runs on here) runs no SQL: there the same
+            // update or insert is made through the context.
+            if (!dbContext.Database.IsRelational())
+            {
+                var existing = await dbContext.DesiredResources.OfType<KubernetesDesiredResource>()
+                    .FirstOrDefaultAsync(r => r.Name == name && r.KubernetesNamespace == kubernetesNamespace && r.GroupVersionKind.Group == groupVersionKind.Group && r.GroupVersionKind.Version == groupVersionKind.Version
+                                              && r.GroupVersionKind.Kind == groupVersionKind.Kind && r.ApplicationInstanceId == applicationInstanceId && r.ResourceSourceId == resourceSourceId, cancellationToken);
+                var now = NodaTime.Instant.FromDateTimeOffset(clock.GetUtcTime());
+                if (existing == null)
+                    dbContext.Add(new KubernetesDesiredResource(new DesiredResourceId(SequentialGuidValueGenerator.Single()), name, kubernetesNamespace, groupVersionKind, applicationInstanceId, resourceSourceId, deploymentId, now));
+                else
+                {
+                    dbContext.Entry(existing).Property(r => r.DeploymentId).CurrentValue = deploymentId;
+                    dbContext.Entry(existing).Property(r => r.LastUpdated).CurrentValue = now;
+                }
+                await dbContext.SaveChangesAsync(cancellationToken);
+            }
+            else
             await dbContext.Database.ExecuteSqlAsync($@"MERGE INTO [Observability].[DesiredResources] AS dest
 USING (VALUES ({name.Value}, {kubernetesNamespace?.Value}, {groupVersionKind.Group}, {groupVersionKind.Version}, {groupVersionKind.Kind}, {applicationInstanceId.Value}, {resourceSourceId.Value}))
 AS src (Name, KubernetesNamespace, GroupVersionKind_Group, GroupVersionKind_Version, GroupVersionKind_Kind, ApplicationInstanceId, ResourceSourceId)
