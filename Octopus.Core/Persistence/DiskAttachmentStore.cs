@@ -6,7 +6,7 @@ using Octopus.Core.Configuration;
 namespace Octopus.Core.Persistence;
 
 /// <summary>Attachments kept as files in the server's artifacts folder (a key's folders under it).</summary>
-public class DiskAttachmentStore(IOctopusPaths paths) : IAttachmentStore
+public class DiskAttachmentStore(IOctopusPaths paths) : IAttachmentStore, Model.Artifacts.IEncryptedAttachmentStore
 {
     public async Task Save(string key, Stream content, CancellationToken cancellationToken)
     {
@@ -17,6 +17,9 @@ public class DiskAttachmentStore(IOctopusPaths paths) : IAttachmentStore
     }
 
     public Stream Get(string key) => File.OpenRead(PathOf(key));
+
+    /// <summary>The live-status manifests are kept here encrypted, under their own folder.</summary>
+    public string RootDirectoryPath => paths.ArtifactsDirectory;
 
     public bool Exists(string key) => File.Exists(PathOf(key));
 

@@ -15,5 +15,8 @@ public interface IRelationalTransaction : IDisposable
 
     Task InsertAsync<TDocument>(TDocument document, CancellationToken cancellationToken) where TDocument : class, IId;
 
+    /// <summary>The documents of a type (its subtypes' included), to query.</summary>
+    System.Linq.IQueryable<TDocument> Query<TDocument>() where TDocument : class;
+
     Task CommitAsync(CancellationToken cancellationToken);
 }

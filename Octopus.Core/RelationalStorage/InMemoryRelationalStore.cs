@@ -52,6 +52,9 @@ public class InMemoryRelationalStore : IRawRelationalStore
             return Task.CompletedTask;
         }
 
+        public IQueryable<TDocument> Query<TDocument>() where TDocument : class
+            => storage.TablesOf(typeof(TDocument)).SelectMany(t => t.Values).OfType<TDocument>().ToList().AsQueryable();
+
         public Task CommitAsync(CancellationToken cancellationToken)
         {
             foreach (var document in inserted)

@@ -20,6 +20,7 @@ using Octopus.Observability.Caching;
 using Octopus.Observability.Features.Caching;
 using Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens;
 using Octopus.Observability.Features.Session;
+using Octopus.Observability.Features.Telemetry;
 using Octopus.Observability.Persistence;
 using Octopus.Observability.Persistence.Repositories;
 using Octopus.Server.Extensibility.Mediator;
@@ -27,9 +28,8 @@ using Octopus.Server.Extensibility.Mediator;
 namespace Octopus.Server.Observability;
 
 /// <summary>
-/// Part 008 until its ObservabilityModule can come in (it registers the dashboard data source, the
-/// monitor cache, the cascading deleter and the artifact-size recorder, which are still left out of the
-/// build): what the module registers of the rest, the handlers of its commands, requests and events,
+/// Part 008 until its ObservabilityModule can come in (it registers the dashboard data source, which
+/// is still left out of the build): what the module registers of the rest, the handlers of its commands, requests and events,
 /// and the core services they take. The agents' and gateways' streams are the core's recording stand-in.
 /// </summary>
 static class ObservabilityParts
@@ -51,13 +51,24 @@ static class ObservabilityParts
         builder.RegisterType<ChildKubernetesMonitoredResourceRepository>().AsSelf().As<IChildKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
         builder.RegisterType<AppliedKubernetesMonitoredResourceRepository>().AsSelf().As<IAppliedKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
         builder.RegisterType<ApplicationInstanceStatusCache>().InstancePerLifetimeScope();
-        // The database-kept manifests are still left out, so the attachment store keeps them (as
-        // the module does while StoreKLOSManifestsInTheDatabaseFeatureToggle is off, its default).
-        builder.RegisterType<AttachmentStoreManifestRepository>().As<IAttachmentStoreManifestRepository>().As<IManifestRepository>();
-        builder.RegisterType<AttachmentStoreJsonPatchRepository>().As<IAttachmentStoreJsonPatchRepository>().As<IJsonPatchRepository>();
+        builder.RegisterType<AttachmentStoreManifestRepository>().As<IAttachmentStoreManifestRepository>();
+        builder.RegisterType<DatabaseManifestRepository>().As<IDatabaseManifestRepository>();
+        builder.Register(c => c.Resolve<StoreKLOSManifestsInTheDatabaseFeatureToggle>().IsEnabled
+                ? (IManifestRepository)c.Resolve<IDatabaseManifestRepository>()
+                : c.Resolve<IAttachmentStoreManifestRepository>())
+            .As<IManifestRepository>();
+        builder.RegisterType<AttachmentStoreJsonPatchRepository>().As<IAttachmentStoreJsonPatchRepository>();
+        builder.RegisterType<DatabaseJsonPatchRepository>().As<IDatabaseJsonPatchRepository>();
+        builder.Register(c => c.Resolve<StoreKLOSManifestsInTheDatabaseFeatureToggle>().IsEnabled
+                ? (IJsonPatchRepository)c.Resolve<IDatabaseJsonPatchRepository>()
+                : c.Resolve<IAttachmentStoreJsonPatchRepository>())
+            .As<IJsonPatchRepository>();
         builder.RegisterType<EncryptedCacheSerializer>().AsSelf().InstancePerRootLifetimeScope();
         builder.RegisterGeneric(typeof(KubernetesSessionRepository<,>)).As(typeof(IKubernetesSessionRepository<,>)).InstancePerRootLifetimeScope();
+        builder.RegisterType<CascadingApplicationInstanceDeleter>().As<ICascadeDeleteApplicationInstances>().InstancePerLifetimeScope();
         builder.RegisterType<ArgoCDLiveResourceDeleter>().As<IArgoCDLiveResourceDeleter>().InstancePerLifetimeScope();
+        builder.RegisterType<KubernetesLiveObjectStatusManifestManifestArtifactDirectorySizeRecorder>().As<IKubernetesLiveObjectStatusManifestArtifactDirectorySizeRecorder>().InstancePerRootLifetimeScope();
+        builder.RegisterType<KubernetesMonitorCache>().InstancePerRootLifetimeScope();
 
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleCommand<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleRequest<,>)).InstancePerDependency();

@@ -10,6 +10,7 @@ using Octopus.Core.Security.MasterKey;
 using Octopus.Observability.Models;
 using Octopus.Server.MessageContracts.Features.Kubernetes;
 using Serilog;
+using KubernetesTinyTypes = Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 
 namespace Octopus.Observability.Persistence.Repositories;
 
