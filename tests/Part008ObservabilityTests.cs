@@ -127,7 +127,9 @@ public class Part008ObservabilityTests(ServerFactory server)
                 new ResourceStatusResource(StatusCodeResource.Healthy, "ready"), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
             var missing = new MissingMonitoredResourceResource(settings.DesiredResourceId, new KubernetesResourceName("settings"), new GroupVersionKindResource("", "v1", "ConfigMap"),
                 new ResourceStatusResource(settingsStatus, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.OutOfSync, "")) { KubernetesNamespace = new KubernetesNamespace("web") };
-            await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [missing], []), None);
+            var pod = new ChildMonitoredResourceResource(present.ResourceId, present.ResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web-1"), new GroupVersionKindResource("", "v1", "Pod"),
+                new ResourceStatusResource(settingsStatus, ""), Manifest("Pod", "web-1")) { KubernetesNamespace = new KubernetesNamespace("web") };
+            await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [pod], [missing], []), None);
         }
 
         await Report(StatusCodeResource.Missing);
@@ -140,6 +142,8 @@ public class Part008ObservabilityTests(ServerFactory server)
 
         await Report(StatusCodeResource.Degraded);
         Assert.Equal(nameof(ApplicationInstanceLiveStatus.Degraded), (await Mediator.Request(new GetLiveStatusRollupBffRequest(space, project, environment, null), None)).Status);
+        // The second report updates the child resource the first inserted.
+        Assert.Equal(HealthStatusCode.Degraded, Assert.Single(await scope.Resolve<ChildKubernetesMonitoredResourceRepository>().List(web.ApplicationInstanceId, None)).HealthStatus!.Code);
         Assert.Equal(nameof(ApplicationInstanceLiveStatus.NotSupported), (await Mediator.Request(new GetLiveStatusRollupBffRequest(space, project, new DeploymentEnvironmentId(Unique("Environments")), null), None)).Status);
     }
 

@@ -112,7 +112,11 @@ namespace Octopus.Observability.Persistence.Repositories
             // concurrent upserts for the same key cannot both miss the UPDATE and insert duplicate
             // rows. The row is matched on instance, source id, source type and SqlResourceKey; Id
             // is overwritten from the update rather than used to find the row.
-            var sqlResults = await dbContext.Database.SqlQueryRaw<UpdateOrInsertResult>(@"  BEGIN TRANSACTION;
+            // EF Core's InMemory provider (which the context runs on here) runs no SQL: there the same
+            // update or insert is made through the context.
+            List<UpdateOrInsertResult> sqlResults = !dbContext.Database.IsRelational()
+                ? [await UpdateOrInsertThroughContext(update, sqlResourceKey, manifestId, now, cancellationToken)]
+                : await dbContext.Database.SqlQueryRaw<UpdateOrInsertResult>(@"  BEGIN TRANSACTION;
 
   SET NOCOUNT ON;
 
@@ -232,6 +236,24 @@ namespace Octopus.Observability.Persistence.Repositories
                     update.Manifest, 
                     cancellationToken);
             }
+        }
+
+        async Task<UpdateOrInsertResult> UpdateOrInsertThroughContext(ChildResourceUpdate update, SqlResourceKey sqlResourceKey, ManifestId? newManifestId, DateTimeOffset now, CancellationToken cancellationToken)
+        {
+            var previous = await dbContext.ChildKubernetesMonitoredResources.FirstOrDefaultAsync(r => r.ApplicationInstanceId == update.ApplicationInstanceId && r.ResourceSourceId == update.ResourceSourceId
+                && r.ResourceSourceType == update.ResourceSourceType && r.SqlResourceKey == sqlResourceKey, cancellationToken);
+            // As the SQL does: a manifest id once set is kept, unless it is reset.
+            var manifestId = previous?.ManifestId != null && newManifestId != null ? previous.ManifestId : newManifestId;
+            if (previous != null)
+            {
+                dbContext.Remove(previous);
+                await dbContext.SaveChangesAsync(cancellationToken);
+            }
+
+            dbContext.Add(new ChildKubernetesMonitoredResource(update.ResourceId, update.RootParentResourceId, update.Name, update.KubernetesNamespace, update.GroupVersionKind, update.HealthStatus,
+                update.ParentResourceId, update.ApplicationInstanceId, update.ResourceSourceId, update.ResourceSourceType, Instant.FromDateTimeOffset(now), manifestId!));
+            await dbContext.SaveChangesAsync(cancellationToken);
+            return new UpdateOrInsertResult { UpdatedManifestId = manifestId?.Value };
         }
 
         public async Task<PruneResult> PruneOtherKubernetesMonitoredResources(ApplicationInstanceId applicationInstanceId, ResourceSourceId resourceSourceId, ICollection<ResourceKey> resourceKeysToKeep, CancellationToken cancellationToken)
