@@ -79,6 +79,7 @@ class ServerModule : Module
 
         ApprovalParts.Register(builder);
         builder.RegisterType<ServerTaskQueue>().AsSelf().As<IHostedService>().SingleInstance();
+        builder.RegisterType<PeriodicBackgroundServiceRunner>().As<IHostedService>().SingleInstance();
         SagaParts.Register(builder);
         ImportExport.ImportExportParts.Register(builder);
 

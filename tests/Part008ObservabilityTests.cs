@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using NodaTime;
 using Octopus.Core.Features.Kubernetes.ArgoCD.MessageContracts;
 using Octopus.Core.Grpc.Stream;
+using Octopus.Core.Infrastructure.BackgroundServices;
 using Octopus.Core.Model.Configuration;
 using Octopus.Core.Model.Kubernetes;
 using Octopus.Core.Model.Kubernetes.ArgoCD;
@@ -19,6 +20,7 @@ using ServerToClientStream = Octopus.Observability.MessageContracts.ServerToClie
 using Octopus.Observability.MessageContracts.Features.Events;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
+using Octopus.Observability.Persistence;
 using Octopus.Observability.Persistence.Repositories;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts;
@@ -32,6 +34,7 @@ using Octopus.Server.MessageContracts.Features.Users;
 using Octopus.Server.ServiceBus;
 using ApplicationInstanceId = Octopus.Observability.MessageContracts.Features.Kubernetes.ApplicationInstanceId;
 using DesiredResourceId = Octopus.Observability.MessageContracts.Features.Kubernetes.DesiredResourceId;
+using ManifestId = Octopus.Server.MessageContracts.Features.Kubernetes.ManifestId;
 using Octopus.Server.MessageContracts.Features.Machines;
 using Octopus.Server.MessageContracts.Features.Observability;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -235,6 +238,28 @@ public class Part008ObservabilityTests(ServerFactory server)
         var refusal = await Assert.ThrowsAsync<DomainValidationException>(() =>
             Mediator.Do(new RegisterKubernetesMonitorCommand(space, new KubernetesMonitorInstallationId(Guid.NewGuid().ToString()), new MachineId("Machines-missing")), None));
         Assert.Contains("Machines-missing", refusal.Message);
+    }
+
+    [Fact]
+    public async Task TheDailyCleanupRemovesAManifestNoResourceReferencesWhileManifestsAreKeptInTheDatabase()
+    {
+        const string toggle = "OCTOPUS__FeatureToggles__StoreKLOSManifestsInTheDatabaseFeatureToggle";
+        await using var run = scope.BeginLifetimeScope();
+        var context = run.Resolve<ObservabilityDbContext>();
+        var orphan = new KubernetesManifest(new ManifestId(Guid.NewGuid()), new ManifestWithSensitiveValues(Manifest("Pod", "web")));
+        context.KubernetesManifests.Add(orphan);
+        await context.SaveChangesAsync(None);
+        try
+        {
+            Environment.SetEnvironmentVariable(toggle, "true");
+            await run.Resolve<IEnumerable<IPeriodicBackgroundService>>().OfType<CleanupOrphanedManifestBackgroundTask>().Single().DoWork(None);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(toggle, null);
+        }
+
+        Assert.False(context.KubernetesManifests.Any(m => m.Id == orphan.Id));
     }
 
     [Theory]

@@ -7,6 +7,7 @@ using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 using Octopus.Core.Grpc.Authentication;
 using Octopus.Core.Grpc.Stream;
+using Octopus.Core.Infrastructure.BackgroundServices;
 using Octopus.Core.Infrastructure.OpenTelemetry.MetricProducers;
 using Octopus.Core.Infrastructure.ResolutionTracking;
 using Octopus.Core.Model.Users;
@@ -69,6 +70,7 @@ static class ObservabilityParts
         builder.RegisterType<ArgoCDLiveResourceDeleter>().As<IArgoCDLiveResourceDeleter>().InstancePerLifetimeScope();
         builder.RegisterType<KubernetesLiveObjectStatusManifestManifestArtifactDirectorySizeRecorder>().As<IKubernetesLiveObjectStatusManifestArtifactDirectorySizeRecorder>().InstancePerRootLifetimeScope();
         builder.RegisterType<KubernetesMonitorCache>().InstancePerRootLifetimeScope();
+        builder.RegisterType<CleanupOrphanedManifestBackgroundTask>().As<IPeriodicBackgroundService>().InstancePerLifetimeScope();
 
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleCommand<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleRequest<,>)).InstancePerDependency();

@@ -96,7 +96,7 @@ COMMIT TRANSACTION;", [key.JsonPatchId.Value, bytes], cancellationToken);
         // locks are taken on the patches table while deleting.
         var count = await dbContext.KubernetesJsonPatches.WithTableHints(TableHint.RowLock, TableHint.UpdLock)
             .Where(m => !dbContext.PresentKubernetesMonitoredResources.Select(r => r.JsonPatchId).Contains(m.Id))
-            .ExecuteDeleteAsync(cancellationToken);
+            .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
         logger.Information("Found and deleted {Count} orphaned records in the {Repository}", count, nameof(DatabaseJsonPatchRepository));
     }
 }

@@ -115,7 +115,7 @@ COMMIT TRANSACTION;", new object[] { key.ManifestId!.Value, converted }, cancell
             .WithTableHints(TableHint.RowLock, TableHint.UpdLock)
             .Where(m => !dbContext.ChildKubernetesMonitoredResources.Select(r => r.ManifestId).Contains(m.Id))
             .Where(m => !dbContext.PresentKubernetesMonitoredResources.Select(r => r.ManifestId).Contains(m.Id))
-            .ExecuteDeleteAsync(cancellationToken);
+            .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
         
         logger.Information("Found and deleted {Count} orphaned records in the {Repository}", deleted, nameof(DatabaseManifestRepository));
     }
