@@ -1,4 +1,7 @@
+using System.Diagnostics.Metrics;
 using Autofac;
+using Octopus.Core.Features.Kubernetes;
+using Octopus.Core.Model.Artifacts;
 using Microsoft.Extensions.DependencyInjection;
 using NodaTime;
 using Octopus.Core.Features.Kubernetes.ArgoCD.MessageContracts;
@@ -260,6 +263,25 @@ public class Part008ObservabilityTests(ServerFactory server)
         }
 
         Assert.False(context.KubernetesManifests.Any(m => m.Id == orphan.Id));
+    }
+
+    [Fact]
+    public void TheArtifactSizeGaugeReadsTheLiveStatusDirectoryOfTheAttachmentStore()
+    {
+        var directory = Path.Combine(scope.Resolve<IEncryptedAttachmentStore>().RootDirectoryPath, AttachmentStoreManifestRepository.LiveObjectStatusRootEncryptedAttachmentDirectoryName);
+        Directory.CreateDirectory(directory);
+        File.WriteAllBytes(Path.Combine(directory, Unique("size")), new byte[3 * 1024]);
+        long? sizeInKb = null;
+        using var listener = new MeterListener();
+        listener.InstrumentPublished = (instrument, l) =>
+        {
+            if (instrument.Name == "octopus_artifacts_kubernetesliveobjectstatusmanifest_directorysizekb") l.EnableMeasurementEvents(instrument);
+        };
+        listener.SetMeasurementEventCallback<long>((_, value, _, _) => sizeInKb = value);
+        listener.Start();
+        listener.RecordObservableInstruments();
+
+        Assert.True(sizeInKb >= 3);
     }
 
     [Theory]

@@ -1,3 +1,4 @@
+using System.Diagnostics.Metrics;
 using Autofac;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Caching.Memory;
@@ -71,6 +72,8 @@ static class ObservabilityParts
         builder.RegisterType<KubernetesLiveObjectStatusManifestManifestArtifactDirectorySizeRecorder>().As<IKubernetesLiveObjectStatusManifestArtifactDirectorySizeRecorder>().InstancePerRootLifetimeScope();
         builder.RegisterType<KubernetesMonitorCache>().InstancePerRootLifetimeScope();
         builder.RegisterType<CleanupOrphanedManifestBackgroundTask>().As<IPeriodicBackgroundService>().InstancePerLifetimeScope();
+        // The gauge is made in the producer's constructor, so the container makes the producer when it is built.
+        builder.RegisterType<KubernetesLiveObjectStatusManifestArtifactDirectorySizeMetricProducer>().As<IMetricProducer>().SingleInstance().AutoActivate();
 
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleCommand<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleRequest<,>)).InstancePerDependency();
@@ -85,6 +88,7 @@ static class ObservabilityParts
         builder.Register(_ => new MemoryCache(new MemoryCacheOptions())).As<IMemoryCache>().SingleInstance();
         builder.Register(_ => new MemoryDistributedCache(Options.Create(new MemoryDistributedCacheOptions()))).As<IDistributedCache>().SingleInstance();
         builder.RegisterType<LiveStatusMetricProducer>().AsSelf().SingleInstance();
+        builder.Register(_ => new Meter(LiveStatusMetricProducer.MeterName)).SingleInstance();
         builder.RegisterType<ManifestNormalizer>().AsSelf().SingleInstance();
         builder.RegisterType<AppliedManifestProcessor>().AsSelf().SingleInstance();
         builder.RegisterType<GrpcClientCache>().As<IGrpcClientCache>().SingleInstance();
