@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace Octopus.Core.Persistence;
 
@@ -18,24 +17,12 @@ public static class DocumentTypeExtensions
     {
         var prefixes = AppDomain.CurrentDomain.GetAssemblies()
             .Where(a => a.GetName().Name?.StartsWith("Octopus", StringComparison.Ordinal) == true)
-            .SelectMany(LoadableTypes)
+            .SelectMany(DocumentTypeExtensionMethods.LoadableTypes)
             .Where(t => t is { IsClass: true, IsAbstract: false } && type.IsAssignableFrom(t))
             .Select(IdPrefix)
             .Distinct()
             .ToArray();
         return prefixes.Length == 0 ? "(?!)" : string.Join("|", prefixes);
-    }
-
-    static IEnumerable<Type> LoadableTypes(Assembly assembly)
-    {
-        try
-        {
-            return assembly.GetTypes();
-        }
-        catch (ReflectionTypeLoadException ex)
-        {
-            return ex.Types.OfType<Type>();
-        }
     }
 
     public static string IdPrefix(Type documentType)
