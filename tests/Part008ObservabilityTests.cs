@@ -18,6 +18,8 @@ using Octopus.Core.Persistence;
 using Octopus.Observability.Features.Events;
 using Octopus.Observability.Features.LiveStatus;
 using Octopus.Observability.Features.Session;
+using Octopus.Observability.Mappers;
+using Agent = Octopus.Observability.MessageContracts;
 using ClientToServerStream = Octopus.Observability.MessageContracts.ClientToServerStream;
 using ServerToClientStream = Octopus.Observability.MessageContracts.ServerToClientStream;
 using Octopus.Observability.MessageContracts.Features.Events;
@@ -41,6 +43,7 @@ using ManifestId = Octopus.Server.MessageContracts.Features.Kubernetes.ManifestI
 using Octopus.Server.MessageContracts.Features.Machines;
 using Octopus.Server.MessageContracts.Features.Observability;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Grpc;
 
 namespace Octopus.Tests;
 
@@ -187,6 +190,69 @@ public class Part008ObservabilityTests(ServerFactory server)
         await applications.Update(application, None);
         await Changed();
         Assert.Equal("web", Assert.Single(await desired.List(instance.Id, None)).Name.Value);
+    }
+
+    [Fact]
+    public async Task AnAgentsReportOverGrpcIsMappedWithTheStatusesItSends()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var web = (await Deploy(space, project, environment, machine, new DeploymentId(Unique("Deployments")), "Deployment", "web")).UpdatedResource!;
+        var request = new Agent.UpdateMonitoredResourcesRequest
+        {
+            ApplicationInstanceId = new Agent.ApplicationInstanceId { Value = web.ApplicationInstanceId.Value.ToString() },
+            ClusterId = new Agent.ClusterId { Value = machine.Value },
+            PresentMonitoredResources =
+            {
+                new Agent.PresentMonitoredResource
+                {
+                    DesiredResourceId = new Agent.DesiredResourceId { Value = web.DesiredResourceId.Value.ToString() },
+                    ResourceUuid = new Agent.UUID { Value = Guid.NewGuid().ToString() },
+                    ResourceDetails = new Agent.ResourceDetails { Name = "web", KubernetesNamespace = "web", GroupVersionKind = new Agent.GroupVersionKind { Group = "apps", Version = "v1", Kind = "Deployment" } },
+                    ResourceStatus = new Agent.ResourceStatus { ResourceStatusCode = Agent.ResourceStatusCode.Progressing, Message = "rolling out" },
+                    ResourceSyncStatus = new Agent.SyncStatus { SyncStatusCode = Agent.SyncStatusCode.Outofsync },
+                    Manifest = new Agent.YamlManifest { Value = Manifest("Deployment", "web") }
+                }
+            }
+        };
+
+        await Mediator.Do(LiveStatusServiceMapper.MapCommand(request), None);
+
+        var applied = Assert.IsType<PresentKubernetesMonitoredResource>(Assert.Single(await scope.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(web.ApplicationInstanceId, None)));
+        Assert.Equal(HealthStatusCode.Progressing, applied.HealthStatus!.Code);
+        Assert.Equal(SyncStatusCode.OutOfSync, applied.SyncStatus!.Code);
+    }
+
+    [Fact]
+    public async Task AGatewaysReportOfAnArgoCDApplicationGivesItsDesiredResourcesTheirStatus()
+    {
+        var space = new SpaceId(Unique("Spaces"));
+        var project = new ProjectId(Unique("Projects"));
+        var environment = new DeploymentEnvironmentId(Unique("Environments"));
+        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
+        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
+        var manifest = "status:\n  resources:\n" + string.Concat(new[] { "web", "worker" }.Select(n => $"  - group: apps\n    version: v1\n    kind: Deployment\n    namespace: web\n    name: {n}\n"));
+        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), manifest)
+        {
+            ApplicationSources = [new ArgoCDApplicationSource(project, environment, null)]
+        };
+        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+        await using var own = server.BeginScopeWithOwnTaskQueue();
+        var bus = own.Resolve<InProcessServiceBus>();
+        bus.Enqueue(new ArgoCDApplicationModifiedEventV1(space, application.Id));
+        while (await bus.DispatchNext(None))
+        {
+        }
+
+        var web = new ArgoCDApplicationPresentResourceResource(new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new KubernetesNamespace("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""));
+        await Mediator.Do(new UpdateArgoCDLiveStatusResourcesCommand(gateway.GrpcClientId, application.Uid, [web], [], []), None);
+
+        var instance = (await own.Resolve<ApplicationInstanceRepository>().TryGet(space, project, environment, null, None))!;
+        var applied = await own.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(instance.Id, None);
+        Assert.Equal(2, applied.Count);
+        Assert.Equal(HealthStatusCode.Healthy, Assert.IsType<PresentKubernetesMonitoredResource>(Assert.Single(applied, r => r is PresentKubernetesMonitoredResource)).HealthStatus!.Code);
+        Assert.Equal(HealthStatusCode.Unknown, Assert.IsType<UnknownKubernetesMonitoredResource>(Assert.Single(applied, r => r is UnknownKubernetesMonitoredResource)).HealthStatus!.Code);
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => Mediator.Do(new UpdateArgoCDLiveStatusResourcesCommand(new GrpcClientId(Unique("client")), application.Uid, [web], [], []), None));
     }
 
     [Fact]

@@ -184,11 +184,10 @@ public static class LiveStatusServiceMapper
     {
         return code switch
         {
-            SyncStatusCode.InSync => SyncStatusCodeResource.InSync,
+            SyncStatusCode.Insync => SyncStatusCodeResource.InSync,
             SyncStatusCode.Unknown => SyncStatusCodeResource.InSync,
-            SyncStatusCode.Pending => SyncStatusCodeResource.Pending,
-            SyncStatusCode.Error => SyncStatusCodeResource.Error,
-            SyncStatusCode.NotInSync => SyncStatusCodeResource.NotInSync,
+            SyncStatusCode.Notapplicable => SyncStatusCodeResource.NotApplicable,
+            SyncStatusCode.Outofsync => SyncStatusCodeResource.OutOfSync,
             _ => throw new ArgumentOutOfRangeException(nameof(SyncStatusCode), code, null)
         };
     }
@@ -208,11 +207,10 @@ public static class LiveStatusServiceMapper
         {
             ResourceStatusCode.Unknown => StatusCodeResource.Unknown,
             ResourceStatusCode.Suspended => StatusCodeResource.Unknown,
-            ResourceStatusCode.InProgress => StatusCodeResource.InProgress,
-            ResourceStatusCode.CheckAgainLater => StatusCodeResource.CheckAgainLater,
-            ResourceStatusCode.Faulted => StatusCodeResource.Faulted,
-            ResourceStatusCode.Succeeded => StatusCodeResource.Succeeded,
-            ResourceStatusCode.Failed => StatusCodeResource.Failed,
+            ResourceStatusCode.Degraded => StatusCodeResource.Degraded,
+            ResourceStatusCode.Progressing => StatusCodeResource.Progressing,
+            ResourceStatusCode.Healthy => StatusCodeResource.Healthy,
+            ResourceStatusCode.Notapplicable => StatusCodeResource.NotApplicable,
             ResourceStatusCode.Missing => StatusCodeResource.Missing,
             _ => throw new ArgumentOutOfRangeException(nameof(ResourceStatusCode), code, null)
         };

@@ -19,6 +19,7 @@ using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.Tenants;
 using Serilog;
+using KubernetesTinyTypes = Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 
 namespace Octopus.Observability.Features.LiveStatus.ArgoCD;
 
@@ -166,7 +167,9 @@ public class UpdateArgoCDLiveStatusResourcesCommandHandler(
                                                                                                    new SyncStatus(presentResource.SyncStatus.Code.ToSyncStatusCode(), presentResource.SyncStatus.Message),
                                                                                                    appInstance.Id,
                                                                                                    appResourceId,
-                                                                                                   ResourceSourceType.ArgoCDApplication),
+                                                                                                   ResourceSourceType.ArgoCDApplication,
+                                                                                                   null,
+                                                                                                   presentResource.SyncStatus.JsonPatch),
                                                               cancellationToken);
         }
 

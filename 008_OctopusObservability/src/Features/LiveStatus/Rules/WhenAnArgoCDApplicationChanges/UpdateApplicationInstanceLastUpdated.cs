@@ -50,14 +50,14 @@ namespace Octopus.Observability.Features.LiveStatus.Rules.WhenAnArgoCDApplicatio
             if (applicationSource == null || applicationSource.ProjectId == null || applicationSource.EnvironmentId == null)
                 return;
 
-            await TryUpdateApplicationInstanceLastUpdated(applicationSource.SpaceId, applicationSource.ProjectId, applicationSource.EnvironmentId, applicationSource.TenantId, cancellationToken);
+            await TryUpdateApplicationInstanceLastUpdated(application.SpaceId, applicationSource.ProjectId, applicationSource.EnvironmentId, applicationSource.TenantId, cancellationToken);
         }
 
         public async Task Handle(ArgoCDApplicationDeletedEventV1 e, CancellationToken cancellationToken)
         {
             // The deleted event carries the application itself, because the stored document may
             // already be gone.
-            var applicationSource = e.Application.Sources.FirstOrDefault(a => a.ProjectId != null && a.EnvironmentId != null);
+            var applicationSource = e.Application.ApplicationSources.FirstOrDefault(a => a.ProjectId != null && a.EnvironmentId != null);
             if (applicationSource == null || applicationSource.ProjectId == null || applicationSource.EnvironmentId == null)
                 return;
 
