@@ -1,4 +1,5 @@
 using Octopus.Core.Features.Licensing.LicenseKeys;
+using Octopus.Core.Model.Lifecycles.Retention;
 
 namespace Octopus.Core.Features.Licensing;
 
@@ -6,4 +7,9 @@ namespace Octopus.Core.Features.Licensing;
 public interface ILicenseChecker
 {
     bool CanUseFeature<TFeature>() where TFeature : ILicenseFeature;
+    LicenseStatus CheckCurrentLicense();
+    bool CanSafelyAddProjects(int numberOfProjects);
+    LicenseCheckResult CanSafelySetReleaseRetentionPolicy(ReleaseRetentionPolicy policy);
+    LicenseLimits GetLicenseLimits();
+    bool IsCurrentOctopusCloudLicense();
 }

@@ -15,6 +15,8 @@ public class DeploymentAction
     public string Id { get; init; } = string.Empty;
     public required string Name { get; init; }
     public required string ActionType { get; init; }
+    /// <summary>Set on actions built from a step package: the version of the package.</summary>
+    public string? StepPackageVersion { get; init; }
     public PropertiesDictionary Properties { get; init; } = new();
     public WorkerPoolIdOrName? WorkerPoolIdOrName { get; init; }
     public PackageReferenceCollection Packages { get; init; } = new();

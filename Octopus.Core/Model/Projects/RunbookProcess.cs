@@ -14,5 +14,6 @@ public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : I
     public RunbookProcessIdentifier Id { get; } = new RunbookProcessDatabaseId(id);
     public SpaceId SpaceId { get; } = spaceId;
     public ProjectId ProjectId { get; } = projectId;
+    public string RunbookId { get; init; } = string.Empty;
     public List<DeploymentStep> Steps { get; init; } = [];
 }

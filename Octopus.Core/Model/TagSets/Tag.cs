@@ -1,7 +1,7 @@
 namespace Octopus.Core.Model.TagSets;
 
 /// <summary>A tag of a tag set; its id is the canonical name "Tag set/Tag".</summary>
-public class Tag(string id, string name)
+public class Tag(string id, string name) : Octopus.Data.Model.IId
 {
     public string Id { get; private set; } = id;
     public string Name { get; private set; } = name;

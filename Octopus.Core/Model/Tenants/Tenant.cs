@@ -33,5 +33,6 @@ public static class TenantProjectEnvironmentExtensions
     extension(KeyValuePair<ProjectId, List<DeploymentEnvironmentId>> projectEnvironment)
     {
         public ProjectId ProjectId => projectEnvironment.Key;
+        public List<DeploymentEnvironmentId> DeploymentEnvironmentIds => projectEnvironment.Value;
     }
 }

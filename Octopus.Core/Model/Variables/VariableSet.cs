@@ -1,4 +1,6 @@
+using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Variables;
 
 namespace Octopus.Core.Model.Variables
@@ -6,16 +8,31 @@ namespace Octopus.Core.Model.Variables
     /// <summary>
     /// A stored set of variables, such as the manifest snapshot an execution runs with.
     /// </summary>
-    public class VariableSet : IId<VariableSetIdentifier>
+    public class VariableSet : IId<VariableSetIdentifier>, IMayHaveSpace
     {
         public VariableSet(VariableSetIdentifier id)
         {
             Id = id;
         }
 
-        public VariableSetIdentifier Id { get; }
-        public VariableCollection Variables { get; } = new();
+        public VariableSetIdentifier Id { get; private set; }
+        public VariableCollection Variables { get; private set; } = new();
         public int Version { get; set; }
+        public SpaceId? SpaceId { get; private set; }
+        public string? OwnerId { get; private set; }
+        public VariableSetOwnerType OwnerType { get; protected set; }
+        public bool IsFrozen { get; set; }
+
+        /// <summary>A set's id is derived from its owner's id.</summary>
+        public static string GetIdStringForOwner(string ownerId) => "variableset-" + ownerId;
+
+        public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
+
+        public void ChangeOwnerId(string ownerId) => OwnerId = ownerId;
+
+        public void ReplaceAllVariables(ReadOnlyVariableCollection variables) => Variables = new VariableCollection(variables);
+
+        public void IncrementVersion() => Version++;
 
         /// <summary>
         /// An unscoped variable of the same name is replaced.

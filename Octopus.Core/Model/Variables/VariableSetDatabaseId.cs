@@ -12,5 +12,7 @@ namespace Octopus.Core.Model.Variables
 
         /// <summary>A project's own variable set is named after the project.</summary>
         public static VariableSetDatabaseId DeriveFromProjectId(ProjectId projectId) => new("variableset-" + projectId.Value);
+
+        public static VariableSetDatabaseId DeriveFromOwnerId(string ownerId) => new(VariableSet.GetIdStringForOwner(ownerId));
     }
 }

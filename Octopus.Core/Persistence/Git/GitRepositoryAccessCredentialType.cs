@@ -1,0 +1,8 @@
+namespace Octopus.Core.Persistence.Git;
+
+public enum GitRepositoryAccessCredentialType
+{
+    Anonymous,
+    UsernamePassword,
+    Reference
+}

@@ -1,0 +1,14 @@
+using System;
+using Octopus.Core.Persistence.Database;
+using Octopus.Core.Spaces;
+using Octopus.Server.MessageContracts.Features.Spaces;
+
+namespace Octopus.Core.RelationalStorage;
+
+/// <summary>A transaction on the server's documents, narrowed to a space's partition to read and write them; its EF Core context beside.</summary>
+public interface IOctopusRelationalTransaction : IDisposable
+{
+    OctopusDbContext DbContext { get; }
+    IWriteQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions);
+    IWriteQueryExecutor ForSpecificSpaceAndSystem(SpaceId spaceId);
+}

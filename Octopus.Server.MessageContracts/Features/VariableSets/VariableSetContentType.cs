@@ -1,0 +1,7 @@
+namespace Octopus.Server.MessageContracts.Features.VariableSets;
+
+public enum VariableSetContentType
+{
+    Variables,
+    ScriptModule
+}
