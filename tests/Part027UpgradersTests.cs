@@ -2,6 +2,7 @@ using System.Data;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using DbUp.Engine.Output;
+using DbUp.Support;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Initialization;
@@ -47,6 +48,26 @@ public class Part027UpgradersTests(ServerFactory server)
         Start(database);
         var secondStart = database.Statements.Skip(statementsAfterFirstStart).ToList();
         Assert.All(secondStart, s => Assert.StartsWith("select [ScriptName] from [dbo].[SchemaVersions]", s.CommandText));
+    }
+
+    [Fact]
+    public void FastInitScriptRunsAndCreatesTheTablesTheScriptsCreate()
+    {
+        var script = server.Services.GetRequiredService<IUpgradeScriptProvider>().GetFastInitScript();
+        var database = new SqlStandInDatabase();
+
+        using (var connection = database.CreateConnection())
+        {
+            connection.Open();
+            foreach (var text in new SqlCommandSplitter().SplitScriptIntoCommands(script))
+            {
+                using var command = connection.CreateCommand();
+                command.CommandText = text;
+                command.ExecuteNonQuery();
+            }
+        }
+
+        Assert.Contains(database.Statements, s => s.CommandText.Contains("CREATE TABLE [dbo].[RunbookWebhookTrigger]"));
     }
 
     static void Start(SqlStandInDatabase database)
