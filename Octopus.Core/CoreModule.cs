@@ -29,6 +29,7 @@ public class CoreModule : Module
         builder.RegisterType<Diagnostics.TaskLogFactory>().AsSelf().As<Server.Extensibility.HostServices.Diagnostics.ITaskLogFactory>().SingleInstance();
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
         builder.RegisterType<InMemoryRelationalStore>().As<IRawRelationalStore>().SingleInstance();
+        builder.RegisterType<Persistence.Git.VersionControlledRunbookStore>().AsSelf().SingleInstance();
         builder.RegisterType<RelationalStorageSerializationConvertersRegistry>().As<IRelationalStorageSerializationConvertersRegistry>().SingleInstance();
         builder.RegisterType<Model.Variables.VariableTypeRegistry>().As<Model.Variables.IVariableTypeRegistry>().SingleInstance();
         builder.RegisterType<InMemoryQueryExecutor>().As<IOctopusQueryExecutor>().As<IWriteQueryExecutor>().InstancePerLifetimeScope();

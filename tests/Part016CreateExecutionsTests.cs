@@ -7,6 +7,8 @@ using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.Persistence;
+using Octopus.Core.Persistence.Git;
+using Octopus.Server.Extensibility.HostServices.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
@@ -146,5 +148,42 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Contains("for project 'Tillg' that does not have Runbooks in Git", await response.Content.ReadAsStringAsync());
         Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().Query(), r => r.ProjectId.Value == "Projects-16g");
+    }
+
+    [Fact]
+    public async Task AGitRunbookRunAtABranchQueuesItsTaskWithTheSelectedPackagesAndGitRefsAndAnUnknownRefIsRefused()
+    {
+        var environments = server.Services.GetRequiredService<IDocumentStore<DeploymentEnvironmentBase, string>>();
+        await environments.Add(new DeploymentEnvironmentBase("Environments-16v", "Devv"), CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<Project, string>>().Add(new Project("Projects-16v", "Tillv", new SpaceId("Spaces-16"))
+        {
+            PersistenceSettings = new GitPersistenceSettings { ConversionState = new() { RunbooksAreInGit = true } }
+        }, CancellationToken.None);
+        var action = new DeploymentAction { Name = "Deploy web", ActionType = "Octopus.Script" };
+        action.Packages.Add(new PackageReference { PackageId = "Acme.Web", FeedId = "feeds-builtin" });
+        action.GitDependencies.Add(new GitDependency { RepositoryUri = "https://git.example/acme.git", DefaultBranch = "main" });
+        server.Services.GetRequiredService<VersionControlledRunbookStore>().Put(new ProjectId("Projects-16v"), "refs/heads/main",
+            new Runbook("Runbooks-16v", new SpaceId("Spaces-16"), new ProjectId("Projects-16v"), "Restart"),
+            new RunbookProcess("RunbookProcess-16v", new SpaceId("Spaces-16"), new ProjectId("Projects-16v")) { Steps = { new DeploymentStep { Name = "Deploy", Actions = { action } } } });
+        var client = server.CreateClient();
+        var runs = server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>();
+
+        var unknown = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/git/create/v1",
+            new { ProjectName = "Tillv", RunbookName = "Restart", EnvironmentNames = new[] { "Devv" }, GitRef = "feature/none" });
+        Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+        Assert.Contains("The Git ref 'feature/none' was not found", await unknown.Content.ReadAsStringAsync());
+        Assert.DoesNotContain(runs.Query(), r => r.ProjectId.Value == "Projects-16v");
+
+        var response = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/git/create/v1",
+            new { ProjectName = "Tillv", RunbookName = "restart", EnvironmentNames = new[] { "Devv" }, GitRef = "main", PackageVersion = "1.4.0", GitResources = new[] { "Deploy web:release/1.4" } });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var created = Assert.Single((JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["RunbookRunServerTasks"]!);
+        var run = await runs.GetAsync(created["RunbookRunId"]!.ToString(), CancellationToken.None);
+        var task = await server.Services.GetRequiredService<IDocumentStore<ServerTask, string>>().GetAsync(created["ServerTaskId"]!.ToString(), CancellationToken.None);
+        var snapshot = await server.Services.GetRequiredService<IDocumentStore<RunbookSnapshot, string>>().GetAsync(run.RunbookSnapshotId, CancellationToken.None);
+        Assert.Equal(("Runbooks-16v", "Environments-16v", "main", "RunbookRun", ServerTaskState.Queued), (run.RunbookId, run.EnvironmentId.Value, snapshot.GitRef, task.Name, task.State));
+        Assert.Equal(("Deploy web", "1.4.0"), (task.Arguments["SelectedPackages"]![0]!["ActionName"]!.ToString(), task.Arguments["SelectedPackages"]![0]!["Version"]!.ToString()));
+        Assert.Equal("release/1.4", task.Arguments["SelectedGitResources"]![0]!["GitReferenceResource"]!["GitRef"]!.ToString());
     }
 }

@@ -16,8 +16,11 @@ public class GetProjectByNameRequestHandler(IReadOnlyDocumentStore<Project, stri
     public Task<GetProjectByNameResponse> Handle(GetProjectByNameRequest request, CancellationToken cancellationToken)
     {
         var project = Find(projects, request.ProjectName);
-        return Task.FromResult(new GetProjectByNameResponse(new ProjectResource { Id = project.Id, Name = project.Name, SpaceId = project.SpaceId }));
+        return Task.FromResult(new GetProjectByNameResponse(new ProjectResource { Id = project.Id, Name = project.Name, SpaceId = project.SpaceId, PersistenceSettings = ToResource(project.PersistenceSettings) }));
     }
+
+    static PersistenceSettingsResource? ToResource(PersistenceSettings? settings)
+        => settings is GitPersistenceSettings git ? new GitPersistenceSettingsResource { ConversionState = new() { RunbooksAreInGit = git.ConversionState.RunbooksAreInGit } } : null;
 
     internal static Project Find(IReadOnlyDocumentStore<Project, string> projects, ProjectName name)
         => projects.Query().AsEnumerable().FirstOrDefault(p => string.Equals(p.Name, name?.Value, StringComparison.OrdinalIgnoreCase))

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Model.Packages;
+using Octopus.Server.Extensibility.HostServices.Model;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects.Channels;
@@ -20,6 +22,7 @@ public class DeploymentAction
     public PropertiesDictionary Properties { get; init; } = new();
     public WorkerPoolIdOrName? WorkerPoolIdOrName { get; init; }
     public PackageReferenceCollection Packages { get; init; } = new();
+    public List<GitDependency> GitDependencies { get; init; } = new();
     public ReferenceCollection<ChannelId> Channels { get; init; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> ExcludedEnvironments { get; init; } = new();

@@ -25,6 +25,7 @@ namespace Octopus.Core.Model.Projects
         public string? ProjectGroupId { get; set; }
         public string? LifecycleId { get; set; }
         public ReferenceCollection IncludedLibraryVariableSetIds { get; init; } = new();
+        public PersistenceSettings? PersistenceSettings { get; init; }
 
         SpaceId? IMayHaveSpace.SpaceId => SpaceId;
     }
