@@ -19,6 +19,7 @@ using Octopus.Observability.Features.Events;
 using Octopus.Observability.Features.LiveStatus;
 using Octopus.Observability.Features.Session;
 using Octopus.Observability.Mappers;
+using Octopus.ArgoCD.Gateway.MessageContracts;
 using Agent = Octopus.Observability.MessageContracts;
 using ClientToServerStream = Octopus.Observability.MessageContracts.ClientToServerStream;
 using ServerToClientStream = Octopus.Observability.MessageContracts.ServerToClientStream;
@@ -193,10 +194,11 @@ public class Part008ObservabilityTests(ServerFactory server)
     }
 
     [Fact]
-    public async Task AnAgentsReportOverGrpcIsMappedWithTheStatusesItSends()
+    public async Task AnAgentsReportOverGrpcIsMappedWithTheStatusesItSendsAndMakesTheLiveStatusOfItsMachine()
     {
         var (space, machine, _, project, environment) = await MonitoredTarget();
         var web = (await Deploy(space, project, environment, machine, new DeploymentId(Unique("Deployments")), "Deployment", "web")).UpdatedResource!;
+        await scope.Resolve<ApplicationInstanceRepository>().UpdateDeploymentStatus(web.ApplicationInstanceId, ApplicationInstanceDeploymentStatus.Live, None);
         var request = new Agent.UpdateMonitoredResourcesRequest
         {
             ApplicationInstanceId = new Agent.ApplicationInstanceId { Value = web.ApplicationInstanceId.Value.ToString() },
@@ -220,6 +222,17 @@ public class Part008ObservabilityTests(ServerFactory server)
         var applied = Assert.IsType<PresentKubernetesMonitoredResource>(Assert.Single(await scope.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(web.ApplicationInstanceId, None)));
         Assert.Equal(HealthStatusCode.Progressing, applied.HealthStatus!.Code);
         Assert.Equal(SyncStatusCode.OutOfSync, applied.SyncStatus!.Code);
+
+        var live = await Mediator.Request(new GetLiveStatusRequest(space, project, environment, null), None);
+        var onMachine = Assert.Single(live.MachineStatuses);
+        Assert.Equal(machine, onMachine.MachineId);
+        Assert.Equal(nameof(ApplicationInstanceLiveStatus.Progressing), onMachine.Status);
+        var resource = Assert.Single(onMachine.Resources);
+        Assert.Equal(("web", "Progressing", "rolling out"), (resource.Name.Value, resource.HealthStatus.Value, resource.HealthStatusMessage));
+        Assert.Equal(ResourceSourceType.KubernetesMonitor, resource.SourceType);
+        Assert.Equal(nameof(ApplicationInstanceLiveStatus.Progressing), live.Summary.Status);
+        Assert.Empty(Assert.IsType<GetArgoCDLiveStatusResponse>(live).ArgoCDInstanceStatuses);
+        Assert.Empty((await Mediator.Request(new GetLiveStatusRequest(space, project, environment, null) { SummaryOnly = true }, None)).MachineStatuses);
     }
 
     [Fact]
@@ -228,6 +241,7 @@ public class Part008ObservabilityTests(ServerFactory server)
         var space = new SpaceId(Unique("Spaces"));
         var project = new ProjectId(Unique("Projects"));
         var environment = new DeploymentEnvironmentId(Unique("Environments"));
+        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
         var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
         await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
         var manifest = "status:\n  resources:\n" + string.Concat(new[] { "web", "worker" }.Select(n => $"  - group: apps\n    version: v1\n    kind: Deployment\n    namespace: web\n    name: {n}\n"));
@@ -243,16 +257,33 @@ public class Part008ObservabilityTests(ServerFactory server)
         {
         }
 
-        var web = new ArgoCDApplicationPresentResourceResource(new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new KubernetesNamespace("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
-            new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""));
-        await Mediator.Do(new UpdateArgoCDLiveStatusResourcesCommand(gateway.GrpcClientId, application.Uid, [web], [], []), None);
+        var report = new WatchApplicationResourcesResponse
+        {
+            Results = new ApplicationResources
+            {
+                ApplicationUid = new ApplicationUid { Value = application.Uid.ToString() },
+                PresentResources = { new PresentApplicationResource { ResourceUid = Guid.NewGuid().ToString(), Name = "web", KubernetesNamespace = "web", Group = "apps", Version = "v1", Kind = "Deployment", ResourceStatusCode = "Healthy", ResourceSyncStatusCode = "InSync" } }
+            }
+        };
+        await Mediator.Do(UpdateArgoCDLiveStatusResourcesCommandMapper.MapCommand(gateway.GrpcClientId, report), None);
 
         var instance = (await own.Resolve<ApplicationInstanceRepository>().TryGet(space, project, environment, null, None))!;
         var applied = await own.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(instance.Id, None);
         Assert.Equal(2, applied.Count);
         Assert.Equal(HealthStatusCode.Healthy, Assert.IsType<PresentKubernetesMonitoredResource>(Assert.Single(applied, r => r is PresentKubernetesMonitoredResource)).HealthStatus!.Code);
         Assert.Equal(HealthStatusCode.Unknown, Assert.IsType<UnknownKubernetesMonitoredResource>(Assert.Single(applied, r => r is UnknownKubernetesMonitoredResource)).HealthStatus!.Code);
-        await Assert.ThrowsAsync<EntityNotFoundException>(() => Mediator.Do(new UpdateArgoCDLiveStatusResourcesCommand(new GrpcClientId(Unique("client")), application.Uid, [web], [], []), None));
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => Mediator.Do(UpdateArgoCDLiveStatusResourcesCommandMapper.MapCommand(new GrpcClientId(Unique("client")), report), None));
+
+        var live = Assert.IsType<GetArgoCDLiveStatusResponse>(await Mediator.Request(new GetLiveStatusRequest(space, project, environment, null), None));
+        var argo = Assert.Single(live.ArgoCDInstanceStatuses);
+        Assert.Equal(gateway.Id, argo.InstanceId);
+        var root = Assert.Single(argo.Resources);
+        Assert.Equal(("shop", "Application"), (root.Name.Value, root.Kind));
+        Assert.Equal(["web", "worker"], root.Children.Select(c => c.Name.Value).Order());
+        Assert.Empty(live.MachineStatuses);
+        var watch = ((RecordingStreamConnectionManager<WatchApplicationResourcesResponse, WatchApplicationResourcesRequest>)scope.Resolve<IStreamConnectionManager<WatchApplicationResourcesResponse, WatchApplicationResourcesRequest>>())
+            .Queued.Last(q => q.ConnectionId.Value == gateway.GrpcClientId.Value).Message;
+        Assert.Equal(application.Uid.ToString(), Assert.Single(watch.Query).ApplicationUid.Value);
     }
 
     [Fact]

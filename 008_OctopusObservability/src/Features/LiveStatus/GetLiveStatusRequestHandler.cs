@@ -133,8 +133,8 @@ public class GetLiveStatusRequestHandler(
     }
 
     /// <summary>
-    /// Returns the ids of linked apps whose Git state could not be compared and whose sync status
-    /// would reduce to GitDrift. An empty lookup yields an empty set.
+    /// Returns the ids of linked apps whose Git state has drifted and whose sync status would reduce
+    /// to GitDrift. An empty lookup yields an empty set.
     /// </summary>
     private async Task<HashSet<ArgoCDApplicationId>> GetArgoCDAppsWithGitDrift(ApplicationInstance appInstance,
         Dictionary<ArgoCDApplicationId, ArgoCDApplication> argoCDAppLookup, CancellationToken cancellationToken)
@@ -150,10 +150,10 @@ public class GetLiveStatusRequestHandler(
             })
             .ToListAsync(cancellationToken);
 
-        // Only git states with UnableToCompareToGit are candidates; any other code never marks an
+        // Only git states that drifted (OutOfSync) are candidates; any other code never marks an
         // app as drifted.
         return gitStatusCodes
-            .Where(gs => gs.GitSyncStatusCode == ArgoCDGitSyncStatusCode.UnableToCompareToGit)
+            .Where(gs => gs.GitSyncStatusCode == ArgoCDGitSyncStatusCode.OutOfSync)
             .Where(gs =>
             {
                 // The indexer cannot miss because the git states were queried only for ids taken
@@ -185,11 +185,11 @@ public class GetLiveStatusRequestHandler(
             .ToList();
 
         var kubernetesMonitoredResources = appliedResources
-            .Where(x => x.ResourceSourceType == ResourceSourceType.Kubernetes)
+            .Where(x => x.ResourceSourceType == ResourceSourceType.KubernetesMonitor)
             .ToReadOnlyArray();
 
         var kubernetesMonitoredChildResources = childResources
-            .Where(x => x.ResourceSourceType == ResourceSourceType.Kubernetes)
+            .Where(x => x.ResourceSourceType == ResourceSourceType.KubernetesMonitor)
             .ToReadOnlyArray();
 
         return LiveStatusResourceMapper.MapLiveStatusForMachines(

@@ -5,13 +5,13 @@ using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 
 namespace Octopus.Observability.Features.LiveStatus;
 
-public class KubernetesResourceStatusMapper
+public static class KubernetesResourceStatusMapper
 {
     /// <summary>
     /// The staleness check runs first, so an outdated report shows as stale whatever its stored
     /// code says.
     /// </summary>
-    public static KubernetesResourceHealthStatus MapHealthStatus(HealthStatus status, Instant now, Instant lastUpdated)
+    public static KubernetesResourceHealthStatus MapHealthStatus(this HealthStatus status, Instant now, Instant lastUpdated)
     {
         if (StaleResourceCalculator.IsStaleResource(now, lastUpdated))
             return KubernetesResourceHealthStatus.Stale;
@@ -27,5 +27,5 @@ public class KubernetesResourceStatusMapper
     /// <summary>
     /// Sync status has no staleness check and maps its code directly.
     /// </summary>
-    public static KubernetesResourceSyncStatus MapSyncStatus(SyncStatus status) => status.Code.ToKubernetesResourceSyncStatus();
+    public static KubernetesResourceSyncStatus MapSyncStatus(this SyncStatus status) => status.Code.ToKubernetesResourceSyncStatus();
 }

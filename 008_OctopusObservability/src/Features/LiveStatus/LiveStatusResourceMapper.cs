@@ -152,8 +152,8 @@ public static class LiveStatusResourceMapper
                     parentLookup,
                     unknownDesiredResourceLookup,
                     now)).ToArray(),
-            mappableId: new DesiredResourceId(application.Uid),
-            parentResourceId: null,
+            desiredResourceId: new DesiredResourceId(application.Uid),
+            monitoredResourceId: null,
             ResourceSourceType.ArgoCDApplication,
             lastUpdated: application.LastModified.ToInstant())
         {

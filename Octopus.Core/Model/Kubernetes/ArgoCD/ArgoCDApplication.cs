@@ -25,6 +25,8 @@ public class ArgoCDApplication(
     public ArgoCDGatewayId ArgoCDGatewayId { get; } = argoCDGatewayId;
     public string Name { get; } = name;
     public KubernetesNamespace KubernetesNamespace { get; } = kubernetesNamespace;
+    /// <summary>The Argo CD project the application belongs to (Argo CD's own "default" unless named).</summary>
+    public ArgoCDProjectName ProjectName { get; set; } = new("default");
     public Guid Uid { get; } = uid;
     public string Manifest { get; set; } = manifest;
     public ArgoCDApplicationHealthStatus HealthStatusCode { get; set; }

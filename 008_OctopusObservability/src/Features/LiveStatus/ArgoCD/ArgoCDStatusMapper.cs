@@ -5,7 +5,7 @@ namespace Octopus.Observability.Features.LiveStatus.ArgoCD;
 
 public static class ArgoCDStatusMapper
 {
-    public static HealthStatusCode MapArgoCDApplicationHealthStatus(ArgoCDApplicationHealthStatus status)
+    public static HealthStatusCode MapArgoCDApplicationHealthStatus(this ArgoCDApplicationHealthStatus status)
     {
         // Any value without its own arm, such as a member added later, maps to NotApplicable
         // rather than Unknown.
@@ -21,7 +21,7 @@ public static class ArgoCDStatusMapper
         };
     }
 
-    public static SyncStatusCode MapArgoCDApplicationSyncStatus(ArgoCDApplicationSyncStatus status)
+    public static SyncStatusCode MapArgoCDApplicationSyncStatus(this ArgoCDApplicationSyncStatus status)
     {
         // Unlisted values fall to NotApplicable, whereas Unknown keeps its own code.
         return status switch
