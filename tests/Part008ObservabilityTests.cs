@@ -6,6 +6,12 @@ using Microsoft.Extensions.DependencyInjection;
 using NodaTime;
 using Octopus.Core.Features.Kubernetes.ArgoCD.MessageContracts;
 using Octopus.Core.Grpc.Stream;
+using Octopus.Core.Infrastructure.DomainEvents;
+using Octopus.Core.MessageContracts.ServiceBus;
+using Octopus.Core.Model.Projects;
+using Octopus.Core.Model.Projects.Events;
+using Octopus.Core.Model.ServerTasks;
+using Newtonsoft.Json.Linq;
 using Octopus.Core.Infrastructure.BackgroundServices;
 using Octopus.Core.Model.Configuration;
 using Octopus.Core.Model.Kubernetes;
@@ -36,6 +42,7 @@ using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
 using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
+using Octopus.Server.MessageContracts.Features.ServerTasks;
 using Octopus.Server.MessageContracts.Features.Users;
 using Octopus.Server.ServiceBus;
 using ApplicationInstanceId = Octopus.Observability.MessageContracts.Features.Kubernetes.ApplicationInstanceId;
@@ -155,6 +162,53 @@ public class Part008ObservabilityTests(ServerFactory server)
         // The second report updates the child resource the first inserted.
         Assert.Equal(HealthStatusCode.Degraded, Assert.Single(await scope.Resolve<ChildKubernetesMonitoredResourceRepository>().List(web.ApplicationInstanceId, None)).HealthStatus!.Code);
         Assert.Equal(nameof(ApplicationInstanceLiveStatus.NotSupported), (await Mediator.Request(new GetLiveStatusRollupBffRequest(space, project, new DeploymentEnvironmentId(Unique("Environments")), null), None)).Status);
+    }
+
+    [Fact]
+    public async Task DeletingAProjectRemovesItsInstancesWithTheirResourcesAndLeavesAnotherProjectsInstance()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var other = new ProjectId(Unique("Projects"));
+        var deployment = new DeploymentId(Unique("Deployments"));
+        var web = (await Deploy(space, project, environment, machine, deployment, "Deployment", "web")).UpdatedResource!;
+        var kept = (await Deploy(space, other, environment, machine, new DeploymentId(Unique("Deployments")), "Deployment", "web")).UpdatedResource!;
+        var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, "ready"), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
+        await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [], []), None);
+
+        await scope.Resolve<IDomainEventPublisher>().Publish(new ProjectDeletedDomainEvent(new Project(project.Value, "shop", space)), None);
+
+        await using var after = scope.BeginLifetimeScope();
+        var instances = after.Resolve<ApplicationInstanceRepository>();
+        Assert.Null(await instances.TryGet(space, project, environment, null, None));
+        Assert.Empty(await after.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(web.ApplicationInstanceId, None));
+        Assert.Empty(await after.Resolve<KubernetesDesiredResourceRepository>().List(web.ApplicationInstanceId, None));
+        Assert.Equal(kept.ApplicationInstanceId, (await instances.TryGet(space, other, environment, null, None))!.Id);
+        Assert.Single(await after.Resolve<KubernetesDesiredResourceRepository>().List(kept.ApplicationInstanceId, None));
+    }
+
+    [Fact]
+    public async Task AnInstanceIsLiveOnceItsDeploymentsTaskSucceeds()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var web = (await Deploy(space, project, environment, machine, new DeploymentId(Unique("Deployments")), "Deployment", "web")).UpdatedResource!;
+        var correlation = new CorrelationId(Unique("Correlation"));
+        await scope.Resolve<IDocumentStore<ServerTask, string>>().Add(new ServerTask(Unique("ServerTasks"), "Deploy", new JObject(), DateTimeOffset.UtcNow)
+        {
+            SpaceId = space, ProjectId = project, EnvironmentId = environment, CorrelationId = correlation, State = ServerTaskState.Executing
+        }, None);
+
+        await using var own = server.BeginScopeWithOwnTaskQueue();
+        var bus = own.Resolve<InProcessServiceBus>();
+        bus.Enqueue(new UpdateTaskStateCommand(correlation, TaskState.Success));
+        while (await bus.DispatchNext(None))
+        {
+        }
+
+        await using var after = scope.BeginLifetimeScope();
+        var instance = await after.Resolve<ApplicationInstanceRepository>().TryGet(space, project, environment, null, None);
+        Assert.Equal(web.ApplicationInstanceId, instance!.Id);
+        Assert.Equal(ApplicationInstanceDeploymentStatus.Live, instance.DeploymentStatus);
     }
 
     [Fact]

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.Exceptions;
+using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -14,21 +16,28 @@ namespace Octopus.Core.Persistence;
 /// <summary>
 /// A document store kept in memory (SQL Server is not here). It holds the documents of TDocument
 /// and of the types derived from it; narrowed with ForSpace, it sees only the documents of that
-/// space and those that belong to none. Documents are kept as given, not copied.
+/// space and those that belong to none. Documents are kept as given, not copied. Given the domain
+/// event publisher, it hands on the domain events that a server task it adds or updates has raised.
 /// </summary>
 public class InMemoryDocumentStore<TDocument, TKey> : IDocumentStore<TDocument, TKey> where TDocument : class, IId<TKey>
 {
     readonly InMemoryDocumentStorage storage;
     readonly SpaceId? spaceId;
+    readonly IDomainEventPublisher? domainEventPublisher;
 
-    public InMemoryDocumentStore(InMemoryDocumentStorage storage) : this(storage, null)
+    public InMemoryDocumentStore(InMemoryDocumentStorage storage) : this(storage, null, null)
     {
     }
 
-    InMemoryDocumentStore(InMemoryDocumentStorage storage, SpaceId? spaceId)
+    public InMemoryDocumentStore(InMemoryDocumentStorage storage, IDomainEventPublisher domainEventPublisher) : this(storage, null, domainEventPublisher)
+    {
+    }
+
+    InMemoryDocumentStore(InMemoryDocumentStorage storage, SpaceId? spaceId, IDomainEventPublisher? domainEventPublisher)
     {
         this.storage = storage;
         this.spaceId = spaceId;
+        this.domainEventPublisher = domainEventPublisher;
     }
 
     IEnumerable<TDocument> Documents => storage.TablesOf(typeof(TDocument)).SelectMany(t => t.Values).Cast<TDocument>().Where(InScope);
@@ -70,19 +79,25 @@ public class InMemoryDocumentStore<TDocument, TKey> : IDocumentStore<TDocument, 
         return Task.FromResult((TKey)id);
     }
 
-    public Task Add(TDocument document, CancellationToken cancellationToken)
+    public async Task Add(TDocument document, CancellationToken cancellationToken)
     {
         if (Find(document.Id) != null || !storage.Table(document.GetType()).TryAdd(Key(document.Id), document))
             throw new InvalidOperationException($"A {typeof(TDocument).Name} with the id '{document.Id}' already exists.");
-        return Task.CompletedTask;
+        await PublishDomainEvents(document, cancellationToken);
     }
 
-    public Task Update(TDocument document, CancellationToken cancellationToken)
+    public async Task Update(TDocument document, CancellationToken cancellationToken)
     {
         var stored = Find(document.Id) ?? throw new EntityNotFoundException($"The {typeof(TDocument).Name} '{document.Id}' was not found.");
         storage.Table(stored.GetType()).TryRemove(Key(document.Id), out _);
         storage.Table(document.GetType())[Key(document.Id)] = document;
-        return Task.CompletedTask;
+        await PublishDomainEvents(document, cancellationToken);
+    }
+
+    async Task PublishDomainEvents(TDocument document, CancellationToken cancellationToken)
+    {
+        if (domainEventPublisher != null && document is ServerTask task)
+            await domainEventPublisher.PublishEach(task.TakeDomainEvents(), cancellationToken);
     }
 
     public Task Remove(TDocument document, CancellationToken cancellationToken)
@@ -94,9 +109,9 @@ public class InMemoryDocumentStore<TDocument, TKey> : IDocumentStore<TDocument, 
 
     public IReadOnlyDocumentStore<TDocument, TKey> AsReadOnly() => this;
 
-    public IDocumentStore<TDocument, TKey> ForSpace(SpaceId spaceId) => new InMemoryDocumentStore<TDocument, TKey>(storage, spaceId);
+    public IDocumentStore<TDocument, TKey> ForSpace(SpaceId spaceId) => new InMemoryDocumentStore<TDocument, TKey>(storage, spaceId, domainEventPublisher);
 
-    public IDocumentStore<TDocument, TKey> ForAllSpacePartitions(string? reason = null) => new InMemoryDocumentStore<TDocument, TKey>(storage, null);
+    public IDocumentStore<TDocument, TKey> ForAllSpacePartitions(string? reason = null) => new InMemoryDocumentStore<TDocument, TKey>(storage, null, domainEventPublisher);
 
     // There are no user permissions to check in memory: these keep the store's space scope as it is.
     public IDocumentStore<TDocument, TKey> WithoutScoping(string reason) => this;

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using NServiceBus;
+using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 using Octopus.Core.Grpc.Authentication;
@@ -79,6 +80,7 @@ static class ObservabilityParts
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleRequest<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IEventuallyHandleEvent<>)).InstancePerLifetimeScope();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleMessages<>)).InstancePerLifetimeScope();
+        builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleDomainEvent<>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(part, typeof(StoreKLOSManifestsInTheDatabaseFeatureToggle).Assembly).AssignableTo<FeatureToggle>().AsSelf().InstancePerLifetimeScope();
 
         // The core services they take.

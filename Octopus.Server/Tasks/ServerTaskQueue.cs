@@ -23,7 +23,8 @@ namespace Octopus.Server.Tasks;
 /// for every open change approval to be checked again. The engine that executes tasks is not
 /// rebuilt here, so a task handed on stays Executing. A deployment's or runbook run's task that
 /// starts (is handed on) or ends (is failed) has its <see cref="DeploymentEvent"/> or
-/// <see cref="RunbookRunEventV2"/> published on the bus. A pass runs every
+/// <see cref="RunbookRunEventV2"/> published on the bus; any task that starts or fails has its
+/// domain event (started, failed) handed to the handlers. A pass runs every
 /// <c>Octopus:ServerTaskQueue:IntervalSeconds</c> (5 by default).
 /// </summary>
 public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, IConfiguration configuration) : BackgroundService
@@ -51,16 +52,20 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
     {
         await using var scope = rootScope.BeginLifetimeScope();
         var tasks = scope.Resolve<IDocumentStore<ServerTask, string>>();
+        var publisher = scope.Resolve<IDomainEventPublisher>();
         foreach (var task in tasks.Query().Where(t => t.State == ServerTaskState.Queued).ToList())
         {
             await using var taskScope = scope.BeginLifetimeScope();
             task.State = await CheckPreconditions(task, taskScope, cancellationToken);
             await tasks.Update(task, cancellationToken);
+            if (task.State == ServerTaskState.Executing)
+                await publisher.Publish(new ServerTaskStartedDomainEvent(task), cancellationToken);
+            else if (task.State == ServerTaskState.Failed)
+                await publisher.Publish(new ServerTaskFailedDomainEvent(task), cancellationToken);
             if (ExecutionEvent(task) is { } fact)
                 scope.Resolve<InProcessServiceBus>().Enqueue(fact);
         }
 
-        var publisher = scope.Resolve<IDomainEventPublisher>();
         var approvals = scope.Resolve<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>();
         foreach (var approval in approvals.Query().Where(a => !a.IsComplete).ToList())
             await publisher.Publish(new ServerTaskApprovalCheckTimeHasPassedDomainEvent(approval), cancellationToken);

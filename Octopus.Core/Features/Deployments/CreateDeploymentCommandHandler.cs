@@ -38,6 +38,7 @@ public class CreateDeploymentCommandHandler(
             ProjectId = release.ProjectId,
             EnvironmentId = command.EnvironmentId,
             SpaceId = project.SpaceId,
+            TenantId = command.TenantId,
             Description = $"Deploy {project.Name} release {release.Version} to {environment.Name}"
         };
         await tasks.Add(task, cancellationToken);

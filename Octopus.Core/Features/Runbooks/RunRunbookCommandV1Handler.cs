@@ -43,6 +43,7 @@ public class RunRunbookCommandV1Handler(
                 ProjectId = runbook.ProjectId,
                 EnvironmentId = environmentId,
                 SpaceId = runbook.SpaceId,
+                TenantId = command.TenantId,
                 Description = $"Run {runbook.Name} in {environment.Name}"
             };
             await tasks.Add(task, cancellationToken);

@@ -1,5 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Octopus.Core.Features.Spaces.Events;
+using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Persistence;
 using Octopus.Core.Persistence.Database;
@@ -9,8 +11,11 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Features.Spaces;
 
-/// <summary>Removes every document of the deleted space (whose SpaceId is the space's) from the core's document store.</summary>
-public class CleanupDeletedSpace(InMemoryDocumentStorage documents) : ICleanupDeletedSpace
+/// <summary>
+/// Removes every document of the deleted space (whose SpaceId is the space's) from the core's document
+/// store, then hands the space's deletion to the domain event handlers, which remove what the parts keep of it.
+/// </summary>
+public class CleanupDeletedSpace(InMemoryDocumentStorage documents, IDomainEventPublisher domainEventPublisher) : ICleanupDeletedSpace
 {
     public async Task CleanupSpaceData(OctopusDbContext db, DeletedSpace deletedSpace, ITaskLog taskLog, CancellationToken cancellationToken)
     {
@@ -20,5 +25,6 @@ public class CleanupDeletedSpace(InMemoryDocumentStorage documents) : ICleanupDe
                 if (document.GetType().GetProperty(nameof(IMayHaveSpace.SpaceId))?.GetValue(document) is SpaceId spaceId && spaceId == deletedSpace.SpaceId && table.TryRemove(id, out _))
                     removed++;
         await taskLog.Information($"Deleted {removed} document(s) of Space {deletedSpace.SpaceId}.", cancellationToken);
+        await domainEventPublisher.Publish(new SpaceDeletedDomainEvent(deletedSpace.SpaceId), cancellationToken);
     }
 }

@@ -9,6 +9,7 @@ using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Core.Model.ServerTasks
 {
@@ -46,6 +47,7 @@ namespace Octopus.Core.Model.ServerTasks
         public ProjectId? ProjectId { get; set; }
         public DeploymentEnvironmentId? EnvironmentId { get; set; }
         public SpaceId? SpaceId { get; set; }
+        public TenantId? TenantId { get; set; }
         public string Description { get; set; } = string.Empty;
         public string? ErrorMessage { get; set; }
         public ServerTaskId? ParentServerTaskId { get; set; }
@@ -84,6 +86,7 @@ namespace Octopus.Core.Model.ServerTasks
             {
                 State = ServerTaskState.Canceled;
                 CompletedTime = now;
+                domainEvents.Add(new ServerTaskCancelledDomainEvent(this));
                 return;
             }
             State = ServerTaskState.Cancelling;
@@ -96,6 +99,7 @@ namespace Octopus.Core.Model.ServerTasks
                 throw new DomainException($"The task {Id} has already finished.");
             State = ServerTaskState.Success;
             CompletedTime = now;
+            domainEvents.Add(new ServerTaskSucceededDomainEvent(this));
         }
 
         /// <summary>The domain events raised since last taken.</summary>

@@ -26,9 +26,7 @@ public class OctopusDbContextProvider(IDbContextFactory<OctopusDbContext> contex
         if (context == null)
             return;
         while (context.TakeDomainEvents() is { Count: > 0 } domainEvents)
-            foreach (var domainEvent in domainEvents)
-                await (Task)typeof(IDomainEventPublisher).GetMethod(nameof(IDomainEventPublisher.Publish))!
-                    .MakeGenericMethod(domainEvent.GetType()).Invoke(domainEventPublisher, [domainEvent, cancellationToken])!;
+            await domainEventPublisher.PublishEach(domainEvents, cancellationToken);
         await context.SaveChangesAsync(cancellationToken);
     }
 

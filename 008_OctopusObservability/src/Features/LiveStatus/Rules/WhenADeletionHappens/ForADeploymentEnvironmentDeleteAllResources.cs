@@ -1,6 +1,9 @@
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.Environments.Events;
 using Octopus.Observability.Persistence.Repositories;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
 {
@@ -23,7 +26,7 @@ namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
         {
             // The empty project and tenant filters leave those dimensions unrestricted, so only
             // the environment narrows the match.
-            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.SpaceId, new(), new(new[] { domainEvent.DeploymentEnvironmentId }), new(), cancellationToken);
+            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.SpaceId, new List<ProjectId>(), new List<DeploymentEnvironmentId> { domainEvent.DeploymentEnvironmentId }, new List<TenantId>(), cancellationToken);
 
             foreach (var instance in matchingInstances)
             {

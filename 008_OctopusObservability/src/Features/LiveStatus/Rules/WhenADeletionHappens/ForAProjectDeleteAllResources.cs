@@ -1,7 +1,9 @@
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.Projects.Events;
 using Octopus.Observability.Persistence.Repositories;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
 {
@@ -24,7 +26,7 @@ namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
         {
             // The empty environment and tenant filters leave those dimensions unrestricted, so
             // every environment and tenant of the project is matched.
-            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.Project.SpaceId, new List<ProjectId> { domainEvent.Project.Id.ToProjectId() }, new(), new(), cancellationToken);
+            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.Project.SpaceId, new List<ProjectId> { domainEvent.Project.Id.ToProjectId() }, new List<DeploymentEnvironmentId>(), new List<TenantId>(), cancellationToken);
 
             foreach (var instance in matchingInstances)
             {

@@ -1,6 +1,9 @@
 using Octopus.Core.Features.Spaces.Events;
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Observability.Persistence.Repositories;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
 {
@@ -21,7 +24,7 @@ namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
         public async Task Handle(SpaceDeletedDomainEvent domainEvent, CancellationToken cancellationToken)
         {
             // With all three filters empty, nothing narrows the match beyond the space itself.
-            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.SpaceId, new(), new(), new(), cancellationToken);
+            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.SpaceId, new List<ProjectId>(), new List<DeploymentEnvironmentId>(), new List<TenantId>(), cancellationToken);
 
             foreach (var instance in matchingInstances)
             {

@@ -1,6 +1,9 @@
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.Tenants.Events;
 using Octopus.Observability.Persistence.Repositories;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
 {
@@ -23,7 +26,7 @@ namespace Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens
         {
             // The empty project and environment filters leave those dimensions unrestricted, so
             // only the tenant narrows the match.
-            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.SpaceId, new(), new(), new(new[] { domainEvent.TenantId }), cancellationToken);
+            var matchingInstances = await appInstanceRepository.GetMany(domainEvent.SpaceId, new List<ProjectId>(), new List<DeploymentEnvironmentId>(), new List<TenantId> { domainEvent.TenantId }, cancellationToken);
 
             foreach (var instance in matchingInstances)
             {
