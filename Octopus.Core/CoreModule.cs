@@ -20,7 +20,7 @@ public class CoreModule : Module
     protected override void Load(ContainerBuilder builder)
     {
         builder.RegisterType<Mediator.Mediator>().As<Server.Extensibility.Mediator.IMediator>().InstancePerLifetimeScope();
-        builder.RegisterType<InMemoryDocumentStorage>().AsSelf().SingleInstance();
+        builder.RegisterType<InMemoryDocumentStorage>().AsSelf().As<IOctopusKeyAllocator>().SingleInstance();
         // One registration a service: a closed generic first built for one of two services cannot
         // be added again for the other once the host's keyed-service middleware has seen it.
         builder.RegisterGeneric(typeof(InMemoryDocumentStore<,>)).As(typeof(IDocumentStore<,>)).InstancePerDependency();
@@ -30,8 +30,9 @@ public class CoreModule : Module
         builder.RegisterType<NoLicenseInstalledLicenseChecker>().As<ILicenseChecker>().SingleInstance();
         builder.RegisterType<InMemoryRelationalStore>().As<IRawRelationalStore>().SingleInstance();
         builder.RegisterType<Persistence.Git.VersionControlledRunbookStore>().AsSelf().SingleInstance();
-        builder.RegisterType<RelationalStorageSerializationConvertersRegistry>().As<IRelationalStorageSerializationConvertersRegistry>().SingleInstance();
+        builder.RegisterType<RelationalStorageSerializationConvertersRegistry>().As<IRelationalStorageSerializationConvertersRegistry>().As<IRelationalStorageSerializerSettingsInitializer>().SingleInstance();
         builder.RegisterType<Model.Variables.VariableTypeRegistry>().As<Model.Variables.IVariableTypeRegistry>().SingleInstance();
+        builder.RegisterType<StepPackages.StepPackageRegistry>().As<StepPackages.IStepPackageRegistry>().SingleInstance();
         builder.RegisterType<InMemoryQueryExecutor>().As<IOctopusQueryExecutor>().As<IWriteQueryExecutor>().InstancePerLifetimeScope();
         builder.RegisterType<Orchestration.ServerTasks.TaskLogStackFactory>().As<Orchestration.ServerTasks.ITaskLogStackFactory>().InstancePerLifetimeScope();
         builder.RegisterType<Infrastructure.UnitsOfWork.UnitOfWorkExecutor>().As<Infrastructure.UnitsOfWork.IUnitOfWorkExecutor>().InstancePerLifetimeScope();
@@ -53,6 +54,7 @@ public class CoreModule : Module
         builder.RegisterAssemblyTypes(ThisAssembly).AsClosedTypesOf(typeof(Server.Extensibility.Mediator.IHandleRequest<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(ThisAssembly).AsClosedTypesOf(typeof(Server.Extensibility.Mediator.IHandleCommand<,>)).InstancePerDependency();
         builder.RegisterType<Configuration.OctopusPaths>().As<Configuration.IOctopusPaths>().SingleInstance();
+        builder.RegisterType<Shared.Configuration.LoggingConfiguration>().As<Shared.Configuration.ILoggingConfiguration>().SingleInstance();
         builder.RegisterType<Packages.PackageConversion.Archives.OctopusArchiveExtractor>().As<Packages.PackageConversion.Archives.IOctopusArchiveExtractor>().SingleInstance();
     }
 }

@@ -1,3 +1,4 @@
+using Octopus.Server.MessageContracts;
 using System.Collections.Generic;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
@@ -14,9 +15,9 @@ public class Certificate(string id, SpaceId spaceId, string name) : IId, INamed,
     public SpaceId SpaceId { get; private set; } = spaceId;
     public string Name { get; private set; } = name;
     public string? Thumbprint { get; private set; }
-    public List<DeploymentEnvironmentId> EnvironmentIds { get; private set; } = [];
-    public List<TenantId> TenantIds { get; private set; } = [];
-    public List<string> TenantTags { get; private set; } = [];
+    public ReferenceCollection<DeploymentEnvironmentId> EnvironmentIds { get; private set; } = new();
+    public ReferenceCollection<TenantId> TenantIds { get; private set; } = new();
+    public ReferenceCollection TenantTags { get; private set; } = new();
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 }

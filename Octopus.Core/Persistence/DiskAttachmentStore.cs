@@ -1,3 +1,4 @@
+using Octopus.Shared.Util;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,6 +18,13 @@ public class DiskAttachmentStore(IOctopusPaths paths) : IAttachmentStore, Model.
     }
 
     public Stream Get(string key) => File.OpenRead(PathOf(key));
+
+    public ReplaceStatus Put(string key, Stream content)
+    {
+        var status = Exists(key) ? ReplaceStatus.Updated : ReplaceStatus.Created;
+        Save(key, content, CancellationToken.None).GetAwaiter().GetResult();
+        return status;
+    }
 
     /// <summary>The live-status manifests are kept here encrypted, under their own folder.</summary>
     public string RootDirectoryPath => paths.ArtifactsDirectory;

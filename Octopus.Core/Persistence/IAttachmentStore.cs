@@ -1,3 +1,4 @@
+using Octopus.Shared.Util;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -10,5 +11,7 @@ public interface IAttachmentStore
     Task Save(string key, Stream content, CancellationToken cancellationToken);
     Stream Get(string key);
     bool Exists(string key);
+    /// <summary>Writes the content under the key, replacing any there; tells whether it was created or replaced.</summary>
+    ReplaceStatus Put(string key, Stream content);
     void Delete(string key);
 }

@@ -9,10 +9,10 @@ namespace Octopus.Core.Persistence;
 /// Holds every document while the server runs, since no SQL Server is here: per concrete document
 /// type, a table from id (ignoring case) to document. One instance is shared by all document stores.
 /// </summary>
-public class InMemoryDocumentStorage
+public class InMemoryDocumentStorage : IOctopusKeyAllocator
 {
     readonly ConcurrentDictionary<Type, ConcurrentDictionary<string, object>> tables = new();
-    readonly ConcurrentDictionary<Type, long> lastIds = new();
+    readonly ConcurrentDictionary<string, long> lastIds = new(StringComparer.OrdinalIgnoreCase);
 
     public ConcurrentDictionary<string, object> Table(Type documentType)
         => tables.GetOrAdd(documentType, _ => new ConcurrentDictionary<string, object>(StringComparer.OrdinalIgnoreCase));
@@ -21,5 +21,8 @@ public class InMemoryDocumentStorage
     public IEnumerable<ConcurrentDictionary<string, object>> TablesOf(Type documentType)
         => tables.Where(t => documentType.IsAssignableFrom(t.Key)).Select(t => t.Value);
 
-    public long NextId(Type documentType) => lastIds.AddOrUpdate(documentType, 1, (_, last) => last + 1);
+    public long NextId(Type documentType) => NextId(new TableNameProvider().For(documentType));
+
+    /// <summary>Ids are numbered per table, so the key allocator and the document stores never hand out the same one.</summary>
+    public long NextId(string tableName) => lastIds.AddOrUpdate(tableName, 1, (_, last) => last + 1);
 }

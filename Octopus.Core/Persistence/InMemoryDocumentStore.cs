@@ -66,18 +66,7 @@ public class InMemoryDocumentStore<TDocument, TKey> : IDocumentStore<TDocument, 
     public IQueryable<TDocument> Query() => Documents.ToList().AsQueryable();
 
     public Task<TKey> AllocateId(CancellationToken cancellationToken)
-    {
-        var number = storage.NextId(typeof(TDocument));
-        var name = $"{typeof(TDocument).Name}s-{number}";
-        object id = typeof(TKey) == typeof(string) ? name
-            : typeof(TKey) == typeof(int) ? (int)number
-            : typeof(TKey) == typeof(long) ? number
-            : typeof(TKey) == typeof(Guid) ? Guid.CreateVersion7()
-            : typeof(TinyType<string>).IsAssignableFrom(typeof(TKey)) ? TinyType<string>.Create(typeof(TKey), name)
-            : typeof(TinyType<Guid>).IsAssignableFrom(typeof(TKey)) ? TinyType<Guid>.Create(typeof(TKey), Guid.CreateVersion7())
-            : throw new NotSupportedException($"Ids of type {typeof(TKey).Name} cannot be allocated");
-        return Task.FromResult((TKey)id);
-    }
+        => Task.FromResult((TKey)new IdAllocator(storage).AllocateId(typeof(TDocument), typeof(TKey)));
 
     public async Task Add(TDocument document, CancellationToken cancellationToken)
     {

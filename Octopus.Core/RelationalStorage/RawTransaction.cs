@@ -59,7 +59,7 @@ class RawTransaction(InMemoryDocumentStorage storage, RawDbContext dbContext) : 
     {
         var key = (document.GetType(), IdOf(document));
         if (Find<object>(key.Item2) is { } existing && existing.GetType() == key.Item1)
-            throw new InvalidOperationException($"A {key.Item1.Name} with id '{key.Item2}' already exists.");
+            throw new UniqueConstraintViolationException($"A {key.Item1.Name} with id '{key.Item2}' already exists.");
         pending[key] = document;
     }
 

@@ -5,10 +5,12 @@ using Octopus.Core.Security.MasterKey;
 namespace Octopus.Core.RelationalStorage;
 
 /// <summary>Sensitive values are written encrypted with the given encryption.</summary>
-public class RelationalStorageSerializationConvertersRegistry : IRelationalStorageSerializationConvertersRegistry
+public class RelationalStorageSerializationConvertersRegistry : IRelationalStorageSerializationConvertersRegistry, IRelationalStorageSerializerSettingsInitializer
 {
     public void AddRelationalStorageSerializerSettings(JsonSerializerSettings settings, IMasterKeyEncryption encryption)
     {
         settings.Converters.Add(new EncryptedSensitiveStringConverter(encryption));
     }
+
+    public void Initialize(JsonSerializerSettings settings, IMasterKeyEncryption encryption) => AddRelationalStorageSerializerSettings(settings, encryption);
 }

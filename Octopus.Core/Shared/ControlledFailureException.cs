@@ -8,6 +8,10 @@ namespace Octopus.Shared;
 /// </summary>
 public class ControlledFailureException : Exception
 {
+    public ControlledFailureException()
+    {
+    }
+
     public ControlledFailureException(string message) : base(message)
     {
     }

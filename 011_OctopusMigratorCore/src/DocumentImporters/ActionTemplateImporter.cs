@@ -1,5 +1,6 @@
 using System.Linq;
 using Octopus.Core.Model.Feeds;
+using Octopus.Server.MessageContracts.Features.Feeds;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Packages;
 using Octopus.Core.Resources;

@@ -1,6 +1,5 @@
 using Octopus.Core.Model;
 using Octopus.Core.Model.Projects;
-using Octopus.Core.Upgrade;
 using Octopus.Core.Validation;
 using Octopus.Diagnostics;
 using Octopus.Migrator.Core.ImportProcess;

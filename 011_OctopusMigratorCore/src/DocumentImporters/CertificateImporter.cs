@@ -31,7 +31,7 @@ public class CertificateImporter : ConventionBasedImporter<Certificate>
 
         context.IdentityMap.RemapOptional<DeploymentEnvironmentId>(source.SourceSpaceId, converted.EnvironmentIds);
         context.IdentityMap.RemapOptional<TenantId>(source.SourceSpaceId, converted.TenantIds);
-        context.IdentityMap.RemapOptional<string>(source.SourceSpaceId, converted.TenantTags);
+        context.IdentityMap.RemapOptional(source.SourceSpaceId, converted.TenantTags);
 
         if (existing != null)
         {

@@ -12,6 +12,11 @@ public abstract class ConventionBasedImporter<TDocument> : ConventionBasedImport
     protected ConventionBasedImporter(ISystemLog systemLog, IValidator<TDocument> validator) : base(systemLog, validator)
     {
     }
+
+    /// <summary>Documents with no validator are written without one.</summary>
+    protected ConventionBasedImporter(ISystemLog systemLog) : base(systemLog, null)
+    {
+    }
     protected override TDocument ConvertToDestinationDocument(ImportedDocument source, string destinationId)
     {
         return source.ImportWithId<TDocument, string>(destinationId);

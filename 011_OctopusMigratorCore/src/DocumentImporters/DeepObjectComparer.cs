@@ -122,7 +122,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
                     new StringEnumConverter(),
                     new PropertyValueConverter(masterKey),
                     new VariableConverter(masterKey),
-                    new SensitiveStringConverter(masterKey)
+                    new EncryptedSensitiveStringConverter(masterKey)
                 },
                 DateFormatHandling = DateFormatHandling.IsoDateFormat,
                 DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind,

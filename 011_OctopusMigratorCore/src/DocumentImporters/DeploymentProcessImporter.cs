@@ -5,27 +5,24 @@ using System.Linq;
 using FluentValidation;
 using Serilog;
 using Octopus.Core.Migrator;
-using Octopus.Core.Migrator.DocumentSamplers;
-using Octopus.Core.Migrator.DocumentSchema;
 
 
 using Octopus.Core.Model;
 using Octopus.Core.Model.Feeds;
+using Octopus.Server.MessageContracts.Features.Feeds;
 using Octopus.Core.Model.Projects;
-
 using Octopus.Core.Properties;
+
 using Octopus.Core.StepPackages;
 using Octopus.Core.Validation;
 using Octopus.Data.Model;
 using Octopus.Diagnostics;
-using Octopus.Migrator.Core.DocumentSchema.Migrations;
 using Octopus.Migrator.Core.ImportProcess;
 using Octopus.Shared;
 using Octopus.Shared.Util;
 
 namespace Octopus.Migrator.Core.DocumentImporters
 {
-    using Octopus.Core.Variables;
     using Octopus.Variables.Special;
 
     /// <summary>

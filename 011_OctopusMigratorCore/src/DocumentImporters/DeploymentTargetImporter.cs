@@ -118,7 +118,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
 
         void RemapDefaultWorkerPool(ImportContext context, SpaceId sourceSpaceId, DeploymentTarget destination)
         {
-            if (destination.Endpoint is Server.Extensibility.Sashimi.Server.Contracts.Endpoints.IRunsOnAWorker runsOnAWorker)
+            if (destination.Endpoint is Server.Extensibility.Sashimi.Server.Contracts.Runtime.IRunsOnAWorker runsOnAWorker)
                 runsOnAWorker.DefaultWorkerPoolId = context.IdentityMap.RemapOptional(sourceSpaceId, runsOnAWorker.DefaultWorkerPoolId);
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using Octopus.Core.Model.Feeds;
-using Octopus.Core.Model.NuGet;
 using Octopus.Core.Packages;
 using Octopus.Core.Validation;
 using Octopus.Diagnostics;

@@ -6,7 +6,6 @@ using Octopus.Core.Model.Variables;
 using Octopus.Core.RelationalStorage;
 using Octopus.Diagnostics;
 using Octopus.Migrator.Core.ImportProcess;
-using Octopus.Migrator.Core.Mappers;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Channels;

@@ -1,11 +1,11 @@
 using System.Linq;
 using FluentValidation;
-using Octopus.Core.Resources.Triggers;
 using Octopus.Core.Validation;
 using Octopus.Migrator.Core.ImportProcess;
 using Octopus.Shared;
 using Octopus.Core.Model.Machines;
 using Octopus.Core.Model.Projects.ProjectTrigger;
+using Octopus.Core.Resources.Triggers;
 using Octopus.Diagnostics;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.Projects;

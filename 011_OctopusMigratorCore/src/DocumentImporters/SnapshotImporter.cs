@@ -9,6 +9,7 @@ using Octopus.Data.Model;
 using Octopus.Diagnostics;
 using Octopus.Migrator.Core.ImportProcess;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Releases;
 
 #nullable disable
 namespace Octopus.Migrator.Core.DocumentImporters;

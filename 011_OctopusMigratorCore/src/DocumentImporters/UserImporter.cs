@@ -4,7 +4,6 @@ using Octopus.Core.Model.Users;
 using Octopus.Diagnostics;
 using Octopus.Migrator.Core.ImportProcess;
 using Octopus.Server.MessageContracts.Features.Users;
-using Octopus.Core.Data.Model;
 using Octopus.Core.Validation;
 
 namespace Octopus.Migrator.Core.DocumentImporters

@@ -9,6 +9,7 @@ namespace Octopus.Migrator.Core.ImportProcess
     using Octopus.Migrator.Core.DocumentImporters;
     using Octopus.Core.Model;
     using Octopus.Core.Model.Installation;
+    using Octopus.Core.Model.Spaces;
     using Octopus.Core.Persistence;
     using Octopus.Core.RelationalStorage;
     using Octopus.CoreUtilities;

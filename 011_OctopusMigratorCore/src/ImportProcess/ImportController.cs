@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using Microsoft.EntityFrameworkCore;
 using Octopus.Core.Configuration;
+using Octopus.Core.Extensions;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Artifacts;
 using Octopus.Core.Model.Attachments;
@@ -15,7 +16,6 @@ using Octopus.Core.Model.Events;
 using Octopus.Core.Model.Extensions;
 using Octopus.Core.Persistence;
 using Octopus.Core.RelationalStorage;
-using Octopus.Core.Versioning;
 using Octopus.Data.Model;
 using Octopus.Diagnostics;
 using Octopus.Migrator.Core.DocumentImporters;
@@ -404,7 +404,7 @@ namespace Octopus.Migrator.Core.ImportProcess
             }
 
             var typedImporter = (IImporter<ExtensionConfiguration>) importerForT;
-            var result = ((DbContext)context.Transaction.DbContext).Database.SqlQuery<ExtensionConfiguration>($"SELECT * FROM ExtensionConfiguration");
+            var result = context.Transaction.DbContext.Database.SqlQuery<ExtensionConfiguration>($"SELECT * FROM ExtensionConfiguration");
             var count = 0;
             using var cts = new CancellationTokenSource();
             foreach (var identity in result

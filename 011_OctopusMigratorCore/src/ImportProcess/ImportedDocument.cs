@@ -9,6 +9,7 @@ using Octopus.Core.RelationalStorage;
 using Octopus.Core.Security.MasterKey;
 using Octopus.Core.Serialization;
 using Octopus.Core.Serialization.ExportModel;
+using Octopus.Core.Util;
 using Octopus.CoreUtilities.Extensions;
 using Octopus.Data.Model;
 using Octopus.Data.Model.Configuration;

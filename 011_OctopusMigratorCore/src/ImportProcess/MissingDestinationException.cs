@@ -7,6 +7,8 @@ namespace Octopus.Migrator.Core.ImportProcess
     /// </summary>
     public class MissingDestinationException : ControlledFailureException
     {
+        public MissingDestinationException(Identity identity) => Identity = identity;
+
         public Identity Identity { get; set; }
     }
 }

@@ -70,7 +70,7 @@ class TaskLogImporter
             // Splitting and converting run one at a time. Lines are then grouped by file name so
             // each file is written by one consumer, with up to 10 files at once and at most 200
             // items buffered.
-            Pipeline.Start(context.Backup.GetTaskLogLines(), 4, cancellation.Token)
+            context.Backup.GetTaskLogLines().Start(4, cancellation.Token)
                 .Then(x => converter.Process(splitter.Split(x)), bufferSize: 1)
                 .SegmentParallel(x => x!.FileName, outerBufferSize: 10, innerBufferSize: 200)
                 .Then(p =>

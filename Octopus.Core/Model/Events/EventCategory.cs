@@ -9,6 +9,9 @@ namespace Octopus.Core.Model.Events
         Completed,
         General,
         Importing,
+        MachineCreated,
+        MachineDeleted,
+        MachineModified,
         ProjectExported,
         ProjectImported
     }

@@ -6,7 +6,7 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Feeds;
 
 /// <summary>A package feed of a space; its FeedType names the concrete kind it is stored as.</summary>
-public abstract class Feed : IId, INamed, IMayHaveSpace, IFeed
+public abstract class Feed : IId, INamed, IMayHaveSpace, IFeed, ICanChangeSpace
 {
     public static readonly FeedId BuiltIn = new("feeds-builtin");
     public static readonly FeedId BuiltInReleases = new("feeds-builtin-releases");
@@ -23,5 +23,14 @@ public abstract class Feed : IId, INamed, IMayHaveSpace, IFeed
     public SpaceId? SpaceId { get; private set; }
     public string Name { get; private set; }
     public string Slug { get; private set; }
-    public abstract FeedType FeedType { get; }
+    /// <summary>The kind of feed: each kind names itself, and a kind that does not keeps the one it was given.</summary>
+    public virtual FeedType FeedType => feedType;
+    public string? Username { get; private set; }
+    public SensitiveString? Password { get; private set; }
+    FeedType feedType;
+
+    public void ChangeSpaceId(SpaceId? spaceId) => SpaceId = spaceId;
+    public void ChangeUsername(string? username) => Username = username;
+    public void ChangePassword(SensitiveString? password) => Password = password;
+    public void ChangeFeedType(FeedType type) => feedType = type;
 }

@@ -1,3 +1,5 @@
+using Octopus.Variables;
+using System.Collections.Generic;
 namespace Octopus.Core.Model.Projects;
 
 /// <summary>A parameter (variable template) of a step template, project or library variable set.</summary>
@@ -5,4 +7,14 @@ public class ActionTemplateParameter
 {
     public string Id { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
+    public string? Label { get; set; }
+    public string? HelpText { get; set; }
+    public PropertyValue? DefaultValue { get; set; }
+    public IDictionary<string, string>? DisplaySettings { get; set; }
+
+    public ActionTemplateParameter()
+    {
+    }
+
+    public ActionTemplateParameter(string name) => Name = name;
 }

@@ -1,3 +1,4 @@
+using Octopus.Server.MessageContracts;
 using Octopus.Core.Model.Lifecycles;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
@@ -18,13 +19,20 @@ namespace Octopus.Core.Model.Projects
             SpaceId = spaceId;
         }
 
-        public string Id { get; }
+        public string Id { get; private set; }
         public string Name { get; }
-        public ProjectId ProjectId { get; }
+        public ProjectId ProjectId { get; set; }
         public SpaceId SpaceId { get; }
         public string? Description { get; set; }
 
         public LifecycleId? LifecycleId { get; set; }
+        public bool IsDefault { get; set; }
+        public ReferenceCollection TenantTags { get; init; } = new();
+
+        /// <summary>The channel a project gets when it has none.</summary>
+        public static Channel DefaultChannel(SpaceId spaceId, ProjectId projectId, ChannelId id) => new(id.Value, "Default", projectId, spaceId) { IsDefault = true };
+
+        public void ChangeLifecycleId(LifecycleId? lifecycleId) => LifecycleId = lifecycleId;
 
         SpaceId? IMayHaveSpace.SpaceId => SpaceId;
     }

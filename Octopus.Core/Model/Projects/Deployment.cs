@@ -1,16 +1,19 @@
+using System;
 using System.Collections.Generic;
 using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Channels;
+using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 
 namespace Octopus.Core.Model.Projects
 {
-    public class Deployment : IExecution, IId<DeploymentId>
+    public class Deployment : IExecution<DeploymentId>
     {
         public Deployment(DeploymentId id, string name, ProjectId projectId, ReleaseId releaseId, DeploymentEnvironmentId environmentId, string taskId)
         {
@@ -22,18 +25,21 @@ namespace Octopus.Core.Model.Projects
             TaskId = taskId;
         }
 
-        public DeploymentId Id { get; }
+        public DeploymentId Id { get; private set; }
         public string Name { get; }
-        public ProjectId ProjectId { get; }
-        public ReleaseId ReleaseId { get; }
-        public DeploymentEnvironmentId EnvironmentId { get; }
-        public string TaskId { get; }
+        public SpaceId SpaceId { get; set; } = DefaultIdentifiers.DefaultSpaceId;
+        public DateTimeOffset Created { get; set; }
+        public ProjectId ProjectId { get; set; }
+        public ReleaseId ReleaseId { get; set; }
+        public ChannelId ChannelId { get; set; } = null!;
+        public DeploymentEnvironmentId EnvironmentId { get; set; }
+        public string TaskId { get; set; }
         public string? ManifestVariableSetId { get; set; }
         public string? DeployedBy { get; set; }
         public string? DeployedById { get; set; }
         public IReadOnlyList<ChangeRequestSettings>? ChangeRequestSettings { get; set; }
         public string DeploymentProcessId { get; set; } = string.Empty;
         public TenantId? TenantId { get; set; }
-        public ReferenceCollection DeployedToMachineIds { get; init; } = new();
+        public ReferenceCollection DeployedToMachineIds { get; set; } = new();
     }
 }

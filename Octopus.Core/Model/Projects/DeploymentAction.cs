@@ -20,12 +20,15 @@ public class DeploymentAction
     /// <summary>Set on actions built from a step package: the version of the package.</summary>
     public string? StepPackageVersion { get; init; }
     public PropertiesDictionary Properties { get; init; } = new();
-    public WorkerPoolIdOrName? WorkerPoolIdOrName { get; init; }
+    public WorkerPoolIdOrName? WorkerPoolIdOrName { get; set; }
     public PackageReferenceCollection Packages { get; init; } = new();
     public List<GitDependency> GitDependencies { get; init; } = new();
-    public ReferenceCollection<ChannelId> Channels { get; init; } = new();
+    public ReferenceCollection<ChannelIdOrName> Channels { get; init; } = new();
+    public ReferenceCollection TenantTags { get; init; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> ExcludedEnvironments { get; init; } = new();
+
+    public bool IsDeployReleaseAction() => ActionType == SpecialVariables.Action.DeployRelease.ActionTypeName;
 
     /// <summary>The step template the action is based on, if any.</summary>
     public string? GetActionTemplateId() => Properties.TryGetValue(SpecialVariables.Action.Template.Id, out var id) ? id.Value : null;

@@ -9,10 +9,19 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>
 /// A project's deployment process, or the snapshot of it that a release froze (their ids differ).
 /// </summary>
-public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) : IId<DeploymentProcessIdentifier>, IProcess
+public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) : IDocument<DeploymentProcessIdentifier>, IProcess
 {
-    public DeploymentProcessIdentifier Id { get; } = new DeploymentProcessDatabaseId(id);
-    public SpaceId SpaceId { get; } = spaceId;
-    public ProjectId ProjectId { get; } = projectId;
+    public DeploymentProcessIdentifier Id { get; private set; } = new DeploymentProcessDatabaseId(id);
+    public SpaceId SpaceId { get; private set; } = spaceId;
+    public ProjectId ProjectId { get; set; } = projectId;
+    /// <summary>The project (or, for a runbook's process, the runbook) the process belongs to.</summary>
+    public string? OwnerId { get; set; }
+    /// <summary>A snapshot's frozen copy, which no one edits.</summary>
+    public bool IsFrozen { get; set; }
     public List<DeploymentStep> Steps { get; init; } = [];
+
+    string INamed.Name => Id.Value;
+
+    /// <summary>A project's own deployment process is named after the project.</summary>
+    public static string GetIdStringForOwner(ProjectId projectId) => DeploymentProcessDatabaseId.DeriveFromProjectId(projectId).Value;
 }

@@ -11,6 +11,15 @@ public class DeploymentSettings(DeploymentSettingsIdentifier id, SpaceId spaceId
     public DeploymentSettingsIdentifier Id { get; private set; } = id;
     public SpaceId SpaceId { get; private set; } = spaceId;
     public ProjectId ProjectId { get; set; } = projectId;
+    public string? DeploymentChangesTemplate { get; set; }
+    public string? ReleaseNotesTemplate { get; set; }
+    public GuidedFailureMode DefaultGuidedFailureMode { get; set; }
+    public bool DefaultToSkipIfAlreadyInstalled { get; set; }
+    public VersioningStrategy VersioningStrategy { get; set; } = new();
+
+    public DeploymentSettings(SpaceId spaceId, ProjectId projectId, DeploymentSettingsIdentifier id) : this(id, spaceId, projectId)
+    {
+    }
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 

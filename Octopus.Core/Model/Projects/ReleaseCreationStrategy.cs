@@ -4,4 +4,6 @@ namespace Octopus.Core.Model.Projects;
 public class ReleaseCreationStrategy
 {
     public string? ChannelId { get; set; }
+    /// <summary>The package of the process whose push creates a release.</summary>
+    public DeploymentActionPackage? ReleaseCreationPackage { get; set; }
 }

@@ -12,11 +12,15 @@ public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string nam
 {
     public string Id { get; } = id;
     public SpaceId SpaceId { get; } = spaceId;
-    public ProjectId ProjectId { get; } = projectId;
+    public ProjectId ProjectId { get; private set; } = projectId;
     public string Name { get; } = name;
     public string? PublishedRunbookSnapshotId { get; set; }
-    public string RunbookProcessId { get; init; } = string.Empty;
+    public string RunbookProcessId { get; set; } = string.Empty;
     public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
 
     RunbookIdentifier IId<RunbookIdentifier>.Id => new(Id);
+
+    public void ChangeProjectId(ProjectId projectId) => ProjectId = projectId;
+    public void ChangeRunbookProcessId(string runbookProcessId) => RunbookProcessId = runbookProcessId;
+    public void ChangePublishedRunbookSnapshotId(string? snapshotId) => PublishedRunbookSnapshotId = snapshotId;
 }

@@ -9,11 +9,17 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>
 /// A runbook's process, or the frozen copy of it that a snapshot or run used.
 /// </summary>
-public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IId<RunbookProcessIdentifier>, IProcess
+public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IDocument<RunbookProcessIdentifier>, IProcess
 {
-    public RunbookProcessIdentifier Id { get; } = new RunbookProcessDatabaseId(id);
-    public SpaceId SpaceId { get; } = spaceId;
-    public ProjectId ProjectId { get; } = projectId;
+    public RunbookProcessIdentifier Id { get; private set; } = new RunbookProcessDatabaseId(id);
+    public SpaceId SpaceId { get; private set; } = spaceId;
+    public ProjectId ProjectId { get; set; } = projectId;
+    /// <summary>The project (or, for a runbook's process, the runbook) the process belongs to.</summary>
+    public string? OwnerId { get; set; }
+    /// <summary>A snapshot's frozen copy, which no one edits.</summary>
+    public bool IsFrozen { get; set; }
     public string RunbookId { get; init; } = string.Empty;
     public List<DeploymentStep> Steps { get; init; } = [];
+
+    string INamed.Name => Id.Value;
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
@@ -7,7 +8,7 @@ using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Core.Model.Projects
 {
-    public class RunbookRun : IExecution, IId
+    public class RunbookRun : IExecution<string>, IId
     {
         public RunbookRun(string id, string name, string runbookName, string runbookSnapshotId, ProjectId projectId, DeploymentEnvironmentId environmentId, string taskId)
         {
@@ -20,14 +21,15 @@ namespace Octopus.Core.Model.Projects
             TaskId = taskId;
         }
 
-        public string Id { get; }
+        public string Id { get; private set; }
         public string Name { get; }
+        public DateTimeOffset Created { get; set; }
         public string? RunbookName { get; }
         public string RunbookId { get; set; } = string.Empty;
-        public string RunbookSnapshotId { get; }
-        public ProjectId ProjectId { get; }
-        public DeploymentEnvironmentId EnvironmentId { get; }
-        public string TaskId { get; }
+        public string RunbookSnapshotId { get; set; }
+        public ProjectId ProjectId { get; set; }
+        public DeploymentEnvironmentId EnvironmentId { get; set; }
+        public string TaskId { get; set; }
         public string? ManifestVariableSetId { get; set; }
         public string? DeployedBy { get; set; }
         public string? DeployedById { get; set; }

@@ -1,3 +1,5 @@
+using Octopus.Server.MessageContracts.Features.Tenants;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using Octopus.Core.Infrastructure.DomainEvents;
@@ -40,12 +42,16 @@ namespace Octopus.Core.Model.ServerTasks
         readonly List<DomainEvent> domainEvents = new();
 
         public string Id { get; }
-        public string Name { get; }
-        public JObject Arguments { get; }
+        public string Name { get; set; }
+        public JObject Arguments { get; private set; }
         public DateTimeOffset QueueTime { get; }
         public ServerTaskState State { get; set; } = ServerTaskState.Queued;
         public ProjectId? ProjectId { get; set; }
         public DeploymentEnvironmentId? EnvironmentId { get; set; }
+        public TenantId? TenantId { get; set; }
+        public string? RunbookId { get; set; }
+        /// <summary>Told apart the log files of tasks that had the same id (the part after "_" in the file name).</summary>
+        public string? LogDifferentiationToken { get; set; }
         public SpaceId? SpaceId { get; set; }
         public TenantId? TenantId { get; set; }
         public string Description { get; set; } = string.Empty;
@@ -63,6 +69,8 @@ namespace Octopus.Core.Model.ServerTasks
         /// The task's log is kept under its correlation id, or under its id where it has none.
         /// </summary>
         public CorrelationId GetCorrelationId() => CorrelationId ?? new(Id);
+
+        public void ChangeArguments(IDictionary<string, object?> arguments, JsonSerializer serializer) => Arguments = JObject.FromObject(arguments, serializer);
 
         public void Queue() => State = ServerTaskState.Queued;
 

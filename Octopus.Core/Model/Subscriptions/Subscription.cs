@@ -10,6 +10,7 @@ public class Subscription(string id, SpaceId spaceId, string name) : IId, INamed
     public string Id { get; private set; } = id;
     public SpaceId SpaceId { get; private set; } = spaceId;
     public string Name { get; private set; } = name;
+    public EventNotificationSubscription EventNotificationSubscription { get; private set; } = new();
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 }

@@ -5,4 +5,10 @@ public class Tag(string id, string name) : Octopus.Data.Model.IId
 {
     public string Id { get; private set; } = id;
     public string Name { get; private set; } = name;
+
+    public Tag WithId(string id)
+    {
+        Id = id;
+        return this;
+    }
 }

@@ -1,3 +1,5 @@
+using Octopus.Server.MessageContracts.Features.TagSets;
+using Octopus.Server.MessageContracts;
 using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Model.Spaces;
@@ -13,18 +15,34 @@ namespace Octopus.Core.Model.Tenants;
 /// <summary>
 /// A tenant: the projects it is connected to, with the environments of each, and its tags.
 /// </summary>
-public class Tenant(string id, string name) : IId, INamed, IMayHaveSpace, ITenant
+public class Tenant(string id, string name) : IId, INamed, IMayHaveSpace, ITenant, IHaveLogo
 {
-    public string Id { get; } = id;
+    public string Id { get; private set; } = id;
     public string Name { get; } = name;
     public SpaceId? SpaceId { get; init; }
-    public Dictionary<ProjectId, List<DeploymentEnvironmentId>> ProjectEnvironments { get; init; } = new();
-    public List<TenantTag> TenantTags { get; init; } = new();
+    public Dictionary<ProjectId, List<DeploymentEnvironmentId>> ProjectEnvironments { get; private set; } = new();
+    public List<TenantTag> TenantTags { get; private set; } = new();
     public bool IsDisabled { get; set; }
 
     public IEnumerable<ProjectId> GetConnectedProjectIds() => ProjectEnvironments.Keys.ToList();
 
     public void DisconnectProject(ProjectId projectId) => ProjectEnvironments.Remove(projectId);
+    public LogoAttachmentKey? LogoAttachmentKey { get; private set; }
+    public LogoAttachmentMimeType? LogoAttachmentMimeType { get; private set; }
+
+    public void ChangeLogo(LogoAttachmentKey key, LogoAttachmentMimeType mimeType) => (LogoAttachmentKey, LogoAttachmentMimeType) = (key, mimeType);
+    public void RemoveLogo() => (LogoAttachmentKey, LogoAttachmentMimeType) = (null, null);
+
+    public IReadOnlyDictionary<ProjectId, List<DeploymentEnvironmentId>> GetProjectEnvironments() => ProjectEnvironments;
+    public bool IsConnected(ProjectId projectId) => ProjectEnvironments.ContainsKey(projectId);
+    public void ConnectProject(ProjectId projectId, IEnumerable<DeploymentEnvironmentId> environmentIds) => ProjectEnvironments[projectId] = [.. environmentIds];
+    public void ChangeProjectEnvironments(IDictionary<ProjectId, ReferenceCollection<DeploymentEnvironmentId>> projectEnvironments)
+        => ProjectEnvironments = projectEnvironments.ToDictionary(p => p.Key, p => p.Value.ToList());
+    public IEnumerable<string> GetTenantTags() => TenantTags.Select(t => t.Id);
+
+    /// <summary>The tags by their (canonical) ids; a tag keeps its name when the list keeps its place.</summary>
+    public void ChangeTenantTags(IList<string> tagIds)
+        => TenantTags = tagIds.Select((id, i) => new TenantTag(new TagCanonicalId(id), tagIds.Count == TenantTags.Count ? TenantTags[i].CanonicalName : new TagCanonicalName(id))).ToList();
 }
 
 public static class TenantProjectEnvironmentExtensions

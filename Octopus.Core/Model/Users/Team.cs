@@ -7,7 +7,7 @@ using Octopus.Server.MessageContracts.Features.Teams;
 namespace Octopus.Core.Model.Users;
 
 /// <summary>A team of users, of the system or of one space; the built-in teams have fixed ids.</summary>
-public abstract class Team : IId, INamed, IMayHaveSpace
+public abstract class Team : IId, INamed, IMayHaveSpace, ICanChangeSlug
 {
     public const string EveryoneTeamId = "teams-everyone";
     public const string OctopusAdministratorsTeamId = "teams-administrators";
@@ -30,4 +30,17 @@ public abstract class Team : IId, INamed, IMayHaveSpace
     public string Slug { get; private set; }
 
     public static string SpaceManagersTeamIdFor(SpaceId spaceId) => SpaceManagersTeamIdPrefix + spaceId.Value;
+
+    public string? Description { get; protected set; }
+
+    public Team WithId(string id)
+    {
+        Id = id;
+        return this;
+    }
+
+    public void ChangeSpaceId(SpaceId? spaceId) => SpaceId = spaceId;
+    public void ChangeSlug(string slug) => Slug = slug;
+    public void ChangeName(string name) => Name = name;
+    public void ChangeDescription(string? description) => Description = description;
 }

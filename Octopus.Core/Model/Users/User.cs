@@ -11,4 +11,5 @@ public class User(UserId id, string username) : IId<UserId>
 
     public UserId Id { get; private set; } = id;
     public string Username { get; private set; } = username;
+    public string? DisplayName { get; set; }
 }

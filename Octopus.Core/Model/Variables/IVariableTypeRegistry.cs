@@ -1,11 +1,11 @@
-using System;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
 using Octopus.Variables;
 
 namespace Octopus.Core.Model.Variables;
 
-/// <summary>The variable types the server knows, and the type of the value each holds.</summary>
+/// <summary>The variable types the server knows, and the kind of document a value of each names.</summary>
 public interface IVariableTypeRegistry
 {
-    /// <summary>Null for a type it does not know (a step package's own variable type).</summary>
-    Type? GetDocumentType(VariableType variableType);
+    /// <summary>Null for a type whose value is plain text (or a type it does not know, such as a step package's own).</summary>
+    DocumentType? GetDocumentType(VariableType variableType);
 }

@@ -1,3 +1,6 @@
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using System.Linq;
+using System.Collections.Generic;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -14,6 +17,12 @@ public class TenantVariable(string id, SpaceId spaceId, TenantId tenantId, strin
     public string OwnerId { get; private set; } = ownerId;
     public string TemplateId { get; private set; } = templateId;
     public string? Value { get; private set; } = value;
+    /// <summary>The template the value is for (the same as TemplateId).</summary>
+    public string VariableTemplateId => TemplateId;
+    public List<TenantVariableScope> VariableScopes { get; private set; } = [];
+
+    public void ChangeVariableScopes(IEnumerable<DeploymentEnvironmentId> environmentIds)
+        => VariableScopes = environmentIds.Select(e => new TenantVariableScope(Id, TenantId, OwnerId, TemplateId, e)).ToList();
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 }

@@ -41,5 +41,14 @@ namespace Octopus.Core.Model.Variables
         {
             Variables.AddOrReplace(new VariableDeclaration(name, value, isSensitive));
         }
+
+        public void AddVariable(VariableDeclaration variable) => Variables.Add(variable);
+        public void RemoveVariable(VariableDeclaration variable) => Variables.Remove(variable);
+
+        public void ReplaceVariable(VariableDeclaration existing, VariableDeclaration replacement)
+        {
+            Variables.Remove(existing);
+            Variables.Add(replacement);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using Octopus.Core.Persistence;
 using Octopus.TinyTypes;
 
 namespace Octopus.Core.Model.Variables
@@ -5,10 +6,12 @@ namespace Octopus.Core.Model.Variables
     /// <summary>
     /// Identifies a variable set.
     /// </summary>
-    public abstract class VariableSetIdentifier : CaseInsensitiveStringTinyType
+    public abstract class VariableSetIdentifier : CaseInsensitiveStringTinyType, IPersistenceTypedId
     {
         protected VariableSetIdentifier(string value) : base(value)
         {
         }
+
+        public string ToLegacyStringId() => Value;
     }
 }

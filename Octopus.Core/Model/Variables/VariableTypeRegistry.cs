@@ -1,18 +1,17 @@
-using System;
 using System.Collections.Generic;
-using Octopus.Core.Model.WorkerPools;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
 using Octopus.Variables;
 
 namespace Octopus.Core.Model.Variables;
 
 public class VariableTypeRegistry : IVariableTypeRegistry
 {
-    static readonly Dictionary<VariableType, Type> DocumentTypes = new()
+    static readonly Dictionary<VariableType, DocumentType> DocumentTypes = new()
     {
-        [VariableType.String] = typeof(string),
-        [VariableType.Sensitive] = typeof(string),
-        [VariableType.WorkerPool] = typeof(WorkerPool)
+        [VariableType.Certificate] = DocumentType.Certificate,
+        [VariableType.WorkerPool] = DocumentType.WorkerPool,
+        [VariableType.GenericOidcAccount] = DocumentType.Account
     };
 
-    public Type? GetDocumentType(VariableType variableType) => DocumentTypes.GetValueOrDefault(variableType);
+    public DocumentType? GetDocumentType(VariableType variableType) => DocumentTypes.TryGetValue(variableType, out var documentType) ? documentType : null;
 }

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Halibut;
 using Octopus.Core.Model.Artifacts;
+using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Persistence;
 
 namespace Octopus.Core.Orchestration.Artifacts;

@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Model.Artifacts;
+using Octopus.Core.Model.ServerTasks;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
 
 namespace Octopus.Core.Orchestration.Artifacts;

@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Halibut;
 using Octopus.Core.Model.Artifacts;
+using Octopus.Core.Model.ServerTasks;
 
 namespace Octopus.Core.Orchestration.Artifacts;
 

@@ -15,6 +15,10 @@ public static class ExportModelMapper
     public static Type? GetExportModelType(Type documentType)
         => Mappings.TryGetValue(documentType, out var mapping) ? mapping.ExportModelType : null;
 
+    /// <summary>The document type whose export model the given type is; null when it is none.</summary>
+    public static Type? GetEntityType(Type exportModelType)
+        => Mappings.Where(m => m.Value.ExportModelType == exportModelType).Select(m => (Type?)m.Key).FirstOrDefault();
+
     public static object Export(object document) => Mappings[document.GetType()].Export(document);
 
     public static object Import(object exportModel) => Mappings.Values.First(m => m.ExportModelType == exportModel.GetType()).Import(exportModel);

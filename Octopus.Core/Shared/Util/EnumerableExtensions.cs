@@ -6,6 +6,13 @@ namespace Octopus.Shared.Util;
 
 public static class EnumerableExtensions
 {
+    /// <summary>The items as prose: "a", "a and b", "a, b and c".</summary>
+    public static string AndList(this IEnumerable<string> items)
+    {
+        var list = items.ToList();
+        return list.Count <= 1 ? string.Concat(list) : string.Join(", ", list.Take(list.Count - 1)) + " and " + list[^1];
+    }
+
     /// <summary>
     /// Consecutive batches of at most blockSize items, in order; the last may be shorter.
     /// </summary>

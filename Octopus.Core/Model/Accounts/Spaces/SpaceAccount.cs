@@ -16,10 +16,18 @@ public class SpaceAccount(string id, SpaceId spaceId, string name) : IId, INamed
     public HashSet<DeploymentEnvironmentId> EnvironmentIds { get; private set; } = [];
     public HashSet<TenantId> TenantIds { get; private set; } = [];
     public HashSet<string> TenantTags { get; private set; } = [];
+    public TenantedDeploymentMode TenantedDeploymentParticipation { get; private set; }
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 
     public void ChangeEnvironmentIds(IEnumerable<DeploymentEnvironmentId> environmentIds) => EnvironmentIds = [.. environmentIds];
 
     public void ChangeTenantIds(IEnumerable<TenantId> tenantIds) => TenantIds = [.. tenantIds];
+
+    public void ChangeTenantedDeploymentContext(TenantedDeploymentMode participation, IEnumerable<TenantId> tenantIds, IEnumerable<string> tenantTags)
+    {
+        TenantedDeploymentParticipation = participation;
+        TenantIds = [.. tenantIds];
+        TenantTags = [.. tenantTags];
+    }
 }

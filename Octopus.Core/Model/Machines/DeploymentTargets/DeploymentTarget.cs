@@ -16,6 +16,7 @@ public class DeploymentTarget(string id, SpaceId spaceId, string name) : IId, IN
     public SpaceId SpaceId { get; private set; } = spaceId;
     public string Name { get; private set; } = name;
     public string? MachinePolicyId { get; private set; }
+    public Endpoint? Endpoint { get; private set; }
     public ReferenceCollection<DeploymentEnvironmentId> EnvironmentIds { get; private set; } = new();
     public ReferenceCollection Roles { get; private set; } = new();
     public ReferenceCollection<TenantId> TenantIds { get; private set; } = new();
@@ -27,6 +28,7 @@ public class DeploymentTarget(string id, SpaceId spaceId, string name) : IId, IN
     public bool AppliesToRoles(ReferenceCollection roles) => Roles.Any(roles.Contains);
 
     public void ChangeMachinePolicy(string machinePolicyId) => MachinePolicyId = machinePolicyId;
+    public void ChangeEndpoint(Endpoint endpoint) => Endpoint = endpoint;
 
     public void ChangeEnvironmentIds(IEnumerable<DeploymentEnvironmentId> environmentIds) => EnvironmentIds = new ReferenceCollection<DeploymentEnvironmentId>(environmentIds);
 

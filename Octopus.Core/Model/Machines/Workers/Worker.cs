@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts;
@@ -16,4 +17,7 @@ public class Worker(string id, SpaceId spaceId, string name) : IId, INamed, IMay
     public ReferenceCollection<WorkerPoolId> WorkerPoolIds { get; private set; } = new();
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+
+    public void ChangeMachinePolicy(string? machinePolicyId) => MachinePolicyId = machinePolicyId;
+    public void ChangeWorkerPoolIds(IEnumerable<WorkerPoolId> workerPoolIds) => WorkerPoolIds = new ReferenceCollection<WorkerPoolId>(workerPoolIds);
 }

@@ -1,3 +1,4 @@
+using Octopus.Core.Model.Triggers;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -10,7 +11,9 @@ public class ProjectTrigger(string id, SpaceId spaceId, ProjectId projectId, str
 {
     public string Id { get; private set; } = id;
     public SpaceId SpaceId { get; private set; } = spaceId;
-    public ProjectId ProjectId { get; private set; } = projectId;
+    public ProjectId ProjectId { get; set; } = projectId;
+    public TriggerFilter Filter { get; private set; } = null!;
+    public TriggerAction Action { get; private set; } = null!;
     public string Name { get; private set; } = name;
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;

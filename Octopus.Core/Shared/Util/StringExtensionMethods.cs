@@ -1,0 +1,8 @@
+namespace Octopus.Shared.Util;
+
+public static class StringExtensionMethods
+{
+    /// <summary>The text cut to at most the given length, its end marked "..." when cut.</summary>
+    public static string LimitWithEllipses(this string text, int length)
+        => text.Length <= length ? text : length <= 3 ? text[..length] : text[..(length - 3)] + "...";
+}

@@ -1,0 +1,7 @@
+namespace Octopus.Server.MessageContracts.Features.Spaces.Console;
+
+/// <summary>A space as the console shows it.</summary>
+public class SpaceResource
+{
+    public string? InternalName { get; set; }
+}
