@@ -1,5 +1,6 @@
-using Octopus.Variables;
 using System.Collections.Generic;
+using Octopus.Variables;
+
 namespace Octopus.Core.Model.Projects;
 
 /// <summary>A parameter (variable template) of a step template, project or library variable set.</summary>
