@@ -53,7 +53,6 @@ namespace Octopus.Core.Model.ServerTasks
         /// <summary>Told apart the log files of tasks that had the same id (the part after "_" in the file name).</summary>
         public string? LogDifferentiationToken { get; set; }
         public SpaceId? SpaceId { get; set; }
-        public TenantId? TenantId { get; set; }
         public string Description { get; set; } = string.Empty;
         public string? ErrorMessage { get; set; }
         public ServerTaskId? ParentServerTaskId { get; set; }
