@@ -2,7 +2,9 @@ using System.Net;
 using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using Octopus.Core.BuiltInReleaseFeed;
 using Octopus.Core.Model.Environments;
+using Octopus.Core.Model.Feeds;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Tenants;
@@ -10,6 +12,7 @@ using Octopus.Core.Persistence;
 using Octopus.Core.Persistence.Git;
 using Octopus.Server.Extensibility.HostServices.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Feeds;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
@@ -150,21 +153,24 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().Query(), r => r.ProjectId.Value == "Projects-16g");
     }
 
-    [Fact]
-    public async Task AGitRunbookRunAtABranchQueuesItsTaskWithTheSelectedPackagesAndGitRefsAndAnUnknownRefIsRefused()
+    async Task SeedGitProject(string n, PackageReference package)
     {
-        var environments = server.Services.GetRequiredService<IDocumentStore<DeploymentEnvironmentBase, string>>();
-        await environments.Add(new DeploymentEnvironmentBase("Environments-16v", "Devv"), CancellationToken.None);
-        await server.Services.GetRequiredService<IDocumentStore<Project, string>>().Add(new Project("Projects-16v", "Tillv", new SpaceId("Spaces-16"))
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentEnvironmentBase, string>>().Add(new DeploymentEnvironmentBase($"Environments-16{n}", $"Dev{n}"), CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<Project, string>>().Add(new Project($"Projects-16{n}", $"Till{n}", new SpaceId("Spaces-16"))
         {
             PersistenceSettings = new GitPersistenceSettings { ConversionState = new() { RunbooksAreInGit = true } }
         }, CancellationToken.None);
-        var action = new DeploymentAction { Name = "Deploy web", ActionType = "Octopus.Script" };
-        action.Packages.Add(new PackageReference { PackageId = "Acme.Web", FeedId = "feeds-builtin" });
+        var action = new DeploymentAction { Name = "Deploy web", ActionType = "Octopus.Script", Packages = { package } };
         action.GitDependencies.Add(new GitDependency { RepositoryUri = "https://git.example/acme.git", DefaultBranch = "main" });
-        server.Services.GetRequiredService<VersionControlledRunbookStore>().Put(new ProjectId("Projects-16v"), "refs/heads/main",
-            new Runbook("Runbooks-16v", new SpaceId("Spaces-16"), new ProjectId("Projects-16v"), "Restart"),
-            new RunbookProcess("RunbookProcess-16v", new SpaceId("Spaces-16"), new ProjectId("Projects-16v")) { Steps = { new DeploymentStep { Name = "Deploy", Actions = { action } } } });
+        server.Services.GetRequiredService<VersionControlledRunbookStore>().Put(new ProjectId($"Projects-16{n}"), "refs/heads/main",
+            new Runbook($"Runbooks-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}"), "Restart"),
+            new RunbookProcess($"RunbookProcess-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}")) { Steps = { new DeploymentStep { Name = "Deploy", Actions = { action } } } });
+    }
+
+    [Fact]
+    public async Task AGitRunbookRunAtABranchQueuesItsTaskWithTheSelectedPackagesAndGitRefsAndAnUnknownRefIsRefused()
+    {
+        await SeedGitProject("v", new PackageReference { PackageId = "Acme.Web", FeedId = "feeds-builtin" });
         var client = server.CreateClient();
         var runs = server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>();
 
@@ -185,5 +191,24 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         Assert.Equal(("Runbooks-16v", "Environments-16v", "main", "RunbookRun", ServerTaskState.Queued), (run.RunbookId, run.EnvironmentId.Value, snapshot.GitRef, task.Name, task.State));
         Assert.Equal(("Deploy web", "1.4.0"), (task.Arguments["SelectedPackages"]![0]!["ActionName"]!.ToString(), task.Arguments["SelectedPackages"]![0]!["Version"]!.ToString()));
         Assert.Equal("release/1.4", task.Arguments["SelectedGitResources"]![0]!["GitReferenceResource"]!["GitRef"]!.ToString());
+    }
+
+    [Fact]
+    public async Task AGitRunbookRunTakesTheLatestVersionFromTheFeedOfAPackageWhoseVersionIsNotGiven()
+    {
+        await server.Services.GetRequiredService<IDocumentStore<Feed, string>>().Add(BuiltInReleaseRepository.FeedConfiguration(new SpaceId("Spaces-16"), new FeedId("Feeds-16w")), CancellationToken.None);
+        var releases = server.Services.GetRequiredService<IDocumentStore<Release, ReleaseId>>();
+        foreach (var version in new[] { "1.9.0", "1.10.0", "1.10.0-beta" })
+            await releases.Add(new Release(new ReleaseId($"Releases-16w-{version}"), version, new ProjectId("Projects-16child")), CancellationToken.None);
+        await SeedGitProject("w", new PackageReference { PackageId = "Projects-16child", FeedId = "Feeds-16w" });
+
+        var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/runbook-runs/git/create/v1",
+            new { ProjectName = "Tillw", RunbookName = "Restart", EnvironmentNames = new[] { "Devw" }, GitRef = "refs/heads/main" });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var created = Assert.Single((JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["RunbookRunServerTasks"]!);
+        var task = await server.Services.GetRequiredService<IDocumentStore<ServerTask, string>>().GetAsync(created["ServerTaskId"]!.ToString(), CancellationToken.None);
+        Assert.Equal("1.10.0", task.Arguments["SelectedPackages"]![0]!["Version"]!.ToString());
+        Assert.Equal("main", task.Arguments["SelectedGitResources"]![0]!["GitReferenceResource"]!["GitRef"]!.ToString());
     }
 }
