@@ -290,6 +290,40 @@ public class Part008ObservabilityTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task AResourcesDetailAndManifestsAreMaskedWithItsDeploymentsSensitiveValuesAndDiffedByItsPatch()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var deployment = new DeploymentId(Unique("Deployments"));
+        var web = (await Deploy(space, project, environment, machine, deployment, "Deployment", "web")).UpdatedResource!;
+        await scope.Resolve<IDocumentStore<KubernetesExecutionSensitiveValues, KubernetesExecutionSensitiveValuesId>>()
+            .Add(new KubernetesDeploymentSensitiveValues(new KubernetesExecutionSensitiveValuesId(Unique("Sensitive")), deployment, new SensitiveStringArray(["s3cret"])), None);
+        var live = "apiVersion: apps/v1\nkind: Deployment\nmetadata:\n  name: web\n  namespace: web\n  creationTimestamp: 2026-01-01T12:00:00Z\n  labels:\n    token: s3cret\nspec:\n  replicas: 3\n  password: s3cret\n";
+        var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.OutOfSync, "") { JsonPatch = new JsonPatchWithSensitiveValues("[{\"op\":\"replace\",\"path\":\"/spec/replicas\",\"value\":1}]") },
+            new ManifestWithSensitiveValues(live)) { KubernetesNamespace = new KubernetesNamespace("web") };
+        var pod = new ChildMonitoredResourceResource(present.ResourceId, present.ResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web-1"), new GroupVersionKindResource("", "v1", "Pod"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), "apiVersion: v1\nkind: Pod\nmetadata:\n  name: web-1\n  creationTimestamp: 2026-01-01T12:00:00Z\nspec:\n  containers:\n  - name: app\n") { KubernetesNamespace = new KubernetesNamespace("web") };
+        await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [pod], [], []), None);
+
+        var detail = (await Mediator.Request(new GetLiveKubernetesResourceRequest(space, project, environment, machine.ToResourceSourceId(), web.DesiredResourceId.Value.ToString()), None)).Resource;
+        Assert.Equal("web", detail.Name.Value);
+        Assert.Equal("********", detail.ManifestSummary!.Labels["token"]);
+        var child = Assert.IsType<PodManifestSummaryResource>(Assert.Single(detail.Children).ManifestSummary);
+        Assert.Equal("app", Assert.Single(child.Containers));
+
+        var manifests = await Mediator.Request(new GetLiveKubernetesResourceManifestRequestV2(space, project, environment, machine.ToResourceSourceId(), web.DesiredResourceId.Value.ToString()), None);
+        Assert.DoesNotContain("s3cret", manifests.LiveManifest);
+        Assert.Contains("password: ********", manifests.LiveManifest);
+        Assert.Contains("replicas: 1", manifests.DesiredManifest);
+        Assert.Contains("-  replicas: 3", manifests.Diff!.Diff);
+        Assert.Contains("+  replicas: 1", manifests.Diff.Diff);
+        Assert.DoesNotContain("s3cret", manifests.Diff.Diff + manifests.Diff.Left + manifests.Diff.Right);
+        var podManifest = await Mediator.Request(new GetLiveKubernetesResourceManifestRequest(space, project, environment, machine.ToResourceSourceId(), pod.ResourceId.Value.ToString()), None);
+        Assert.Contains("name: web-1", podManifest.LiveManifest);
+        Assert.Null(podManifest.DesiredManifest);
+    }
+
+    [Fact]
     public async Task AGatewaysReportOfAnArgoCDApplicationGivesItsDesiredResourcesTheirStatus()
     {
         var space = new SpaceId(Unique("Spaces"));

@@ -21,6 +21,7 @@ using Octopus.FeatureToggles;
 using Octopus.Observability;
 using Octopus.Observability.Caching;
 using Octopus.Observability.Features.Caching;
+using Octopus.Observability.Features.LiveStatus;
 using Octopus.Observability.Features.LiveStatus.Rules.WhenADeletionHappens;
 using Octopus.Observability.Features.Session;
 using Octopus.Observability.Features.Telemetry;
@@ -78,6 +79,8 @@ static class ObservabilityParts
 
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleCommand<,>)).InstancePerDependency();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleRequest<,>)).InstancePerDependency();
+        // The first form of the manifest request hands on to the second's handler.
+        builder.RegisterType<GetLiveKubernetesResourceManifestRequestV2Handler>().AsSelf().InstancePerDependency();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IEventuallyHandleEvent<>)).InstancePerLifetimeScope();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleMessages<>)).InstancePerLifetimeScope();
         builder.RegisterAssemblyTypes(part).AsClosedTypesOf(typeof(IHandleDomainEvent<>)).InstancePerDependency();
@@ -92,6 +95,7 @@ static class ObservabilityParts
         builder.RegisterType<LiveStatusMetricProducer>().AsSelf().SingleInstance();
         builder.Register(_ => new Meter(LiveStatusMetricProducer.MeterName)).SingleInstance();
         builder.RegisterType<ManifestNormalizer>().AsSelf().SingleInstance();
+        builder.RegisterInstance(NodaTime.SystemClock.Instance).As<NodaTime.IClock>();
         builder.RegisterType<AppliedManifestProcessor>().AsSelf().SingleInstance();
         builder.RegisterType<GrpcClientCache>().As<IGrpcClientCache>().SingleInstance();
         builder.RegisterType<SpaceAccessChecker>().As<IAccessChecker<ViewLiveStatusRequest>>().InstancePerLifetimeScope();

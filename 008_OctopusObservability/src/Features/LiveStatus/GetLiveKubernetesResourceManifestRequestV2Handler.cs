@@ -22,6 +22,7 @@ using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Shared.Diagnostics;
 using Octopus.Shared.Security.Masking;
 using Serilog;
+using KubernetesTinyTypes = Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 
 namespace Octopus.Observability.Features.LiveStatus;
 

@@ -1,3 +1,16 @@
+using Octopus.Server.MessageContracts;
+using Octopus.Core.Features.Kubernetes;
+using Octopus.Core.Model.Kubernetes;
+using Octopus.Core.Persistence;
+using Octopus.Core.Security.Permissions;
+using Octopus.Core.Security.Restrictions.ModelRestrictionMap.Observability;
+using Octopus.Observability.MessageContracts.Features.Kubernetes;
+using Octopus.Observability.Models;
+using Octopus.Observability.Persistence.Repositories;
+using Octopus.Server.Extensibility.Mediator;
+using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
+using NodaTime;
+
 namespace Octopus.Observability.Features.LiveStatus;
 
 /// <summary>

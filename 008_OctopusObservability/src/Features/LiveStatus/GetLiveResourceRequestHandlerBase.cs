@@ -1,3 +1,11 @@
+using Octopus.Server.MessageContracts;
+using NodaTime;
+using Octopus.Core.Features.Kubernetes;
+using Octopus.Core.Model.Exceptions;
+using Octopus.CoreUtilities.Extensions;
+using Octopus.Observability.MessageContracts.Features.Kubernetes;
+using Octopus.Observability.Models;
+using Octopus.Observability.Persistence.Repositories;
 using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 
 namespace Octopus.Observability.Features.LiveStatus;

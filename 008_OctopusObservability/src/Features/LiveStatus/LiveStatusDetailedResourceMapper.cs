@@ -8,6 +8,7 @@ using NodaTime;
 using NodaTime.Extensions;
 using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Features.Kubernetes.ArgoCD;
+using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 using Octopus.Core.Features.Kubernetes.ArgoCD.MessageContracts;
 using Octopus.Core.Model.Kubernetes.ArgoCD;
 using Octopus.Observability.Features.LiveStatus.ArgoCD;
@@ -92,7 +93,7 @@ namespace Octopus.Observability.Features.LiveStatus
             // subtype throws.
             var resourceSourceType = kubernetesDesiredResource switch
             {
-                KubernetesDesiredResource => ResourceSourceType.KubernetesCluster,
+                KubernetesDesiredResource => ResourceSourceType.KubernetesMonitor,
                 ArgoCDDesiredResource => ResourceSourceType.ArgoCDApplication,
                 _ => throw new ArgumentOutOfRangeException(nameof(kubernetesDesiredResource))
             };

@@ -48,6 +48,8 @@ public class KubernetesLiveStatusDetailedResource
 
     [Optional] public ManifestSummaryResource? ManifestSummary { get; set; }
 
+    [Optional] public ExternalLinkResource? ExternalLink { get; set; }
+
     [Required] public ResourceSourceId ResourceSourceId { get; private set; } = null!;
 
     [Required] public ResourceSourceType SourceType { get; private set; }

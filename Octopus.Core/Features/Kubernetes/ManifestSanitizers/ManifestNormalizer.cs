@@ -8,7 +8,8 @@ namespace Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 /// </summary>
 public class ManifestNormalizer
 {
-    static readonly string[] ClusterSetMetadata = ["managedFields", "resourceVersion", "uid", "creationTimestamp", "generation", "selfLink"];
+    // The creation time stays: the live resource's summary shows it.
+    static readonly string[] ClusterSetMetadata = ["managedFields", "resourceVersion", "uid", "generation", "selfLink"];
     const string LastAppliedConfiguration = "kubectl.kubernetes.io/last-applied-configuration";
 
     public void Normalize(KubernetesResourceDetails resourceDetails, YamlMappingNode manifest)

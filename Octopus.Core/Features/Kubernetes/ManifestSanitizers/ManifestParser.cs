@@ -10,7 +10,7 @@ namespace Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 public static class ManifestParser
 {
     /// <summary>A resource whose manifest names no namespace takes the one given (none when null).</summary>
-    public static (KubernetesResourceDetails Details, YamlMappingNode Yaml) ParseManifest(ManifestWithSensitiveValues manifest, string? defaultNamespace)
+    public static (KubernetesResourceDetails Details, YamlMappingNode Yaml) ParseManifest(ManifestWithSensitiveValues manifest, string? defaultNamespace = null)
     {
         var stream = new YamlStream();
         stream.Load(new StringReader(manifest.Value));

@@ -10,4 +10,9 @@ public class ArgoCDApplicationSource(ProjectId? projectId, DeploymentEnvironment
     public ProjectId? ProjectId { get; } = projectId;
     public DeploymentEnvironmentId? EnvironmentId { get; } = environmentId;
     public TenantId? TenantId { get; } = tenantId;
+    public string Name { get; set; } = "";
+    public string RepositoryUrl { get; set; } = "";
+    public SourceType? SourceType { get; set; }
+    /// <summary>The revision Argo CD last synced from the source, if any.</summary>
+    public string? SyncRevision { get; set; }
 }

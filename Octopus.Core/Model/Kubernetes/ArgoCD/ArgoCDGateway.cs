@@ -11,4 +11,6 @@ public class ArgoCDGateway(ArgoCDGatewayId id, SpaceId spaceId, GrpcClientId grp
     public ArgoCDGatewayId Id { get; } = id;
     public SpaceId SpaceId { get; } = spaceId;
     public GrpcClientId GrpcClientId { get; } = grpcClientId;
+    /// <summary>The address of the Argo CD instance's web UI, when known.</summary>
+    public System.Uri? WebUIUri { get; set; }
 }
