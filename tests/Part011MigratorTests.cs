@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Configuration;
+using Octopus.Core.Model.Feeds;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
@@ -45,7 +46,7 @@ public class Part011MigratorTests : IDisposable
     {
         var projectId = new ProjectId(id);
         await Store<IDocumentStore<Project, string>>(services).Add(new Project(id, name, Space) { VariableSetId = "variableset-" + id }, None);
-        var variables = new VariableSet(VariableSetDatabaseId.DeriveFromProjectId(projectId));
+        var variables = ProjectVariables.CreateForDatabase(Space, projectId, null);
         variables.AddOrReplaceVariable("Greeting", "Hello from " + name);
         await Store<IDocumentStore<VariableSet, VariableSetIdentifier>>(services).Add(variables, None);
         var action = new DeploymentAction { Name = "Run", ActionType = "Octopus.Script" };
@@ -60,6 +61,7 @@ public class Part011MigratorTests : IDisposable
     {
         var source = NewServer("source");
         await Store<IDocumentStore<Space, string>>(source).Add(new Space(Space.Value, "Default") { IsDefault = true }, None);
+        await Store<IDocumentStore<Feed, string>>(source).Add(new OctopusProjectFeed(Space, Feed.BuiltInReleases, "Octopus Server Releases", "octopus-server-releases"), None);
         await AddProject(source, "Projects-1", "Web");
         await AddProject(source, "Projects-2", "Api");
         await Store<IDocumentStore<ServerTask, string>>(source).Add(new ServerTask("ServerTasks-7", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space }, None);
@@ -89,6 +91,56 @@ public class Part011MigratorTests : IDisposable
         Assert.True(File.Exists(Path.Combine(Folder("export"), "metadata.json")));
         Assert.Single(Directory.GetFiles(Path.Combine(Folder("export"), "ServerTasks"), "*.ServerTasks-7.json"));
         Assert.True(File.Exists(Path.Combine(Folder("export"), "TaskLogs", "servertasks-7_abc.txt")));
+    }
+
+    async Task<IServiceProvider> ExportedServerAndAnEmptyOne()
+    {
+        var source = await SourceWithTwoProjectsAndATaskLog();
+        Assert.Equal(0, MigratorCommands.Run(source, ["export", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs"]));
+        return NewServer("destination");
+    }
+
+    static List<Project> Projects(IServiceProvider server) => Store<IDocumentStore<Project, string>>(server).Query().ToList();
+
+    [Fact]
+    public async Task ExportIsImportedIntoAnEmptyStoreWithItsTaskLogs()
+    {
+        var destination = await ExportedServerAndAnEmptyOne();
+
+        var exitCode = MigratorCommands.Run(destination, ["import", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs"]);
+
+        Assert.Equal(0, exitCode);
+        Assert.Equal(["Api", "Web"], Projects(destination).Select(p => p.Name).Order());
+        var web = Projects(destination).Single(p => p.Name == "Web");
+        var process = Store<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>(destination).Query().Single(p => p.OwnerId == web.Id);
+        Assert.Equal("echo Web", process.Steps.Single().Actions.Single().Properties[SpecialVariables.Action.Script.ScriptBody].Value);
+        var task = Store<IDocumentStore<ServerTask, string>>(destination).Query().Single();
+        var log = Directory.GetFiles(Store<IOctopusPaths>(destination).TaskLogDirectory).Single();
+        Assert.StartsWith(task.Id.ToLowerInvariant() + "_abc", Path.GetFileName(log));
+        Assert.Contains("Deploying Web", File.ReadAllText(log));
+    }
+
+    [Fact]
+    public async Task DryRunImportWritesNothing()
+    {
+        var destination = await ExportedServerAndAnEmptyOne();
+
+        Assert.Equal(0, MigratorCommands.Run(destination, ["import", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs", "--dryRun"]));
+
+        Assert.Empty(Projects(destination));
+        Assert.False(Directory.Exists(Store<IOctopusPaths>(destination).TaskLogDirectory) && Directory.EnumerateFiles(Store<IOctopusPaths>(destination).TaskLogDirectory).Any());
+    }
+
+    [Fact]
+    public async Task StrayFilesInTheImportFolderAreLeftAside()
+    {
+        var destination = await ExportedServerAndAnEmptyOne();
+        File.WriteAllText(Path.Combine(Folder("export"), "Projects", "notes.json"), "[\"not a document\"]");
+        File.WriteAllText(Path.Combine(Folder("export"), "readme.txt"), "exported for the move");
+
+        Assert.Equal(0, MigratorCommands.Run(destination, ["import", "--directory=" + Folder("export"), "--password=" + Password]));
+
+        Assert.Equal(2, Projects(destination).Count);
     }
 
     [Fact]

@@ -1,13 +1,20 @@
+using Autofac;
+using FluentValidation;
 using Newtonsoft.Json;
 using Octopus.Core.Configuration;
 using Octopus.Core.Model.Events;
 using Octopus.Core.Persistence;
 using Octopus.Core.RelationalStorage;
 using Octopus.Core.Security.MasterKey;
+using Octopus.Core.Validation;
 using Octopus.Diagnostics;
 using Octopus.Migrator.Core;
+using Octopus.Migrator.Core.DocumentImporters;
 using Octopus.Migrator.Core.ExportProcess;
+using Octopus.Migrator.Core.ImportProcess;
+using Octopus.Migrator.Core.ImportProcess.SourceProviders;
 using Octopus.Shared;
+using Octopus.Shared.Configuration;
 using Octopus.Shared.Util;
 using Octopus.Time;
 using Octopus.Versioning;
@@ -32,6 +39,8 @@ public static class MigratorCommands
         {
             if (args[0] == "export")
                 Export(services, options, log);
+            else
+                Import(services, options, log);
             return 0;
         }
         catch (Exception ex) when (ex is ControlledFailureException or ArgumentException)
@@ -55,6 +64,59 @@ public static class MigratorCommands
         return new ExportController(configuration, services.GetRequiredService<IRawRelationalStore>(), services.GetRequiredService<IAttachmentStore>(),
             services.GetRequiredService<IOctopusFileSystem>(), services.GetRequiredService<IClock>(), services.GetRequiredService<IOctopusPaths>(),
             services.GetRequiredService<IRawEventStore>(), log).Export();
+    }
+
+    /// <summary>
+    /// Reads an exported folder into this server's store, in one transaction: "--dryRun" rolls it
+    /// back (nothing is written), "--force" commits despite errors, "--overwrite" replaces documents
+    /// that exist here, "--maxAge=<days>" leaves out older history, "--includeTasklogs" copies the
+    /// task logs ("--onlyLogs" only them, "--noLogs" none).
+    /// </summary>
+    static ImportResult Import(IServiceProvider services, Options options, ISystemLog log)
+    {
+        var directory = options.Required("directory");
+        if (!Directory.Exists(directory))
+            throw new ControlledFailureException($"The folder '{directory}' does not exist.");
+        var encryption = StoredMasterKeyEncryption.FromPassword(options.Required("password"), false);
+        var jsonSettings = JsonSettings.ForExportedFiles(encryption, services.GetRequiredService<IRelationalStorageSerializationConvertersRegistry>());
+        var metadata = ReadMetadata(directory, jsonSettings);
+
+        using var scope = services.GetRequiredService<ILifetimeScope>().BeginLifetimeScope(builder =>
+        {
+            builder.RegisterAssemblyTypes(typeof(IImporter).Assembly).Where(t => typeof(IImporter).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition).As<IImporter>();
+            builder.RegisterType<ImportOrder>().AsSelf();
+            // One registration a service (a closed generic built for one service cannot be added to another).
+            builder.RegisterGeneric(typeof(DocumentValidator<>)).As(typeof(IDocumentValidator<>));
+            builder.RegisterGeneric(typeof(DocumentValidator<>)).As(typeof(IValidator<>));
+        });
+        var commit = options.Switch("dryRun") ? ImportCommitBehavior.Rollback : options.Switch("force") ? ImportCommitBehavior.CommitDespiteValidationErrors : ImportCommitBehavior.Commit;
+        var rawLogs = options.Switch("onlyLogs") ? RawLogImportBehaviour.OnlyLogs : options.Switch("noLogs") ? RawLogImportBehaviour.NoLogs : RawLogImportBehaviour.Default;
+        var oldest = options.Value("maxAge") is { } days ? services.GetRequiredService<IClock>().GetUtcTime().AddDays(-int.Parse(days)) : (DateTimeOffset?)null;
+        var configuration = new ImporterConfiguration(scope.Resolve<IEnumerable<IImporter>>(), scope.Resolve<ImportOrder>(), commit,
+            options.Switch("overwrite") ? ExistingDocumentAction.Overwrite : ExistingDocumentAction.Skip, oldest, rawLogs, options.Switch("includeTasklogs"));
+
+        return new ImportController(configuration, services.GetRequiredService<IRawRelationalStore>(), services.GetRequiredService<IAttachmentStore>(),
+            services.GetRequiredService<ILoggingConfiguration>(), metadata, services.GetRequiredService<IOctopusPaths>(), services.GetRequiredService<IRawEventStore>(), log,
+            services.GetRequiredService<IOctopusKeyAllocator>()).Import(new ExportedFilesSourceProvider(directory, encryption, services.GetRequiredService<IOctopusFileSystem>(), jsonSettings, log));
+    }
+
+    /// <summary>The export's metadata.json; its known value, encrypted with the export's password, tells whether the password given is that one.</summary>
+    static ServerMetadata ReadMetadata(string directory, JsonSerializerSettings jsonSettings)
+    {
+        var path = Path.Combine(directory, "metadata.json");
+        if (!File.Exists(path))
+            throw new ControlledFailureException($"The folder '{directory}' holds no metadata.json: it is no export.");
+        try
+        {
+            var metadata = JsonConvert.DeserializeObject<ServerMetadata>(File.ReadAllText(path), jsonSettings)!;
+            if (metadata.Hello?.Value == ServerMetadata.MagicValue)
+                return metadata;
+        }
+        catch (System.Security.Cryptography.CryptographicException)
+        {
+        }
+
+        throw new ControlledFailureException("The password is not the one the export was made with.");
     }
 
     /// <summary>

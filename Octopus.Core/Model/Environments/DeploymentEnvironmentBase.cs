@@ -12,7 +12,7 @@ namespace Octopus.Core.Model.Environments
             Name = name;
         }
 
-        public string Id { get; }
+        public string Id { get; private set; }
         public string Name { get; }
         public List<ExtensionSettingsValues> ExtensionSettings { get; } = new();
     }

@@ -10,7 +10,7 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>A runbook of a project, and the snapshot of it that is published (run by default).</summary>
 public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed, IId<RunbookIdentifier>, IRunbook
 {
-    public string Id { get; } = id;
+    public string Id { get; private set; } = id;
     public SpaceId SpaceId { get; } = spaceId;
     public ProjectId ProjectId { get; private set; } = projectId;
     public string Name { get; } = name;

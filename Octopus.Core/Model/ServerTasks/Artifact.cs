@@ -12,7 +12,7 @@ namespace Octopus.Core.Model.ServerTasks;
 /// <summary>A file attached to a server task; its content is kept in the attachment store.</summary>
 public class Artifact(string id, SpaceId? spaceId, ServerTaskId serverTaskId, string filename, string logCorrelationId, DateTimeOffset created) : IId
 {
-    public string Id { get; } = id;
+    public string Id { get; private set; } = id;
     public SpaceId? SpaceId { get; } = spaceId;
     public string ServerTaskId { get; set; } = serverTaskId.Value;
     public string Filename { get; } = filename;

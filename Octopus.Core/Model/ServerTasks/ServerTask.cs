@@ -21,6 +21,7 @@ namespace Octopus.Core.Model.ServerTasks
     /// </summary>
     public class ServerTask : IId
     {
+        [JsonConstructor]
         public ServerTask(string id, string name, JObject arguments, DateTimeOffset queueTime)
         {
             Id = id;
@@ -41,7 +42,7 @@ namespace Octopus.Core.Model.ServerTasks
 
         readonly List<DomainEvent> domainEvents = new();
 
-        public string Id { get; }
+        public string Id { get; private set; }
         public string Name { get; set; }
         public JObject Arguments { get; private set; }
         public DateTimeOffset QueueTime { get; }

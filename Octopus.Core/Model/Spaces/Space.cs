@@ -11,7 +11,7 @@ public class Space : IId, INamed, IHaveLogo
         Name = name;
     }
 
-    public string Id { get; }
+    public string Id { get; private set; }
     public string Name { get; }
     public bool IsDefault { get; set; }
     public bool IsPrivate { get; set; }

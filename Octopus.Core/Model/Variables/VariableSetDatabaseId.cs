@@ -1,10 +1,11 @@
+using Octopus.Core.Persistence;
 using Octopus.Server.MessageContracts.Features.Projects;
 namespace Octopus.Core.Model.Variables
 {
     /// <summary>
     /// A variable set identified by its stored document id.
     /// </summary>
-    public class VariableSetDatabaseId : VariableSetIdentifier
+    public class VariableSetDatabaseId : VariableSetIdentifier, IDatabaseId
     {
         public VariableSetDatabaseId(string value) : base(value)
         {

@@ -46,7 +46,10 @@ public class TaskLogFileSplitter
         {
             throw new ControlledFailureException("Failed to find 'original id' for task log line.");
         }
-        var newTaskLogId = context.IdentityMap.RemapOptional(null, originalId);
+        // A log names its task but not the task's space, so the task is looked up in whichever
+        // space it was matched.
+        var newTaskLogId = context.IdentityMap.Identities
+            .FirstOrDefault(i => i.DocumentType == typeof(Octopus.Core.Model.ServerTasks.ServerTask) && string.Equals(i.SourceId, originalId, System.StringComparison.OrdinalIgnoreCase))?.DestinationId;
         if (string.IsNullOrEmpty(newTaskLogId))
         {
             context.Result.Increment(ReplaceStatus.SkippedIncomplete, "TaskLog file");
