@@ -1,7 +1,7 @@
-using Octopus.Server.MessageContracts;
 using System.Collections.Generic;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.Tenants;

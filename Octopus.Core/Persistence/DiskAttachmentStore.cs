@@ -1,8 +1,8 @@
-using Octopus.Shared.Util;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Configuration;
+using Octopus.Shared.Util;
 
 namespace Octopus.Core.Persistence;
 

@@ -1,7 +1,7 @@
-using Octopus.Shared.Util;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Octopus.Shared.Util;
 
 namespace Octopus.Core.Persistence;
 

@@ -1,5 +1,5 @@
-using Octopus.Core.Model.Packages;
 using System.Collections.Generic;
+using Octopus.Core.Model.Packages;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Spaces;

@@ -1,7 +1,7 @@
-using Octopus.Server.MessageContracts;
 using Octopus.Core.Model.Lifecycles;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Channels;
 using Octopus.Server.MessageContracts.Features.Spaces;

@@ -1,6 +1,6 @@
-using System.Security.Cryptography;
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts;

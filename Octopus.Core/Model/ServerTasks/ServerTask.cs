@@ -1,10 +1,9 @@
-using Octopus.Server.MessageContracts.Features.Tenants;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.Model.Exceptions;
-using Newtonsoft.Json.Linq;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Diagnostics;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;

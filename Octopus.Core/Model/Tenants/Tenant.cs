@@ -1,12 +1,12 @@
-using Octopus.Server.MessageContracts.Features.TagSets;
-using Octopus.Server.MessageContracts;
 using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.MessageContracts.Features.TagSets;
 using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Variables;
 

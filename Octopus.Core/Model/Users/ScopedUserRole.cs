@@ -1,13 +1,13 @@
-using Octopus.Server.MessageContracts.Features.ProjectGroups;
-using Octopus.Server.MessageContracts.Features.Tenants;
-using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
-using Octopus.Server.MessageContracts.Features.Projects;
-using System.Linq;
 using System.Collections.Generic;
+using System.Linq;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.ProjectGroups;
+using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.Teams;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Core.Model.Users;
 

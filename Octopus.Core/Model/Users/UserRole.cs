@@ -1,5 +1,5 @@
-using Octopus.Core.Resources;
 using System.Collections.Generic;
+using Octopus.Core.Resources;
 using Octopus.Data.Model;
 
 namespace Octopus.Core.Model.Users;

@@ -1,8 +1,8 @@
-using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
-using System.Linq;
 using System.Collections.Generic;
+using System.Linq;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.Tenants;
 

@@ -1,5 +1,5 @@
-using Octopus.Core.Model.Triggers;
 using Octopus.Core.Model.Spaces;
+using Octopus.Core.Model.Triggers;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Spaces;
