@@ -121,9 +121,11 @@ public class Part011MigratorTests : IDisposable
     }
 
     [Fact]
-    public async Task DryRunImportWritesNothing()
+    public async Task DryRunImportWritesNothingAndAMissingFolderOrAnotherPasswordIsRefused()
     {
         var destination = await ExportedServerAndAnEmptyOne();
+        Assert.Equal(1, MigratorCommands.Run(destination, ["import", "--directory=" + Folder("nowhere"), "--password=" + Password]));
+        Assert.Equal(1, MigratorCommands.Run(destination, ["import", "--directory=" + Folder("export"), "--password=another"]));
 
         Assert.Equal(0, MigratorCommands.Run(destination, ["import", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs", "--dryRun"]));
 
