@@ -375,6 +375,40 @@ public class Part008ObservabilityTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task AnEventsSessionBegunForAResourceAsksItsMonitorAndReturnsTheEventsItSendsMaskedOnce()
+    {
+        var (space, machine, installation, project, environment) = await MonitoredTarget();
+        var deployment = new DeploymentId(Unique("Deployments"));
+        var web = (await Deploy(space, project, environment, machine, deployment, "Deployment", "web")).UpdatedResource!;
+        await scope.Resolve<IDocumentStore<KubernetesExecutionSensitiveValues, KubernetesExecutionSensitiveValuesId>>()
+            .Add(new KubernetesDeploymentSensitiveValues(new KubernetesExecutionSensitiveValuesId(Unique("Sensitive")), deployment, new SensitiveStringArray(["s3cret"])), None);
+        var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
+        await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [], []), None);
+
+        var begun = await Mediator.Do(new BeginResourceEventsSessionCommand(space, project, environment, null, machine, web.DesiredResourceId.Value.ToString()), None);
+
+        var asked = ((RecordingStreamConnectionManager<Agent.FetchEventsResponse, Agent.FetchEventsRequest>)scope.Resolve<IStreamConnectionManager<Agent.FetchEventsResponse, Agent.FetchEventsRequest>>())
+            .Queued.Single(q => q.ConnectionId.Value == installation.Value).Message;
+        Assert.Equal((begun.SessionId.Value.ToString(), "web", "web", "Deployment"), (asked.SessionId.Value, asked.Namespace, asked.Name, asked.Kind));
+
+        var seen = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTimeOffset(DateTimeOffset.UtcNow);
+        var reply = new Agent.FetchEventsResponse
+        {
+            SessionId = asked.SessionId,
+            Events = { new Agent.Event { FirstObservedTime = seen, LastObservedTime = seen, Count = 2, Reason = "Pulled", Type = "Normal", Manifest = new Agent.YamlManifest { Value = "apiVersion: v1\nkind: Event\nmessage: token s3cret\n" } } }
+        };
+        await Mediator.Do(EventsMapper.MapModifyResourceEventsSessionCommand(reply, installation), None);
+
+        var events = await Mediator.Request(new GetResourceEventsRequest(space, begun.SessionId), None);
+        Assert.True(events.IsSessionCompleted);
+        var pulled = Assert.Single(events.Events);
+        Assert.Equal(("Pulled", 2), (pulled.Reason, pulled.Count));
+        Assert.Contains("token ********", pulled.Manifest);
+        await Assert.ThrowsAsync<KubernetesSessionException<ResourceEventsSessionId>>(() => Mediator.Request(new GetResourceEventsRequest(space, begun.SessionId), None));
+    }
+
+    [Fact]
     public async Task EventsAMonitorSendsToASessionAreMaskedWithTheDeploymentsSensitiveValuesAndOnlyItsOwnMonitorMaySend()
     {
         var deployment = new DeploymentId(Unique("Deployments"));

@@ -17,7 +17,7 @@ public static class MonitorErrorMapper
     }
 
     /// <summary>
-    /// The code is stored as the name of the server enum value, for example "InvalidArgument", not
+    /// The code is stored as the name of the server enum value, for example "NotFound", not
     /// as the agent's number.
     /// </summary>
     public static MessageContracts.Features.Monitor.MonitorErrorResource? MapMonitorErrorResource(MessageContracts.Error? monitorError)
@@ -33,10 +33,9 @@ public static class MonitorErrorMapper
     {
         return errorCode switch
         {
-            MessageContracts.ErrorCode.UnexpectedError => MessageContracts.Features.Monitor.MonitorErrorCode.UnexpectedError,
-            MessageContracts.ErrorCode.ContractDataCorruption => MessageContracts.Features.Monitor.MonitorErrorCode.ContractDataCorruption,
-            MessageContracts.ErrorCode.InvalidArgument => MessageContracts.Features.Monitor.MonitorErrorCode.InvalidArgument,
-            MessageContracts.ErrorCode.MissingArgument => MessageContracts.Features.Monitor.MonitorErrorCode.MissingArgument,
+            MessageContracts.ErrorCode.Unexpected => MessageContracts.Features.Monitor.MonitorErrorCode.Unexpected,
+            MessageContracts.ErrorCode.Conflict => MessageContracts.Features.Monitor.MonitorErrorCode.Conflict,
+            MessageContracts.ErrorCode.NotFound => MessageContracts.Features.Monitor.MonitorErrorCode.NotFound,
             _ => throw new ArgumentOutOfRangeException(nameof(errorCode), errorCode, null)
         };
     }

@@ -1,11 +1,9 @@
 using System.Threading.Tasks;
-using Octopus.Core.Data;
 using Octopus.Core.Extensions;
 using Octopus.Core.Grpc.Stream;
 using Octopus.Core.Model.Kubernetes;
 using Octopus.Core.Model.Observability;
 using Octopus.Core.Model.Users;
-using Octopus.Core.Security.Model;
 using Octopus.Core.Security.Permissions;
 using Octopus.Core.Security.Restrictions;
 using Octopus.Core.Security.Restrictions.ModelRestrictionMap.Observability;
@@ -22,8 +20,10 @@ using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 using Octopus.Server.MessageContracts.Features.Observability;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Grpc;
-using Octopus.Server.MessageContracts.Models;
 using Octopus.Server.MessageContracts.Features.Users;
+using ApplicationInstanceId = Octopus.Observability.MessageContracts.Features.Kubernetes.ApplicationInstanceId;
+using DesiredResourceId = Octopus.Observability.MessageContracts.Features.Kubernetes.DesiredResourceId;
+using GroupVersionKind = Octopus.Observability.Models.GroupVersionKind;
 
 namespace Octopus.Observability.Features.Events;
 
