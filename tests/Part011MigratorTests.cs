@@ -96,7 +96,7 @@ public class Part011MigratorTests : IDisposable
     async Task<IServiceProvider> ExportedServerAndAnEmptyOne()
     {
         var source = await SourceWithTwoProjectsAndATaskLog();
-        Assert.Equal(0, MigratorCommands.Run(source, ["export", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs"]));
+        Assert.Equal(0, MigratorCommands.Run(source, ["export", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs", "--inlineScripts=ExtractToFiles"]));
         return NewServer("destination");
     }
 

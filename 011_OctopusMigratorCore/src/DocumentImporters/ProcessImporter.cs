@@ -174,18 +174,19 @@ namespace Octopus.Migrator.Core.DocumentImporters
                 return;
             }
 
-            //SourceFilePath == the folder where the step's json was extracted.
-            //So the scripts will be in that directory too.
+            //SourceFilePath == the file the step's json was extracted to.
+            //So the scripts will be in its directory too.
+            var folder = Path.GetDirectoryName(source.SourceFilePath)!;
             var scriptFileNames = action.Properties.Where(p => p.Key == SpecialVariables.Action.Script.ScriptBody || p.Key.StartsWith(SpecialVariables.Action.CustomScripts.Prefix))
                 .Where(p => p.Value.HasValue && !string.IsNullOrWhiteSpace(p.Value.Value));
 
             foreach (var scriptFileName in scriptFileNames)
             {
                 var fileName = scriptFileName.Value.Value;
-                var script = Path.Combine(source.SourceFilePath, fileName);
+                var script = Path.Combine(folder, fileName);
                 // Names containing ".." or a rooted path could read outside the export folder.
                 // Only files resolving inside it are read.
-                if (IsWithinFolder(source.SourceFilePath, script) && fileSystem.FileExists(script))
+                if (IsWithinFolder(folder, script) && fileSystem.FileExists(script))
                 {
                     var scriptBody = new PropertyValue(fileSystem.ReadAllText(script), false);
                     action.Properties[scriptFileName.Key] = scriptBody;

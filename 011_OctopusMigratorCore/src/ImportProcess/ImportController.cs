@@ -41,7 +41,7 @@ namespace Octopus.Migrator.Core.ImportProcess
         readonly ISystemLog systemLog;
         readonly ImportOrder importOrder;
         readonly IOctopusKeyAllocator keyAllocator;
-        List<string>? convertCache;
+        List<(string Json, string? SourceFilePath)>? convertCache;
 
         public ImportController(ImporterConfiguration configuration, IRawRelationalStore destinationStore, IAttachmentStore attachmentStore, ILoggingConfiguration loggingConfiguration,
             ServerMetadata exportServerMetadata, IOctopusPaths octopusPaths, IRawEventStore eventStore, ISystemLog systemLog, IOctopusKeyAllocator keyAllocator)
@@ -450,13 +450,13 @@ namespace Octopus.Migrator.Core.ImportProcess
                             from a in g
                             select a;
 
-            // Only the JSON text is kept, in import order. ConvertDocuments rebuilds the documents
+            // Only the JSON text (and its source file) is kept, in import order. ConvertDocuments rebuilds the documents
             // from it in the same order. Every document with an importer is cached, including in
             // OnlyLogs mode.
             convertCache = [];
             foreach (var a in documents)
             {
-                convertCache.Add(a.Document.JsonString);
+                convertCache.Add((a.Document.JsonString, a.Document.SourceFilePath));
                 // In OnlyLogs mode only server tasks are matched. Other documents stay in the
                 // cache but get no identity.
                 if (configuration.RawLogImportBehaviour != RawLogImportBehaviour.OnlyLogs || a.Document.DocumentType == typeof(Octopus.Core.Model.ServerTasks.ServerTask))
@@ -526,8 +526,9 @@ namespace Octopus.Migrator.Core.ImportProcess
         {
             // Every cached document was found to have an importer when it was cached, so Importer
             // is not null here.
-            var all = from json in convertCache
-                      let doc = context.Backup.CreateDocument(json)
+            // The source file goes with the text, since a process's extracted scripts are read from beside it.
+            var all = from cached in convertCache
+                      let doc = context.Backup.CreateDocument(cached.Json).FromSourceFile(cached.SourceFilePath)
                       select new { Document = doc, Importer = GetImporter(doc) };
 
             foreach (var item in all)
