@@ -34,6 +34,10 @@ public class CoreModule : Module
         builder.RegisterType<Model.Variables.VariableTypeRegistry>().As<Model.Variables.IVariableTypeRegistry>().SingleInstance();
         builder.RegisterType<StepPackages.StepPackageRegistry>().As<StepPackages.IStepPackageRegistry>().SingleInstance();
         builder.RegisterType<InMemoryQueryExecutor>().As<IOctopusQueryExecutor>().As<IWriteQueryExecutor>().InstancePerLifetimeScope();
+        builder.RegisterType<OctopusRelationalStore>().As<IOctopusRelationalStore>().SingleInstance();
+        builder.RegisterType<OctopusRelationalTransaction>().As<IOctopusRelationalTransaction>().InstancePerLifetimeScope();
+        builder.RegisterGeneric(typeof(Persistence.Slugs.SlugProvider<,>)).As(typeof(Persistence.Slugs.ISlugProvider<,>)).InstancePerLifetimeScope();
+        builder.RegisterType<StepPackages.StepPackageRegistry>().As<StepPackages.IStepPackageRegistry>().SingleInstance();
         builder.RegisterType<Orchestration.ServerTasks.TaskLogStackFactory>().As<Orchestration.ServerTasks.ITaskLogStackFactory>().InstancePerLifetimeScope();
         builder.RegisterType<Infrastructure.UnitsOfWork.UnitOfWorkExecutor>().As<Infrastructure.UnitsOfWork.IUnitOfWorkExecutor>().InstancePerLifetimeScope();
         builder.RegisterType<DiskAttachmentStore>().As<IAttachmentStore>().As<Model.Artifacts.IEncryptedAttachmentStore>().SingleInstance();

@@ -5,7 +5,9 @@ using Octopus.Core.Configuration;
 using Octopus.Core.Features.Projects.MessageContracts;
 using Octopus.Core.Model.Events;
 using Octopus.Core.Model.Exceptions;
+using Octopus.Core.Model.Lifecycles;
 using Octopus.Core.Model.Projects;
+using Octopus.Core.Model.Variables;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Persistence;
@@ -84,6 +86,66 @@ public class Part005ImportExportTests(ServerFactory server)
 
         var wrong = await Assert.ThrowsAsync<DomainException>(() => Mediator.Do(Preview("Wrong-Horse1"), None));
         Assert.Contains("password provided was incorrect", wrong.Message);
+    }
+
+    /// <summary>
+    /// A project with a variable and a step is exported by the task runner, previewed from the
+    /// export task's artifact and imported into another space: the import stops at the licence
+    /// check (no licence is installed here), before it writes anything.
+    /// </summary>
+    [Fact]
+    public async Task ExportedProjectIsPreviewedAndItsImportStopsAtTheLicence()
+    {
+        var (source, target) = (await NewSpace(), await NewSpace());
+        var suffix = Guid.NewGuid().ToString("N")[..8];
+        var projectId = new ProjectId("Projects-" + suffix);
+        var lifecycle = new Lifecycle(source, new LifecycleId("Lifecycles-" + suffix), "Default", "default");
+        var group = new ProjectGroup("ProjectGroups-" + suffix, source, "All", "all");
+        var variables = ProjectVariables.CreateForDatabase(source, projectId, null);
+        variables.AddOrReplaceVariable("Greeting", "Hello");
+        var process = new DeploymentProcess(DeploymentProcessDatabaseId.DeriveFromProjectId(projectId).Value, source, projectId)
+        {
+            Steps = [new DeploymentStep { Name = "Say hello", Actions = [new DeploymentAction { Name = "Say hello", ActionType = "Octopus.Script" }] }]
+        };
+        await scope.Resolve<IDocumentStore<Lifecycle, string>>().Add(lifecycle, None);
+        await scope.Resolve<IDocumentStore<ProjectGroup, string>>().Add(group, None);
+        await scope.Resolve<IDocumentStore<ProjectVariables, VariableSetIdentifier>>().Add(variables, None);
+        await scope.Resolve<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>().Add(process, None);
+        await scope.Resolve<IDocumentStore<Project, string>>().Add(new Project(projectId.Value, "Web " + suffix, source)
+        {
+            LifecycleId = lifecycle.Id, ProjectGroupId = group.Id, VariableSetId = variables.Id.Value, PersistenceSettings = new DatabasePersistenceSettings()
+        }, None);
+
+        var export = await Mediator.Do(new ExportProjectCommand { IncludedProjectIds = [projectId], Password = new SensitiveValue { NewValue = "Corr3ct-Horse" } }, None);
+        await scope.Resolve<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
+        var tasks = scope.Resolve<IDocumentStore<ServerTask, string>>();
+        var exportTask = await tasks.GetAsync(export.TaskId, None);
+        Assert.True(exportTask.State == ServerTaskState.Success, exportTask.ErrorMessage);
+
+        var fromExport = new ProjectImportFromSpaceSource { TaskId = exportTask.Id, SpaceId = source.Value };
+        var preview = await Mediator.Do(new GetProjectsImportPreviewCommand { SpaceId = target, ImportSource = fromExport, Password = new SensitiveValue { NewValue = "Corr3ct-Horse" } }, None);
+        Assert.Equal("Web " + suffix, Assert.Single(preview.Projects).Name);
+
+        var import = await Mediator.Do(new ImportProjectCommand { SpaceId = target, ImportSource = fromExport, Password = "Corr3ct-Horse" }, None);
+        await scope.Resolve<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
+        var importTask = await tasks.GetAsync(import.TaskId!.Value, None);
+        Assert.Equal(ServerTaskState.Failed, importTask.State);
+        Assert.True(importTask.ErrorMessage!.Contains("exceed the limits of your current license"), importTask.ErrorMessage);
+        Assert.DoesNotContain(scope.Resolve<IDocumentStore<Project, string>>().Query(), p => p.SpaceId == target);
+    }
+
+    [Fact]
+    public async Task AnArchiveOlderThanTheCurrentVersionIsRefused()
+    {
+        var spaceId = await NewSpace();
+        var bytes = Archive("Corr3ct-Horse"); // no version entry: an archive of version 1.0.0
+        await Mediator.Do(new UploadImportFileCommand { SpaceId = spaceId, File = new UploadedFile("old.zip", bytes.Length, () => new MemoryStream(bytes)) }, None);
+
+        var import = await Mediator.Do(new ImportProjectCommand { SpaceId = spaceId, ImportSource = new ProjectImportFromUploadSource { UploadedFileId = "old.zip" }, Password = "Corr3ct-Horse" }, None);
+        await scope.Resolve<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
+        var task = await scope.Resolve<IDocumentStore<ServerTask, string>>().GetAsync(import.TaskId!.Value, None);
+        Assert.Equal(ServerTaskState.Failed, task.State);
+        Assert.Contains("(1.0.0) is not supported", task.ErrorMessage);
     }
 
     [Fact]

@@ -17,6 +17,8 @@ namespace Octopus.Variables
         /// </summary>
         public static readonly ReadOnlyVariableCollection Empty = new ReadOnlyVariableCollection();
 
+        public static implicit operator ReadOnlyVariableCollection(VariableCollection variables) => new(variables);
+
         public ReadOnlyVariableCollection(VariableCollection variables)
         {
             this.variables = variables;

@@ -34,6 +34,7 @@ namespace Octopus.Variables
         Step,
         MachineRole,
         AzureCloudServiceName,
-        Slot
+        Slot,
+        Runbook
     }
 }

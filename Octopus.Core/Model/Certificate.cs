@@ -20,4 +20,6 @@ public class Certificate(string id, SpaceId spaceId, string name) : IId, INamed,
     public ReferenceCollection TenantTags { get; private set; } = new();
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
 }

@@ -6,4 +6,5 @@ namespace Octopus.Core.RelationalStorage;
 public interface IOctopusQueryExecutor : IReadQueryExecutor
 {
     IOctopusQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions);
+    TKey AllocateId<TDocument, TKey>() where TDocument : class, Octopus.Data.Model.IId<TKey>;
 }

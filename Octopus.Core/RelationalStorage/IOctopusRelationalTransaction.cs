@@ -10,5 +10,6 @@ public interface IOctopusRelationalTransaction : IDisposable
 {
     OctopusDbContext DbContext { get; }
     IWriteQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions);
-    IWriteQueryExecutor ForSpecificSpaceAndSystem(SpaceId spaceId);
+    /// <summary>The documents of the space and those of the system (which belong to no space).</summary>
+    IOctopusQueryExecutor ForSpecificSpaceAndSystem(SpaceId spaceId);
 }

@@ -31,6 +31,8 @@ public class InMemoryQueryExecutor : IOctopusQueryExecutor, IWriteQueryExecutor
 
     public IOctopusQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions) => new InMemoryQueryExecutor(storage, spacePartitions.SpaceId);
 
+    public TKey AllocateId<TDocument, TKey>() where TDocument : class, IId<TKey> => new IdAllocator(storage).AllocateId<TDocument, TKey>();
+
     bool InScope(object document)
         => spaceId == null || document is not IMayHaveSpace mayHaveSpace || mayHaveSpace.SpaceId == null || mayHaveSpace.SpaceId == spaceId;
 

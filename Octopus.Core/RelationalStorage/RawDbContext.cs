@@ -21,6 +21,19 @@ public class RawDbContext(Func<IDbConnection> connect)
 
 public class RawDatabase(Func<IDbConnection> connect)
 {
+    /// <summary>Runs the query as it is written; each row's one column is a T.</summary>
+    public IReadOnlyList<T> SqlQueryRaw<T>(string sql)
+    {
+        using var connection = connect();
+        connection.Open();
+        using var command = Command(connection, sql, new CommandParameterValues());
+        using var reader = command.ExecuteReader();
+        var rows = new List<T>();
+        while (reader.Read())
+            rows.Add(JToken.FromObject(reader.GetValue(0)).ToObject<T>()!);
+        return rows;
+    }
+
     /// <summary>Runs the query with its interpolated values as parameters; each row's columns fill a T.</summary>
     public IReadOnlyList<T> SqlQuery<T>(FormattableString sql)
     {

@@ -10,6 +10,7 @@ public class RelationalStorageSerializationConvertersRegistry : IRelationalStora
     public void AddRelationalStorageSerializerSettings(JsonSerializerSettings settings, IMasterKeyEncryption encryption)
     {
         settings.Converters.Add(new EncryptedSensitiveStringConverter(encryption));
+        settings.Converters.Add(new Converters.PersistenceSettingsConverter());
     }
 
     public void Initialize(JsonSerializerSettings settings, IMasterKeyEncryption encryption) => AddRelationalStorageSerializerSettings(settings, encryption);

@@ -1,3 +1,9 @@
+using Octopus.ImportExport.Import;
+using Octopus.ImportExport.Export.Projects;
+using Octopus.ImportExport.Export;
+using Octopus.Core.Orchestration.ServerTasks;
+using Octopus.Core.Model.Projects;
+using Octopus.Core.Features.ServerTasks.TaskArguments;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Infrastructure.DomainEvents;
@@ -57,6 +63,8 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
         {
             await using var taskScope = scope.BeginLifetimeScope();
             task.State = await CheckPreconditions(task, taskScope, cancellationToken);
+            if (task.State == ServerTaskState.Executing && TaskBodies.Contains(task.Name))
+                task.State = await RunBody(task, taskScope, cancellationToken);
             await tasks.Update(task, cancellationToken);
             if (task.State == ServerTaskState.Executing)
                 await publisher.Publish(new ServerTaskStartedDomainEvent(task), cancellationToken);
@@ -118,6 +126,37 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
                 => new RunbookRunEventV2(new RunbookRunId(runbookRunId), Enum.Parse<RunbookRunEventType>(eventType), task.GetCorrelationId()),
             _ => null
         };
+    }
+
+    static readonly string[] TaskBodies = [ServerTaskFactory.ExportProjectsTaskName, ServerTaskFactory.ImportProjectsTaskName];
+
+    /// <summary>
+    /// Runs the body of a task whose work is the server's own (a project export or import), in a
+    /// scope that knows the task and with the task's log pushed: the task succeeds when the body
+    /// returns and fails with the body's error.
+    /// </summary>
+    static async Task<ServerTaskState> RunBody(ServerTask task, ILifetimeScope scope, CancellationToken cancellationToken)
+    {
+        await using var bodyScope = scope.BeginLifetimeScope(b => b.RegisterInstance<ITaskContext>(new TaskContext(task.Id)));
+        var taskLog = bodyScope.Resolve<ITaskLogFactory>().Create(task.GetCorrelationId());
+        try
+        {
+            using (bodyScope.Resolve<ITaskLogStackFactory>().Push(taskLog))
+            {
+                if (task.Name == ServerTaskFactory.ExportProjectsTaskName)
+                    await bodyScope.Resolve<IExporter>().Export<Project, string, ProjectExportTaskArguments>(task.SpaceId!,
+                        task.Arguments.ToObject<ProjectExportTaskArguments>(ServerTaskFactory.ArgumentsSerializer)!, cancellationToken);
+                else
+                    await bodyScope.Resolve<IImporter>().Import(task.Arguments.ToObject<ImportTaskArguments>(ServerTaskFactory.ArgumentsSerializer)!, taskLog, cancellationToken);
+            }
+            return ServerTaskState.Success;
+        }
+        catch (Exception ex)
+        {
+            taskLog.Error(ex.Message);
+            task.ErrorMessage = ex.Message;
+            return ServerTaskState.Failed;
+        }
     }
 
     static ServerTaskState Fail(ServerTask task, ILifetimeScope scope, string reason)

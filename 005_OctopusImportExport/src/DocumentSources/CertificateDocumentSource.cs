@@ -3,8 +3,6 @@ using Octopus.Core.Model;
 using Octopus.Core.RelationalStorage;
 using Octopus.ImportExport.Extensions;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;
-using Octopus.ImportExport.Operations.Export;
-using Octopus.ImportExport.Operations.Import;
 
 namespace Octopus.ImportExport.DocumentSources
 {

@@ -117,7 +117,7 @@ internal class ChannelDocumentSource(
         importedChannel.ChangeSpaceId(context.SpaceId);
         importedChannel.ProjectId = targetParentId;
 
-        var tenantTags = importedChannelDocument.Document.TenantTags.Select(tag => tag.Value).ToArray();
+        var tenantTags = importedChannelDocument.Document.TenantTags.ToArray();
         // Tag sets are imported before the lifecycle. ProcessImportedTenantTags asks for the same
         // ids again later to get the id remapping.
         tagSetDocumentSource.ImportDocumentsByTagIds(context, tenantTags, breadcrumb);
@@ -128,7 +128,7 @@ internal class ChannelDocumentSource(
 
             var importedLifecycleDocumentMapping = importedLifecycleDocumentCollection.GetMapping(importedChannelDocument.Document.LifecycleId.Value);
             // Without this the channel would keep the source server's lifecycle id.
-            importedChannel.ChangeLifecycleId(importedLifecycleDocumentMapping.TargetId.ToLifecycleIdOrName());
+            importedChannel.ChangeLifecycleId(importedLifecycleDocumentMapping.TargetId.ToLifecycleId());
         }
 
         // Check if the channel already exists before creating it
@@ -163,7 +163,7 @@ internal class ChannelDocumentSource(
 
     private void ProcessImportedTenantTags(ImportContext context, Channel importedChannel, ImportExportBreadcrumb importBreadcrumb)
     {
-        var tenantTags = importedChannel.TenantTags.Select(tag => tag.Value).ToArray();
+        var tenantTags = importedChannel.TenantTags.ToArray();
         var importedTagSetDocumentCollection = tagSetDocumentSource.ImportDocumentsByTagIds(context, tenantTags, importBreadcrumb);
         // Replaces each source tag id with its imported target id in the channel's own tag
         // collection.

@@ -15,8 +15,6 @@ using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.TinyTypes;
-using Octopus.ImportExport.ExportProcessor;
-using Octopus.ImportExport.Model.RelatedDocumentAssets;
 using Octopus.Shared.Util;
 
 namespace Octopus.ImportExport.DocumentSources

@@ -3,7 +3,6 @@ using Autofac;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Persistence.Git;
 using Octopus.Core.RelationalStorage;
-using Octopus.Data.RelationalStore;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;
 using Octopus.Server.MessageContracts.Features.Projects;
 using DeploymentSettings = Octopus.Core.Model.Projects.DeploymentSettings;

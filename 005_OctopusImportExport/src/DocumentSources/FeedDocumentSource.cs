@@ -4,6 +4,7 @@ using Octopus.Core.Model.Feeds;
 using Octopus.Core.Packages;
 using Octopus.Core.Persistence.Git;
 using Octopus.Core.RelationalStorage;
+using Octopus.Server.MessageContracts.Features.Feeds;
 using Octopus.Shared;
 
 namespace Octopus.ImportExport.DocumentSources

@@ -29,8 +29,8 @@ internal abstract class ImportExportBreadcrumb
     public void WithinChildBreadcrumb<TChildModel>(
         TChildModel document,
         Action<ImportExportBreadcrumb<TChildModel>> action,
-        ITaskLog taskLog,
-        LoggingBlockOwnership loggingBlockOwnership,
+        ITaskLog taskLog = null,
+        LoggingBlockOwnership loggingBlockOwnership = LoggingBlockOwnership.Default,
         bool forceExceptionsToBeWarnings = false)
         where TChildModel : INamed
         => WithinChildBreadcrumb(document.Name, action, taskLog, loggingBlockOwnership, forceExceptionsToBeWarnings);
@@ -38,8 +38,8 @@ internal abstract class ImportExportBreadcrumb
     public void WithinChildBreadcrumb<TChildModel>(
         string documentName,
         Action<ImportExportBreadcrumb<TChildModel>> action,
-        ITaskLog taskLog,
-        LoggingBlockOwnership loggingBlockOwnership,
+        ITaskLog taskLog = null,
+        LoggingBlockOwnership loggingBlockOwnership = LoggingBlockOwnership.Default,
         bool forceExceptionsToBeWarnings = false)
     {
         // Warning mode is inherited: once a parent forces warnings, no child can turn it back into
@@ -58,8 +58,8 @@ internal abstract class ImportExportBreadcrumb
     public TReturn WithinChildBreadcrumb<TChildModel, TReturn>(
         TChildModel document,
         Func<ImportExportBreadcrumb<TChildModel>, TReturn> action,
-        ITaskLog taskLog,
-        LoggingBlockOwnership loggingBlockOwnership,
+        ITaskLog taskLog = null,
+        LoggingBlockOwnership loggingBlockOwnership = LoggingBlockOwnership.Default,
         bool forceExceptionsToBeWarnings = false)
         where TChildModel : INamed
     {
@@ -90,11 +90,11 @@ internal abstract class ImportExportBreadcrumb
             {
                 if (breadcrumb.ForceExceptionsToBeWarnings)
                 {
-                    taskLog.Warn(breadcrumbedException.Message);
+                    taskLog?.Warn(breadcrumbedException.Message);
                 }
                 else
                 {
-                    taskLog.Fatal(breadcrumbedException.Message);
+                    taskLog?.Fatal(breadcrumbedException.Message);
                 }
             }
 
@@ -113,11 +113,11 @@ internal abstract class ImportExportBreadcrumb
             {
                 if (breadcrumb.ForceExceptionsToBeWarnings)
                 {
-                    taskLog.Warn(breadcrumbedException.Message);
+                    taskLog?.Warn(breadcrumbedException.Message);
                 }
                 else
                 {
-                    taskLog.Fatal(breadcrumbedException.Message);
+                    taskLog?.Fatal(breadcrumbedException.Message);
                 }
             }
 

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Extensions;
-using Octopus.Core.Model.MachinePolicies;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Variables;
-using Octopus.Core.Model.Variables.Templates;
-using Octopus.Core.PersistenceExtensions;
-using Octopus.Core.Queries;
 using Octopus.Core.RelationalStorage;
 using Octopus.CoreUtilities.Extensions;
 #nullable enable

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Octopus.Core.Model.MachinePolicies;
 using Octopus.Core.Model.Variables;
-using Octopus.Core.Queries;
 using Octopus.Core.RelationalStorage;
 using Octopus.ImportExport.DocumentSources.VariableDocumentSources;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;

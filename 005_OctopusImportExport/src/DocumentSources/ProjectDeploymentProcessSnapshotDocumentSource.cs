@@ -37,7 +37,7 @@ namespace Octopus.ImportExport.DocumentSources
                         {
                             // LoadManyRequired expects every ID to exist; a release pointing at a
                             // missing snapshot fails the export rather than being skipped.
-                            return context.LoadManyRequired(deploymentSnapshotIdsBatch).Select(snapshot => new ExportDocument<DeploymentProcess, DeploymentProcessIdentifier>(snapshot)).ToArray();
+                            return context.LoadManyRequired<DeploymentProcess, DeploymentProcessIdentifier>(deploymentSnapshotIdsBatch).Select(snapshot => new ExportDocument<DeploymentProcess, DeploymentProcessIdentifier>(snapshot)).ToArray();
                         }, _ => { })
                     .NewlyProcessed.Select(x => x.Document)
                     .ToArray();

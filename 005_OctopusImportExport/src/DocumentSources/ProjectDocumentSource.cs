@@ -76,7 +76,7 @@ namespace Octopus.ImportExport.DocumentSources
             var breadcrumb = new RootImportExportBreadcrumb();
             // Only projects processed for the first time here go on to the dependent exports, so a
             // project asked for twice is exported once.
-            var exportedProjects = context.DocumentProcessor.Process(ids, project =>
+            var exportedProjects = context.DocumentProcessor.Process<Project, string>(ids, project =>
             {
                 context.EnsureProjectHeading(project.Id.ToProjectId(), $"'{project.Name}'");
             })
@@ -89,7 +89,7 @@ namespace Octopus.ImportExport.DocumentSources
             {
                 context.WithinProjectLogContext(project.Id.ToProjectId(), taskLog =>
                 {
-                    breadcrumb.WithinChildBreadcrumb(project.Name, projectBreadcrumb =>
+                    breadcrumb.WithinChildBreadcrumb<Project>(project.Name, projectBreadcrumb =>
                     {
                         channelDocumentSource.ProcessDocumentsForExport(context, project, projectBreadcrumb);
 
@@ -166,7 +166,7 @@ namespace Octopus.ImportExport.DocumentSources
             var newProject = new List<(Project, ImportedDocumentMapping<Project, string>)>();
             var projectRunbookMaps = new List<ProjectRunbookMap>();
             var breadcrumb = new RootImportExportBreadcrumb();
-            var result = context.DocumentProcessor.Process([projectId.Value],
+            var result = context.DocumentProcessor.Process<Project, string>([projectId.Value],
                 importedProject =>
                 {
                     var (project, mapping, isNewProject, projectRunbookMap) = ImportProjectAndDirectReferences(context, importedProject, breadcrumb);

@@ -10,11 +10,9 @@ using Octopus.Core.RelationalStorage;
 using Octopus.CoreUtilities.Extensions;
 using Octopus.Data.Model;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;
-using Octopus.Server.MessageContracts.Features.Events;
-using Octopus.Server.MessageContracts.Features.LibraryVariableSets;
-using Octopus.Server.MessageContracts.Features.Packages;
+using Octopus.Server.MessageContracts.Features.Feeds;
+using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects;
-using Octopus.Server.Extensibility.HostServices.Model.EnvironmentInformation;
 using Octopus.Shared;
 using Octopus.Shared.Util;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Octopus.Core.Extensions;
-using Octopus.Core.Features.SpaceInitialization;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Variables;
@@ -11,9 +10,6 @@ using Octopus.Server.Extensibility.HostServices.Diagnostics;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Variables;
 
-using Octopus.Server.MessageContracts.Features.LibraryVariableSets;
-using Octopus.Server.MessageContracts.Features.Projects.Deployments;
-using Octopus.Server.MessageContracts.Features.Projects.Deployments.Releases;
 using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Shared.Util;
 using Halibut;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Octopus.ImportExport.DocumentSources.ProjectBranches;
 using Octopus.ImportExport.DocumentSources.VariableDocumentSources;
 using Octopus.ImportExport.Extensions;
 using Octopus.Core.Model;
-using Octopus.Core.Model.Documents;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Variables;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;

@@ -39,7 +39,7 @@ namespace Octopus.ImportExport.DocumentSources
                         .ToArray()
                         .Select(runbook => new OwnedExportDocument<Runbook, RunbookIdentifier, Project, string>(runbook, project))
                         .ToArray(),
-                    runbook => context.EnsureProjectGrandChildHeading(runbook.ProjectId, runbook.Id.ToLegacyStringId(), "Exported " + runbook.Name)
+                    runbook => context.EnsureProjectGrandChildHeading<Runbook>(runbook.ProjectId, runbook.Id.ToLegacyStringId(), "Exported " + runbook.Name)
                 )
                 .NewlyProcessed
                 .Select(r => r.Document)
@@ -47,9 +47,9 @@ namespace Octopus.ImportExport.DocumentSources
 
             foreach (var newlyProcessedRunbook in newlyProcessedRunbooks)
             {
-                context.WithinProjectGrandChildLogContext(newlyProcessedRunbook.ProjectId, newlyProcessedRunbook.Id.ToLegacyStringId(), taskLog =>
+                context.WithinProjectGrandChildLogContext<Runbook>(newlyProcessedRunbook.ProjectId, newlyProcessedRunbook.Id.ToLegacyStringId(), taskLog =>
                     {
-                        exportBreadcrumb.WithinChildBreadcrumb(newlyProcessedRunbook.Name, breadcrumb =>
+                        exportBreadcrumb.WithinChildBreadcrumb<Runbook>(newlyProcessedRunbook.Name, breadcrumb =>
                             {
                                 projectRunbookProcessDocumentSource.ProcessDocumentsForExport(context, newlyProcessedRunbook, breadcrumb);
                                 // The parent project breadcrumb is passed rather than the runbook
@@ -70,7 +70,7 @@ namespace Octopus.ImportExport.DocumentSources
                 .ToArray();
 
             return context.DocumentProcessor.Process(() => context.DocumentProvider.GetAll<Runbook, RunbookIdentifier>().Where(x => x.Document.ProjectId == importedProjectId).ToArray(),
-                runbook => context.WithinProjectGrandChildLogContext(importedProjectId, runbook.OriginalId.ToLegacyStringId(), taskLog =>
+                runbook => context.WithinProjectGrandChildLogContext<Runbook, ImportedDocumentMapping<Runbook, RunbookIdentifier>>(importedProjectId, runbook.OriginalId.ToLegacyStringId(), taskLog =>
                 {
                     return importBreadcrumb.WithinChildBreadcrumb(
                         runbook.Document,
@@ -93,7 +93,7 @@ namespace Octopus.ImportExport.DocumentSources
             ImportedDocumentMapping<Runbook, RunbookIdentifier>? toBeReturned = null;
 
             context.EnsureProjectGrandChildHeading<Runbook>(originalProjectId, importedRunbook.OriginalId.ToLegacyStringId(), importedRunbook.Document.Name);
-            context.WithinProjectGrandChildLogContext(originalProjectId, importedRunbook.OriginalId.ToLegacyStringId(),
+            context.WithinProjectGrandChildLogContext<Runbook>(originalProjectId, importedRunbook.OriginalId.ToLegacyStringId(),
                 taskLog =>
                 {
                     // Published snapshots are not carried across, so the reference is cleared

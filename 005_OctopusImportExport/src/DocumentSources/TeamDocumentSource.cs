@@ -1,7 +1,6 @@
 using System.Data;
 using System.Linq;
 using Octopus.Core.Diagnostics;
-using Octopus.Core.Features.Users;
 using Octopus.Core.Model.Users;
 using Octopus.Core.RelationalStorage;
 using Octopus.Server.Extensibility.HostServices.Diagnostics;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Extensions;
-using Octopus.Core.Features.ImportExport.Model;
+using TenantProjectEnvironments = System.Collections.Generic.KeyValuePair<Octopus.Server.MessageContracts.Features.Projects.ProjectId, System.Collections.Generic.List<Octopus.Server.MessageContracts.Features.DeploymentEnvironments.DeploymentEnvironmentId>>;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.RelationalStorage;
@@ -43,7 +43,7 @@ class TenantDocumentSource : DocumentSourceBase<Tenant, string>
                 // Project links are stripped because export by tenant id carries no project; a
                 // later project export reconnects only the projects it covers.
                 tenant.Document.DisconnectAllProjects();
-                exportBreadcrumb.WithinChildBreadcrumb(tenant.Document.Name, _ =>
+                exportBreadcrumb.WithinChildBreadcrumb<Tenant>(tenant.Document.Name, _ =>
                     {
                         // Only exporting tags of the tenant since the tenant is being exported by tenant id.
                         tagSetDocumentSource.ProcessDocumentsToExportByTagIds(context, tenant.Document.GetTenantTags());
@@ -64,7 +64,7 @@ class TenantDocumentSource : DocumentSourceBase<Tenant, string>
             // tracked as changes to the source database.
             var tenants = context.QueryExecutor.Query<Tenant>()
                 .AsNoTracking()
-                .Where(t => t.ProjectEnvironments.Any(pe => pe.ProjectId == project.Id.ToProjectId()))
+                .Where(t => t.ProjectEnvironments.Any(pe => pe.Key == project.Id.ToProjectId()))
                 .ToArray();
             // Tenants already processed in this export go through the revisit branch, which adds
             // this project to the existing output without re-exporting tags; new tenants go
@@ -73,7 +73,7 @@ class TenantDocumentSource : DocumentSourceBase<Tenant, string>
             {
                 foreach (var tenantBeingRevisited in tenantsBeingRevisited)
                 {
-                    exportBreadcrumb.WithinChildBreadcrumb(tenantBeingRevisited.Item2.Name, breadcrumb =>
+                    exportBreadcrumb.WithinChildBreadcrumb<Tenant>(tenantBeingRevisited.Item2.Name, breadcrumb =>
                     {
                         // A tenant already exported by an earlier project keeps its document; only
                         // this project's connection and environments are added to it, read from
@@ -401,7 +401,7 @@ class TenantDocumentSource : DocumentSourceBase<Tenant, string>
         var projectEnvironmentsToImport = importedTenantProjects.FirstOrDefault(pe => pe.ProjectId == importedProjectId);
         // A tenant with no entry for the imported project is left untouched: no environments are
         // imported and no project link is added.
-        if (projectEnvironmentsToImport is not {DeploymentEnvironmentIds: var environmentsToImport}) return;
+        if (projectEnvironmentsToImport.Value is not { } environmentsToImport) return;
 
         var mappedEnvs = environmentDocumentSource.ImportDocuments(context, environmentsToImport, importBreadcrumb);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Octopus.Core.Features.DeploymentEnvironments.Model.Extensions;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Projects;
@@ -64,7 +63,7 @@ namespace Octopus.ImportExport.DocumentSources
 
             foreach (var tenantVariable in docs.NewlyProcessed.Select(p => p.Document).ToArray())
             {
-                context.WithinLogContext(taskLog =>
+                context.WithinLogContext<TenantVariable>(taskLog =>
                 {
                     // Values with no related document are skipped before the template lookup, so
                     // they never need a matching template.

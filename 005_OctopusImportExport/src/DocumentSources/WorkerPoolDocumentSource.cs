@@ -4,7 +4,6 @@ using Octopus.Core.Extensions;
 using Octopus.Core.Features.Licensing;
 using Octopus.Core.Model.WorkerPools;
 using Octopus.Core.Persistence.Git;
-using Octopus.Core.Persistence.MsSqlServer;
 using Octopus.Core.Persistence.Slugs;
 using Octopus.Core.RelationalStorage;
 using Octopus.Server.MessageContracts.Features.WorkerPools;

@@ -749,7 +749,7 @@ namespace Octopus.ImportExport.Export
             }
 
             var properties = item.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.SetProperty)
-                .Where(p => p.GetCustomAttribute(typeof(JsonIgnoreAttribute)) == null)
+                .Where(p => p.GetCustomAttribute(typeof(JsonIgnoreAttribute)) == null && p.GetIndexParameters().Length == 0)
                 .ToArray();
             propertiesCache[item.GetType()] = properties;
             return properties;

@@ -9,4 +9,6 @@ public class StaticDeploymentEnvironment(string id, string name, SpaceId spaceId
     public SpaceId SpaceId { get; private set; } = spaceId;
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
+
+    public override void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
 }

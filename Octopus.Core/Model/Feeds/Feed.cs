@@ -1,3 +1,4 @@
+using Octopus.Core.Persistence.Slugs;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Feeds;
@@ -6,7 +7,7 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Feeds;
 
 /// <summary>A package feed of a space; its FeedType names the concrete kind it is stored as.</summary>
-public abstract class Feed : IId, INamed, IMayHaveSpace, IFeed, ICanChangeSpace
+public abstract class Feed : IId, INamed, IMayHaveSpace, IFeed, ICanChangeSpace, IHaveSlug
 {
     public static readonly FeedId BuiltIn = new("feeds-builtin");
     public static readonly FeedId BuiltInReleases = new("feeds-builtin-releases");

@@ -1,3 +1,6 @@
+using Octopus.Core.Model.Lifecycles.Retention;
+using System.Linq;
+using System.Collections.Generic;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 
@@ -9,4 +12,6 @@ public class Phase(string name)
     public string Name { get; private set; } = name;
     public ReferenceCollection<DeploymentEnvironmentId> AutomaticDeploymentTargets { get; private set; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> OptionalDeploymentTargets { get; private set; } = new();
+    public ReleaseRetentionPolicy? ReleaseRetentionPolicy { get; set; }
+    public IEnumerable<DeploymentEnvironmentId> AllDeploymentTargets => AutomaticDeploymentTargets.Concat(OptionalDeploymentTargets);
 }

@@ -18,4 +18,6 @@ public class ActionTemplateParameter
     }
 
     public ActionTemplateParameter(string name) => Name = name;
+    public bool IsCertificate() => string.Equals(GetControlType(), "Certificate", System.StringComparison.OrdinalIgnoreCase);
+    public string? GetControlType() => DisplaySettings.TryGetValue("Octopus.ControlType", out var controlType) ? controlType : null;
 }

@@ -1,7 +1,8 @@
+using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.TagSets;
 using Octopus.Core.Model.Lifecycles;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
-using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects;
 using Octopus.Server.MessageContracts.Features.Projects.Channels;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -22,7 +23,10 @@ namespace Octopus.Core.Model.Projects
         public string Id { get; private set; }
         public string Name { get; }
         public ProjectId ProjectId { get; set; }
-        public SpaceId SpaceId { get; }
+        public SpaceId SpaceId { get; private set; }
+        public string Slug { get; init; } = string.Empty;
+        public ChannelType Type { get; init; } = ChannelType.Lifecycle;
+        public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
         public string? Description { get; set; }
 
         public LifecycleId? LifecycleId { get; set; }

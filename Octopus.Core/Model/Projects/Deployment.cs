@@ -1,4 +1,6 @@
 using System;
+using Octopus.Core.Model.Tenants;
+using Octopus.Core.Model.Environments;
 using System.Collections.Generic;
 using Octopus.Server.MessageContracts.Features.Itsm;
 using Octopus.Data.Model;
@@ -13,8 +15,15 @@ using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 
 namespace Octopus.Core.Model.Projects
 {
-    public class Deployment : IExecution<DeploymentId>
+    public class Deployment : IExecution<DeploymentId>, INamed
     {
+        public Deployment(DeploymentId id, Project project, Release release, StaticDeploymentEnvironment environment, Tenant? tenant)
+            : this(id, string.Empty, project.Id.ToProjectId(), release.Id, environment.Id.ToDeploymentEnvironmentId(), string.Empty)
+        {
+            ChannelId = release.ChannelId;
+            TenantId = tenant?.Id.ToTenantId();
+        }
+
         public Deployment(DeploymentId id, string name, ProjectId projectId, ReleaseId releaseId, DeploymentEnvironmentId environmentId, string taskId)
         {
             Id = id;
@@ -26,7 +35,7 @@ namespace Octopus.Core.Model.Projects
         }
 
         public DeploymentId Id { get; private set; }
-        public string Name { get; }
+        public string Name { get; set; }
         public SpaceId SpaceId { get; set; } = DefaultIdentifiers.DefaultSpaceId;
         public DateTimeOffset Created { get; set; }
         public ProjectId ProjectId { get; set; }

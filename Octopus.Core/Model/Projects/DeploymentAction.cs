@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Model.Packages;
 using Octopus.Server.Extensibility.HostServices.Model;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts.Endpoints;
 using Octopus.Server.MessageContracts;
+using Octopus.Server.MessageContracts.Features.TagSets;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects.Channels;
 using Octopus.Server.MessageContracts.Features.WorkerPools;
@@ -27,6 +29,14 @@ public class DeploymentAction
     public ReferenceCollection TenantTags { get; init; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> ExcludedEnvironments { get; init; } = new();
+    public DeploymentActionContainer Container { get; init; } = new();
+    public bool IsDisabled { get; init; }
+
+    public bool IsBasedOnStepTemplate() => GetActionTemplateId() != null;
+
+    /// <summary>The version of the step template the action was made from, if any.</summary>
+    public int GetActionTemplateVersion()
+        => Properties.TryGetValue(SpecialVariables.Action.Template.Version, out var version) && int.TryParse(version.Value, out var number) ? number : 0;
 
     public bool IsDeployReleaseAction() => ActionType == SpecialVariables.Action.DeployRelease.ActionTypeName;
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts;
@@ -24,4 +25,13 @@ public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) 
 
     /// <summary>A project's own deployment process is named after the project.</summary>
     public static string GetIdStringForOwner(ProjectId projectId) => DeploymentProcessDatabaseId.DeriveFromProjectId(projectId).Value;
+    public int Version { get; set; }
+    [Newtonsoft.Json.JsonIgnore]
+    public IEnumerable<DeploymentAction> AllActions => Steps.SelectMany(s => s.Actions);
+    [Newtonsoft.Json.JsonIgnore]
+    public IEnumerable<DeploymentAction> AllEnabledActions => AllActions.Where(a => !a.IsDisabled);
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
+    public List<DeploymentStep> GetOrderedProcessElements() => Steps;
+    /// <summary>A snapshot is taken again only when the steps differ from the last one's.</summary>
+    public bool HasChangedSinceLastSnapshot(IProcess lastSnapshot) => !ProcessComparison.SameSteps(this, lastSnapshot);
 }

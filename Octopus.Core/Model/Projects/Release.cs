@@ -8,7 +8,7 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.Projects
 {
-    public class Release : IId<ReleaseId>, ISnapshot
+    public class Release : IId<ReleaseId>, ISnapshot, INamed
     {
         public Release(ReleaseId id, string version, ProjectId projectId)
         {
@@ -22,6 +22,9 @@ namespace Octopus.Core.Model.Projects
         public SpaceId SpaceId { get; set; } = DefaultIdentifiers.DefaultSpaceId;
         public DateTimeOffset Assembled { get; set; }
         public ProjectId ProjectId { get; private set; }
+        /// <summary>A release is named by its version.</summary>
+        string INamed.Name => Version;
+        public List<ReleasePackageVersionBuildInformation> BuildInformation { get; init; } = [];
         public string? ReleaseNotes { get; set; }
         public ChannelId? ChannelId { get; set; }
         public DeploymentProcessIdentifier? ProjectDeploymentProcessSnapshotId { get; set; }
@@ -32,5 +35,6 @@ namespace Octopus.Core.Model.Projects
         public void ChangeProjectId(ProjectId projectId) => ProjectId = projectId;
         public void ChangeChannelId(ChannelId? channelId) => ChannelId = channelId;
         public void ChangeProjectDeploymentProcessSnapshotId(DeploymentProcessIdentifier? id) => ProjectDeploymentProcessSnapshotId = id;
+        public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
     }
 }

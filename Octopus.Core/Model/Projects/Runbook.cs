@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using Octopus.Core.Model.RunbookTags;
 using Octopus.Data.Model;
 using Octopus.Server.Extensibility.HostServices.Model;
 using Octopus.Server.MessageContracts;
@@ -11,11 +14,19 @@ namespace Octopus.Core.Model.Projects;
 public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed, IId<RunbookIdentifier>, IRunbook
 {
     public string Id { get; private set; } = id;
-    public SpaceId SpaceId { get; } = spaceId;
+    public SpaceId SpaceId { get; private set; } = spaceId;
     public ProjectId ProjectId { get; private set; } = projectId;
     public string Name { get; } = name;
+    public string Slug { get; init; } = string.Empty;
     public string? PublishedRunbookSnapshotId { get; set; }
     public string RunbookProcessId { get; set; } = string.Empty;
+    public List<RunbookTag> RunbookTags { get; private set; } = [];
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
+    public void NullifyRunbookProcessId() => RunbookProcessId = null;
+    /// <summary>Snapshots are not imported yet, so an imported runbook has none published.</summary>
+    public void NullifyPublishedRunbookSnapshotIdNotYetSupported() => PublishedRunbookSnapshotId = null;
+    public IEnumerable<string> GetTagIds() => RunbookTags.Select(t => t.TagId);
+    public void ChangeTags(IEnumerable<RunbookTag> tags) => RunbookTags = tags.ToList();
     public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
 
     RunbookIdentifier IId<RunbookIdentifier>.Id => new(Id);

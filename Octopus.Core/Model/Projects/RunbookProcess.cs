@@ -1,7 +1,9 @@
+using System.Linq;
 using System.Collections.Generic;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Runbooks;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.Projects;
@@ -22,4 +24,14 @@ public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : I
     public List<DeploymentStep> Steps { get; init; } = [];
 
     string INamed.Name => Id.Value;
+    /// <summary>A runbook's process is named after the runbook.</summary>
+    public static string GetIdForOwner(RunbookId runbookId) => "RunbookProcess-" + runbookId.Value;
+    [Newtonsoft.Json.JsonIgnore]
+    public IEnumerable<DeploymentAction> AllActions => Steps.SelectMany(s => s.Actions);
+    [Newtonsoft.Json.JsonIgnore]
+    public IEnumerable<DeploymentAction> AllEnabledActions => AllActions.Where(a => !a.IsDisabled);
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
+    public List<DeploymentStep> GetOrderedProcessElements() => Steps;
+    /// <summary>A snapshot is taken again only when the steps differ from the last one's.</summary>
+    public bool HasChangedSinceLastSnapshot(IProcess lastSnapshot) => !ProcessComparison.SameSteps(this, lastSnapshot);
 }

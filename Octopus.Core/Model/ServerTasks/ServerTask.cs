@@ -18,7 +18,7 @@ namespace Octopus.Core.Model.ServerTasks
     /// A queued or running unit of server work, such as a deployment ("Deploy") or a runbook run
     /// ("RunbookRun"), with its arguments kept as JSON.
     /// </summary>
-    public class ServerTask : IId
+    public class ServerTask : IId, INamed
     {
         [JsonConstructor]
         public ServerTask(string id, string name, JObject arguments, DateTimeOffset queueTime)
@@ -43,7 +43,7 @@ namespace Octopus.Core.Model.ServerTasks
 
         public string Id { get; private set; }
         public string Name { get; set; }
-        public JObject Arguments { get; private set; }
+        public JObject Arguments { get; set; }
         public DateTimeOffset QueueTime { get; }
         public ServerTaskState State { get; set; } = ServerTaskState.Queued;
         public ProjectId? ProjectId { get; set; }
@@ -59,10 +59,15 @@ namespace Octopus.Core.Model.ServerTasks
         public int Weight { get; }
         public CorrelationId? CorrelationId { get; set; }
         public string? ServerNodeId { get; set; }
-        public string? ServerVersion { get; private set; }
+        public string? ServerVersion { get; set; }
         public ExecutionPipeline? ExecutionPipeline { get; private set; }
-        public DateTimeOffset? StartTime { get; private set; }
-        public DateTimeOffset? CompletedTime { get; private set; }
+        public DateTimeOffset? StartTime { get; set; }
+        public DateTimeOffset? CompletedTime { get; set; }
+        public string? AdditionalDescription { get; init; }
+        public int? DurationSeconds { get; init; }
+        public bool HasWarningsOrErrors { get; init; }
+        public DateTimeOffset? LastModified { get; private set; }
+        public string? ConcurrencyTag { get; set; }
 
         /// <summary>
         /// The task's log is kept under its correlation id, or under its id where it has none.

@@ -1,3 +1,5 @@
+using Octopus.Server.MessageContracts.Features.TagSets;
+
 namespace Octopus.Core.Model.TagSets;
 
 /// <summary>A tag of a tag set; its id is the canonical name "Tag set/Tag".</summary>
@@ -11,4 +13,11 @@ public class Tag(string id, string name) : Octopus.Data.Model.IId
         Id = id;
         return this;
     }
+    public Tag(TagCanonicalId id, TagCanonicalName name) : this(id.Value, name.Value)
+    {
+    }
+
+    public string? Description { get; init; }
+    public string? Color { get; init; }
+    public int SortOrder { get; init; }
 }

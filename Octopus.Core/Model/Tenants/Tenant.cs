@@ -19,9 +19,10 @@ public class Tenant(string id, string name) : IId, INamed, IMayHaveSpace, ITenan
 {
     public string Id { get; private set; } = id;
     public string Name { get; } = name;
-    public SpaceId? SpaceId { get; init; }
+    public SpaceId? SpaceId { get; set; }
     public Dictionary<ProjectId, List<DeploymentEnvironmentId>> ProjectEnvironments { get; private set; } = new();
     public List<TenantTag> TenantTags { get; private set; } = new();
+    public string? ClonedFromTenantId { get; private set; }
     public bool IsDisabled { get; set; }
 
     public IEnumerable<ProjectId> GetConnectedProjectIds() => ProjectEnvironments.Keys.ToList();
@@ -43,6 +44,11 @@ public class Tenant(string id, string name) : IId, INamed, IMayHaveSpace, ITenan
     /// <summary>The tags by their (canonical) ids; a tag keeps its name when the list keeps its place.</summary>
     public void ChangeTenantTags(IList<string> tagIds)
         => TenantTags = tagIds.Select((id, i) => new TenantTag(new TagCanonicalId(id), tagIds.Count == TenantTags.Count ? TenantTags[i].CanonicalName : new TagCanonicalName(id))).ToList();
+    public void DisconnectAllProjects() => ProjectEnvironments.Clear();
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
+    public void ChangeClonedFromTenantId(string? tenantId) => ClonedFromTenantId = tenantId;
+    public void AddTenantTags(IEnumerable<string> tagIds) => TenantTags.AddRange(tagIds.Select(ToTenantTag));
+    static TenantTag ToTenantTag(string tagId) => new(new TagCanonicalId(tagId), new TagCanonicalName(tagId));
 }
 
 public static class TenantProjectEnvironmentExtensions
@@ -51,6 +57,6 @@ public static class TenantProjectEnvironmentExtensions
     extension(KeyValuePair<ProjectId, List<DeploymentEnvironmentId>> projectEnvironment)
     {
         public ProjectId ProjectId => projectEnvironment.Key;
-        public List<DeploymentEnvironmentId> DeploymentEnvironmentIds => projectEnvironment.Value;
+        public DeploymentEnvironmentId[] DeploymentEnvironmentIds => projectEnvironment.Value.ToArray();
     }
 }

@@ -1,4 +1,5 @@
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
+using System;
 using Octopus.Variables;
 
 namespace Octopus.Core.Model.Variables;
@@ -7,5 +8,6 @@ namespace Octopus.Core.Model.Variables;
 public interface IVariableTypeRegistry
 {
     /// <summary>Null for a type whose value is plain text (or a type it does not know, such as a step package's own).</summary>
+    /// <summary>Null for a type it does not know (a step package's own variable type).</summary>
     DocumentType? GetDocumentType(VariableType variableType);
 }

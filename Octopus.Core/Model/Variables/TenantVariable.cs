@@ -1,8 +1,9 @@
-using System.Collections.Generic;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Variables;
 using System.Linq;
+using System.Collections.Generic;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
-using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.Tenants;
 
@@ -23,6 +24,11 @@ public class TenantVariable(string id, SpaceId spaceId, TenantId tenantId, strin
 
     public void ChangeVariableScopes(IEnumerable<DeploymentEnvironmentId> environmentIds)
         => VariableScopes = environmentIds.Select(e => new TenantVariableScope(Id, TenantId, OwnerId, TemplateId, e)).ToList();
+    public TenantVariableSetOwnerType OwnerType { get; init; }
+    /// <summary>The document a reference-typed value (e.g. a certificate) names.</summary>
+    public string? RelatedDocumentId { get; set; }
+    public void ChangeValue(PropertyValue value) => Value = value.Value;
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 }

@@ -34,6 +34,10 @@ namespace Octopus.Core.Model.Variables
 
         public void IncrementVersion() => Version++;
 
+        /// <summary>A snapshot is taken again only when the variables differ from the last one's.</summary>
+        public bool HasChangedSinceLastSnapshot(VariableSet lastSnapshot)
+            => Newtonsoft.Json.JsonConvert.SerializeObject(Variables) != Newtonsoft.Json.JsonConvert.SerializeObject(lastSnapshot.Variables);
+
         /// <summary>
         /// An unscoped variable of the same name is replaced.
         /// </summary>

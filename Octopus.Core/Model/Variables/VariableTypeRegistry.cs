@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
 using Octopus.Variables;
@@ -6,6 +7,7 @@ namespace Octopus.Core.Model.Variables;
 
 public class VariableTypeRegistry : IVariableTypeRegistry
 {
+    /// <summary>The variable types whose values are the ids of documents; plain values have none.</summary>
     static readonly Dictionary<VariableType, DocumentType> DocumentTypes = new()
     {
         [VariableType.Certificate] = DocumentType.Certificate,

@@ -1,3 +1,4 @@
+using Octopus.Server.MessageContracts.Features.WorkerPools;
 using Octopus.Server.MessageContracts.Features.Spaces;
 
 namespace Octopus.Core.Model.WorkerPools;
@@ -6,5 +7,5 @@ namespace Octopus.Core.Model.WorkerPools;
 public class StaticWorkerPool(string id, SpaceId spaceId, string name, string slug, string? description, bool isDefault, int sortOrder)
     : WorkerPool(id, spaceId, name, slug, description, isDefault, sortOrder)
 {
-    public override string WorkerPoolType => "Static";
+    public override WorkerPoolType WorkerPoolType => WorkerPoolType.Static;
 }

@@ -1,3 +1,4 @@
+using Octopus.Core.Persistence.Slugs;
 using System;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
@@ -7,7 +8,7 @@ using Octopus.Server.MessageContracts.Features.WorkerPools;
 namespace Octopus.Core.Model.WorkerPools;
 
 /// <summary>A pool of workers of a space; its WorkerPoolType names the concrete kind it is stored as.</summary>
-public abstract class WorkerPool : IId, INamed, IMayHaveSpace
+public abstract class WorkerPool : IId, INamed, IMayHaveSpace, IHaveSlug
 {
     protected WorkerPool(string id, SpaceId spaceId, string name, string slug, string? description, bool isDefault, int sortOrder)
     {
@@ -27,7 +28,10 @@ public abstract class WorkerPool : IId, INamed, IMayHaveSpace
     public string? Description { get; private set; }
     public bool IsDefault { get; private set; }
     public int SortOrder { get; private set; }
-    public abstract string WorkerPoolType { get; }
+    public abstract WorkerPoolType WorkerPoolType { get; }
+
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
+    public void ChangeIsDefault(bool isDefault) => IsDefault = isDefault;
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 

@@ -12,7 +12,7 @@ namespace Octopus.Core.Persistence.Slugs;
 /// Derives a slug from a name (lower case, runs of other characters made one dash), numbered
 /// ("-1", "-2", …) while another document of the scope already has it.
 /// </summary>
-public class SlugProvider<TDocument, TKey>(IReadQueryExecutor queryExecutor) : ISlugProvider<TDocument, TKey> where TDocument : class, IId<TKey>, IHaveSlug
+public class SlugProvider<TDocument, TKey>(IOctopusQueryExecutor queryExecutor) : ISlugProvider<TDocument, TKey> where TDocument : class, IId<TKey>, IHaveSlug
 {
     public Task<string> DeriveSlugFromName(string name, SlugScoping scoping, CancellationToken cancellationToken)
     {

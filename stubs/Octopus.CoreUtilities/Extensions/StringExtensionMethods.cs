@@ -12,4 +12,6 @@ public static class StringExtensionMethods
         => value != null && OctostacheExpression.IsMatch(value);
 
     public static string EncloseInOctostacheBraces(string name) => "#{" + name + "}";
+
+    public static bool EqualsIgnoreCase(this string? value, string? other) => string.Equals(value, other, System.StringComparison.OrdinalIgnoreCase);
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Octopus.Core.Model.Packages;
 using Octopus.Core.Model.Projects;
 using Octopus.CoreUtilities.Extensions;
 using Octopus.Diagnostics;

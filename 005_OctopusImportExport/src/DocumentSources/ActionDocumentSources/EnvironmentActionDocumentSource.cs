@@ -1,5 +1,6 @@
 using System.Linq;
 using Octopus.Core.Model.Projects;
+using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 
 namespace Octopus.ImportExport.DocumentSources.ActionDocumentSources
@@ -32,10 +33,10 @@ namespace Octopus.ImportExport.DocumentSources.ActionDocumentSources
             var envIdMap = environmentDocumentSource.ImportDocuments(context, envIds, importBreadcrumb);
 
             // we need to create one for each action environment type
-            var envIdMappedEnvironments = new ReferenceCollection<DeploymentEnvironmentIdOrName>(action.Environments.Select(c => envIdMap.GetMapping(c.Value).TargetId.ToDeploymentEnvironmentIdOrName()));
+            var envIdMappedEnvironments = new ReferenceCollection<DeploymentEnvironmentId>(action.Environments.Select(c => envIdMap.GetMapping(c.Value).TargetId.ToDeploymentEnvironmentId()));
             action.Environments.ReplaceAll(envIdMappedEnvironments);
 
-            var envIdMappedExcludedEnvironments = new ReferenceCollection<DeploymentEnvironmentIdOrName>(action.ExcludedEnvironments.Select(c => envIdMap.GetMapping(c.Value).TargetId.ToDeploymentEnvironmentIdOrName()));
+            var envIdMappedExcludedEnvironments = new ReferenceCollection<DeploymentEnvironmentId>(action.ExcludedEnvironments.Select(c => envIdMap.GetMapping(c.Value).TargetId.ToDeploymentEnvironmentId()));
             action.ExcludedEnvironments.ReplaceAll(envIdMappedExcludedEnvironments);
         }
     }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Octopus.Core.Extensions;
+using Octopus.Core.Model.Packages;
 using Octopus.Core.Model.Feeds;
 using Octopus.Core.Model.Projects;
 using Octopus.CoreUtilities.Extensions;

@@ -27,7 +27,7 @@ namespace Octopus.ImportExport.DocumentSources.ActionDocumentSources
 
         public void ImportActionDependencies(ImportContext context, DeploymentAction action, ImportExportBreadcrumb importBreadcrumb)
         {
-            var tenantTags = action.TenantTags.Select(x => x.Value).ToArray();
+            var tenantTags = action.TenantTags.ToArray();
             
             // Tag sets are imported by the ids of the tags they contain, so the tag values
             // themselves serve as keys.
@@ -35,7 +35,7 @@ namespace Octopus.ImportExport.DocumentSources.ActionDocumentSources
 
             // ReplaceAll swaps the whole collection, so the remapped list must keep every tag;
             // order follows the input array.
-            action.TenantTags.ReplaceAll(importResults.RemapIds(tenantTags).Select(id => id.ToTagCanonicalIdOrName()));
+            action.TenantTags.ReplaceAll(importResults.RemapIds(tenantTags));
         }
     }
 }

@@ -18,5 +18,9 @@ public class PackageReference
     public bool IsPrimaryPackage => string.IsNullOrEmpty(Name);
     public IDictionary<string, string> Properties { get; init; } = new Dictionary<string, string>();
 
+    /// <summary>A package chosen when a release is created, or one whose choice is deferred until the step runs.</summary>
+    public PackageSelectionMode GetSelectionMode()
+        => Properties.TryGetValue("SelectionMode", out var mode) && Enum.TryParse<PackageSelectionMode>(mode, true, out var parsed) ? parsed : PackageSelectionMode.Immediate;
+
     public bool NameMatches(string name) => string.Equals(Name ?? "", name ?? "", StringComparison.Ordinal);
 }

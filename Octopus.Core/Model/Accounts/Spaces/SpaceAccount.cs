@@ -1,3 +1,4 @@
+using Octopus.Core.Persistence.Slugs;
 using System.Collections.Generic;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
@@ -8,7 +9,7 @@ using Octopus.Server.MessageContracts.Features.Tenants;
 namespace Octopus.Core.Model.Accounts.Spaces;
 
 /// <summary>An account (cloud credentials, SSH key, token, …) of a space, scoped to environments and tenants.</summary>
-public class SpaceAccount(string id, SpaceId spaceId, string name) : IId, INamed, IMayHaveSpace
+public class SpaceAccount(string id, SpaceId spaceId, string name) : IId, INamed, IMayHaveSpace, IHaveSlug
 {
     public string Id { get; private set; } = id;
     public SpaceId SpaceId { get; private set; } = spaceId;
@@ -17,6 +18,9 @@ public class SpaceAccount(string id, SpaceId spaceId, string name) : IId, INamed
     public HashSet<TenantId> TenantIds { get; private set; } = [];
     public HashSet<string> TenantTags { get; private set; } = [];
     public TenantedDeploymentMode TenantedDeploymentParticipation { get; private set; }
+    public string Slug { get; init; } = string.Empty;
+    public SpaceAccountDetails Details { get; init; } = new();
+    public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;
 

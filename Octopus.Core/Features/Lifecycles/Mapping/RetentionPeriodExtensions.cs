@@ -1,6 +1,7 @@
+using Octopus.Core.Model.Lifecycles.Retention;
 using Octopus.Server.MessageContracts;
 
-namespace Octopus.Core.Model.Lifecycles.Retention;
+namespace Octopus.Core.Features.Lifecycles.Mapping;
 
 public static class RetentionPeriodExtensions
 {

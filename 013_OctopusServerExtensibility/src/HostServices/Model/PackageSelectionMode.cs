@@ -1,0 +1,7 @@
+namespace Octopus.Server.Extensibility.HostServices.Model;
+
+public enum PackageSelectionMode
+{
+    Immediate,
+    Deferred
+}
