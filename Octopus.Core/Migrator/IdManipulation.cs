@@ -14,4 +14,8 @@ public static class IdManipulation
         var snapshot = owner.IndexOf("-snapshot-", System.StringComparison.OrdinalIgnoreCase);
         return snapshot < 0 ? owner : owner[..snapshot];
     }
+
+    /// <summary>A snapshot's id: its owner's id and a hash of its content, so equal snapshots of one owner share an id.</summary>
+    public static string GenerateSnapshotId(string ownerIdString, object snapshot)
+        => $"{ownerIdString}-snapshot-{System.Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(snapshot))))[..12].ToLowerInvariant()}";
 }

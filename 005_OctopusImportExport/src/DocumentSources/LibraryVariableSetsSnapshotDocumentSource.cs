@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Octopus.Core.Migrator;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Variables;

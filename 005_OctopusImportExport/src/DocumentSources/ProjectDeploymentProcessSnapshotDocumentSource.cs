@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Octopus.Core.Migrator;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Projects;
 using Octopus.Diagnostics;

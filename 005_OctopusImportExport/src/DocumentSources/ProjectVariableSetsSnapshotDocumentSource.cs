@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Octopus.ImportExport.DocumentSources.VariableDocumentSources;
 using Octopus.ImportExport.Extensions;
+using Octopus.Core.Migrator;
 using Octopus.Core.Model;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Variables;

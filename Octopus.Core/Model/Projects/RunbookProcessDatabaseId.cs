@@ -1,3 +1,3 @@
 namespace Octopus.Core.Model.Projects;
 
-public class RunbookProcessDatabaseId(string value) : RunbookProcessIdentifier(value);
+public class RunbookProcessDatabaseId(string value) : RunbookProcessIdentifier(value), Octopus.Core.Persistence.IDatabaseId;
