@@ -20,6 +20,7 @@ using Octopus.Shared.Util;
 using Octopus.Core.Resources;
 using Octopus.Data.Model;
 using Octopus.ImportExport;
+using Octopus.Upgraders;
 using Octopus.ImportExport.Export;
 using Octopus.ImportExport.Import;
 using Octopus.Server.Extensibility.Mediator;
@@ -121,6 +122,8 @@ public class Part005ImportExportTests(ServerFactory server)
         var tasks = scope.Resolve<IDocumentStore<ServerTask, string>>();
         var exportTask = await tasks.GetAsync(export.TaskId, None);
         Assert.True(exportTask.State == ServerTaskState.Success, exportTask.ErrorMessage);
+        // The manifest lists the upgrade scripts this database has run, so an import runs only later ones.
+        Assert.Equal(scope.Resolve<IUpgradeScriptProvider>().GetScripts().Select(s => s.Name), scope.Resolve<IExportManifestDbSchemaProvider>().GetSchemaVersions());
 
         var fromExport = new ProjectImportFromSpaceSource { TaskId = exportTask.Id, SpaceId = source.Value };
         var preview = await Mediator.Do(new GetProjectsImportPreviewCommand { SpaceId = target, ImportSource = fromExport, Password = new SensitiveValue { NewValue = "Corr3ct-Horse" } }, None);

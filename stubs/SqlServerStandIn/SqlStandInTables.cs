@@ -1,7 +1,7 @@
 // Stand-in for SQL Server: the rows of the stand-in database. Only the plainest statements touch
-// them: a one-row INSERT ... VALUES, and SELECT, UPDATE ... SET and DELETE on one table with at most
-// one "column = value" condition, where each value is a parameter, a string or number literal, or
-// NULL. Any other statement is only recorded, and a query of any other shape finds no rows.
+// them: a one-row INSERT ... VALUES, and SELECT, UPDATE ... SET and DELETE on one table whose
+// conditions, if any, are "column = value", "column LIKE value" or "column NOT LIKE value" joined by
+// AND, where each value is a parameter, a string or number literal, or NULL. Any other statement is only recorded, and a query of any other shape finds no rows.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,7 +15,8 @@ class SqlStandInTables
 {
     const string Table = @"(?<table>(\[?\w+\]?\.)?\[?\w+\]?)";
     const string Value = @"(@\w+|N?'(?:[^']|'')*'|-?\d+(?:\.\d+)?|NULL)";
-    const string Where = @"(\s+WHERE\s+\[?(?<whereColumn>\w+)\]?\s*=\s*(?<whereValue>" + Value + @"))?\s*;?\s*$";
+    const string Condition = @"\[?(?<whereColumn>\w+)\]?\s*(?<whereOperator>=|NOT\s+LIKE|LIKE)\s*(?<whereValue>" + Value + ")";
+    const string Where = @"(\s+WHERE\s+" + Condition + @"(\s+AND\s+" + Condition + @")*)?\s*;?\s*$";
     const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
     static readonly Regex Insert = new(@"^\s*INSERT\s+INTO\s+" + Table + @"\s*\((?<columns>[^)]*)\)\s*VALUES\s*\((?<values>\s*" + Value + @"\s*(,\s*" + Value + @"\s*)*)\)\s*;?\s*$", Options);
@@ -103,12 +104,21 @@ class SqlStandInTables
 
     IEnumerable<Dictionary<string, object?>> Matching(Match match, IDbCommand command)
     {
-        var rows = Rows(match);
-        if (!match.Groups["whereColumn"].Success)
-            return rows;
-        var column = match.Groups["whereColumn"].Value;
-        var value = Evaluate(match.Groups["whereValue"].Value, command);
-        return rows.Where(r => Equals(Convert.ToString(r.GetValueOrDefault(column), CultureInfo.InvariantCulture), Convert.ToString(value, CultureInfo.InvariantCulture)));
+        IEnumerable<Dictionary<string, object?>> rows = Rows(match);
+        for (var i = 0; i < match.Groups["whereColumn"].Captures.Count; i++)
+        {
+            var column = match.Groups["whereColumn"].Captures[i].Value;
+            var value = Convert.ToString(Evaluate(match.Groups["whereValue"].Captures[i].Value, command), CultureInfo.InvariantCulture);
+            var operation = match.Groups["whereOperator"].Captures[i].Value;
+            var like = operation == "=" ? null : new Regex("^" + Regex.Escape(value ?? "").Replace("%", ".*").Replace("_", ".") + "$", Options);
+            var negated = operation.StartsWith("NOT", StringComparison.OrdinalIgnoreCase);
+            rows = rows.Where(r =>
+            {
+                var cell = Convert.ToString(r.GetValueOrDefault(column), CultureInfo.InvariantCulture);
+                return like == null ? Equals(cell, value) : cell != null && like.IsMatch(cell) != negated;
+            });
+        }
+        return rows;
     }
 
     static string Column(string text) => text.Trim().Trim('[', ']');
