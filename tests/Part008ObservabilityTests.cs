@@ -16,6 +16,7 @@ using Octopus.Core.Infrastructure.BackgroundServices;
 using Octopus.Core.Model.Configuration;
 using Octopus.Core.Model.Kubernetes;
 using Octopus.Core.Model.Kubernetes.ArgoCD;
+using Octopus.Core.Model.Kubernetes.ArgoCD.Events;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Model.Machines.DeploymentTargets;
@@ -372,6 +373,11 @@ public class Part008ObservabilityTests(ServerFactory server)
         var watch = ((RecordingStreamConnectionManager<WatchApplicationResourcesResponse, WatchApplicationResourcesRequest>)scope.Resolve<IStreamConnectionManager<WatchApplicationResourcesResponse, WatchApplicationResourcesRequest>>())
             .Queued.Last(q => q.ConnectionId.Value == gateway.GrpcClientId.Value).Message;
         Assert.Equal(application.Uid.ToString(), Assert.Single(watch.Query).ApplicationUid.Value);
+
+        // The application no longer serves the instance's scope: what it brought there goes.
+        await scope.Resolve<IDomainEventPublisher>().Publish(new ArgoCDApplicationScopeModifiedDomainEvent(application, [new ArgoCDApplicationScopingIds(project, environment, null)]), None);
+        Assert.Empty(await own.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(instance.Id, None));
+        Assert.Empty(await own.Resolve<IArgoCDDesiredResourceRepository>().List(instance.Id, None));
     }
 
     [Fact]
