@@ -20,6 +20,9 @@ using Octopus.Core.Model.Kubernetes.ArgoCD.Events;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Model.Machines.DeploymentTargets;
+using Octopus.Core.Model.Machines.Endpoints;
+using Octopus.Core.Features.Telemetry.BehaviouralTelemetry.Amplitude;
+using Octopus.Observability.Features.Telemetry;
 using Octopus.Core.Model.Observability;
 using Octopus.Core.Persistence;
 using Octopus.Observability.Features.Events;
@@ -42,6 +45,7 @@ using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
 using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
 using Octopus.Server.MessageContracts.Features.Users;
@@ -70,6 +74,7 @@ public class Part008ObservabilityTests(ServerFactory server)
     {
         var space = new SpaceId(Unique("Spaces"));
         var machine = new DeploymentTarget(Unique("Machines"), space, "cluster");
+        machine.ChangeEndpoint(new KubernetesTentacleEndpoint(new KubernetesAgentDetails { AgentVersion = "2.4.1", KubernetesMonitorEnabled = true, KubernetesMonitorStatus = "Registered" }));
         await scope.Resolve<IDocumentStore<DeploymentTarget, string>>().Add(machine, None);
         var certificates = scope.Resolve<IDocumentStore<GrpcCertificateConfiguration, string>>();
         if (await certificates.GetOrNullAsync(GrpcCertificateConfiguration.SingletonId, None) == null)
@@ -210,6 +215,37 @@ public class Part008ObservabilityTests(ServerFactory server)
         var instance = await after.Resolve<ApplicationInstanceRepository>().TryGet(space, project, environment, null, None);
         Assert.Equal(web.ApplicationInstanceId, instance!.Id);
         Assert.Equal(ApplicationInstanceDeploymentStatus.Live, instance.DeploymentStatus);
+    }
+
+    [Fact]
+    public async Task TheUsageCollectorPostsTheFiguresOfALiveInstanceOnItsTargetAndSkipsOneStillWaiting()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var deployment = new Deployment(new DeploymentId(Unique("Deployments")), "Deploy", project, new ReleaseId(Unique("Releases")), environment, Unique("ServerTasks"));
+        await scope.Resolve<IDocumentStore<Deployment, DeploymentId>>().Add(deployment, None);
+        var web = (await Deploy(space, project, environment, machine, deployment.Id, "Deployment", "web")).UpdatedResource!;
+        var waiting = new DeploymentId(Unique("Deployments"));
+        await Deploy(space, new ProjectId(Unique("Projects")), environment, machine, waiting, "Deployment", "web");
+        await scope.Resolve<ApplicationInstanceRepository>().UpdateDeploymentStatus(web.ApplicationInstanceId, ApplicationInstanceDeploymentStatus.Live, None);
+        var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, "ready"), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
+        var pod = new ChildMonitoredResourceResource(present.ResourceId, present.ResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web-1"), new GroupVersionKindResource("", "v1", "Pod"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), Manifest("Pod", "web-1")) { KubernetesNamespace = new KubernetesNamespace("web") };
+        await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [pod], [], []), None);
+
+        await using var run = scope.BeginLifetimeScope();
+        await run.Resolve<IEnumerable<IPeriodicBackgroundService>>().OfType<KubernetesLiveStatusUsageCollectorBackgroundTask>().Single().DoWork(None);
+
+        var posted = ((RecordingAmplitudeAnalyticsService)scope.Resolve<IAmplitudeAnalyticsService>()).Posted;
+        Assert.DoesNotContain(posted, e => e.EventProperties.GetValueOrDefault("Deployment Id") == waiting.Value);
+        var figures = Assert.Single(posted, e => e.EventProperties.GetValueOrDefault("Deployment Id") == deployment.Id.Value).EventProperties;
+        Assert.Equal(nameof(ApplicationInstanceLiveStatus.Healthy), figures["Deployment Health"]);
+        Assert.Equal("1", figures["Resource Relationship Count"]);
+        Assert.Equal("2", figures["Applied Resource Count"]);
+        Assert.Equal(deployment.ReleaseId.Value, figures["Release Id"]);
+        Assert.Equal(machine.Value, figures["Machine Id"]);
+        Assert.Equal("KubernetesAgent", figures["Deployment Machine Type"]);
+        Assert.Equal("2.4.1", figures["Agent Version"]);
     }
 
     [Fact]

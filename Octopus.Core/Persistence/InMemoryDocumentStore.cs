@@ -52,8 +52,9 @@ public class InMemoryDocumentStore<TDocument, TKey> : IDocumentStore<TDocument, 
 
     public Task<TDocument?> GetOrNullAsync(TKey id, CancellationToken cancellationToken) => Task.FromResult(Find(id));
 
+    /// <summary>Each document found once, as a database reads the rows of the ids asked for; ids not found are left out.</summary>
     public Task<IReadOnlyList<TDocument>> GetManyAsync(IEnumerable<TKey> ids, CancellationToken cancellationToken)
-        => Task.FromResult<IReadOnlyList<TDocument>>(ids.Select(Find).OfType<TDocument>().ToList());
+        => Task.FromResult<IReadOnlyList<TDocument>>(ids.Distinct().Select(Find).OfType<TDocument>().ToList());
 
     TDocument? Find(TKey id)
     {

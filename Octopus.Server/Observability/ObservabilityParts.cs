@@ -74,6 +74,7 @@ static class ObservabilityParts
         builder.RegisterType<KubernetesLiveObjectStatusManifestManifestArtifactDirectorySizeRecorder>().As<IKubernetesLiveObjectStatusManifestArtifactDirectorySizeRecorder>().InstancePerRootLifetimeScope();
         builder.RegisterType<KubernetesMonitorCache>().InstancePerRootLifetimeScope();
         builder.RegisterType<CleanupOrphanedManifestBackgroundTask>().As<IPeriodicBackgroundService>().InstancePerLifetimeScope();
+        builder.RegisterType<KubernetesLiveStatusUsageCollectorBackgroundTask>().As<IPeriodicBackgroundService>().InstancePerLifetimeScope();
         // The gauge is made in the producer's constructor, so the container makes the producer when it is built.
         builder.RegisterType<KubernetesLiveObjectStatusManifestArtifactDirectorySizeMetricProducer>().As<IMetricProducer>().SingleInstance().AutoActivate();
 

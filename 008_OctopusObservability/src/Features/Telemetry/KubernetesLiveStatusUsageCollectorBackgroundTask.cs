@@ -7,7 +7,6 @@ using NodaTime.Extensions;
 using Octopus.Core.Features.AgentCapabilities;
 using Octopus.Core.Features.Telemetry.BehaviouralTelemetry.Amplitude;
 using Octopus.Core.Features.Telemetry.BehaviouralTelemetry.Events;
-using Octopus.Core.Features.Telemetry.BehaviouralTelemetry.Events.Builders.ExtensionMethods;
 using Octopus.Core.Infrastructure.BackgroundServices;
 using Octopus.Core.Model.Machines.DeploymentTargets;
 using Octopus.Core.Model.Machines.Endpoints;
@@ -88,13 +87,13 @@ namespace Octopus.Observability.Features.Telemetry
             var childResourcesCountByApplicationInstance = await childResourceRepository.GetResourceCountPerApplicationInstance(applicationInstanceIds, cancellationToken);
 
             var desiredResourceDeploymentIds = desiredResourceInfoByApplicationInstance.SelectMany(d => d.Value.DeploymentIds).ToArray();
-            // TryGetMany drops IDs it cannot load, so a deployment can be absent from the
+            // GetManyAsync drops IDs it cannot load, so a deployment can be absent from the
             // dictionary; the event falls back to a placeholder release ID for those.
-            var deployments = await deploymentDocumentStore.ForAllSpacePartitions("Background task runs for all spaces at once").TryGetManyAsync(desiredResourceDeploymentIds, cancellationToken);
+            var deployments = await deploymentDocumentStore.ForAllSpacePartitions("Background task runs for all spaces at once").GetManyAsync(desiredResourceDeploymentIds, cancellationToken);
             var deploymentsByDeploymentId = deployments.ToDictionary(d => d.Id);
 
             var deploymentTargetIds = desiredResourceInfoByApplicationInstance.SelectMany(d => d.Value.ResourceSourceIds).Select(id => id.Value).ToArray();
-            var deploymentTargets = (await deploymentTargetStore.ForAllSpacePartitions("Background task runs for all spaces at once").TryGetManyAsync(deploymentTargetIds, cancellationToken)).ToDictionary(t => t.Id.ToMachineId());
+            var deploymentTargets = (await deploymentTargetStore.ForAllSpacePartitions("Background task runs for all spaces at once").GetManyAsync(deploymentTargetIds, cancellationToken)).ToDictionary(t => t.Id.ToMachineId());
 
             // Lazy filter: it is evaluated while the loop runs, against the same desired resource
             // dictionary that the loop reads.
@@ -202,7 +201,7 @@ namespace Octopus.Observability.Features.Telemetry
         }
 
         /// <summary>
-        /// Returns true for instances that must not be reported: deleting, not OutOfDate, without
+        /// Returns true for instances that must not be reported: deleting, not Live, without
         /// desired resources, or with more than one deployment ID.
         /// </summary>
         static bool IgnoreApplicationInstance(ApplicationInstance applicationInstance, Dictionary<ApplicationInstanceId, DesiredResourcesAnalyticInformation> desiredResourceInfoByApplicationInstance)
@@ -213,8 +212,8 @@ namespace Octopus.Observability.Features.Telemetry
                 return true;
             }
 
-            // Only OutOfDate instances are reported; any other status is skipped.
-            if (applicationInstance.DeploymentStatus != DeploymentStatus.OutOfDate)
+            // Only Live instances are reported; any other status is skipped.
+            if (applicationInstance.DeploymentStatus != ApplicationInstanceDeploymentStatus.Live)
             {
                 return true;
             }

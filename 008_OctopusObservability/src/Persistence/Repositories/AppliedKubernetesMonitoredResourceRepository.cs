@@ -571,14 +571,15 @@ namespace Octopus.Observability.Persistence.Repositories
         /// </summary>
         public async Task<Dictionary<ApplicationInstanceId, HealthStatusCode[]>> GetDistinctHealthStatusesPerApplicationInstance(ICollection<ApplicationInstanceId> applicationInstanceIds, CancellationToken cancellationToken)
         {
-            return await dbContext.AppliedKubernetesMonitoredResources
+            var resources = await dbContext.AppliedKubernetesMonitoredResources
                 .AsNoTracking()
                 .Where(x => applicationInstanceIds.Contains(x.ApplicationInstanceId))
+                .ToListAsync(cancellationToken);
+            return resources
                 .GroupBy(res => res.ApplicationInstanceId, resource => resource.HealthStatus)
-                .ToDictionaryAsync(
+                .ToDictionary(
                     group => group.Key,
-                    group => group.Select(g => g.Code).Distinct().ToArray(),
-                    cancellationToken);
+                    group => group.Select(g => g.Code).Distinct().ToArray());
         }
 
         /// <summary>

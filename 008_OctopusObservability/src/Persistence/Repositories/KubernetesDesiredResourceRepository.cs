@@ -249,17 +249,19 @@ WHEN NOT MATCHED THEN
             ICollection<ApplicationInstanceId> applicationInstanceIds,
             CancellationToken cancellationToken)
         {
-            return await dbContext.DesiredResources
+            // The rows are grouped after the fetch, as EF Core does for a final GroupBy on a
+            // relational provider (the InMemory provider does not translate one).
+            var resources = await dbContext.DesiredResources
                                   .AsNoTracking()
                                   .OfType<KubernetesDesiredResource>()
                                   .Where(r => applicationInstanceIds.Contains(r.ApplicationInstanceId))
-                                  .GroupBy(res => res.ApplicationInstanceId)
-                                  .ToDictionaryAsync(group => group.Key, 
+                                  .ToListAsync(cancellationToken);
+            return resources.GroupBy(res => res.ApplicationInstanceId)
+                                  .ToDictionary(group => group.Key, 
                                       group => new DesiredResourcesAnalyticInformation(
                                        @group.Count(),
                                        @group.Select(g => g.DeploymentId).Distinct().ToArray(),
-                                       @group.Select(g => g.ResourceSourceId).Distinct().ToArray()),
-                                  cancellationToken);
+                                       @group.Select(g => g.ResourceSourceId).Distinct().ToArray()));
         }
     }
 }

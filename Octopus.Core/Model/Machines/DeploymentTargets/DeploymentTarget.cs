@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Model.Spaces;
 using Octopus.Data.Model;
+using Octopus.Server.Extensibility.Sashimi.Server.Contracts;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -17,6 +18,7 @@ public class DeploymentTarget(string id, SpaceId spaceId, string name) : IId, IN
     public string Name { get; private set; } = name;
     public string? MachinePolicyId { get; private set; }
     public Endpoint? Endpoint { get; private set; }
+    public DeploymentTargetType? DeploymentTargetType => Endpoint?.DeploymentTargetType;
     public ReferenceCollection<DeploymentEnvironmentId> EnvironmentIds { get; private set; } = new();
     public ReferenceCollection Roles { get; private set; } = new();
     public ReferenceCollection<TenantId> TenantIds { get; private set; } = new();
