@@ -188,11 +188,11 @@ public class Part005ImportExportTests(ServerFactory server)
         var runbook = new Runbook("Runbooks-3", spaceId, new ProjectId("Projects-12"), "Tidy") { Environments = { new DeploymentEnvironmentId("Environments-1") } };
         var log = scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-export-ids"));
 
-        scope.Resolve<IExportDocumentIdWriter>().UpdateDocumentIds([new ExportDocument<Project>(project), new ExportDocument<Runbook>(runbook)], log);
+        scope.Resolve<IExportDocumentIdWriter>().UpdateDocumentIds([new ExportDocument<Project>(project), new ExportDocument<Runbook, RunbookIdentifier>(runbook)], log);
 
         const string obscured = "-" + ExportDocumentIdBase.WellKnownIdSuffix;
         Assert.Equal(("Projects-12" + obscured, "Projects-12 site", "variableset-Projects-12"), (project.Id, project.Name, project.VariableSetId));
-        Assert.Equal(("Runbooks-3" + obscured, "Projects-12" + obscured), (runbook.Id, runbook.ProjectId.Value));
+        Assert.Equal(("Runbooks-3" + obscured, "Projects-12" + obscured), (runbook.Id.Value, runbook.ProjectId.Value));
         Assert.Equal(["Environments-1" + obscured], runbook.Environments.Select(e => e.Value));
         Assert.Equal("Projects-12", ExportDocumentIdBase.UnobscureId(project.Id));
     }

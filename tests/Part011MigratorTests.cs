@@ -56,7 +56,7 @@ public class Part011MigratorTests : IDisposable
             new DeploymentProcess(DeploymentProcessDatabaseId.DeriveFromProjectId(projectId).Value, Space, projectId) { Steps = [new DeploymentStep { Name = "Greet", Actions = [action] }] }, None);
     }
 
-    /// <summary>A source server holding two projects and a server task with its log.</summary>
+    /// <summary>A source server holding two projects (Web with a runbook and its process) and a server task with its log.</summary>
     async Task<IServiceProvider> SourceWithTwoProjectsAndATaskLog()
     {
         var source = NewServer("source");
@@ -64,6 +64,8 @@ public class Part011MigratorTests : IDisposable
         await Store<IDocumentStore<Feed, string>>(source).Add(new OctopusProjectFeed(Space, Feed.BuiltInReleases, "Octopus Server Releases", "octopus-server-releases"), None);
         await AddProject(source, "Projects-1", "Web");
         await AddProject(source, "Projects-2", "Api");
+        await Store<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>(source).Add(new RunbookProcess("RunbookProcess-Runbooks-1", Space, new ProjectId("Projects-1")) { OwnerId = "Runbooks-1", RunbookId = "Runbooks-1" }, None);
+        await Store<IDocumentStore<Runbook, RunbookIdentifier>>(source).Add(new Runbook("Runbooks-1", Space, new ProjectId("Projects-1"), "Restart") { RunbookProcessId = "RunbookProcess-Runbooks-1" }, None);
         await Store<IDocumentStore<ServerTask, string>>(source).Add(new ServerTask("ServerTasks-7", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space }, None);
         var logs = Store<IOctopusPaths>(source).TaskLogDirectory;
         Directory.CreateDirectory(logs);
@@ -114,6 +116,9 @@ public class Part011MigratorTests : IDisposable
         var web = Projects(destination).Single(p => p.Name == "Web");
         var process = Store<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>(destination).Query().Single(p => p.OwnerId == web.Id);
         Assert.Equal("echo Web", process.Steps.Single().Actions.Single().Properties[SpecialVariables.Action.Script.ScriptBody].Value);
+        var runbook = Store<IDocumentStore<Runbook, RunbookIdentifier>>(destination).Query().Single();
+        Assert.Equal(("Restart", web.Id), (runbook.Name, runbook.ProjectId.Value));
+        Assert.Equal(runbook.Id.Value, Store<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>(destination).Query().Single(p => p.Id.Value == runbook.RunbookProcessId).OwnerId);
         var task = Store<IDocumentStore<ServerTask, string>>(destination).Query().Single();
         var log = Directory.GetFiles(Store<IOctopusPaths>(destination).TaskLogDirectory).Single();
         Assert.StartsWith(task.Id.ToLowerInvariant() + "_abc", Path.GetFileName(log));

@@ -120,7 +120,7 @@ public class Part016CreateExecutionsTests(ServerFactory server)
     {
         await Seed(n);
         await server.Services.GetRequiredService<IDocumentStore<RunbookSnapshot, string>>().Add(new RunbookSnapshot($"RunbookSnapshots-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}"), "Snapshot 1"), CancellationToken.None);
-        await server.Services.GetRequiredService<IDocumentStore<Runbook, string>>().Add(new Runbook($"Runbooks-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}"), "Restart") { PublishedRunbookSnapshotId = $"RunbookSnapshots-16{n}" }, CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<Runbook, RunbookIdentifier>>().Add(new Runbook($"Runbooks-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}"), "Restart") { PublishedRunbookSnapshotId = $"RunbookSnapshots-16{n}" }, CancellationToken.None);
     }
 
     [Fact]

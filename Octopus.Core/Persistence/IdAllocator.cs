@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Octopus.Core.Util;
 using Octopus.Data.Model;
 using Octopus.TinyTypes;
 
@@ -36,7 +37,7 @@ public class IdAllocator : IIdAllocator
             : keyType == typeof(int) ? (int)number
             : keyType == typeof(long) ? number
             : keyType == typeof(Guid) ? Guid.CreateVersion7()
-            : typeof(TinyType<string>).IsAssignableFrom(keyType) ? TinyType<string>.Create(keyType, name)
+            : typeof(TinyType<string>).IsAssignableFrom(keyType) ? TinyType<string>.Create(keyType.ToDatabaseKeyType(), name)
             : typeof(TinyType<Guid>).IsAssignableFrom(keyType) ? TinyType<Guid>.Create(keyType, Guid.CreateVersion7())
             : throw new NotSupportedException($"Ids of type {keyType.Name} cannot be allocated");
     }

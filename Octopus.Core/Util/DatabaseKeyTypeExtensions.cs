@@ -14,9 +14,10 @@ public static class DatabaseKeyTypeExtensions
     {
         if (typeof(TKey) == typeof(string))
             return (TKey)(object)id;
-        var concrete = typeof(TKey).IsAbstract
-            ? typeof(TKey).Assembly.GetTypes().First(t => !t.IsAbstract && typeof(TKey).IsAssignableFrom(t) && typeof(IDatabaseId).IsAssignableFrom(t))
-            : typeof(TKey);
-        return (TKey)Activator.CreateInstance(concrete, id)!;
+        return (TKey)Activator.CreateInstance(typeof(TKey).ToDatabaseKeyType(), id)!;
     }
+
+    /// <summary>The type a key is made as: the key type itself, or for an abstract id type, its database id.</summary>
+    public static Type ToDatabaseKeyType(this Type keyType)
+        => keyType.IsAbstract ? keyType.Assembly.GetTypes().First(t => !t.IsAbstract && keyType.IsAssignableFrom(t) && typeof(IDatabaseId).IsAssignableFrom(t)) : keyType;
 }

@@ -13,7 +13,7 @@ using Octopus.Server.MessageContracts.Features.Projects.Runbooks;
 namespace Octopus.Core.Features.Runbooks;
 
 /// <summary>The runbook of the name given (any case) in the project of the name given.</summary>
-public class GetRunbookByNameRequestV1Handler(IReadOnlyDocumentStore<Project, string> projects, IReadOnlyDocumentStore<Runbook, string> runbooks)
+public class GetRunbookByNameRequestV1Handler(IReadOnlyDocumentStore<Project, string> projects, IReadOnlyDocumentStore<Runbook, RunbookIdentifier> runbooks)
     : IHandleRequest<GetRunbookByNameRequestV1, GetRunbookByNameResponseV1>
 {
     public Task<GetRunbookByNameResponseV1> Handle(GetRunbookByNameRequestV1 request, CancellationToken cancellationToken)
@@ -22,6 +22,6 @@ public class GetRunbookByNameRequestV1Handler(IReadOnlyDocumentStore<Project, st
         var projectId = project.Id.ToProjectId();
         var runbook = runbooks.Query().AsEnumerable().FirstOrDefault(r => r.ProjectId == projectId && string.Equals(r.Name, request.RunbookName?.Value, StringComparison.OrdinalIgnoreCase))
                       ?? throw new EntityNotFoundException($"The runbook '{request.RunbookName}' of project '{project.Name}' was not found.");
-        return Task.FromResult(new GetRunbookByNameResponseV1(new RunbookResource { Id = runbook.Id, Name = runbook.Name, SpaceId = runbook.SpaceId, ProjectId = runbook.ProjectId }));
+        return Task.FromResult(new GetRunbookByNameResponseV1(new RunbookResource { Id = runbook.Id.Value, Name = runbook.Name, SpaceId = runbook.SpaceId, ProjectId = runbook.ProjectId }));
     }
 }

@@ -29,8 +29,8 @@ public class RunGitRunbookCommandHandler(
 {
     public async Task<RunGitRunbookResponse> Handle(RunGitRunbookCommand command, CancellationToken cancellationToken)
     {
-        var (runbook, _) = GetRunbookByNameInGitRequestV1Handler.Find(repository, command.ProjectId, command.GitRef, r => r.Id == command.RunbookId.Value, command.RunbookId.Value);
-        var snapshot = new RunbookSnapshot(await snapshots.AllocateId(cancellationToken), runbook.SpaceId, runbook.ProjectId, command.GitRef.Value) { GitRef = command.GitRef.Value, RunbookId = runbook.Id };
+        var (runbook, _) = GetRunbookByNameInGitRequestV1Handler.Find(repository, command.ProjectId, command.GitRef, r => r.Id.Value == command.RunbookId.Value, command.RunbookId.Value);
+        var snapshot = new RunbookSnapshot(await snapshots.AllocateId(cancellationToken), runbook.SpaceId, runbook.ProjectId, command.GitRef.Value) { GitRef = command.GitRef.Value, RunbookId = runbook.Id.Value };
         await snapshots.Add(snapshot, cancellationToken);
 
         var runs = new List<RunbookRunResource>();
@@ -47,7 +47,7 @@ public class RunGitRunbookCommandHandler(
             };
             await tasks.Add(task, cancellationToken);
 
-            var run = new RunbookRun(runId, $"Run {runbook.Name}", runbook.Name, snapshot.Id, runbook.ProjectId, item.EnvironmentId, task.Id) { RunbookId = runbook.Id, TenantId = item.TenantId };
+            var run = new RunbookRun(runId, $"Run {runbook.Name}", runbook.Name, snapshot.Id, runbook.ProjectId, item.EnvironmentId, task.Id) { RunbookId = runbook.Id.Value, TenantId = item.TenantId };
             await runbookRuns.Add(run, cancellationToken);
             runs.Add(new RunbookRunResource { Id = run.Id, SpaceId = runbook.SpaceId, ProjectId = run.ProjectId, RunbookSnapshotId = run.RunbookSnapshotId, FrozenRunbookProcessId = run.FrozenRunbookProcessId, TaskId = task.Id.ToServerTaskId() });
         }

@@ -21,7 +21,7 @@ namespace Octopus.Core.Features.Runbooks;
 /// carry the command's choices.
 /// </summary>
 public class RunRunbookCommandV1Handler(
-    IReadOnlyDocumentStore<Runbook, string> runbooks,
+    IReadOnlyDocumentStore<Runbook, RunbookIdentifier> runbooks,
     IReadOnlyDocumentStore<RunbookSnapshot, string> snapshots,
     IReadOnlyDocumentStore<DeploymentEnvironmentBase, string> environments,
     IDocumentStore<RunbookRun, string> runbookRuns,
@@ -30,7 +30,7 @@ public class RunRunbookCommandV1Handler(
 {
     public async Task<RunRunbookResponseV1> Handle(RunRunbookCommandV1 command, CancellationToken cancellationToken)
     {
-        var runbook = await runbooks.GetAsync(command.RunbookId.Value, cancellationToken);
+        var runbook = await runbooks.GetAsync(new RunbookDatabaseId(command.RunbookId.Value), cancellationToken);
         var snapshot = FindSnapshot(runbook, command.UseDefaultSnapshot ? null : command.RunbookSnapshotNameOrId);
 
         var runs = new List<RunbookRunResource>();
@@ -48,7 +48,7 @@ public class RunRunbookCommandV1Handler(
             };
             await tasks.Add(task, cancellationToken);
 
-            var run = new RunbookRun(runId, $"Run {runbook.Name}", runbook.Name, snapshot.Id, runbook.ProjectId, environmentId, task.Id) { RunbookId = runbook.Id, TenantId = command.TenantId };
+            var run = new RunbookRun(runId, $"Run {runbook.Name}", runbook.Name, snapshot.Id, runbook.ProjectId, environmentId, task.Id) { RunbookId = runbook.Id.Value, TenantId = command.TenantId };
             await runbookRuns.Add(run, cancellationToken);
             runs.Add(new RunbookRunResource { Id = run.Id, SpaceId = runbook.SpaceId, ProjectId = run.ProjectId, RunbookSnapshotId = run.RunbookSnapshotId, FrozenRunbookProcessId = run.FrozenRunbookProcessId, TaskId = task.Id.ToServerTaskId() });
         }

@@ -11,9 +11,9 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 namespace Octopus.Core.Model.Projects;
 
 /// <summary>A runbook of a project, and the snapshot of it that is published (run by default).</summary>
-public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IId, INamed, IId<RunbookIdentifier>, IRunbook
+public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string name) : IDocument<RunbookIdentifier>, IRunbook
 {
-    public string Id { get; private set; } = id;
+    public RunbookIdentifier Id { get; private set; } = new RunbookDatabaseId(id);
     public SpaceId SpaceId { get; private set; } = spaceId;
     public ProjectId ProjectId { get; private set; } = projectId;
     public string Name { get; } = name;
@@ -28,8 +28,6 @@ public class Runbook(string id, SpaceId spaceId, ProjectId projectId, string nam
     public IEnumerable<string> GetTagIds() => RunbookTags.Select(t => t.TagId);
     public void ChangeTags(IEnumerable<RunbookTag> tags) => RunbookTags = tags.ToList();
     public ReferenceCollection<DeploymentEnvironmentId> Environments { get; init; } = new();
-
-    RunbookIdentifier IId<RunbookIdentifier>.Id => new(Id);
 
     public void ChangeProjectId(ProjectId projectId) => ProjectId = projectId;
     public void ChangeRunbookProcessId(string runbookProcessId) => RunbookProcessId = runbookProcessId;

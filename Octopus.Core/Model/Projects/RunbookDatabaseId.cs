@@ -1,4 +1,6 @@
+using Octopus.Core.Persistence;
+
 namespace Octopus.Core.Model.Projects;
 
 /// <summary>A runbook identified by its stored document id.</summary>
-public class RunbookDatabaseId(string value) : RunbookIdentifier(value);
+public class RunbookDatabaseId(string value) : RunbookIdentifier(value), IDatabaseId;

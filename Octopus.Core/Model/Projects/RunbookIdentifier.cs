@@ -1,9 +1,10 @@
+using Octopus.Core.Persistence;
 using Octopus.TinyTypes;
 
 namespace Octopus.Core.Model.Projects;
 
 /// <summary>The id of a runbook.</summary>
-public class RunbookIdentifier(string value) : CaseInsensitiveStringTinyType(value)
+public abstract class RunbookIdentifier(string value) : CaseInsensitiveStringTinyType(value), IPersistenceTypedId
 {
     public string ToLegacyStringId() => Value;
 }
