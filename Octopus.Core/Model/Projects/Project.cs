@@ -55,8 +55,8 @@ namespace Octopus.Core.Model.Projects
         public void ChangeAutoCreateRelease(bool autoCreateRelease) => AutoCreateRelease = autoCreateRelease;
         public void ChangeReleaseCreationStrategy(ReleaseCreationStrategy? strategy) => ReleaseCreationStrategy = strategy;
         public void ChangeClonedFromProjectId(string? projectId) => ClonedFromProjectId = projectId;
-        public void ChangeProvisioningRunbook(Runbook? runbook) => ProvisioningRunbookId = runbook?.Id.ToRunbookId();
-        public void ChangeDeprovisioningRunbook(Runbook? runbook) => DeprovisioningRunbookId = runbook?.Id.ToRunbookId();
+        public void ChangeProvisioningRunbook(Runbook? runbook) => ProvisioningRunbookId = runbook?.Id.Value.ToRunbookId();
+        public void ChangeDeprovisioningRunbook(Runbook? runbook) => DeprovisioningRunbookId = runbook?.Id.Value.ToRunbookId();
         public IEnumerable<string> GetTagIds() => ProjectTags.Select(t => t.TagId);
         public void ChangeTags(IEnumerable<ProjectTag> tags) => ProjectTags = tags.ToList();
 

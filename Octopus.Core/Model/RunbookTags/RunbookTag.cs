@@ -1,4 +1,6 @@
+using Octopus.Core.Model.Projects;
+
 namespace Octopus.Core.Model.RunbookTags;
 
 /// <summary>A tag (its canonical id, "Tag set/Tag") given to a runbook.</summary>
-public record RunbookTag(string RunbookId, string TagId);
+public record RunbookTag(RunbookIdentifier RunbookId, string TagId);
