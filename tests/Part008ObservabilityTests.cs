@@ -171,6 +171,35 @@ public class Part008ObservabilityTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task TheSpaceDashboardShowsTheStatusAnAgentReportedForTheProjectsItsNameFilterFinds()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var group = new ProjectGroup(Unique("ProjectGroups"), space, "Web services", "web-services");
+        await scope.Resolve<IDocumentStore<ProjectGroup, string>>().Add(group, None);
+        var projects = scope.Resolve<IDocumentStore<Project, string>>();
+        await projects.Add(new Project(project.Value, "Storefront_1", space) { ProjectGroupId = group.Id }, None);
+        var otherGroup = new ProjectGroup(Unique("ProjectGroups"), space, "Shops", "shops");
+        await scope.Resolve<IDocumentStore<ProjectGroup, string>>().Add(otherGroup, None);
+        await projects.Add(new Project(Unique("Projects"), "Storefront11", space) { ProjectGroupId = otherGroup.Id }, None);
+        var web = (await Deploy(space, project, environment, machine, new DeploymentId(Unique("Deployments")), "Deployment", "web")).UpdatedResource!;
+        await scope.Resolve<ApplicationInstanceRepository>().UpdateDeploymentStatus(web.ApplicationInstanceId, ApplicationInstanceDeploymentStatus.Live, None);
+        var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Degraded, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
+        await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [], []), None);
+
+        // The filter's underscore is a character to find, not LIKE's any one character: the other group is not shown.
+        var dashboard = await Mediator.Request(new GetProjectsDashboardLiveStatusBffRequest(space, "front_"), None);
+
+        Assert.True(dashboard.LiveStatusAvailableForSpace);
+        Assert.False(dashboard.HasKubernetesTargetsWithoutLiveStatusCapabilities);
+        var shown = Assert.Single(Assert.Single(dashboard.ProjectGroups).Projects);
+        Assert.Equal(project, shown.ProjectId);
+        var status = Assert.Single(shown.Environments);
+        Assert.Equal(environment, status.EnvironmentId);
+        Assert.Equal(nameof(ApplicationInstanceLiveStatus.Degraded), status.Status);
+    }
+
+    [Fact]
     public async Task DeletingAProjectRemovesItsInstancesWithTheirResourcesAndLeavesAnotherProjectsInstance()
     {
         var (space, machine, _, project, environment) = await MonitoredTarget();

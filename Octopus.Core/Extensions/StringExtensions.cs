@@ -10,4 +10,8 @@ public static class StringExtensions
 
     /// <summary>The member of the enum named by the string (case ignored).</summary>
     public static TEnum ToEnum<TEnum>(this string value) where TEnum : struct, Enum => Enum.Parse<TEnum>(value, true);
+
+    /// <summary>A LIKE pattern matching the value anywhere, its wildcard characters taken literally.</summary>
+    public static string ToLikeParameter(this string value)
+        => "%" + value.Replace("[", "[[]").Replace("%", "[%]").Replace("_", "[_]") + "%";
 }

@@ -1,3 +1,4 @@
+using Octopus.Core.Security.Permissions;
 using Octopus.Core.Spaces;
 
 namespace Octopus.Core.RelationalStorage;
@@ -7,4 +8,5 @@ public interface IOctopusQueryExecutor : IReadQueryExecutor
 {
     IOctopusQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions);
     TKey AllocateId<TDocument, TKey>() where TDocument : class, Octopus.Data.Model.IId<TKey>;
+    IAccessChecker<TRequest> GetAccessChecker<TRequest>();
 }

@@ -1,9 +1,11 @@
 using System;
+using Autofac;
 using System.Collections.Generic;
 using System.Linq;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Persistence;
+using Octopus.Core.Security.Permissions;
 using Octopus.Core.Spaces;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -18,20 +20,30 @@ public class InMemoryQueryExecutor : IOctopusQueryExecutor, IWriteQueryExecutor
 {
     readonly InMemoryDocumentStorage storage;
     readonly SpaceId? spaceId;
+    readonly ILifetimeScope? scope;
 
-    public InMemoryQueryExecutor(InMemoryDocumentStorage storage) : this(storage, null)
+    public InMemoryQueryExecutor(InMemoryDocumentStorage storage) : this(storage, null, null)
     {
     }
 
-    InMemoryQueryExecutor(InMemoryDocumentStorage storage, SpaceId? spaceId)
+    /// <summary>The unit of work's executor, which hands out the access checkers of its scope.</summary>
+    public InMemoryQueryExecutor(InMemoryDocumentStorage storage, ILifetimeScope scope) : this(storage, null, scope)
+    {
+    }
+
+    InMemoryQueryExecutor(InMemoryDocumentStorage storage, SpaceId? spaceId, ILifetimeScope? scope)
     {
         this.storage = storage;
         this.spaceId = spaceId;
+        this.scope = scope;
     }
 
-    public IOctopusQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions) => new InMemoryQueryExecutor(storage, spacePartitions.SpaceId);
+    public IOctopusQueryExecutor ForSpaceContext(SpacePartitionsDefinition spacePartitions) => new InMemoryQueryExecutor(storage, spacePartitions.SpaceId, scope);
 
     public TKey AllocateId<TDocument, TKey>() where TDocument : class, IId<TKey> => new IdAllocator(storage).AllocateId<TDocument, TKey>();
+
+    public IAccessChecker<TRequest> GetAccessChecker<TRequest>()
+        => (scope ?? throw new InvalidOperationException("This executor was made outside a unit of work, so it has no access checkers.")).Resolve<IAccessChecker<TRequest>>();
 
     bool InScope(object document)
         => spaceId == null || document is not IMayHaveSpace mayHaveSpace || mayHaveSpace.SpaceId == null || mayHaveSpace.SpaceId == spaceId;

@@ -5,6 +5,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using NServiceBus;
 using Octopus.Core.Infrastructure.DomainEvents;
+using Octopus.Core.Features.DashboardConfiguration;
 using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 using Octopus.Core.Grpc.Authentication;
@@ -32,8 +33,7 @@ using Octopus.Server.Extensibility.Mediator;
 namespace Octopus.Server.Observability;
 
 /// <summary>
-/// Part 008 until its ObservabilityModule can come in (it registers the dashboard data source, which
-/// is still left out of the build): what the module registers of the rest, the handlers of its commands, requests and events,
+/// Part 008 until its ObservabilityModule can come in: what the module registers, the handlers of its commands, requests and events,
 /// and the core services they take. The agents' and gateways' streams are the core's recording stand-in.
 /// </summary>
 static class ObservabilityParts
@@ -54,6 +54,7 @@ static class ObservabilityParts
         builder.RegisterType<ArgoCDDesiredResourceRepository>().AsSelf().As<IArgoCDDesiredResourceRepository>().InstancePerLifetimeScope();
         builder.RegisterType<ChildKubernetesMonitoredResourceRepository>().AsSelf().As<IChildKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
         builder.RegisterType<AppliedKubernetesMonitoredResourceRepository>().AsSelf().As<IAppliedKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
+        builder.RegisterType<LiveStatusDashboardDataSource>().As<ILiveStatusDashboardDataSource>().InstancePerLifetimeScope();
         builder.RegisterType<ApplicationInstanceStatusCache>().InstancePerLifetimeScope();
         builder.RegisterType<AttachmentStoreManifestRepository>().As<IAttachmentStoreManifestRepository>();
         builder.RegisterType<DatabaseManifestRepository>().As<IDatabaseManifestRepository>();
@@ -96,6 +97,7 @@ static class ObservabilityParts
         builder.RegisterType<LiveStatusMetricProducer>().AsSelf().SingleInstance();
         builder.Register(_ => new Meter(LiveStatusMetricProducer.MeterName)).SingleInstance();
         builder.RegisterType<ManifestNormalizer>().AsSelf().SingleInstance();
+        builder.RegisterType<LoadDashboardConfiguration>().AsSelf().InstancePerLifetimeScope();
         builder.RegisterInstance(NodaTime.SystemClock.Instance).As<NodaTime.IClock>();
         builder.RegisterType<AppliedManifestProcessor>().AsSelf().SingleInstance();
         builder.RegisterType<GrpcClientCache>().As<IGrpcClientCache>().SingleInstance();

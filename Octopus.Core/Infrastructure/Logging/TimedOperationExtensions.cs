@@ -14,6 +14,9 @@ public static class TimedOperationExtensions
         readonly Stopwatch stopwatch = Stopwatch.StartNew();
         bool completed;
 
+        /// <summary>The level is verbose here, whatever is asked.</summary>
+        public TimedOperation WithLogEventLevel() => this;
+
         public void Complete()
         {
             completed = true;

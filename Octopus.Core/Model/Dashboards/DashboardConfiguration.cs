@@ -14,6 +14,8 @@ public class DashboardConfiguration(string id, SpaceId spaceId, string name, str
     public string UserId { get; private set; } = userId;
     public List<string> IncludedEnvironmentIds { get; private set; } = [];
     public List<string> IncludedProjectIds { get; private set; } = [];
+    public List<string> IncludedProjectGroupIds { get; private set; } = [];
+    public List<string> IncludedTenantIds { get; private set; } = [];
     public List<string> TenantTags { get; private set; } = [];
 
     SpaceId? IMayHaveSpace.SpaceId => SpaceId;

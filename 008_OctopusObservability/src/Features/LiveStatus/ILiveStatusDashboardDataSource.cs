@@ -3,10 +3,8 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
-using Octopus.Core.Features.LiveStatus.PersistentState;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
-using Octopus.Server.MessageContracts.Exceptions;
 
 namespace Octopus.Observability.Features.LiveStatus;
 

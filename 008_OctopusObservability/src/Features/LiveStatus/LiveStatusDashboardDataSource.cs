@@ -4,20 +4,16 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
+using EF = Microsoft.EntityFrameworkCore.EF;
 using Octopus.CoreUtilities.Extensions;
-using Octopus.Core.Adapters.Json;
 using Octopus.Core.Extensions;
 using Octopus.Core.Features.DashboardConfiguration;
 using Octopus.Core.Features.Dashboard.Bff.Mapping;
-using Octopus.Core.Features.InfrastructureAccounts;
 using Octopus.Core.Features.Machines;
 using Octopus.Core.Infrastructure.Logging;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Persistence;
-using Octopus.Core.Persistence.ApiClientObject;
 using Octopus.Core.Persistence.Database;
-using Octopus.Core.Persistence.QuerySerialization;
 using Octopus.Core.RelationalStorage;
 using Octopus.Core.Features.Tenants;
 using Octopus.Core.Security.Restrictions.ModelRestrictionMap.Observability;
@@ -31,7 +27,9 @@ using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.MessageContracts.Features.TagSets;
 using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
+using Octopus.Server.MessageContracts.Features.ProjectGroups;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Serilog;
 
 namespace Octopus.Observability.Features.LiveStatus;
@@ -52,8 +50,9 @@ public class LiveStatusDashboardDataSource : ILiveStatusDashboardDataSource
     private readonly IReadOnlyDocumentStore<Core.Model.Tenants.Tenant, string> tenantDocumentStore;
     private readonly IReadOnlyDocumentStore<Core.Model.Environments.StaticDeploymentEnvironment, string> deploymentEnvironmentDocumentStore;
     private readonly IReadOnlyDocumentStore<Core.Model.Kubernetes.ArgoCD.ArgoCDGateway, ArgoCDGatewayId> argoCDGatewayDocumentStore;
+    private readonly IReadOnlyDocumentStore<Core.Model.Projects.ProjectGroup, string> projectGroupStore;
+    private readonly IReadOnlyDocumentStore<Core.Model.Projects.Deployment, DeploymentId> deploymentStore;
     private readonly IOctopusQueryExecutor queryExecutor;
-    private readonly IOctopusDbContextProvider dbContextProvider;
     private readonly ILogger logger;
 
     public LiveStatusDashboardDataSource(
@@ -66,8 +65,9 @@ public class LiveStatusDashboardDataSource : ILiveStatusDashboardDataSource
         IReadOnlyDocumentStore<Core.Model.Environments.StaticDeploymentEnvironment, string> deploymentEnvironmentDocumentStore,
         IReadOnlyDocumentStore<Core.Model.Kubernetes.ArgoCD.ArgoCDGateway, ArgoCDGatewayId> argoCDGatewayDocumentStore,
         IReadOnlyDocumentStore<Core.Model.Observability.KubernetesMonitor, KubernetesMonitorId> monitorDocumentStore,
+        IReadOnlyDocumentStore<Core.Model.Projects.ProjectGroup, string> projectGroupStore,
+        IReadOnlyDocumentStore<Core.Model.Projects.Deployment, DeploymentId> deploymentStore,
         IOctopusQueryExecutor queryExecutor,
-        IOctopusDbContextProvider dbContextProvider,
         ILogger logger)
     {
         this.loadDashboardConfiguration = loadDashboardConfiguration;
@@ -79,8 +79,9 @@ public class LiveStatusDashboardDataSource : ILiveStatusDashboardDataSource
         this.tenantDocumentStore = tenantDocumentStore;
         this.deploymentEnvironmentDocumentStore = deploymentEnvironmentDocumentStore;
         this.argoCDGatewayDocumentStore = argoCDGatewayDocumentStore;
+        this.projectGroupStore = projectGroupStore;
+        this.deploymentStore = deploymentStore;
         this.queryExecutor = queryExecutor;
-        this.dbContextProvider = dbContextProvider;
         this.logger = logger;
     }
 
@@ -274,7 +275,7 @@ public class LiveStatusDashboardDataSource : ILiveStatusDashboardDataSource
         {
             // A null tenant filter loads instances for all tenants. Tenants are narrowed in memory
             // on the next line.
-            applicationInstances = await applicationInstanceRepository.GetMany(spaceId, new[] { projectId }, environments, tenantFilter: null, cancellationToken);
+            applicationInstances = await applicationInstanceRepository.GetMany(spaceId, new[] { projectId }, environments, tenantIds: null, cancellationToken);
             // Untenanted instances, where the tenant is null, are always kept.
             applicationInstances = applicationInstances.Where(a => a.TenantId == null || tenantIds.Contains(a.TenantId)).ToList();
             operation.Complete();
@@ -395,10 +396,9 @@ public class LiveStatusDashboardDataSource : ILiveStatusDashboardDataSource
         var projectIds = applicationInstances.Keys.Select(a => a.ProjectId).Distinct().ToHashSet();
         var environmentIds = applicationInstances.Keys.Select(a => a.EnvironmentId).Distinct().ToHashSet();
 
-        var dbContext = await dbContextProvider.GetAsync(cancellationToken);
         // The three id sets are filtered on their own, so the query can return combinations that
         // never occur together. The in-memory filter below removes those.
-        var deploymentsQuery = dbContext.Set<Core.Model.Projects.Deployment>().AsNoTracking().Where(d =>
+        var deploymentsQuery = deploymentStore.Query().AsNoTracking().Where(d =>
                                                                                                         environmentIds.Contains(d.EnvironmentId) && projectIds.Contains(d.ProjectId) && tenantIds.Contains(d.TenantId)
         );
 
@@ -434,10 +434,8 @@ public class LiveStatusDashboardDataSource : ILiveStatusDashboardDataSource
     /// </summary>
     async Task<List<Core.Model.Projects.Project>> ResolveIncludedProjects(string projectOrGroupPartialName, List<ProjectId> projectIds, List<ProjectGroupId> projectGroupIds, CancellationToken cancellationToken)
     {
-        var dbContext = await dbContextProvider.GetAsync(cancellationToken);
-
         var queryable = projectStore.ApplyChecksToResultsOnly("The projects page shouldn't throw permissions errors, we should just return an empty response.")
-                                    .Query().Join(dbContext.Set<Core.Model.Projects.ProjectGroup>(),
+                                    .Query().Join(projectGroupStore.Query(),
                                                   project => project.ProjectGroupId,
                                                   projectGroup => projectGroup.Id,
                                                   (project, projectGroup) => new { Project = project, ProjectGroupName = projectGroup.Name }

@@ -14,6 +14,12 @@ public class ProjectLiveStatusResource
         Environments = environments;
     }
 
+    /// <summary>A project's live status without its source types (the project page's).</summary>
+    public ProjectLiveStatusResource(ProjectId projectId, ICollection<EnvironmentLiveStatusResource> environments)
+        : this(projectId, new List<ResourceSourceType>(), environments)
+    {
+    }
+
     [Required] public ProjectId ProjectId { get; private set; }
 
     [Required] public ICollection<ResourceSourceType> LiveStatusSourceTypes { get; private set; }

@@ -19,6 +19,7 @@ public class DeploymentTarget(string id, SpaceId spaceId, string name) : IId, IN
     public string? MachinePolicyId { get; private set; }
     public Endpoint? Endpoint { get; private set; }
     public DeploymentTargetType? DeploymentTargetType => Endpoint?.DeploymentTargetType;
+    public bool IsDisabled { get; set; }
     public ReferenceCollection<DeploymentEnvironmentId> EnvironmentIds { get; private set; } = new();
     public ReferenceCollection Roles { get; private set; } = new();
     public ReferenceCollection<TenantId> TenantIds { get; private set; } = new();
