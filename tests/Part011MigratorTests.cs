@@ -1,3 +1,5 @@
+using Octopus.Server.MessageContracts.Features.Teams;
+using Octopus.Core.Model.Users;
 using Autofac;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
@@ -66,6 +68,7 @@ public class Part011MigratorTests : IDisposable
         await AddProject(source, "Projects-2", "Api");
         await Store<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>(source).Add(new RunbookProcess("RunbookProcess-Runbooks-1", Space, new ProjectId("Projects-1")) { OwnerId = "Runbooks-1", RunbookId = "Runbooks-1" }, None);
         await Store<IDocumentStore<Runbook, RunbookIdentifier>>(source).Add(new Runbook("Runbooks-1", Space, new ProjectId("Projects-1"), "Restart") { RunbookProcessId = "RunbookProcess-Runbooks-1" }, None);
+        await Store<IDocumentStore<Team, string>>(source).Add(new ConfigurableTeam(Space, new TeamId("Teams-1"), "Operators", "operators", "On call"), None);
         await Store<IDocumentStore<ServerTask, string>>(source).Add(new ServerTask("ServerTasks-7", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space }, None);
         var logs = Store<IOctopusPaths>(source).TaskLogDirectory;
         Directory.CreateDirectory(logs);
@@ -119,6 +122,7 @@ public class Part011MigratorTests : IDisposable
         var runbook = Store<IDocumentStore<Runbook, RunbookIdentifier>>(destination).Query().Single();
         Assert.Equal(("Restart", web.Id), (runbook.Name, runbook.ProjectId.Value));
         Assert.Equal(runbook.Id.Value, Store<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>(destination).Query().Single(p => p.Id.Value == runbook.RunbookProcessId).OwnerId);
+        Assert.Equal(("Operators", "On call"), Store<IDocumentStore<Team, string>>(destination).Query().ToList().Select(t => (t.Name, t.Description)).Single());
         var task = Store<IDocumentStore<ServerTask, string>>(destination).Query().Single();
         var log = Directory.GetFiles(Store<IOctopusPaths>(destination).TaskLogDirectory).Single();
         Assert.StartsWith(task.Id.ToLowerInvariant() + "_abc", Path.GetFileName(log));

@@ -1,4 +1,7 @@
+using System.Linq;
 using Octopus.Core.Model.Spaces;
+using Octopus.Core.Resources;
+using Octopus.Core.Serialization.ExportModel;
 using Octopus.Data.Model;
 using Octopus.Core.Model;
 using Octopus.Server.MessageContracts.Features.Spaces;
@@ -7,7 +10,7 @@ using Octopus.Server.MessageContracts.Features.Teams;
 namespace Octopus.Core.Model.Users;
 
 /// <summary>A team of users, of the system or of one space; the built-in teams have fixed ids.</summary>
-public abstract class Team : IId, INamed, IMayHaveSpace, ICanChangeSlug
+public abstract class Team : IId, INamed, IMayHaveSpace, ICanChangeSlug, IExportable
 {
     public const string EveryoneTeamId = "teams-everyone";
     public const string OctopusAdministratorsTeamId = "teams-administrators";
@@ -43,4 +46,12 @@ public abstract class Team : IId, INamed, IMayHaveSpace, ICanChangeSlug
     public void ChangeSlug(string slug) => Slug = slug;
     public void ChangeName(string name) => Name = name;
     public void ChangeDescription(string? description) => Description = description;
+
+    /// <summary>An export carries a team as its export model: names, members and external security groups.</summary>
+    public object Export() => new TeamExport
+    {
+        Id = Id, SpaceId = SpaceId, Name = Name, Slug = Slug, Description = Description,
+        MemberUserIds = this is ConfigurableTeam configurable ? [.. configurable.MemberUserIds] : [],
+        ExternalSecurityGroups = this is ConfigurableTeam team ? team.ExternalSecurityGroups.Select(g => new NamedReferenceItemExport { Id = g.Id, DisplayName = g.DisplayName, DisplayIdAndName = g.DisplayIdAndName }).ToList() : []
+    };
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Octopus.Core.Model.Users;
+using Octopus.Server.MessageContracts.Features.Teams;
 
 namespace Octopus.Core.Serialization.ExportModel;
 
@@ -10,7 +12,11 @@ namespace Octopus.Core.Serialization.ExportModel;
 /// </summary>
 public static class ExportModelMapper
 {
-    static readonly Dictionary<Type, (Type ExportModelType, Func<object, object> Export, Func<object, object> Import)> Mappings = new();
+    static readonly Dictionary<Type, (Type ExportModelType, Func<object, object> Export, Func<object, object> Import)> Mappings = new()
+    {
+        [typeof(Team)] = (typeof(TeamExport), team => ((Team)team).Export(),
+            export => export is TeamExport team ? new ConfigurableTeam(team.SpaceId, new TeamId(team.Id), team.Name, team.Slug, team.Description) : throw new ArgumentException(export.GetType().Name))
+    };
 
     public static Type? GetExportModelType(Type documentType)
         => Mappings.TryGetValue(documentType, out var mapping) ? mapping.ExportModelType : null;
