@@ -21,7 +21,10 @@ namespace Octopus.Observability
             // resolved in the same scope share it.
             builder.Register(c => c.Resolve<ObservabilityDbContextProvider>().Get()).AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<ApplicationInstanceRepository>().AsSelf().As<IApplicationInstanceRepository>().InstancePerLifetimeScope();
-            builder.RegisterGeneric(typeof(DesiredResourceRepository<>)).AsSelf().As(typeof(IDesiredResourceRepository<>)).InstancePerLifetimeScope();
+            // One registration a service (see CoreModule: a closed generic built for one of two services
+            // cannot be added again for the other once the host's keyed-service middleware has seen it).
+            builder.RegisterGeneric(typeof(DesiredResourceRepository<>)).AsSelf().InstancePerLifetimeScope();
+            builder.RegisterGeneric(typeof(DesiredResourceRepository<>)).As(typeof(IDesiredResourceRepository<>)).InstancePerLifetimeScope();
             builder.RegisterType<KubernetesDesiredResourceRepository>().AsSelf().As<IKubernetesDesiredResourceRepository>().InstancePerLifetimeScope();
             builder.RegisterType<ArgoCDDesiredResourceRepository>().AsSelf().As<IArgoCDDesiredResourceRepository>().InstancePerLifetimeScope();
             builder.RegisterType<ChildKubernetesMonitoredResourceRepository>().AsSelf().As<IChildKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();

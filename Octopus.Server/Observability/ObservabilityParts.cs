@@ -33,8 +33,8 @@ using Octopus.Server.Extensibility.Mediator;
 namespace Octopus.Server.Observability;
 
 /// <summary>
-/// Part 008 until its ObservabilityModule can come in: what the module registers, the handlers of its commands, requests and events,
-/// and the core services they take. The agents' and gateways' streams are the core's recording stand-in.
+/// Part 008: its ObservabilityModule, then what the module leaves to the start: the background services
+/// and the metric producer, the handlers of its commands, requests and events, and the core services they take. The agents' and gateways' streams are the core's recording stand-in.
 /// </summary>
 static class ObservabilityParts
 {
@@ -42,38 +42,7 @@ static class ObservabilityParts
     {
         var part = typeof(ObservabilityDbContext).Assembly;
 
-        // As ObservabilityModule registers them.
-        builder.RegisterType<ObservabilityDbContextProvider>().AsSelf().InstancePerLifetimeScope();
-        builder.Register(c => c.Resolve<ObservabilityDbContextProvider>().Get()).AsSelf().InstancePerLifetimeScope();
-        builder.RegisterType<ApplicationInstanceRepository>().AsSelf().As<IApplicationInstanceRepository>().InstancePerLifetimeScope();
-        // One registration a service (see CoreModule: a closed generic built for one of two services
-        // cannot be added again for the other).
-        builder.RegisterGeneric(typeof(DesiredResourceRepository<>)).AsSelf().InstancePerLifetimeScope();
-        builder.RegisterGeneric(typeof(DesiredResourceRepository<>)).As(typeof(IDesiredResourceRepository<>)).InstancePerLifetimeScope();
-        builder.RegisterType<KubernetesDesiredResourceRepository>().AsSelf().As<IKubernetesDesiredResourceRepository>().InstancePerLifetimeScope();
-        builder.RegisterType<ArgoCDDesiredResourceRepository>().AsSelf().As<IArgoCDDesiredResourceRepository>().InstancePerLifetimeScope();
-        builder.RegisterType<ChildKubernetesMonitoredResourceRepository>().AsSelf().As<IChildKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
-        builder.RegisterType<AppliedKubernetesMonitoredResourceRepository>().AsSelf().As<IAppliedKubernetesMonitoredResourceRepository>().InstancePerLifetimeScope();
-        builder.RegisterType<LiveStatusDashboardDataSource>().As<ILiveStatusDashboardDataSource>().InstancePerLifetimeScope();
-        builder.RegisterType<ApplicationInstanceStatusCache>().InstancePerLifetimeScope();
-        builder.RegisterType<AttachmentStoreManifestRepository>().As<IAttachmentStoreManifestRepository>();
-        builder.RegisterType<DatabaseManifestRepository>().As<IDatabaseManifestRepository>();
-        builder.Register(c => c.Resolve<StoreKLOSManifestsInTheDatabaseFeatureToggle>().IsEnabled
-                ? (IManifestRepository)c.Resolve<IDatabaseManifestRepository>()
-                : c.Resolve<IAttachmentStoreManifestRepository>())
-            .As<IManifestRepository>();
-        builder.RegisterType<AttachmentStoreJsonPatchRepository>().As<IAttachmentStoreJsonPatchRepository>();
-        builder.RegisterType<DatabaseJsonPatchRepository>().As<IDatabaseJsonPatchRepository>();
-        builder.Register(c => c.Resolve<StoreKLOSManifestsInTheDatabaseFeatureToggle>().IsEnabled
-                ? (IJsonPatchRepository)c.Resolve<IDatabaseJsonPatchRepository>()
-                : c.Resolve<IAttachmentStoreJsonPatchRepository>())
-            .As<IJsonPatchRepository>();
-        builder.RegisterType<EncryptedCacheSerializer>().AsSelf().InstancePerRootLifetimeScope();
-        builder.RegisterGeneric(typeof(KubernetesSessionRepository<,>)).As(typeof(IKubernetesSessionRepository<,>)).InstancePerRootLifetimeScope();
-        builder.RegisterType<CascadingApplicationInstanceDeleter>().As<ICascadeDeleteApplicationInstances>().InstancePerLifetimeScope();
-        builder.RegisterType<ArgoCDLiveResourceDeleter>().As<IArgoCDLiveResourceDeleter>().InstancePerLifetimeScope();
-        builder.RegisterType<KubernetesLiveObjectStatusManifestManifestArtifactDirectorySizeRecorder>().As<IKubernetesLiveObjectStatusManifestArtifactDirectorySizeRecorder>().InstancePerRootLifetimeScope();
-        builder.RegisterType<KubernetesMonitorCache>().InstancePerRootLifetimeScope();
+        builder.RegisterModule<ObservabilityModule>();
         builder.RegisterType<CleanupOrphanedManifestBackgroundTask>().As<IPeriodicBackgroundService>().InstancePerLifetimeScope();
         builder.RegisterType<KubernetesLiveStatusUsageCollectorBackgroundTask>().As<IPeriodicBackgroundService>().InstancePerLifetimeScope();
         // The gauge is made in the producer's constructor, so the container makes the producer when it is built.
