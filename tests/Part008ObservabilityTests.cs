@@ -33,6 +33,7 @@ using Octopus.ArgoCD.Gateway.MessageContracts;
 using Agent = Octopus.Observability.MessageContracts;
 using ClientToServerStream = Octopus.Observability.MessageContracts.ClientToServerStream;
 using ServerToClientStream = Octopus.Observability.MessageContracts.ServerToClientStream;
+using Octopus.Observability.MessageContracts.Features.ContainerLogs;
 using Octopus.Observability.MessageContracts.Features.Events;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
@@ -477,6 +478,40 @@ public class Part008ObservabilityTests(ServerFactory server)
         Assert.Equal(("Pulled", 2), (pulled.Reason, pulled.Count));
         Assert.Contains("token ********", pulled.Manifest);
         await Assert.ThrowsAsync<KubernetesSessionException<ResourceEventsSessionId>>(() => Mediator.Request(new GetResourceEventsRequest(space, begun.SessionId), None));
+    }
+
+    [Fact]
+    public async Task ALogsSessionBegunForAPodsContainerAsksItsMonitorAndReturnsTheLinesItSendsMaskedOnce()
+    {
+        var (space, machine, installation, project, environment) = await MonitoredTarget();
+        var deployment = new DeploymentId(Unique("Deployments"));
+        var pod = (await Deploy(space, project, environment, machine, deployment, "Pod", "web-1")).UpdatedResource!;
+        await scope.Resolve<IDocumentStore<KubernetesExecutionSensitiveValues, KubernetesExecutionSensitiveValuesId>>()
+            .Add(new KubernetesDeploymentSensitiveValues(new KubernetesExecutionSensitiveValuesId(Unique("Sensitive")), deployment, new SensitiveStringArray(["s3cret"])), None);
+        var live = "apiVersion: v1\nkind: Pod\nmetadata:\n  name: web-1\n  namespace: web\nspec:\n  containers:\n  - name: app\n";
+        var present = new PresentMonitoredResourceResource(pod.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web-1"), new GroupVersionKindResource("", "v1", "Pod"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(live)) { KubernetesNamespace = new KubernetesNamespace("web") };
+        await Mediator.Do(new UpdateLiveStatusResourcesCommand(pod.ApplicationInstanceId, machine, [present], [], [], []), None);
+
+        var begun = await Mediator.Do(new BeginContainerLogsSessionCommand(space, project, environment, null, machine, pod.DesiredResourceId.Value.ToString(), "web-1", "app", false), None);
+
+        var asked = ((RecordingStreamConnectionManager<Agent.FetchContainerLogsResponse, Agent.FetchContainerLogsRequest>)scope.Resolve<IStreamConnectionManager<Agent.FetchContainerLogsResponse, Agent.FetchContainerLogsRequest>>())
+            .Queued.Single(q => q.ConnectionId.Value == installation.Value).Message;
+        Assert.Equal((begun.SessionId.Value.ToString(), "web", "web-1", "app"), (asked.SessionId.Value, asked.Namespace, asked.PodName, asked.ContainerName));
+
+        var at = DateTimeOffset.UtcNow;
+        var reply = new Agent.FetchContainerLogsResponse
+        {
+            SessionId = asked.SessionId,
+            LogLines = { new Agent.LogLine { Timestamp = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTimeOffset(at), Message = "token s3cret" } }
+        };
+        await Mediator.Do(ContainerLogsMapper.MapModifyContainerLogSessionCommand(reply, installation), None);
+
+        var logs = await Mediator.Request(new GetContainerLogsRequest(space, begun.SessionId), None);
+        Assert.True(logs.IsSessionCompleted);
+        var line = Assert.Single(logs.Logs);
+        Assert.Equal(("token ********", Instant.FromDateTimeOffset(at)), (line.Message, line.Timestamp));
+        await Assert.ThrowsAsync<KubernetesSessionException<ContainerLogSessionId>>(() => Mediator.Request(new GetContainerLogsRequest(space, begun.SessionId), None));
     }
 
     [Fact]

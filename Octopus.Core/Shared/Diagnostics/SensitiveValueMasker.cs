@@ -35,3 +35,21 @@ public class SensitiveValueMasker(Action<string> output, string[] sensitiveValue
     {
     }
 }
+
+/// <summary>The masker whose output takes, beside each masked text, the state it was handed with (a log line's time, say).</summary>
+public class SensitiveValueMasker<TState>(Action<string, TState> output, string[] sensitiveValues, CustomStringMasker? masker = null)
+{
+    readonly SensitiveValueMasker values = new(_ => { }, sensitiveValues, masker);
+
+    public void SafeSanitize(string text, TState state, ILogger? logger = null)
+    {
+        try
+        {
+            output(values.Sanitize(text), state);
+        }
+        catch (Exception ex)
+        {
+            logger?.Error(ex, "Failed to mask sensitive values");
+        }
+    }
+}

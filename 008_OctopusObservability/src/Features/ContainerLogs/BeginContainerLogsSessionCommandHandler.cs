@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Extensions;
 using Octopus.Core.Features.Kubernetes;
+using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 using Octopus.Core.Grpc.Stream;
 using Octopus.Core.Model.Observability;
 using Octopus.Core.Model.Users;
@@ -25,6 +26,7 @@ using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
 using Octopus.Server.MessageContracts.Features.Users;
 using Octopus.Server.MessageContracts.Grpc;
 using KubernetesTinyTypes = Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
+using ApplicationInstanceId = Octopus.Observability.MessageContracts.Features.Kubernetes.ApplicationInstanceId;
 
 namespace Octopus.Observability.Features.ContainerLogs;
 

@@ -55,7 +55,7 @@ public class ModifyContainerLogSessionCommandHandler : IHandleCommand<ModifyCont
         {
             var errorResource = new MonitorErrorResource(
                 "We couldn't determine if your resource's logs include sensitive values. To keep your data secure, we won't display logs for this resource",
-                MonitorErrorCode.FailedToExecuteMonitorWork.ToString());
+                MonitorErrorCode.Unexpected.ToString());
             session.SetError(errorResource);
             await sessionRepository.Store(session, cancellationToken);
             logger.Warning("Failed to load the sensitive values for deployment {DeploymentId}. To keep data secure, the logs will not be displayed", session.ResourceDeploymentId);

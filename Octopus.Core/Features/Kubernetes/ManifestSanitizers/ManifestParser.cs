@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
@@ -29,6 +30,28 @@ public static class ManifestParser
         return (new KubernetesResourceDetails(name, @namespace, group, version, kind), root);
     }
 
+    /// <summary>A pod's manifest: the pod and its containers, each with the restart count its status reports (0 when none).</summary>
+    public static (KubernetesResourceDetails Details, IReadOnlyList<PodContainer> Containers) ParsePodManifest(ManifestWithSensitiveValues manifest)
+    {
+        var (details, root) = ParseManifest(manifest);
+        var restartCounts = (Child(Child(root, "status"), "containerStatuses") as YamlSequenceNode)?.Children.OfType<YamlMappingNode>()
+            .Where(s => Scalar(s, "name") != null)
+            .GroupBy(s => Scalar(s, "name")!)
+            .ToDictionary(g => g.Key, g => int.TryParse(Scalar(g.First(), "restartCount"), out var count) ? count : 0) ?? new Dictionary<string, int>();
+        var containers = (Child(Child(root, "spec"), "containers") as YamlSequenceNode)?.Children.OfType<YamlMappingNode>()
+            .Select(c => Scalar(c, "name"))
+            .Where(name => name != null)
+            .Select(name => new PodContainer(name!, restartCounts.GetValueOrDefault(name!)))
+            .ToList() ?? new List<PodContainer>();
+        return (details, containers);
+    }
+
+    static YamlNode? Child(YamlNode? node, string key)
+        => node is YamlMappingNode mapping && mapping.Children.TryGetValue(new YamlScalarNode(key), out var value) ? value : null;
+
     static string? Scalar(YamlMappingNode node, string key)
         => node.Children.TryGetValue(new YamlScalarNode(key), out var value) && value is YamlScalarNode scalar && !string.IsNullOrEmpty(scalar.Value) ? scalar.Value : null;
 }
+
+/// <summary>A container a pod's manifest names, with the number of times it restarted.</summary>
+public record PodContainer(string Name, int RestartCount);
