@@ -515,6 +515,26 @@ public class Part008ObservabilityTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task PodLogsOfAnArgoCDApplicationAreAskedOfTheGatewayThatOwnsItAndRefusedWhileItHasNoStreamOpen()
+    {
+        var space = new SpaceId(Unique("Spaces"));
+        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
+        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
+        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
+        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), "") { ProjectName = new ArgoCDProjectName("team") };
+        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+
+        var refused = await Assert.ThrowsAsync<DomainException>(() => Mediator.Request(new GetArgoCDContainerLogsRequest(space, new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")),
+            application.Id.ToResourceSourceId(), Guid.NewGuid().ToString(), new KubernetesNamespace("web"), "web-1", "app", true), None));
+
+        Assert.Contains("Argo CD gateway", refused.Message);
+        var asked = Assert.Single(((RecordingStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest>)scope.Resolve<IUnaryStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest>>()).Queued,
+            q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(gateway.GrpcClientId).Value).Message;
+        Assert.Equal(("shop", "team", "argocd", "web", "web-1", "app", true),
+            (asked.ApplicationName, asked.ApplicationProject, asked.ApplicationNamespace, asked.ResourceNamespace, asked.PodName, asked.ContainerName, asked.PreviousContainer));
+    }
+
+    [Fact]
     public async Task EventsAMonitorSendsToASessionAreMaskedWithTheDeploymentsSensitiveValuesAndOnlyItsOwnMonitorMaySend()
     {
         var deployment = new DeploymentId(Unique("Deployments"));

@@ -1,6 +1,6 @@
 // Stand-in for the streams that the Kubernetes monitors and the Argo CD gateways hold open with the
 // server (the agents and gateways are not rebuilt, nor is the gRPC server): what is queued for them is
-// recorded, and a request that waits for their answer finds no stream open.
+// recorded, and a request that waits for their answer is recorded too and finds no stream open.
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -32,6 +32,9 @@ public class RecordingStreamConnectionManager<TResponse, TRequest> : IStreamConn
     public Task QueueMessageOnThisNode(StreamConnectionId connectionId, TRequest message, CancellationToken cancellationToken)
         => QueueMessage(connectionId, message, cancellationToken);
 
-    public Task<TResponse> SendUnaryMessage(StreamConnectionId connectionId, TRequest message, CancellationToken cancellationToken)
-        => throw new StreamConnectionNotFoundException(connectionId);
+    public async Task<TResponse> SendUnaryMessage(StreamConnectionId connectionId, TRequest message, CancellationToken cancellationToken)
+    {
+        await QueueMessage(connectionId, message, cancellationToken);
+        throw new StreamConnectionNotFoundException(connectionId);
+    }
 }
