@@ -41,6 +41,7 @@ public class CoreModule : Module
         builder.RegisterType<Orchestration.ServerTasks.TaskLogStackFactory>().As<Orchestration.ServerTasks.ITaskLogStackFactory>().InstancePerLifetimeScope();
         builder.RegisterType<Infrastructure.UnitsOfWork.UnitOfWorkExecutor>().As<Infrastructure.UnitsOfWork.IUnitOfWorkExecutor>().InstancePerLifetimeScope();
         builder.RegisterType<DiskAttachmentStore>().As<IAttachmentStore>().As<Model.Artifacts.IEncryptedAttachmentStore>().SingleInstance();
+        builder.RegisterType<Features.Kubernetes.ArgoCD.ArgoCDApplicationRepository>().As<Features.Kubernetes.ArgoCD.IArgoCDApplicationRepository>().InstancePerDependency();
         builder.RegisterType<Orchestration.Artifacts.ArtifactFactory>().As<Orchestration.Artifacts.IArtifactFactory>().InstancePerLifetimeScope();
         builder.RegisterType<Orchestration.Artifacts.ArtifactStore>().As<Orchestration.Artifacts.IArtifactStore>().InstancePerLifetimeScope();
         builder.RegisterType<Orchestration.ServerTasks.ServerTaskFactory>().As<Orchestration.ServerTasks.IServerTaskFactory>().InstancePerLifetimeScope();

@@ -35,6 +35,8 @@ using ClientToServerStream = Octopus.Observability.MessageContracts.ClientToServ
 using ServerToClientStream = Octopus.Observability.MessageContracts.ServerToClientStream;
 using Octopus.Observability.MessageContracts.Features.ContainerLogs;
 using Octopus.Observability.MessageContracts.Features.Events;
+using GetResourceEventsRequest = Octopus.Observability.MessageContracts.Features.Events.GetResourceEventsRequest;
+using Gateway = Octopus.ArgoCD.Gateway.MessageContracts;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
 using Octopus.Observability.Persistence;
@@ -532,6 +534,25 @@ public class Part008ObservabilityTests(ServerFactory server)
             q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(gateway.GrpcClientId).Value).Message;
         Assert.Equal(("shop", "team", "argocd", "web", "web-1", "app", true),
             (asked.ApplicationName, asked.ApplicationProject, asked.ApplicationNamespace, asked.ResourceNamespace, asked.PodName, asked.ContainerName, asked.PreviousContainer));
+    }
+
+    [Fact]
+    public async Task EventsOfAnArgoCDApplicationAreAskedOfItsGatewayAndRefusedWhileItHasNoStreamOpen()
+    {
+        var space = new SpaceId(Unique("Spaces"));
+        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
+        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
+        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
+        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), "") { ProjectName = new ArgoCDProjectName("team") };
+        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+
+        var refused = await Assert.ThrowsAsync<DomainException>(() => Mediator.Request(new GetArgoCDResourceEventsRequest(space, new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")),
+            gateway.Id.ToResourceSourceId(), application.Uid.ToString()), None));
+
+        Assert.Contains("Argo CD gateway", refused.Message);
+        var asked = Assert.Single(((RecordingStreamConnectionManager<Gateway.GetResourceEventsResponse, Gateway.GetResourceEventsRequest>)scope.Resolve<IUnaryStreamConnectionManager<Gateway.GetResourceEventsResponse, Gateway.GetResourceEventsRequest>>()).Queued,
+            q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(gateway.GrpcClientId).Value).Message;
+        Assert.Equal(("shop", "team", "argocd", ""), (asked.ApplicationName, asked.ApplicationProject, asked.ApplicationNamespace, asked.ResourceName));
     }
 
     [Fact]
