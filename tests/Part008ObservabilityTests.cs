@@ -4,7 +4,9 @@ using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Model.Artifacts;
 using Microsoft.Extensions.DependencyInjection;
 using NodaTime;
+using Octopus.Core.Features.Kubernetes.ArgoCD;
 using Octopus.Core.Features.Kubernetes.ArgoCD.MessageContracts;
+using Octopus.Core.Model.Environments;
 using Octopus.Core.Grpc.Stream;
 using Octopus.Core.Infrastructure.DomainEvents;
 using Octopus.Core.MessageContracts.ServiceBus;
@@ -250,6 +252,41 @@ public class Part008ObservabilityTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task ADeploymentQueuedWithAnArgoCDStepGetsItsInstanceAndOneWithoutDoesNot()
+    {
+        var space = new SpaceId(Unique("Spaces"));
+        var environment = new DeploymentEnvironmentBase(Unique("Environments"), "Production");
+        await scope.Resolve<IDocumentStore<DeploymentEnvironmentBase, string>>().Add(environment, None);
+        async Task<ProjectId> Queue(string actionType)
+        {
+            var project = new Project(Unique("Projects"), Unique("shop"), space);
+            await scope.Resolve<IDocumentStore<Project, string>>().Add(project, None);
+            var process = new DeploymentProcess(Unique("DeploymentProcess"), space, project.Id.ToProjectId())
+            {
+                Steps = [new DeploymentStep { Name = "Update", Actions = [new DeploymentAction { Name = "Update", ActionType = actionType }, new DeploymentAction { Name = "Off", ActionType = ArgoCDActionNames.UpdateArgoCDAppImages, IsDisabled = true }] }]
+            };
+            await scope.Resolve<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>().Add(process, None);
+            var release = new Release(new ReleaseId(Unique("Releases")), "1.0.0", project.Id.ToProjectId()) { ProjectDeploymentProcessSnapshotId = process.Id };
+            await scope.Resolve<IDocumentStore<Release, ReleaseId>>().Add(release, None);
+            await Mediator.Do(new CreateDeploymentCommand { ReleaseId = release.Id, EnvironmentId = environment.Id.ToDeploymentEnvironmentId() }, None);
+            return project.Id.ToProjectId();
+        }
+        var argo = await Queue(ArgoCDActionNames.UpdateArgoCDApplicationImageTags);
+        var script = await Queue("Octopus.Script");
+
+        await using var own = server.BeginScopeWithOwnTaskQueue();
+        await own.Resolve<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
+        var bus = own.Resolve<InProcessServiceBus>();
+        while (await bus.DispatchNext(None))
+        {
+        }
+
+        var instances = own.Resolve<ApplicationInstanceRepository>();
+        Assert.NotNull(await instances.TryGet(space, argo, environment.Id.ToDeploymentEnvironmentId(), null, None));
+        Assert.Null(await instances.TryGet(space, script, environment.Id.ToDeploymentEnvironmentId(), null, None));
+    }
+
+    [Fact]
     public async Task TheUsageCollectorPostsTheFiguresOfALiveInstanceOnItsTargetAndSkipsOneStillWaiting()
     {
         var (space, machine, _, project, environment) = await MonitoredTarget();
@@ -442,6 +479,16 @@ public class Part008ObservabilityTests(ServerFactory server)
             .Queued.Last(q => q.ConnectionId.Value == gateway.GrpcClientId.Value).Message;
         Assert.Equal(application.Uid.ToString(), Assert.Single(watch.Query).ApplicationUid.Value);
 
+        // A resource's detail and manifests are asked of the gateway, which has no stream open.
+        var web = Assert.IsType<PresentKubernetesMonitoredResource>(Assert.Single(applied, r => r is PresentKubernetesMonitoredResource));
+        var detail = (await Mediator.Request(new GetLiveArgoCDResourceRequest(space, project, environment, application.Id.ToResourceSourceId(), web.DesiredResourceId.Value.ToString()), None)).Resource;
+        Assert.Equal(("web", null), (detail.Name.Value, detail.ManifestSummary));
+        var refused = await Assert.ThrowsAsync<DomainException>(() => Mediator.Request(new GetLiveArgoCDResourceManifestRequest(space, project, environment, application.Id.ToResourceSourceId(), web.DesiredResourceId.Value.ToString()), None));
+        Assert.Contains("Argo CD gateway", refused.Message);
+        var asked = ((RecordingStreamConnectionManager<Gateway.GetResourceManifestsResponse, Gateway.GetResourceManifestsRequest>)scope.Resolve<IUnaryStreamConnectionManager<Gateway.GetResourceManifestsResponse, Gateway.GetResourceManifestsRequest>>())
+            .Queued.Last(q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(gateway.GrpcClientId).Value).Message;
+        Assert.Equal(("shop", "web", "Deployment", ResourceType.Applied), (asked.ApplicationName, asked.ResourceName, asked.ResourceKind, asked.ResourceType));
+
         // The application no longer serves the instance's scope: what it brought there goes.
         await scope.Resolve<IDomainEventPublisher>().Publish(new ArgoCDApplicationScopeModifiedDomainEvent(application, [new ArgoCDApplicationScopingIds(project, environment, null)]), None);
         Assert.Empty(await own.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(instance.Id, None));
@@ -514,6 +561,26 @@ public class Part008ObservabilityTests(ServerFactory server)
         var line = Assert.Single(logs.Logs);
         Assert.Equal(("token ********", Instant.FromDateTimeOffset(at)), (line.Message, line.Timestamp));
         await Assert.ThrowsAsync<KubernetesSessionException<ContainerLogSessionId>>(() => Mediator.Request(new GetContainerLogsRequest(space, begun.SessionId), None));
+    }
+
+    [Fact]
+    public async Task AnArgoCDApplicationReadUnderItsGatewayIsItsOwnResourceWithItsSpecAsTheManifest()
+    {
+        var space = new SpaceId(Unique("Spaces"));
+        var (project, environment) = (new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")));
+        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
+        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
+        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
+        var manifest = "{\"apiVersion\":\"argoproj.io/v1alpha1\",\"kind\":\"Application\",\"metadata\":{\"name\":\"shop\",\"creationTimestamp\":\"2026-01-01T00:00:00Z\"},\"spec\":{\"project\":\"team\",\"destination\":{\"namespace\":\"web\"}}}";
+        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), manifest);
+        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+
+        var detail = (await Mediator.Request(new GetLiveArgoCDResourceRequest(space, project, environment, gateway.Id.ToResourceSourceId(), application.Uid.ToString()), None)).Resource;
+        var target = await Mediator.Request(new GetLiveArgoCDResourceManifestRequest(space, project, environment, gateway.Id.ToResourceSourceId(), application.Uid.ToString()), None);
+
+        Assert.Equal(("shop", "Application", application.Uid), (detail.Name.Value, detail.Kind, detail.DesiredResourceId!.Value));
+        Assert.Equal("project: team\ndestination:\n  namespace: web\n", target.LiveManifest.ReplaceLineEndings("\n"));
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => Mediator.Request(new GetLiveArgoCDResourceRequest(space, project, environment, gateway.Id.ToResourceSourceId(), Guid.NewGuid().ToString()), None));
     }
 
     [Fact]

@@ -62,6 +62,8 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
         foreach (var task in tasks.Query().Where(t => t.State == ServerTaskState.Queued).ToList())
         {
             await using var taskScope = scope.BeginLifetimeScope();
+            if (!initialised.Contains(task.Id) && ExecutionEvent(task, "Queued") is { } queued)
+                scope.Resolve<InProcessServiceBus>().Enqueue(queued);
             task.State = await CheckPreconditions(task, taskScope, cancellationToken);
             if (task.State == ServerTaskState.Executing && TaskBodies.Contains(task.Name))
                 task.State = await RunBody(task, taskScope, cancellationToken);
@@ -116,8 +118,12 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
             ServerTaskState.Canceled => "Cancelled",
             _ => null
         };
-        if (eventType == null)
-            return null;
+        return eventType == null ? null : ExecutionEvent(task, eventType);
+    }
+
+    /// <summary>The bus event of the given type of a deployment or runbook run's task (the queue raises "Queued" when it first sees the task).</summary>
+    static IEvent? ExecutionEvent(ServerTask task, string eventType)
+    {
         return task.Name switch
         {
             "Deploy" when task.Arguments.Value<string>("DeploymentId") is { } deploymentId

@@ -43,7 +43,12 @@ public class CreateDeploymentCommandHandler(
         };
         await tasks.Add(task, cancellationToken);
 
-        var deployment = new Deployment(deploymentId, $"Deploy to {environment.Name}", release.ProjectId, release.Id, command.EnvironmentId, task.Id) { TenantId = command.TenantId };
+        var deployment = new Deployment(deploymentId, $"Deploy to {environment.Name}", release.ProjectId, release.Id, command.EnvironmentId, task.Id)
+        {
+            SpaceId = project.SpaceId,
+            TenantId = command.TenantId,
+            DeploymentProcessId = release.ProjectDeploymentProcessSnapshotId?.Value ?? string.Empty
+        };
         await deployments.Add(deployment, cancellationToken);
 
         return new CreateDeploymentResponse(new DeploymentResource

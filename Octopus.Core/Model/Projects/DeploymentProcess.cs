@@ -30,6 +30,8 @@ public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) 
     public IEnumerable<DeploymentAction> AllActions => Steps.SelectMany(s => s.Actions);
     [Newtonsoft.Json.JsonIgnore]
     public IEnumerable<DeploymentAction> AllEnabledActions => AllActions.Where(a => !a.IsDisabled);
+    /// <summary>The actions a deployment of the process runs: its enabled ones.</summary>
+    public IEnumerable<DeploymentAction> GetAllResolvedEnabledActions() => AllEnabledActions;
     public void ChangeSpaceId(SpaceId spaceId) => SpaceId = spaceId;
     public List<DeploymentStep> GetOrderedProcessElements() => Steps;
     /// <summary>A snapshot is taken again only when the steps differ from the last one's.</summary>

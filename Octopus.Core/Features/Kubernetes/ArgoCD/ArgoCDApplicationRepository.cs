@@ -15,7 +15,10 @@ public class ArgoCDApplicationRepository(IReadOnlyDocumentStore<ArgoCDApplicatio
     public Task<ArgoCDApplication> Get(ArgoCDApplicationId id, CancellationToken cancellationToken)
         => applicationDocumentStore.GetAsync(id, cancellationToken);
 
+    public Task<ArgoCDApplication?> TryGetByUid(Guid uid, ArgoCDGatewayId gatewayId, CancellationToken cancellationToken)
+        => applicationDocumentStore.Query().Where(a => a.ArgoCDGatewayId == gatewayId && a.Uid == uid).SingleOrDefaultAsync(cancellationToken)!;
+
     public async Task<ArgoCDApplication> GetByUid(Guid uid, ArgoCDGatewayId gatewayId, CancellationToken cancellationToken)
-        => await applicationDocumentStore.Query().Where(a => a.ArgoCDGatewayId == gatewayId && a.Uid == uid).SingleOrDefaultAsync(cancellationToken)
+        => await TryGetByUid(uid, gatewayId, cancellationToken)
            ?? throw new EntityNotFoundException("Failed to find ArgoCD Application with the specified UID.").WithEntityType(typeof(ArgoCDApplication));
 }

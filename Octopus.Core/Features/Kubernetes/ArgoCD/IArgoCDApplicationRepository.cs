@@ -10,5 +10,6 @@ namespace Octopus.Core.Features.Kubernetes.ArgoCD;
 public interface IArgoCDApplicationRepository
 {
     Task<ArgoCDApplication> Get(ArgoCDApplicationId id, CancellationToken cancellationToken);
+    Task<ArgoCDApplication?> TryGetByUid(Guid uid, ArgoCDGatewayId gatewayId, CancellationToken cancellationToken);
     Task<ArgoCDApplication> GetByUid(Guid uid, ArgoCDGatewayId gatewayId, CancellationToken cancellationToken);
 }

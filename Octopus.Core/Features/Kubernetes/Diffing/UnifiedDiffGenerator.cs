@@ -6,6 +6,6 @@ namespace Octopus.Core.Features.Kubernetes.Diffing;
 public static class UnifiedDiffGenerator
 {
     /// <summary>Null when the texts are the same.</summary>
-    public static string? Generate(string from, string to, int contextLines, string fromName, string toName)
+    public static string? Generate(string from, string to, int contextLines = 3, string fromName = "a.txt", string toName = "b.txt")
         => from == to ? null : UnidiffRenderer.GenerateUnidiff(from, to, fromName, toName, false, false, contextLines);
 }

@@ -37,7 +37,7 @@ public static class PatchApplicator
         return (new ManifestWithSensitiveValues(liveYaml), new ManifestWithSensitiveValues(serializer.Serialize(ToYaml(result.Result))));
     }
 
-    static JsonNode? ToJson(YamlNode node) => node switch
+    internal static JsonNode? ToJson(YamlNode node) => node switch
     {
         YamlMappingNode mapping => new JsonObject(mapping.Children.Select(c => KeyValuePair.Create(((YamlScalarNode)c.Key).Value ?? "", ToJson(c.Value)))),
         YamlSequenceNode sequence => new JsonArray(sequence.Children.Select(ToJson).ToArray()),
@@ -60,7 +60,7 @@ public static class PatchApplicator
         return JsonValue.Create(value);
     }
 
-    static YamlNode ToYaml(JsonNode? node) => node switch
+    internal static YamlNode ToYaml(JsonNode? node) => node switch
     {
         JsonObject obj => new YamlMappingNode(obj.Select(p => new KeyValuePair<YamlNode, YamlNode>(new YamlScalarNode(p.Key), ToYaml(p.Value)))),
         JsonArray array => new YamlSequenceNode(array.Select(ToYaml)),

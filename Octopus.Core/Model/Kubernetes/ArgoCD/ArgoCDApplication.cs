@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Octopus.Core.Features.Kubernetes.ArgoCD;
+using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
+using Octopus.Core.Features.Kubernetes.Patching;
 using Octopus.Data.Model;
 using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
 using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 using Octopus.Server.MessageContracts.Features.Spaces;
+using YamlDotNet.RepresentationModel;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 
@@ -46,4 +51,18 @@ public class ArgoCDApplication(
                .Build()
                .Deserialize<ArgoCDApplicationDefinition?>(Manifest)
            ?? new ArgoCDApplicationDefinition();
+
+    /// <summary>Its manifest as YAML; one the gateway sent as JSON is converted.</summary>
+    public string GetManifestAsYaml()
+        => Manifest.TrimStart().StartsWith('{') ? JsonManifestToYamlConverter.JsonToYaml(Manifest) : Manifest;
+
+    /// <summary>The spec of its manifest as YAML, or null where the manifest has none.</summary>
+    public string? GetManifestSpecAsYaml()
+    {
+        var stream = new YamlStream();
+        stream.Load(new StringReader(Manifest));
+        return stream.Documents.FirstOrDefault()?.RootNode is YamlMappingNode root && root.Children.TryGetValue(new YamlScalarNode("spec"), out var spec)
+            ? YamlSerializers.ObservabilityYamlSerializer().Serialize(PatchApplicator.ToYaml(PatchApplicator.ToJson(spec)))
+            : null;
+    }
 }

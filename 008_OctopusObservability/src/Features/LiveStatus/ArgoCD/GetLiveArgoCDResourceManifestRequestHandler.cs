@@ -1,7 +1,6 @@
 using System.Data;
 using Octopus.ArgoCD.Gateway.MessageContracts;
 using Octopus.Core.Extensions;
-using Octopus.Core.Features.DataStore;
 using Octopus.Core.Features.Kubernetes.ArgoCD;
 using Octopus.Core.Features.Kubernetes.Diffing;
 using Octopus.Core.Grpc.Stream;

@@ -1,4 +1,5 @@
 using Octopus.Core.Extensions;
+using Octopus.Server.MessageContracts;
 using Octopus.Core.Features.Kubernetes.ArgoCD;
 using Octopus.Core.Grpc.Stream;
 using Octopus.Core.Model.Exceptions;
@@ -7,13 +8,13 @@ using Octopus.Core.Persistence;
 using Octopus.Core.Security.Permissions;
 using Octopus.Core.Security.Restrictions.ModelRestrictionMap.Observability;
 using Octopus.FeatureToggles;
-using Octopus.Observability.Features.Diff;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
 using Octopus.Observability.Models;
 using Octopus.Observability.Persistence.Repositories;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.Kubernetes;
 using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
+using Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
 using Serilog;
 using LiveStatusResponse = Octopus.Observability.MessageContracts.Features.Kubernetes.GetResourceResponse;
 using KubernetesTinyTypes = Octopus.Server.MessageContracts.Features.Kubernetes.KubernetesTinyTypes;
@@ -157,8 +158,8 @@ namespace Octopus.Observability.Features.LiveStatus.ArgoCD
 
         /// <summary>
         /// True only when the toggle is on, at least one Git source state for the application is
-        /// Synced, and reducing the application's mapped sync status with GitDrift yields GitDrift.
-        /// An application with no stored Git states, or none Synced, returns false.
+        /// OutOfSync, and reducing the application's mapped sync status with GitDrift yields GitDrift.
+        /// An application with no stored Git states, or none OutOfSync, returns false.
         /// </summary>
         async Task<bool> HasGitDrift(ArgoCDApplication application, CancellationToken cancellationToken)
         {
@@ -170,7 +171,7 @@ namespace Octopus.Observability.Features.LiveStatus.ArgoCD
                 .Select(gs => new { gs.GitSyncStatusCode })
                 .ToListAsync(cancellationToken);
             // All() is true on an empty list, so no known Git states means no drift is reported.
-            if (allKnownGitStates.All(gs => gs.GitSyncStatusCode != ArgoCDGitSyncStatusCode.Synced))
+            if (allKnownGitStates.All(gs => gs.GitSyncStatusCode != ArgoCDGitSyncStatusCode.OutOfSync))
                 return false;
 
             var syncStatus = ArgoCDStatusMapper.MapArgoCDApplicationSyncStatus(application.SyncStatusCode);
