@@ -537,16 +537,19 @@ public class Part008ObservabilityTests(ServerFactory server)
         var pod = (await Deploy(space, project, environment, machine, deployment, "Pod", "web-1")).UpdatedResource!;
         await scope.Resolve<IDocumentStore<KubernetesExecutionSensitiveValues, KubernetesExecutionSensitiveValuesId>>()
             .Add(new KubernetesDeploymentSensitiveValues(new KubernetesExecutionSensitiveValuesId(Unique("Sensitive")), deployment, new SensitiveStringArray(["s3cret"])), None);
-        var live = "apiVersion: v1\nkind: Pod\nmetadata:\n  name: web-1\n  namespace: web\nspec:\n  containers:\n  - name: app\n";
+        var live = "apiVersion: v1\nkind: Pod\nmetadata:\n  name: web-1\n  namespace: web\nspec:\n  containers:\n  - name: app\n  - name: sidecar\n"
+                   + "status:\n  containerStatuses:\n  - name: app\n    restartCount: 2\n  - name: sidecar\n    restartCount: 0\n";
         var present = new PresentMonitoredResourceResource(pod.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web-1"), new GroupVersionKindResource("", "v1", "Pod"),
             new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(live)) { KubernetesNamespace = new KubernetesNamespace("web") };
         await Mediator.Do(new UpdateLiveStatusResourcesCommand(pod.ApplicationInstanceId, machine, [present], [], [], []), None);
 
-        var begun = await Mediator.Do(new BeginContainerLogsSessionCommand(space, project, environment, null, machine, pod.DesiredResourceId.Value.ToString(), "web-1", "app", false), None);
+        // The previous container is asked for only of one that restarted.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => Mediator.Do(new BeginContainerLogsSessionCommand(space, project, environment, null, machine, pod.DesiredResourceId.Value.ToString(), "web-1", "sidecar", true), None));
+        var begun = await Mediator.Do(new BeginContainerLogsSessionCommand(space, project, environment, null, machine, pod.DesiredResourceId.Value.ToString(), "web-1", "app", true), None);
 
         var asked = ((RecordingStreamConnectionManager<Agent.FetchContainerLogsResponse, Agent.FetchContainerLogsRequest>)scope.Resolve<IStreamConnectionManager<Agent.FetchContainerLogsResponse, Agent.FetchContainerLogsRequest>>())
             .Queued.Single(q => q.ConnectionId.Value == installation.Value).Message;
-        Assert.Equal((begun.SessionId.Value.ToString(), "web", "web-1", "app"), (asked.SessionId.Value, asked.Namespace, asked.PodName, asked.ContainerName));
+        Assert.Equal((begun.SessionId.Value.ToString(), "web", "web-1", "app", true), (asked.SessionId.Value, asked.Namespace, asked.PodName, asked.ContainerName, asked.ShowPreviousContainer));
 
         var at = DateTimeOffset.UtcNow;
         var reply = new Agent.FetchContainerLogsResponse

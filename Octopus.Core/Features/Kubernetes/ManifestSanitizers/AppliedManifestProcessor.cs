@@ -6,7 +6,7 @@ using YamlDotNet.RepresentationModel;
 
 namespace Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 
-/// <summary>Reads a manifest that a deployment applied, as live status keeps it.</summary>
+/// <summary>Reads a manifest that a deployment applied, as live status keeps it: normalized, without a status (the cluster's, not applied).</summary>
 public class AppliedManifestProcessor(ManifestNormalizer manifestNormalizer)
 {
     public (KubernetesResourceDetails Details, YamlMappingNode Yaml) ParseAndProcessManifest(
@@ -18,6 +18,7 @@ public class AppliedManifestProcessor(ManifestNormalizer manifestNormalizer)
     {
         var (details, yaml) = ManifestParser.ParseManifest(manifest, kubernetesNamespace);
         manifestNormalizer.Normalize(details, yaml);
+        yaml.Children.Remove(new YamlScalarNode("status"));
         return (details, yaml);
     }
 }

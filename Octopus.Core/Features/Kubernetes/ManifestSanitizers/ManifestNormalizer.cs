@@ -3,8 +3,8 @@ using YamlDotNet.RepresentationModel;
 namespace Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 
 /// <summary>
-/// Drops from a manifest what the cluster sets on a resource rather than what was applied: its status,
-/// and the bookkeeping fields of its metadata.
+/// Drops from a manifest the bookkeeping fields the cluster sets in its metadata. Its status stays: a live
+/// resource's state (a pod's restart counts among it) is read from it.
 /// </summary>
 public class ManifestNormalizer
 {
@@ -14,7 +14,6 @@ public class ManifestNormalizer
 
     public void Normalize(KubernetesResourceDetails resourceDetails, YamlMappingNode manifest)
     {
-        manifest.Children.Remove(new YamlScalarNode("status"));
         if (!manifest.Children.TryGetValue(new YamlScalarNode("metadata"), out var node) || node is not YamlMappingNode metadata)
             return;
         foreach (var field in ClusterSetMetadata)
