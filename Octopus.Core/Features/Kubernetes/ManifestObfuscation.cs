@@ -15,7 +15,7 @@ namespace Octopus.Core.Features.Kubernetes;
 public static class ManifestObfuscation
 {
     public const string Mask = SensitiveValueMasker.Mask;
-    const string LastAppliedConfigurationAnnotation = "kubectl.kubernetes.io/last-applied-configuration";
+    internal const string LastAppliedConfigurationAnnotation = "kubectl.kubernetes.io/last-applied-configuration";
 
     /// <summary>Throws <see cref="ManifestParserException"/> when the manifest is not YAML.</summary>
     public static string Obfuscate(this ManifestWithSensitiveValues manifest, SensitiveStringArray sensitiveValues)

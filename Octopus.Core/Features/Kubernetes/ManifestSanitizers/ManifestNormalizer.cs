@@ -10,17 +10,16 @@ public class ManifestNormalizer
 {
     // The creation time stays: the live resource's summary shows it.
     static readonly string[] ClusterSetMetadata = ["managedFields", "resourceVersion", "uid", "generation", "selfLink"];
-    const string LastAppliedConfiguration = "kubectl.kubernetes.io/last-applied-configuration";
 
     public void Normalize(KubernetesResourceDetails resourceDetails, YamlMappingNode manifest)
     {
-        if (!manifest.Children.TryGetValue(new YamlScalarNode("metadata"), out var node) || node is not YamlMappingNode metadata)
+        if (manifest.GetChildNodeIfExists<YamlMappingNode>("metadata") is not { } metadata)
             return;
         foreach (var field in ClusterSetMetadata)
             metadata.Children.Remove(new YamlScalarNode(field));
-        if (metadata.Children.TryGetValue(new YamlScalarNode("annotations"), out var annotations) && annotations is YamlMappingNode annotationMap)
+        if (metadata.GetChildNodeIfExists<YamlMappingNode>("annotations") is { } annotationMap)
         {
-            annotationMap.Children.Remove(new YamlScalarNode(LastAppliedConfiguration));
+            annotationMap.Children.Remove(new YamlScalarNode(ManifestObfuscation.LastAppliedConfigurationAnnotation));
             if (annotationMap.Children.Count == 0)
                 metadata.Children.Remove(new YamlScalarNode("annotations"));
         }

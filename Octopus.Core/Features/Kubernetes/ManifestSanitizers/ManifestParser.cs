@@ -20,7 +20,7 @@ public static class ManifestParser
 
         var apiVersion = Scalar(root, "apiVersion") ?? throw new FormatException("The manifest has no apiVersion.");
         var kind = Scalar(root, "kind") ?? throw new FormatException("The manifest has no kind.");
-        var metadata = root.Children.TryGetValue(new YamlScalarNode("metadata"), out var m) ? m as YamlMappingNode : null;
+        var metadata = root.GetChildNodeIfExists<YamlMappingNode>("metadata");
         var name = (metadata != null ? Scalar(metadata, "name") : null) ?? throw new FormatException("The manifest has no metadata.name.");
         var @namespace = (metadata != null ? Scalar(metadata, "namespace") : null) ?? defaultNamespace;
 
@@ -34,11 +34,11 @@ public static class ManifestParser
     public static (KubernetesResourceDetails Details, IReadOnlyList<PodContainer> Containers) ParsePodManifest(ManifestWithSensitiveValues manifest)
     {
         var (details, root) = ParseManifest(manifest);
-        var restartCounts = (Child(Child(root, "status"), "containerStatuses") as YamlSequenceNode)?.Children.OfType<YamlMappingNode>()
+        var restartCounts = root.GetChildNodeIfExists<YamlMappingNode>("status")?.GetChildNodeIfExists<YamlSequenceNode>("containerStatuses")?.Children.OfType<YamlMappingNode>()
             .Where(s => Scalar(s, "name") != null)
             .GroupBy(s => Scalar(s, "name")!)
             .ToDictionary(g => g.Key, g => int.TryParse(Scalar(g.First(), "restartCount"), out var count) ? count : 0) ?? new Dictionary<string, int>();
-        var containers = (Child(Child(root, "spec"), "containers") as YamlSequenceNode)?.Children.OfType<YamlMappingNode>()
+        var containers = root.GetChildNodeIfExists<YamlMappingNode>("spec")?.GetChildNodeIfExists<YamlSequenceNode>("containers")?.Children.OfType<YamlMappingNode>()
             .Select(c => Scalar(c, "name"))
             .Where(name => name != null)
             .Select(name => new PodContainer(name!, restartCounts.GetValueOrDefault(name!)))
@@ -46,11 +46,8 @@ public static class ManifestParser
         return (details, containers);
     }
 
-    static YamlNode? Child(YamlNode? node, string key)
-        => node is YamlMappingNode mapping && mapping.Children.TryGetValue(new YamlScalarNode(key), out var value) ? value : null;
-
     static string? Scalar(YamlMappingNode node, string key)
-        => node.Children.TryGetValue(new YamlScalarNode(key), out var value) && value is YamlScalarNode scalar && !string.IsNullOrEmpty(scalar.Value) ? scalar.Value : null;
+        => node.GetChildNodeIfExists<YamlScalarNode>(key)?.Value is { Length: > 0 } value ? value : null;
 }
 
 /// <summary>A container a pod's manifest names, with the number of times it restarted.</summary>

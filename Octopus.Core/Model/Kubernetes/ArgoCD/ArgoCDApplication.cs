@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Features.Kubernetes.ArgoCD;
 using Octopus.Core.Features.Kubernetes.ManifestSanitizers;
 using Octopus.Core.Features.Kubernetes.Patching;
@@ -61,7 +62,7 @@ public class ArgoCDApplication(
     {
         var stream = new YamlStream();
         stream.Load(new StringReader(Manifest));
-        return stream.Documents.FirstOrDefault()?.RootNode is YamlMappingNode root && root.Children.TryGetValue(new YamlScalarNode("spec"), out var spec)
+        return stream.Documents.FirstOrDefault()?.RootNode is YamlMappingNode root && root.GetChildNodeIfExists<YamlNode>("spec") is { } spec
             ? YamlSerializers.ObservabilityYamlSerializer().Serialize(PatchApplicator.ToYaml(PatchApplicator.ToJson(spec)))
             : null;
     }
