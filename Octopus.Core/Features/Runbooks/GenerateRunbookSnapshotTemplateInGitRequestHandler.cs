@@ -19,7 +19,7 @@ public class GenerateRunbookSnapshotTemplateInGitRequestHandler(VersionControlle
     public Task<GenerateRunbookSnapshotTemplateInGitResponse> Handle(GenerateRunbookSnapshotTemplateInGitRequest request, CancellationToken cancellationToken)
     {
         var (_, process) = GetRunbookByNameInGitRequestV1Handler.Find(repository, request.ProjectId, request.GitRef, r => r.Id.Value == request.RunbookId.Value, request.RunbookId.Value);
-        var actions = process.Steps.SelectMany(s => s.Actions).ToArray();
+        var actions = process.AllActions.ToArray();
         return Task.FromResult(new GenerateRunbookSnapshotTemplateInGitResponse(new RunbookSnapshotTemplateResource
         {
             Packages = actions.SelectMany(a => a.Packages.Select(p => new ReleaseTemplatePackage

@@ -22,7 +22,7 @@ public class GetRunbookByNameInGitRequestV1Handler(IReadOnlyDocumentStore<Projec
     {
         var project = GetProjectByNameRequestHandler.Find(projects, request.ProjectName);
         var (runbook, _) = Find(repository, project.Id.ToProjectId(), request.GitRef, r => string.Equals(r.Name, request.RunbookName?.Value, StringComparison.OrdinalIgnoreCase), $"'{request.RunbookName}'");
-        return Task.FromResult(new GetRunbookByNameInGitResponseV1(new RunbookResource { Id = runbook.Id.Value, Name = runbook.Name, SpaceId = runbook.SpaceId, ProjectId = runbook.ProjectId }));
+        return Task.FromResult(new GetRunbookByNameInGitResponseV1(GetRunbookByNameRequestV1Handler.ToResource(runbook)));
     }
 
     /// <summary>The runbook (with its process) that matches, at the ref given; a ref the repository lacks is not found.</summary>

@@ -22,6 +22,9 @@ public class GetRunbookByNameRequestV1Handler(IReadOnlyDocumentStore<Project, st
         var projectId = project.Id.ToProjectId();
         var runbook = runbooks.Query().AsEnumerable().FirstOrDefault(r => r.ProjectId == projectId && string.Equals(r.Name, request.RunbookName?.Value, StringComparison.OrdinalIgnoreCase))
                       ?? throw new EntityNotFoundException($"The runbook '{request.RunbookName}' of project '{project.Name}' was not found.");
-        return Task.FromResult(new GetRunbookByNameResponseV1(new RunbookResource { Id = runbook.Id.Value, Name = runbook.Name, SpaceId = runbook.SpaceId, ProjectId = runbook.ProjectId }));
+        return Task.FromResult(new GetRunbookByNameResponseV1(ToResource(runbook)));
     }
+
+    internal static RunbookResource ToResource(Runbook runbook)
+        => new() { Id = runbook.Id.Value, Name = runbook.Name, SpaceId = runbook.SpaceId, ProjectId = runbook.ProjectId };
 }

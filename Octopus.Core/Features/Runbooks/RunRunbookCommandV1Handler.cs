@@ -10,8 +10,10 @@ using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Persistence;
 using Octopus.Server.Extensibility.Mediator;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects.Runbooks.RunbookRuns;
 using Octopus.Server.MessageContracts.Features.ServerTasks;
+using Octopus.Server.MessageContracts.Features.Tenants;
 
 namespace Octopus.Core.Features.Runbooks;
 
@@ -35,25 +37,34 @@ public class RunRunbookCommandV1Handler(
 
         var runs = new List<RunbookRunResource>();
         foreach (var environmentId in command.EnvironmentIds)
-        {
-            var environment = await environments.GetAsync(environmentId.Value, cancellationToken);
-            var runId = await runbookRuns.AllocateId(cancellationToken);
-            var task = new ServerTask(await tasks.AllocateId(cancellationToken), "RunbookRun", JObject.FromObject(new { RunbookRunId = runId, TenantId = command.TenantId?.Value, command.SkipActions, command.SpecificMachineIds, command.ExcludedMachineIds, command.ForcePackageDownload, command.UseGuidedFailure, DebugMode = command.DebugMode?.Value, Priority = command.Priority?.Value, command.FormValues, command.QueueTimeExpiry }), command.QueueTime ?? DateTimeOffset.UtcNow)
-            {
-                ProjectId = runbook.ProjectId,
-                EnvironmentId = environmentId,
-                SpaceId = runbook.SpaceId,
-                TenantId = command.TenantId,
-                Description = $"Run {runbook.Name} in {environment.Name}"
-            };
-            await tasks.Add(task, cancellationToken);
-
-            var run = new RunbookRun(runId, $"Run {runbook.Name}", runbook.Name, snapshot.Id, runbook.ProjectId, environmentId, task.Id) { RunbookId = runbook.Id.Value, TenantId = command.TenantId };
-            await runbookRuns.Add(run, cancellationToken);
-            runs.Add(new RunbookRunResource { Id = run.Id, SpaceId = runbook.SpaceId, ProjectId = run.ProjectId, RunbookSnapshotId = run.RunbookSnapshotId, FrozenRunbookProcessId = run.FrozenRunbookProcessId, TaskId = task.Id.ToServerTaskId() });
-        }
+            runs.Add(await Queue(runbook, snapshot, environmentId, command.TenantId, command.QueueTime, runId => new { RunbookRunId = runId, TenantId = command.TenantId?.Value, command.SkipActions, command.SpecificMachineIds, command.ExcludedMachineIds, command.ForcePackageDownload, command.UseGuidedFailure, DebugMode = command.DebugMode?.Value, Priority = command.Priority?.Value, command.FormValues, command.QueueTimeExpiry },
+                environments, runbookRuns, tasks, cancellationToken));
 
         return new RunRunbookResponseV1(runs.ToArray());
+    }
+
+    /// <summary>
+    /// A runbook run of the snapshot in the environment, with its queued "RunbookRun" server task
+    /// (carrying the tenant), whose arguments are made from the run's id.
+    /// </summary>
+    internal static async Task<RunbookRunResource> Queue(Runbook runbook, RunbookSnapshot snapshot, DeploymentEnvironmentId environmentId, TenantId? tenantId, DateTimeOffset? queueTime, Func<string, object> arguments,
+        IReadOnlyDocumentStore<DeploymentEnvironmentBase, string> environments, IDocumentStore<RunbookRun, string> runbookRuns, IDocumentStore<ServerTask, string> tasks, CancellationToken cancellationToken)
+    {
+        var environment = await environments.GetAsync(environmentId.Value, cancellationToken);
+        var runId = await runbookRuns.AllocateId(cancellationToken);
+        var task = new ServerTask(await tasks.AllocateId(cancellationToken), "RunbookRun", JObject.FromObject(arguments(runId)), queueTime ?? DateTimeOffset.UtcNow)
+        {
+            ProjectId = runbook.ProjectId,
+            EnvironmentId = environmentId,
+            SpaceId = runbook.SpaceId,
+            TenantId = tenantId,
+            Description = $"Run {runbook.Name} in {environment.Name}"
+        };
+        await tasks.Add(task, cancellationToken);
+
+        var run = new RunbookRun(runId, $"Run {runbook.Name}", runbook.Name, snapshot.Id, runbook.ProjectId, environmentId, task.Id) { RunbookId = runbook.Id.Value, TenantId = tenantId };
+        await runbookRuns.Add(run, cancellationToken);
+        return new RunbookRunResource { Id = run.Id, SpaceId = runbook.SpaceId, ProjectId = run.ProjectId, RunbookSnapshotId = run.RunbookSnapshotId, FrozenRunbookProcessId = run.FrozenRunbookProcessId, TaskId = task.Id.ToServerTaskId() };
     }
 
     RunbookSnapshot FindSnapshot(Runbook runbook, string? nameOrId)
