@@ -28,7 +28,7 @@ namespace Octopus.Server.Tasks;
 /// on to execution, one that any of them fails is failed, and the others wait. The pass also asks
 /// for every open change approval to be checked again. The engine that executes tasks is not
 /// rebuilt here, so a task handed on stays Executing. A deployment's or runbook run's task that
-/// starts (is handed on) or ends (is failed) has its <see cref="DeploymentEvent"/> or
+/// the queue first sees (queued), starts (is handed on) or ends (is failed) has its <see cref="DeploymentEvent"/> or
 /// <see cref="RunbookRunEventV2"/> published on the bus; any task that starts or fails has its
 /// domain event (started, failed) handed to the handlers. A pass runs every
 /// <c>Octopus:ServerTaskQueue:IntervalSeconds</c> (5 by default).
