@@ -99,6 +99,21 @@ public class Part008ObservabilityTests(ServerFactory server)
         return (space, machine.Id.ToMachineId(), installation, new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")));
     }
 
+    /// <summary>A space with an Argo CD gateway and the application "shop" (in namespace argocd, of Argo CD project "team") it reports, with the manifest and sources given.</summary>
+    async Task<(SpaceId Space, ArgoCDGateway Gateway, ArgoCDApplication Application)> ArgoCDApplicationOfAGateway(string manifest, params ArgoCDApplicationSource[] sources)
+    {
+        var space = new SpaceId(Unique("Spaces"));
+        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
+        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
+        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
+        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), manifest)
+        {
+            ProjectName = new ArgoCDProjectName("team"), ApplicationSources = [.. sources]
+        };
+        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+        return (space, gateway, application);
+    }
+
     async Task<UpdateDesiredResourceResponse> Deploy(SpaceId space, ProjectId project, DeploymentEnvironmentId environment, MachineId machine, DeploymentId deployment, string kind, string name)
         => await Mediator.Do(new UpdateDesiredResourceCommand(space, project, environment, machine, DateTimeOffset.UtcNow, new ManifestWithSensitiveValues(Manifest(kind, name))) { DeploymentId = deployment }, None);
 
@@ -432,18 +447,10 @@ public class Part008ObservabilityTests(ServerFactory server)
     [Fact]
     public async Task AGatewaysReportOfAnArgoCDApplicationGivesItsDesiredResourcesTheirStatus()
     {
-        var space = new SpaceId(Unique("Spaces"));
         var project = new ProjectId(Unique("Projects"));
         var environment = new DeploymentEnvironmentId(Unique("Environments"));
-        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
-        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
-        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
         var manifest = "status:\n  resources:\n" + string.Concat(new[] { "web", "worker" }.Select(n => $"  - group: apps\n    version: v1\n    kind: Deployment\n    namespace: web\n    name: {n}\n"));
-        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), manifest)
-        {
-            ApplicationSources = [new ArgoCDApplicationSource(project, environment, null)]
-        };
-        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+        var (space, gateway, application) = await ArgoCDApplicationOfAGateway(manifest, new ArgoCDApplicationSource(project, environment, null));
         await using var own = server.BeginScopeWithOwnTaskQueue();
         var bus = own.Resolve<InProcessServiceBus>();
         bus.Enqueue(new ArgoCDApplicationModifiedEventV1(space, application.Id));
@@ -569,14 +576,9 @@ public class Part008ObservabilityTests(ServerFactory server)
     [Fact]
     public async Task AnArgoCDApplicationReadUnderItsGatewayIsItsOwnResourceWithItsSpecAsTheManifest()
     {
-        var space = new SpaceId(Unique("Spaces"));
         var (project, environment) = (new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")));
-        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
-        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
-        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
         var manifest = "{\"apiVersion\":\"argoproj.io/v1alpha1\",\"kind\":\"Application\",\"metadata\":{\"name\":\"shop\",\"creationTimestamp\":\"2026-01-01T00:00:00Z\"},\"spec\":{\"project\":\"team\",\"destination\":{\"namespace\":\"web\"}}}";
-        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), manifest);
-        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+        var (space, gateway, application) = await ArgoCDApplicationOfAGateway(manifest);
 
         var detail = (await Mediator.Request(new GetLiveArgoCDResourceRequest(space, project, environment, gateway.Id.ToResourceSourceId(), application.Uid.ToString()), None)).Resource;
         var target = await Mediator.Request(new GetLiveArgoCDResourceManifestRequest(space, project, environment, gateway.Id.ToResourceSourceId(), application.Uid.ToString()), None);
@@ -589,12 +591,7 @@ public class Part008ObservabilityTests(ServerFactory server)
     [Fact]
     public async Task PodLogsOfAnArgoCDApplicationAreAskedOfTheGatewayThatOwnsItAndRefusedWhileItHasNoStreamOpen()
     {
-        var space = new SpaceId(Unique("Spaces"));
-        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
-        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
-        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
-        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), "") { ProjectName = new ArgoCDProjectName("team") };
-        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+        var (space, gateway, application) = await ArgoCDApplicationOfAGateway("");
 
         var refused = await Assert.ThrowsAsync<DomainException>(() => Mediator.Request(new GetArgoCDContainerLogsRequest(space, new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")),
             application.Id.ToResourceSourceId(), Guid.NewGuid().ToString(), new KubernetesNamespace("web"), "web-1", "app", true), None));
@@ -609,12 +606,7 @@ public class Part008ObservabilityTests(ServerFactory server)
     [Fact]
     public async Task EventsOfAnArgoCDApplicationAreAskedOfItsGatewayAndRefusedWhileItHasNoStreamOpen()
     {
-        var space = new SpaceId(Unique("Spaces"));
-        await scope.Resolve<IDocumentStore<Space, string>>().Add(new Space(space.Value, space.Value), None);
-        var gateway = new ArgoCDGateway(new ArgoCDGatewayId(Unique("ArgoCDGateways")), space, new GrpcClientId(Unique("client")));
-        await scope.Resolve<IDocumentStore<ArgoCDGateway, ArgoCDGatewayId>>().Add(gateway, None);
-        var application = new ArgoCDApplication(new ArgoCDApplicationId(Unique("ArgoCDApplications")), space, gateway.Id, "shop", new KubernetesNamespace("argocd"), Guid.NewGuid(), "") { ProjectName = new ArgoCDProjectName("team") };
-        await scope.Resolve<IDocumentStore<ArgoCDApplication, ArgoCDApplicationId>>().Add(application, None);
+        var (space, gateway, application) = await ArgoCDApplicationOfAGateway("");
 
         var refused = await Assert.ThrowsAsync<DomainException>(() => Mediator.Request(new GetArgoCDResourceEventsRequest(space, new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")),
             gateway.Id.ToResourceSourceId(), application.Uid.ToString()), None));
