@@ -31,7 +31,7 @@ static class ApprovalParts
         builder.RegisterAssemblyTypes(Assemblies).AsClosedTypesOf(typeof(IEventuallyHandleEvent<>)).InstancePerLifetimeScope();
         builder.RegisterAssemblyTypes(Assemblies).AssignableTo<TimeLimitedLicenseParser>().As<TimeLimitedLicenseParser>().SingleInstance();
         builder.RegisterAssemblyTypes(Assemblies).AssignableTo<FeatureToggle>().AsSelf().InstancePerLifetimeScope();
-        builder.RegisterType<DefaultValueFeatureToggleSource>().As<IOctopusFeatureToggleSource>().As<IInstanceFeatureToggleSource>().SingleInstance()
+        builder.RegisterType<SettingsFeatureToggleSource>().As<IOctopusFeatureToggleSource>().As<IInstanceFeatureToggleSource>().SingleInstance()
             .IfNotRegistered(typeof(IOctopusFeatureToggleSource));
     }
 }
