@@ -1,4 +1,5 @@
 using Autofac;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Infrastructure.DomainEvents;
@@ -10,11 +11,8 @@ using Octopus.Core.Model.ServerTaskApproval;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Variables;
 using Octopus.Core.Persistence;
-using Octopus.Core.Tasks;
 using Octopus.Server.Extensibility.Extensions.Model.Projects;
 using Octopus.Server.Extensibility.ITSM.Core.Precondition;
-using Octopus.Server.Extensibility.OctopusApprovals.Configuration;
-using Octopus.Server.Extensibility.OctopusApprovals.Metadata;
 using Octopus.Server.Extensibility.OctopusApprovals.Model;
 using Octopus.Server.Extensibility.OctopusApprovals.Precondition;
 using Octopus.Server.MessageContracts;
@@ -86,25 +84,46 @@ public class Part015OctopusApprovalsTests(ServerFactory server)
         => Get<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>().Query().Single(a => a.ServerTaskId.Value == deployment.TaskId);
 
     [Fact]
-    public async Task WhileTheToggleIsOffAChangeControlledDeploymentRunsWithoutApproval()
+    public async Task WithTheToggleOnAGatedDeploymentWaitsForThePolicysApprovalsAndARejectionEndsIt()
     {
-        var deployment = await Deploy();
-        var task = await Get<IDocumentStore<ServerTask, string>>().GetAsync(deployment.TaskId, None);
-        var precondition = Get<IEnumerable<ITaskPrecondition>>().OfType<OctopusApprovalsTaskPrecondition>().Single();
+        var settings = server.Services.GetRequiredService<IConfiguration>();
+        settings["Octopus:FeatureToggles:OctopusApprovalsFeatureToggle"] = "true";
+        try
+        {
+            var tasks = Get<IDocumentStore<ServerTask, string>>();
+            async Task<ServerTaskState> Pass(Deployment deployment)
+            {
+                await Get<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
+                return (await tasks.GetAsync(deployment.TaskId, None)).State;
+            }
 
-        await precondition.Initialise(task, None);
-        var result = await precondition.Check(task, None);
+            var rejected = await Deploy(minimumApprovers: 2);
+            Assert.Equal(ServerTaskState.Queued, await Pass(rejected));
+            Assert.Equal(ChangeRequestApprovalState.Pending, ApprovalOf(rejected).Change.State);
+            await Approve(ApprovalOf(rejected), ApprovalStatusType.Rejected);
+            Assert.Equal(ServerTaskState.Failed, await Pass(rejected));
+            var log = Get<Octopus.Core.Diagnostics.TaskLogFactory>().LogAndBlocks(new(rejected.TaskId));
+            Assert.Contains(log.SelectMany(l => l.Entries), e => e.Message.EndsWith($"Change request '{ApprovalOf(rejected).Change.Number}' is rejected"));
 
-        Assert.Equal(TaskPreconditionOutcome.RunNow, result.Outcome);
-        Assert.Equal("OctopusApprovals Approval", result.PreconditionName);
-        Assert.DoesNotContain(Get<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>().Query(), a => a.ServerTaskId.Value == task.Id);
-        Assert.False(Get<IOctopusApprovalsConfigurationStore>().GetConfiguration()!.IsEnabled);
-        Assert.Empty(Get<IEnumerable<IContributeProjectSettingsMetadata>>().OfType<OctopusApprovalsProjectExtensionSettingsMetadata>().Single().Properties);
+            var release = await Get<IDocumentStore<Release, ReleaseId>>().GetAsync(rejected.ReleaseId, None);
+            var approved = await DeployAgain(release);
+            Assert.Equal(ServerTaskState.Queued, await Pass(approved));
+            Assert.NotEqual(ApprovalOf(rejected).ApprovalId, ApprovalOf(approved).ApprovalId);
+            await Approve(ApprovalOf(approved));
+            Assert.Equal(ServerTaskState.Queued, await Pass(approved));
+            await Approve(ApprovalOf(approved));
+            Assert.NotEqual(ServerTaskState.Queued, await Pass(approved));
+            Assert.True(ApprovalOf(approved).IsComplete);
+        }
+        finally
+        {
+            settings["Octopus:FeatureToggles:OctopusApprovalsFeatureToggle"] = null;
+        }
     }
 
-    async Task Approve(ServerTaskApproval approval)
+    async Task Approve(ServerTaskApproval approval, ApprovalStatusType decision = ApprovalStatusType.Approved)
     {
-        await Add<Approval, ApprovalId>(new Approval(new ApprovalId(Guid.NewGuid().ToString()), approval.Id, ApprovalStatusType.Approved, "Users-1"));
+        await Add<Approval, ApprovalId>(new Approval(new ApprovalId(Guid.NewGuid().ToString()), approval.Id, decision, "Users-1"));
         approval.LastModifiedTime = null;
         await Get<IDomainEventPublisher>().Publish(new ServerTaskApprovalCheckTimeHasPassedDomainEvent(approval), None);
     }

@@ -58,13 +58,13 @@ namespace Octopus.Server.Extensibility.OctopusApprovals.Client
         }
 
         /// <summary>
-        /// Stores nothing; it only builds a Change with a new GUID identifier and no approval state
-        /// yet.
+        /// Stores nothing; it only builds a Change with a new GUID identifier, pending its
+        /// approvals.
         /// </summary>
         public async Task<Change> Create(OctopusApprovalsCreateChangeRequest change, CancellationToken ctx)
         {
             await Task.CompletedTask;
-            return new Change(Guid.NewGuid().ToString(), change.ChangeNumber, change.Description, ChangeRequestApprovalState.None, true);
+            return new Change(Guid.NewGuid().ToString(), change.ChangeNumber, change.Description, ChangeRequestApprovalState.Pending, true);
         }
 
         /// <summary>
