@@ -29,6 +29,7 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
 {
     const string DeployTask = "ServerTasks-4001";
     const string RunbookTask = "ServerTasks-4002";
+    const string ErrorLine = "The term 'Write-Line' is not recognized as the name of a cmdlet";
     static readonly SpaceId Space = "Spaces-4001".ToSpaceId();
     static readonly UserId User = new("Users-4001");
     static bool seeded;
@@ -75,10 +76,13 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         await tasks.Add(new ServerTask(RunbookTask, "RunbookRun", new JObject { ["RunbookRunId"] = "RunbookRuns-4001" }, DateTimeOffset.UtcNow) { SpaceId = Space, State = ServerTaskState.Failed }, ct);
         await tasks.Add(new ServerTask("ServerTasks-4003", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space, ParentServerTaskId = DeployTask.ToServerTaskId(), ErrorMessage = "Child failed" }, ct);
 
-        var log = Container.Resolve<ITaskLogFactory>().Create(new CorrelationId(DeployTask));
-        log.Write(LogCategory.Info, null, "Deploying Hello World to Development");
-        log.Write(LogCategory.Error, null, "The term 'Write-Line' is not recognized as the name of a cmdlet");
-        log.Write(LogCategory.Fatal, null, "The remote script failed with exit code 1");
+        foreach (var task in new[] { DeployTask, RunbookTask })
+        {
+            var log = Container.Resolve<ITaskLogFactory>().Create(new CorrelationId(task));
+            log.Write(LogCategory.Info, null, "Deploying Hello World to Development");
+            log.Write(LogCategory.Error, null, ErrorLine);
+            log.Write(LogCategory.Fatal, null, "The remote script failed with exit code 1");
+        }
     }
 
     public Task DisposeAsync() => Task.CompletedTask;
@@ -117,8 +121,8 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
 
         var events = await Container.Resolve<RecoveryAgent>().DiagnoseDeploymentFailure(Space, DeployTask.ToServerTaskId(), User, false, CancellationToken.None).ToListAsync();
         Assert.Equal("ServerTaskAIPlugin", Assert.Single(events.OfType<ToolCallEvent>()).PluginName);
-        Assert.Single(events.OfType<ToolResponseEvent>());
-        Assert.StartsWith("The task failed.", string.Concat(events.OfType<TextChunkEvent>().Select(e => e.Content)));
+        Assert.Contains(ErrorLine, Assert.Single(events.OfType<ToolResponseEvent>()).Response);
+        Assert.Contains(ErrorLine, string.Concat(events.OfType<TextChunkEvent>().Select(e => e.Content)));
         Assert.Contains("<Name>Hello World</Name>", (string)model.Requests[0]["messages"]![0]!["content"]!);
 
         var replayed = await Container.Resolve<RecoveryAgent>().DiagnoseDeploymentFailure(Space, DeployTask.ToServerTaskId(), User, false, CancellationToken.None).ToListAsync();
@@ -126,10 +130,13 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
 
         var agentFramework = await Container.Resolve<RecoveryAgentAF>().DiagnoseDeploymentFailure(Space, RunbookTask.ToServerTaskId(), User, false, CancellationToken.None).ToListAsync();
         Assert.Equal("ServerTaskAIPlugin", Assert.Single(agentFramework.OfType<ToolCallEvent>()).PluginName);
-        Assert.StartsWith("The task failed.", string.Concat(agentFramework.OfType<TextChunkEvent>().Select(e => e.Content)));
+        Assert.Contains(ErrorLine, Assert.Single(agentFramework.OfType<ToolResponseEvent>()).Response);
+        Assert.Contains(ErrorLine, string.Concat(agentFramework.OfType<TextChunkEvent>().Select(e => e.Content)));
         Assert.True(Assert.IsType<MetadataEvent>(agentFramework.Last()).Done);
         Assert.Equal("recovery-model", (string)model.Requests.Last()["model"]!);
-        Assert.Equal(2, (await Container.Resolve<IRecoveryAgentConversationRepository>().GetConversationEvents(Space, RunbookTask.ToServerTaskId(), CancellationToken.None)).Count(e => e is ToolCallEvent or ToolResponseEvent));
+        var stored = await Container.Resolve<IRecoveryAgentConversationRepository>().GetConversationEvents(Space, RunbookTask.ToServerTaskId(), CancellationToken.None);
+        Assert.Equal(RunbookTask, Assert.Single(stored.OfType<ToolCallEvent>()).Arguments["serverTaskId"]);
+        Assert.Contains(ErrorLine, Assert.Single(stored.OfType<ToolResponseEvent>()).Response);
     }
 
     [Fact]

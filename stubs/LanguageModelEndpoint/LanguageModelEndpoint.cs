@@ -1,8 +1,9 @@
 // Plain stand-in for the language-model endpoint that the recovery agent calls (the AI proxy, or
 // Azure OpenAI directly): it is not a model. It answers the streamed chat-completions and
 // responses calls on 127.0.0.1. Where a request offers tools and holds no tool result yet, it
-// calls the first tool, filling each string argument with an id named in the conversation
-// ("ServerTasks-1" for serverTaskId); otherwise it answers with text quoting the last tool result.
+// calls the first tool, filling each required argument with an id named in the conversation
+// ("ServerTasks-1" for serverTaskId; one never named is left out); otherwise it answers with text
+// quoting the last tool result.
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -45,7 +46,7 @@ public sealed class LanguageModelEndpoint : IAsyncDisposable
         context.Response.ContentType = "text/event-stream";
         var events = responsesApi ? new ResponsesStream(request) : (IStream)new ChatCompletionsStream(request);
         var lines = tool is null
-            ? events.Text($"The task failed. The last tool result began: {FirstLine(toolResult)}")
+            ? events.Text($"The task failed. The last tool result was: {toolResult}")
             : events.ToolCall(tool.Value.Name, Arguments(tool.Value.Parameters, transcript));
         foreach (var line in lines)
             await context.Response.WriteAsync(line + "\n\n");
@@ -84,19 +85,15 @@ public sealed class LanguageModelEndpoint : IAsyncDisposable
     static string Arguments(JsonObject? parameters, string transcript)
     {
         var arguments = new JsonObject();
-        var properties = parameters?["properties"] as JsonObject ?? [];
-        foreach (var (name, schema) in properties)
+        foreach (var name in (parameters?["required"] as JsonArray ?? []).Select(n => (string)n!))
         {
-            if (schema!["type"] is not JsonValue type || type.ToString() != "string")
-                continue;
             var prefix = Regex.Replace(name, "Id$", "", RegexOptions.IgnoreCase);
             var named = Regex.Match(transcript, $@"\b{Regex.Escape(prefix)}s?-\d+\b", RegexOptions.IgnoreCase);
-            arguments[name] = named.Success ? named.Value : "";
+            if (named.Success)
+                arguments[name] = named.Value;
         }
         return arguments.ToJsonString();
     }
-
-    static string FirstLine(string? text) => (text ?? "").Split('\n').FirstOrDefault(l => l.Trim().Length > 0)?.Trim() ?? "";
 
     public async ValueTask DisposeAsync() => await app.DisposeAsync();
 

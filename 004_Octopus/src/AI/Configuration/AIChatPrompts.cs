@@ -1,4 +1,5 @@
 using Octopus.AI.Features.RecoveryAgent;
+using Octopus.Server.MessageContracts.Features.ServerTasks;
 
 namespace Octopus.AI.Configuration;
 
@@ -10,5 +11,5 @@ public static class AIChatPrompts
 {
     public static readonly string RecoveryAgentSystemPrompt = RecoveryAgentPromptBuilder.Build();
 
-    public const string DefaultUserPrompt = "Can you please analyse the logs of the failed server task and help me resolve the failure?";
+    public static string DefaultUserPrompt(ServerTaskId serverTaskId) => $"Can you please analyse the logs of the failed server task {serverTaskId} and help me resolve the failure?";
 }

@@ -111,7 +111,7 @@ public class RecoveryAgent
     #pragma warning restore SKEXP0001
         var agentThread = new ChatHistoryAgentThread();
 
-        await foreach (var chatEvent in InvokeAgent(agent, agentThread, AIChatPrompts.DefaultUserPrompt, context, serverTaskId, userId, "", "", cancellationToken))
+        await foreach (var chatEvent in InvokeAgent(agent, agentThread, AIChatPrompts.DefaultUserPrompt(serverTaskId), context, serverTaskId, userId, "", "", cancellationToken))
         {
             yield return chatEvent;
         }

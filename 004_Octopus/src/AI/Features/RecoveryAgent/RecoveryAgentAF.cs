@@ -107,7 +107,7 @@ public class RecoveryAgentAF
 
         await foreach (var streamEvent in Chat(
             RecoveryAgentPromptBuilder.Build(projectContext.IsRunbookContext),
-            AIChatPrompts.DefaultUserPrompt,
+            AIChatPrompts.DefaultUserPrompt(serverTaskId),
             projectContext,
             serverTaskId,
             userId,
@@ -272,8 +272,11 @@ public class RecoveryAgentAF
                                         {
                                             // Null argument values are replaced with a placeholder
                                             // object so the dictionary never holds null for the
-                                            // event and observer.
-                                            arguments[entry.Key] = entry.Value ?? new object();
+                                            // event and observer. Values parsed from the model's
+                                            // JSON are System.Text.Json elements, which the stored
+                                            // conversation's Newtonsoft serializer cannot write, so
+                                            // they are kept as JSON tokens.
+                                            arguments[entry.Key] = entry.Value is System.Text.Json.JsonElement element ? JToken.Parse(element.GetRawText()) : entry.Value ?? new object();
                                         }
                                     }
 
