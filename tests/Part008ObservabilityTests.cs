@@ -411,6 +411,55 @@ public class Part008ObservabilityTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task AnAgentsSyncOverGrpcAnswersTheResourceWhoseStateDiffers()
+    {
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var web = (await Deploy(space, project, environment, machine, new DeploymentId(Unique("Deployments")), "Deployment", "web")).UpdatedResource!;
+        var settings = (await Deploy(space, project, environment, machine, new DeploymentId(Unique("Deployments")), "ConfigMap", "settings")).UpdatedResource!;
+        var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.InSync, ""), new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
+        await Mediator.Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [], []), None);
+
+        var sync = new Agent.SyncMonitoredResourcesRequest
+        {
+            ApplicationInstanceId = new Agent.ApplicationInstanceId { Value = web.ApplicationInstanceId.Value.ToString() },
+            ClusterId = new Agent.ClusterId { Value = machine.Value },
+            MissingDesiredResourceIds = { new Agent.DesiredResourceId { Value = web.DesiredResourceId.Value.ToString() } },
+            UnknownDesiredResourceIds = { new Agent.DesiredResourceId { Value = settings.DesiredResourceId.Value.ToString() } }
+        };
+        var answer = await Mediator.Do(LiveStatusServiceMapper.MapCommand(sync), None);
+
+        Assert.Equal([(web.DesiredResourceId, "Missing", "Present"), (settings.DesiredResourceId, "Unknown", null)],
+            answer.MissingAppliedResources.Select(r => (r.DesiredResourceId, r.ExpectedType, r.ActualType)));
+    }
+
+    [Fact]
+    public async Task AnAgentsReportStoresItsManifestInTheDatabaseWhileManifestsAreKeptThere()
+    {
+        const string toggle = "OCTOPUS__FeatureToggles__StoreKLOSManifestsInTheDatabaseFeatureToggle";
+        var (space, machine, _, project, environment) = await MonitoredTarget();
+        var web = (await Deploy(space, project, environment, machine, new DeploymentId(Unique("Deployments")), "Deployment", "web")).UpdatedResource!;
+        var present = new PresentMonitoredResourceResource(web.DesiredResourceId, new KubernetesMonitoredResourceId(Guid.NewGuid()), new KubernetesResourceName("web"), new GroupVersionKindResource("apps", "v1", "Deployment"),
+            new ResourceStatusResource(StatusCodeResource.Healthy, ""), new ResourceSyncStatusResource(SyncStatusCodeResource.OutOfSync, "") { JsonPatch = new JsonPatchWithSensitiveValues("[{\"op\":\"replace\",\"path\":\"/spec/replicas\",\"value\":1}]") },
+            new ManifestWithSensitiveValues(Manifest("Deployment", "web"))) { KubernetesNamespace = new KubernetesNamespace("web") };
+        try
+        {
+            Environment.SetEnvironmentVariable(toggle, "true");
+            await using var run = scope.BeginLifetimeScope();
+            await run.Resolve<IMediator>().Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [], []), None);
+            await run.Resolve<IMediator>().Do(new UpdateLiveStatusResourcesCommand(web.ApplicationInstanceId, machine, [present], [], [], []), None);
+            var applied = Assert.IsType<PresentKubernetesMonitoredResource>(Assert.Single(await run.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(web.ApplicationInstanceId, None)));
+            var context = run.Resolve<ObservabilityDbContext>();
+            Assert.Contains("name: web", context.KubernetesManifests.Single(m => m.Id == applied.ManifestId).Manifest.Value);
+            Assert.Contains("/spec/replicas", context.KubernetesJsonPatches.Single(p => p.Id == applied.JsonPatchId).JsonPatch.Value);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(toggle, null);
+        }
+    }
+
+    [Fact]
     public async Task AResourcesDetailAndManifestsAreMaskedWithItsDeploymentsSensitiveValuesAndDiffedByItsPatch()
     {
         var (space, machine, _, project, environment) = await MonitoredTarget();

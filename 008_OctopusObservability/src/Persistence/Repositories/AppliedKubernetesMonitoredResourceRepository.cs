@@ -607,7 +607,8 @@ namespace Octopus.Observability.Persistence.Repositories
                                         .Where(r => r.ApplicationInstanceId == applicationInstanceId
                                                     && r.ResourceSourceId == resourceSourceId
                                                     && allIds.Contains(r.DesiredResourceId))
-                                        .ToDictionaryAsync(x => x.DesiredResourceId, x => EF.Property<string>(x, "AppliedKubernetesMonitoredResourceType"), cancellationToken);
+                                        .Select(x => new { x.DesiredResourceId, Type = EF.Property<string>(x, "AppliedKubernetesMonitoredResourceType") })
+                                        .ToDictionaryAsync(x => x.DesiredResourceId, x => x.Type, cancellationToken);
 
             static UnexpectedAppliedResource? TryGetMismatch(Dictionary<DesiredResourceId, string> actualTypes, DesiredResourceId expectedId, ObservabilityDbContext.AppliedKubernetesMonitoredResourceType expectedType)
             {

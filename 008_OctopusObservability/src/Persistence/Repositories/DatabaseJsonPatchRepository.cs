@@ -64,6 +64,18 @@ public class DatabaseJsonPatchRepository(ObservabilityDbContext dbContext, IMast
         // Update-then-insert inside one transaction; UPDLOCK and ROWLOCK hold the row so two
         // concurrent writers for the same Id do not both see zero rows and insert duplicates.
         // NOCOUNT keeps row-count messages out of the result.
+        // EF Core's InMemory provider (which the context runs on here) runs no SQL: there the same
+        // update or insert is made through the context.
+        if (!dbContext.Database.IsRelational())
+        {
+            var existing = await dbContext.KubernetesJsonPatches.FirstOrDefaultAsync(p => p.Id == key.JsonPatchId, cancellationToken);
+            if (existing == null)
+                dbContext.Add(new KubernetesJsonPatch(key.JsonPatchId, jsonPatch));
+            else
+                dbContext.Entry(existing).Property(p => p.JsonPatch).CurrentValue = jsonPatch;
+            await dbContext.SaveChangesAsync(cancellationToken);
+        }
+        else
         await dbContext.Database.ExecuteSqlRawAsync(@"BEGIN TRANSACTION;
 
 SET NOCOUNT ON;
@@ -87,7 +99,7 @@ COMMIT TRANSACTION;", [key.JsonPatchId.Value, bytes], cancellationToken);
             return;
         }
         
-        await dbContext.KubernetesJsonPatches.Where(a =>a.Id == key.JsonPatchId).ExecuteDeleteAsync(cancellationToken);
+        await dbContext.KubernetesJsonPatches.Where(a =>a.Id == key.JsonPatchId).ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
     }
 
     public async Task CleanupOrphans(CancellationToken cancellationToken)

@@ -71,6 +71,18 @@ public class DatabaseManifestRepository : IDatabaseManifestRepository
         // Update first, insert only when no row matched. ROWLOCK and UPDLOCK hold the key range
         // until commit, so two concurrent writers for one Id both end in one row rather than a
         // duplicate-key insert.
+        // EF Core's InMemory provider (which the context runs on here) runs no SQL: there the same
+        // update or insert is made through the context.
+        if (!dbContext.Database.IsRelational())
+        {
+            var existing = await dbContext.KubernetesManifests.FirstOrDefaultAsync(m => m.Id == key.ManifestId, cancellationToken);
+            if (existing == null)
+                dbContext.Add(new KubernetesManifest(key.ManifestId, manifest));
+            else
+                dbContext.Entry(existing).Property(m => m.Manifest).CurrentValue = manifest;
+            await dbContext.SaveChangesAsync(cancellationToken);
+        }
+        else
         await dbContext.Database.ExecuteSqlRawAsync(@"BEGIN TRANSACTION;
 
 SET NOCOUNT ON;
@@ -94,7 +106,7 @@ COMMIT TRANSACTION;", new object[] { key.ManifestId!.Value, converted }, cancell
 
         await dbContext.KubernetesManifests
             .Where(m => m.Id == key.ManifestId)
-            .ExecuteDeleteAsync(cancellationToken);
+            .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
     }
 
     public async Task TryDeleteManyManifests(ICollection<ManifestAttachmentKey> keys, CancellationToken cancellationToken)
@@ -104,7 +116,7 @@ COMMIT TRANSACTION;", new object[] { key.ManifestId!.Value, converted }, cancell
         var ids = keys.Select(a => a.ManifestId);
         await dbContext.KubernetesManifests
             .Where(m => ids.Contains(m.Id))
-            .ExecuteDeleteAsync(cancellationToken);
+            .ExecuteDeleteOnAnyProviderAsync(dbContext, cancellationToken);
     }
     
     public async Task CleanupOrphans(CancellationToken cancellationToken)
