@@ -155,7 +155,9 @@ public class Part014ServiceNowTests(ServerFactory server) : IAsyncLifetime
 
         await own.Resolve<Octopus.Server.Tasks.ServerTaskQueue>().RunPass(None);
 
-        Assert.Equal(ServerTaskState.Failed, (await Get<IDocumentStore<ServerTask, string>>().GetAsync(deployment.TaskId, None)).State);
+        var task = await Get<IDocumentStore<ServerTask, string>>().GetAsync(deployment.TaskId, None);
+        Assert.Equal(ServerTaskState.Failed, task.State);
+        Assert.Contains("ServiceNow Integration licence feature is missing or expired", task.ErrorMessage);
         var log = (Octopus.Core.Diagnostics.TaskLogFactory.TaskLog)own.Resolve<Octopus.Core.Diagnostics.TaskLogFactory>().Get(new(deployment.TaskId));
         Assert.Contains(log.Entries, e => e.Message.Contains("ServiceNow Integration licence feature is missing or expired"));
         Assert.Empty(serviceNow.Changes);

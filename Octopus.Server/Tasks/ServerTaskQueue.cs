@@ -168,6 +168,7 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
     static ServerTaskState Fail(ServerTask task, ILifetimeScope scope, string reason)
     {
         scope.Resolve<ITaskLogFactory>().Create(task.GetCorrelationId()).Error(reason);
+        task.ErrorMessage = reason;
         return ServerTaskState.Failed;
     }
 }
