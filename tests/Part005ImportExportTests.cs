@@ -208,15 +208,17 @@ public class Part005ImportExportTests(ServerFactory server)
         manifestReaderWriter.WriteManifest(new ExportManifest([], []), staging);
         var exportSet = new ExportSet(scope.Resolve<IOctopusFileSystem>(), staging, manifestReaderWriter);
         foreach (var document in documents)
-            exportSet.AddExportSetFile(((IId)document.Document).Id, document.DocumentType.Name, ((INamed)document.Document).Name, serializer.SerializeDocument(document));
+            exportSet.AddExportSetFile(((dynamic)document.Document).Id.ToString(), document.DocumentType.Name, (document.Document as INamed)?.Name ?? "", serializer.SerializeDocument(document));
         return exportSet;
     }
 
     [Fact]
-    public void ImportedDocumentsGetNewIdsAndKeepTheIdsTheyWereExportedUnder()
+    public void ImportedDocumentsGetNewIdsAndKeepTheIdsTheyWereExportedUnderAndTheirSensitiveValues()
     {
         var password = "Corr3ct-Horse".ToSensitiveString();
-        var exportSet = Stage(password, new ExportDocument<Project>(new Project("Projects-12", "Web", new SpaceId("Spaces-1"))));
+        var variables = ProjectVariables.CreateForDatabase(new SpaceId("Spaces-1"), new ProjectId("Projects-12"), null);
+        variables.AddOrReplaceVariable("ApiKey", "s3cret-of-Web", isSensitive: true);
+        var exportSet = Stage(password, new ExportDocument<Project>(new Project("Projects-12", "Web", new SpaceId("Spaces-1"))), new ExportDocument<ProjectVariables, VariableSetIdentifier>(variables));
 
         var documents = scope.Resolve<ImportDocumentProvider.Factory>()(exportSet, password, scope.Resolve<IIdAllocator>());
         var imported = Assert.Single(documents.GetAll<Project, string>());
@@ -225,6 +227,8 @@ public class Part005ImportExportTests(ServerFactory server)
         Assert.Equal("Web", imported.Document.Name);
         Assert.StartsWith("Projects-", imported.Document.Id);
         Assert.NotEqual(imported.OriginalId, imported.Document.Id);
+        Assert.DoesNotContain("s3cret", exportSet.TryGet(variables.Id)!.JsonString);
+        Assert.Equal("s3cret-of-Web", documents.GetRequired<ProjectVariables, VariableSetIdentifier>(variables.Id).Document.Variables.Single().Value);
     }
 
     [Fact]

@@ -50,6 +50,7 @@ public class Part011MigratorTests : IDisposable
         await Store<IDocumentStore<Project, string>>(services).Add(new Project(id, name, Space) { VariableSetId = "variableset-" + id }, None);
         var variables = ProjectVariables.CreateForDatabase(Space, projectId, null);
         variables.AddOrReplaceVariable("Greeting", "Hello from " + name);
+        variables.AddOrReplaceVariable("ApiKey", "s3cret-of-" + name, isSensitive: true);
         await Store<IDocumentStore<VariableSet, VariableSetIdentifier>>(services).Add(variables, None);
         var action = new DeploymentAction { Name = "Run", ActionType = "Octopus.Script" };
         action.Properties[SpecialVariables.Action.Script.ScriptBody] = new PropertyValue("echo " + name);
@@ -89,7 +90,9 @@ public class Part011MigratorTests : IDisposable
         Assert.Equal(0, exitCode);
         var web = Path.Combine(Folder("export"), "Projects", "Spaces-1.Web");
         Assert.True(File.Exists(Path.Combine(web, "Web.json")));
-        Assert.True(File.Exists(Path.Combine(Folder("export"), "Projects", "Spaces-1.Api", "Api-VariableSet.json")));
+        var variables = File.ReadAllText(Path.Combine(Folder("export"), "Projects", "Spaces-1.Api", "Api-VariableSet.json"));
+        Assert.Contains("Hello from Api", variables);
+        Assert.DoesNotContain("s3cret-of-Api", variables);
         Assert.Equal("echo Web", File.ReadAllText(Path.Combine(web, "Web - Greet - Run - Script.sh")));
         var process = JObject.Parse(File.ReadAllText(Path.Combine(web, "Web-DeploymentProcess.json")));
         Assert.Contains("Web - Greet - Run - Script.sh", process.ToString());
@@ -119,6 +122,8 @@ public class Part011MigratorTests : IDisposable
         var web = Projects(destination).Single(p => p.Name == "Web");
         var process = Store<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>(destination).Query().Single(p => p.OwnerId == web.Id);
         Assert.Equal("echo Web", process.Steps.Single().Actions.Single().Properties[SpecialVariables.Action.Script.ScriptBody].Value);
+        var variables = Store<IDocumentStore<VariableSet, VariableSetIdentifier>>(destination).Query().Single(v => v.OwnerId == web.Id);
+        Assert.Equal("s3cret-of-Web", variables.Variables.Single(v => v.Name == "ApiKey").Value);
         var runbook = Store<IDocumentStore<Runbook, RunbookIdentifier>>(destination).Query().Single();
         Assert.Equal(("Restart", web.Id), (runbook.Name, runbook.ProjectId.Value));
         Assert.Equal(runbook.Id.Value, Store<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>(destination).Query().Single(p => p.Id.Value == runbook.RunbookProcessId).OwnerId);

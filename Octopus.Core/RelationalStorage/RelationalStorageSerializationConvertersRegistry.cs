@@ -9,6 +9,8 @@ public class RelationalStorageSerializationConvertersRegistry : IRelationalStora
 {
     public void AddRelationalStorageSerializerSettings(JsonSerializerSettings settings, IMasterKeyEncryption encryption)
     {
+        settings.Converters.Add(new PropertyValueConverter(encryption));
+        settings.Converters.Add(new VariableConverter(encryption));
         settings.Converters.Add(new EncryptedSensitiveStringConverter(encryption));
         settings.Converters.Add(new Converters.PersistenceSettingsConverter());
     }

@@ -6,7 +6,8 @@ namespace Octopus.TinyTypes.Json;
 
 public class TinyTypeJsonConverter : JsonConverter
 {
-    public override bool CanConvert(Type objectType) => ValueType(objectType) != null;
+    // An abstract tiny type cannot be made, so it is left to a converter that picks its concrete type.
+    public override bool CanConvert(Type objectType) => !objectType.IsAbstract && ValueType(objectType) != null;
 
     public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
