@@ -3,11 +3,14 @@ using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.BuiltInReleaseFeed;
+using Octopus.Core.Model.DeploymentFreezes;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Feeds;
+using Octopus.Core.Model.Machines.DeploymentTargets;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Tenants;
+using Octopus.Core.Model.Variables;
 using Octopus.Core.Persistence;
 using Octopus.Core.Persistence.Git;
 using Octopus.Server.Extensibility.HostServices.Model;
@@ -114,6 +117,85 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         var created = (JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["DeploymentServerTasks"]!;
         var deployment = await server.Services.GetRequiredService<IDocumentStore<Deployment, DeploymentId>>().GetAsync(new DeploymentId(Assert.Single(created)["DeploymentId"]!.ToString()), CancellationToken.None);
         Assert.Equal(("Tenants-16east", "Environments-16ta"), (deployment.TenantId?.Value, deployment.EnvironmentId.Value));
+        var task = await server.Services.GetRequiredService<IDocumentStore<ServerTask, string>>().GetAsync(deployment.TaskId, CancellationToken.None);
+        Assert.Equal("Tenants-16east", task.Arguments["TenantId"]!.ToString());
+    }
+
+    [Fact]
+    public async Task ADeploymentFindsTheProjectInTheRoutesSpaceOnly()
+    {
+        foreach (var space in new[] { "A", "B" })
+        {
+            await server.Services.GetRequiredService<IDocumentStore<Project, string>>().Add(new Project($"Projects-16twin{space}", "Twin", new SpaceId($"Spaces-16{space}")), CancellationToken.None);
+            await server.Services.GetRequiredService<IDocumentStore<Release, ReleaseId>>().Add(new Release(new ReleaseId($"Releases-16twin{space}"), "1.0.0", new ProjectId($"Projects-16twin{space}")), CancellationToken.None);
+        }
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentEnvironmentBase, string>>().Add(new DeploymentEnvironmentBase("Environments-16twin", "Devtwin"), CancellationToken.None);
+        var client = server.CreateClient();
+        var request = new { ProjectName = "Twin", ReleaseVersion = "1.0.0", EnvironmentNames = new[] { "Devtwin" } };
+
+        var elsewhere = await client.PostAsJsonAsync("/api/Spaces-999/deployments/create/untenanted/v1", request);
+        var response = await client.PostAsJsonAsync("/api/Spaces-16B/deployments/create/untenanted/v1", request);
+
+        Assert.Equal(HttpStatusCode.NotFound, elsewhere.StatusCode);
+        Assert.Contains("The project 'Twin' was not found.", await elsewhere.Content.ReadAsStringAsync());
+        var created = Assert.Single((JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["DeploymentServerTasks"]!);
+        var deployment = await server.Services.GetRequiredService<IDocumentStore<Deployment, DeploymentId>>().GetAsync(new DeploymentId(created["DeploymentId"]!.ToString()), CancellationToken.None);
+        Assert.Equal(("Releases-16twinB", "Spaces-16B"), (deployment.ReleaseId.Value, deployment.SpaceId.Value));
+    }
+
+    [Fact]
+    public async Task ADeploymentToNamedMachinesInAFreezeTakesTheirIdsTheVariablesAgainAndRecordsTheOverride()
+    {
+        await Seed("m");
+        var machines = server.Services.GetRequiredService<IDocumentStore<DeploymentTarget, string>>();
+        await machines.Add(new DeploymentTarget("Machines-16mweb", new SpaceId("Spaces-16"), "web16m"), CancellationToken.None);
+        await machines.Add(new DeploymentTarget("Machines-16mdb", new SpaceId("Spaces-16"), "db16m"), CancellationToken.None);
+        await machines.Add(new DeploymentTarget("Machines-17mdb", new SpaceId("Spaces-17"), "db16m"), CancellationToken.None);
+        var variables = ProjectVariables.CreateForDatabase(new SpaceId("Spaces-16"), new ProjectId("Projects-16m"), null);
+        variables.AddOrReplaceVariable("Greeting", "Hello");
+        await server.Services.GetRequiredService<IDocumentStore<VariableSet, VariableSetIdentifier>>().Add(variables, CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentFreeze, string>>().Add(new DeploymentFreeze("DeploymentFreezes-16m", "Year end 16m"), CancellationToken.None);
+
+        var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/deployments/create/untenanted/v1", new
+        {
+            ProjectName = "Tillm", ReleaseVersion = "1.2.0", EnvironmentNames = new[] { "Devm" }, SpecificMachineNames = new[] { "WEB16M" }, ExcludedMachineNames = new[] { "db16m", "gone" },
+            UpdateVariableSnapshot = true, DeploymentFreezeNames = new[] { "year end 16m" }, DeploymentFreezeOverrideReason = "Hotfix"
+        });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var created = Assert.Single((JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["DeploymentServerTasks"]!);
+        var task = await server.Services.GetRequiredService<IDocumentStore<ServerTask, string>>().GetAsync(created["ServerTaskId"]!.ToString(), CancellationToken.None);
+        Assert.Equal(("Machines-16mweb", "Machines-16mdb"), (Assert.Single(task.Arguments["SpecificMachineIds"]!).ToString(), Assert.Single(task.Arguments["ExcludedMachineIds"]!).ToString()));
+        var release = await server.Services.GetRequiredService<IDocumentStore<Release, ReleaseId>>().GetAsync(new ReleaseId("Releases-16m"), CancellationToken.None);
+        var snapshot = await server.Services.GetRequiredService<IDocumentStore<VariableSet, VariableSetIdentifier>>().GetAsync(new VariableSetDatabaseId(release.ProjectVariableSetSnapshotId!), CancellationToken.None);
+        Assert.Equal((true, "Hello"), (snapshot.IsFrozen, Assert.Single(snapshot.Variables).Value));
+        var recorded = Assert.Single(server.Services.GetRequiredService<IDocumentStore<DeploymentFreezeOverride, string>>().Query(), o => o.DeploymentId.Value == created["DeploymentId"]!.ToString());
+        Assert.Equal(("Hotfix", "DeploymentFreezes-16m"), (recorded.Reason, Assert.Single(recorded.DeploymentFreezeIds).Value));
+    }
+
+    [Fact]
+    public async Task ARunForAnUnknownTenantAGitRunWithAFeedNotInTheStoreAndMachinesOfAnotherSpaceAreRefused()
+    {
+        await SeedRunbook("n");
+        await SeedGitProject("f", new PackageReference { PackageId = "Acme.Web", FeedId = "Feeds-16none" });
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentTarget, string>>().Add(new DeploymentTarget("Machines-17n", new SpaceId("Spaces-17"), "web16n"), CancellationToken.None);
+        var client = server.CreateClient();
+
+        var tenant = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/create/v1",
+            new { ProjectName = "Tilln", RunbookName = "Restart", EnvironmentNames = new[] { "Devn" }, Tenants = new[] { "Nobody" } });
+        var feed = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/git/create/v1",
+            new { ProjectName = "Tillf", RunbookName = "Restart", EnvironmentNames = new[] { "Devf" }, GitRef = "main" });
+        var machine = await client.PostAsJsonAsync("/api/Spaces-16/deployments/create/untenanted/v1",
+            new { ProjectName = "Tilln", ReleaseVersion = "1.2.0", EnvironmentNames = new[] { "Devn" }, SpecificMachineNames = new[] { "web16n" } });
+
+        Assert.Equal(HttpStatusCode.NotFound, tenant.StatusCode);
+        Assert.Contains("The tenant 'Nobody' was not found.", await tenant.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, feed.StatusCode);
+        Assert.Contains("Could not find a feed with ID Feeds-16none", await feed.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.BadRequest, machine.StatusCode);
+        Assert.Contains("The following specific machines could not be found: web16n", await machine.Content.ReadAsStringAsync());
+        Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().Query(), r => r.ProjectId.Value is "Projects-16n" or "Projects-16f");
+        Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<Deployment, DeploymentId>>().Query(), d => d.ProjectId.Value == "Projects-16n");
     }
 
     async Task SeedRunbook(string n)

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts;
 
@@ -9,7 +10,8 @@ namespace Octopus.Core.Mediator;
 
 /// <summary>
 /// Sends each command or request, in process, to the one handler registered for its type in the
-/// container, and fails clearly where there is none.
+/// container, and fails clearly where there is none. A space-scoped message is handled within its
+/// space (<see cref="MessageSpace"/>).
 /// </summary>
 public class Mediator : IMediator
 {
@@ -22,11 +24,11 @@ public class Mediator : IMediator
 
     public Task<TResponse> Do<TCommand, TResponse>(ICommand<TCommand, TResponse> command, CancellationToken cancellationToken)
         where TCommand : ICommand<TCommand, TResponse>
-        => Handler<IHandleCommand<TCommand, TResponse>>("command", typeof(TCommand)).Handle((TCommand)command, cancellationToken);
+        => MessageSpace.Within(command, () => Handler<IHandleCommand<TCommand, TResponse>>("command", typeof(TCommand)).Handle((TCommand)command, cancellationToken));
 
     public Task<TResponse> Request<TRequest, TResponse>(IRequest<TRequest, TResponse> request, CancellationToken cancellationToken)
         where TRequest : IRequest<TRequest, TResponse>
-        => Handler<IHandleRequest<TRequest, TResponse>>("request", typeof(TRequest)).Handle((TRequest)request, cancellationToken);
+        => MessageSpace.Within(request, () => Handler<IHandleRequest<TRequest, TResponse>>("request", typeof(TRequest)).Handle((TRequest)request, cancellationToken));
 
     THandler Handler<THandler>(string kind, Type messageType) where THandler : class
         => scope.ResolveOptional<THandler>()

@@ -68,8 +68,10 @@ static class CommandRoutes
             await task;
             await Write(context, StatusCodes.Status200OK, task.GetType().GetProperty(nameof(Task<object>.Result))!.GetValue(task));
         }
-        catch (EntityNotFoundException e)
+        catch (Exception e) when (e is EntityNotFoundException or KeyNotFoundException)
         {
+            // A handler that finds no document of an id or name given (016's plan builder throws
+            // KeyNotFoundException for a feed the store lacks) answers not found.
             await Write(context, StatusCodes.Status404NotFound, new { ErrorMessage = e.Message });
         }
         catch (Exception e) when (e is DomainException or InvalidOperationException or ArgumentException)

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Persistence;
+using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 
@@ -16,7 +17,7 @@ public class GetDeploymentEnvironmentByNameRequestHandler(IReadOnlyDocumentStore
 {
     public Task<GetDeploymentEnvironmentByNameResponse> Handle(GetDeploymentEnvironmentByNameRequest request, CancellationToken cancellationToken)
     {
-        var environment = environments.Query().AsEnumerable().FirstOrDefault(e => string.Equals(e.Name, request.Name?.Value, StringComparison.OrdinalIgnoreCase))
+        var environment = environments.InMessageSpace().Query().AsEnumerable().FirstOrDefault(e => string.Equals(e.Name, request.Name?.Value, StringComparison.OrdinalIgnoreCase))
                           ?? throw new EntityNotFoundException($"The environment '{request.Name}' was not found.");
         return Task.FromResult(new GetDeploymentEnvironmentByNameResponse(new DeploymentEnvironmentResource { Id = environment.Id, Name = environment.Name }));
     }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Persistence;
+using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 
@@ -16,7 +17,7 @@ public class GetDeploymentEnvironmentsByNamesRequestHandler(IReadOnlyDocumentSto
 {
     public Task<GetDeploymentEnvironmentsByNamesResponse> Handle(GetDeploymentEnvironmentsByNamesRequest request, CancellationToken cancellationToken)
     {
-        var found = environments.Query().AsEnumerable()
+        var found = environments.InMessageSpace().Query().AsEnumerable()
             .Where(e => request.Names.Any(n => string.Equals(n.Value, e.Name, StringComparison.OrdinalIgnoreCase)))
             .ToArray();
         var unknown = request.Names.Where(n => found.All(e => !string.Equals(n.Value, e.Name, StringComparison.OrdinalIgnoreCase))).Select(n => $"'{n}'").ToArray();

@@ -33,7 +33,7 @@ public class CreateDeploymentCommandHandler(
         var environment = await environments.GetAsync(command.EnvironmentId.Value, cancellationToken);
         var deploymentId = await deployments.AllocateId(cancellationToken);
 
-        var task = new ServerTask(await tasks.AllocateId(cancellationToken), "Deploy", JObject.FromObject(new { DeploymentId = deploymentId.Value, command.TenantId, command.SkipActions, command.SpecificMachineIds, command.ExcludedMachineIds, command.ForcePackageDownload, command.ForcePackageRedeployment, command.UseGuidedFailure, Priority = command.Priority?.Value, command.FormValues, command.QueueTimeExpiry }), command.QueueTime ?? DateTimeOffset.UtcNow)
+        var task = new ServerTask(await tasks.AllocateId(cancellationToken), "Deploy", JObject.FromObject(new { DeploymentId = deploymentId.Value, TenantId = command.TenantId?.Value, command.SkipActions, command.SpecificMachineIds, command.ExcludedMachineIds, command.ForcePackageDownload, command.ForcePackageRedeployment, command.UseGuidedFailure, Priority = command.Priority?.Value, command.FormValues, command.QueueTimeExpiry }), command.QueueTime ?? DateTimeOffset.UtcNow)
         {
             ProjectId = release.ProjectId,
             EnvironmentId = command.EnvironmentId,

@@ -7,6 +7,7 @@ using Octopus.Core.Features.Projects.Releases;
 using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Persistence;
+using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects.Releases;
@@ -28,7 +29,7 @@ public class GetDeploymentPromotionTargetsRequestV1Handler(
     {
         var project = GetProjectByNameRequestHandler.Find(projects, request.ProjectName);
         GetProjectReleaseByVersionRequestHandler.Find(releases, project, request.ReleaseVersion);
-        var targets = environments.Query().AsEnumerable()
+        var targets = environments.InMessageSpace().Query().AsEnumerable()
             .Where(e => request.EnvironmentNames.Any(n => string.Equals(n.Value, e.Name, StringComparison.OrdinalIgnoreCase)))
             .Select(e => new DeploymentPromotionTarget { Id = e.Id.ToDeploymentEnvironmentId(), Name = e.Name })
             .ToArray();

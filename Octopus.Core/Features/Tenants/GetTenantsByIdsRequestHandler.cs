@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.Persistence;
+using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.Tenants;
 
@@ -12,5 +13,5 @@ namespace Octopus.Core.Features.Tenants;
 public class GetTenantsByIdsRequestHandler(IReadOnlyDocumentStore<Tenant, string> tenants) : IHandleRequest<GetTenantsByIdsRequest, GetTenantsByIdsResponse>
 {
     public async Task<GetTenantsByIdsResponse> Handle(GetTenantsByIdsRequest request, CancellationToken cancellationToken)
-        => new((await tenants.GetManyAsync(request.Ids.Select(i => i.Value), cancellationToken)).Select(t => t.ToResource()).ToArray());
+        => new((await tenants.InMessageSpace().GetManyAsync(request.Ids.Select(i => i.Value), cancellationToken)).Select(t => t.ToResource()).ToArray());
 }

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.Persistence;
+using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.TagSets;
 using Octopus.Server.MessageContracts.Features.Tenants;
@@ -19,7 +20,7 @@ public class GetTenantsByTagsRequestV1Handler(IReadOnlyDocumentStore<Tenant, str
 {
     public Task<GetTenantsByTagsResponseV1> Handle(GetTenantsByTagsRequestV1 request, CancellationToken cancellationToken)
     {
-        var all = tenants.Query().AsEnumerable().ToArray();
+        var all = tenants.InMessageSpace().Query().AsEnumerable().ToArray();
         var allTags = new AllTags(all.SelectMany(t => t.TenantTags).DistinctBy(t => t.Id).ToArray());
         var rules = new HashSet<TagCanonicalIdOrName>(request.Tags);
         return Task.FromResult(new GetTenantsByTagsResponseV1(all

@@ -5,6 +5,7 @@ using Octopus.Core.Model.Environments;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.Persistence;
+using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -29,8 +30,8 @@ public class GetTemplateRequestHandler(
         var project = GetProjectByNameRequestHandler.Find(projects, request.ProjectName);
         GetProjectReleaseByVersionRequestHandler.Find(releases, project, request.ReleaseVersion);
         var projectId = project.Id.ToProjectId();
-        var targets = environments.Query().AsEnumerable().Select(e => new DeploymentPromotionTarget { Id = e.Id.ToDeploymentEnvironmentId(), Name = e.Name }).ToList();
-        var tenantPromotions = tenants.Query().AsEnumerable()
+        var targets = environments.InMessageSpace().Query().AsEnumerable().Select(e => new DeploymentPromotionTarget { Id = e.Id.ToDeploymentEnvironmentId(), Name = e.Name }).ToList();
+        var tenantPromotions = tenants.InMessageSpace().Query().AsEnumerable()
             .Where(t => t.ProjectEnvironments.ContainsKey(projectId))
             .Select(t => new ReleaseTenantPromotionResource { Id = t.Id, Name = t.Name, PromoteTo = targets.Where(e => t.ProjectEnvironments[projectId].Contains(e.Id)).ToList() })
             .ToList();
