@@ -76,9 +76,11 @@ class ServerModule : Module
         builder.RegisterAssemblyTypes(kubernetes).AssignableTo<IDeploymentTool>().As<IDeploymentTool>().SingleInstance();
         builder.RegisterType<Kubernetes.EndpointWithMultipleAuthenticationResolver>().As<JsonConverter>().SingleInstance();
         builder.RegisterAssemblyTypes(kubernetes).Where(t => t.IsDefined(typeof(DefaultDeepClonerAttribute), false)).AsImplementedInterfaces().SingleInstance();
+        builder.RegisterType<ScriptRunnerStandIn.ScriptRunner>().AsSelf().SingleInstance();
 
         ApprovalParts.Register(builder);
         builder.RegisterType<ServerTaskQueue>().AsSelf().As<IHostedService>().SingleInstance();
+        builder.RegisterType<ExecutionStepRunner>().AsSelf();
         builder.RegisterType<PeriodicBackgroundServiceRunner>().As<IHostedService>().SingleInstance();
         SagaParts.Register(builder);
         ImportExport.ImportExportParts.Register(builder);

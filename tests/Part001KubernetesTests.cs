@@ -1,8 +1,25 @@
 using System.Security.Cryptography;
 using System.Text;
+using System.Net.Http.Json;
+using Autofac;
 using FluentValidation;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Octopus.Core.Model.Environments;
+using Octopus.Core.Model.Machines.DeploymentTargets;
+using Octopus.Core.Model.Machines.Endpoints;
+using Octopus.Core.Model.Projects;
+using Octopus.Core.Model.ServerTasks;
+using Octopus.Core.Model.Variables;
+using Octopus.Core.Persistence;
+using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
+using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Releases;
+using Octopus.Server.MessageContracts.Features.Projects.Releases.Deployments;
+using Octopus.Server.MessageContracts.Features.Spaces;
+using Octopus.Server.Tasks;
+using Octopus.Variables;
 using Octopus.Core.Features.Deployments;
 using Octopus.Kubernetes;
 using Octopus.Kubernetes.Provider;
@@ -258,6 +275,86 @@ public class Part001KubernetesTests(ServerFactory server)
         Assert.True(handler.CanHandleTemplate("kubernetes", "kind: Pod\nmetadata:\n  name: a\n"));
         Assert.False(handler.CanHandleTemplate("Kubernetes", "{\"kind\":\"Pod\"}"));
         Assert.False(handler.CanHandleTemplate("AzureResourceGroup", "kind: Pod\n"));
+    }
+
+    [Fact]
+    public async Task AQueuedDeploymentBuildsItsKubernetesStepForEachTargetOfItsEnvironmentAndEndsWithTheHandlersOutcome()
+    {
+        var id = Guid.NewGuid().ToString("N")[..8];
+        var space = new SpaceId("Spaces-1");
+        var project = new Project("Projects-" + id, "Shop " + id, space) { VariableSetId = "variableset-Projects-" + id };
+        var production = new DeploymentEnvironmentBase("Environments-" + id + "p", "Production " + id);
+        var test = new DeploymentEnvironmentBase("Environments-" + id + "t", "Test " + id);
+        var variables = new VariableSet(new VariableSetDatabaseId(project.VariableSetId));
+        variables.AddVariable(new VariableDeclaration("ServiceName", "shop", false, new ScopeSpecificationBuilder().Set(ScopeField.Environment, production.Id)));
+        variables.AddVariable(new VariableDeclaration("ServiceName", "other", false, new ScopeSpecificationBuilder().Set(ScopeField.Environment, "Environments-none")));
+        variables.AddVariable(new VariableDeclaration("Namespace", "apps", false, new ScopeSpecificationBuilder().Set(ScopeField.Role, "k8s")));
+        var process = new DeploymentProcess("deploymentprocess-" + project.Id + "-s1", space, project.Id.ToProjectId())
+        {
+            IsFrozen = true,
+            Steps =
+            {
+                new DeploymentStep
+                {
+                    Id = "Steps-" + id, Name = "Service", Properties = { ["Octopus.Action.TargetRoles"] = new PropertyValue("k8s") },
+                    Actions =
+                    {
+                        new DeploymentAction
+                        {
+                            Id = "Actions-" + id, Name = "Service", ActionType = "Octopus.KubernetesDeployService", Properties =
+                            {
+                                ["Octopus.Action.KubernetesContainers.ServiceName"] = new PropertyValue("#{ServiceName}"),
+                                ["Octopus.Action.KubernetesContainers.Namespace"] = new PropertyValue("#{Namespace}"),
+                                ["Octopus.Action.KubernetesContainers.ServicePorts"] = new PropertyValue("[{\"name\":\"http\",\"port\":\"80\"}]"),
+                            }
+                        }
+                    }
+                }
+            }
+        };
+        var release = new Release(new ReleaseId("Releases-" + id), "1.0.0", project.Id.ToProjectId()) { SpaceId = space, ProjectDeploymentProcessSnapshotId = process.Id };
+        DeploymentTarget Target(string name, DeploymentEnvironmentBase environment, Octopus.Core.Model.Machines.Endpoint endpoint)
+        {
+            var target = new DeploymentTarget("Machines-" + name, space, name);
+            target.ChangeEndpoint(endpoint);
+            target.ChangeEnvironmentIds([environment.Id.ToDeploymentEnvironmentId()]);
+            target.Roles.Add("k8s");
+            return target;
+        }
+        await server.Services.GetRequiredService<IDocumentStore<Project, string>>().Add(project, CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentEnvironmentBase, string>>().Add(production, CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentEnvironmentBase, string>>().Add(test, CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<VariableSet, VariableSetIdentifier>>().Add(variables, CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>().Add(process, CancellationToken.None);
+        await server.Services.GetRequiredService<IDocumentStore<Release, ReleaseId>>().Add(release, CancellationToken.None);
+        var targets = server.Services.GetRequiredService<IDocumentStore<DeploymentTarget, string>>();
+        await targets.Add(Target("cluster-" + id, production, new KubernetesTentacleEndpoint(null)), CancellationToken.None);
+        await targets.Add(Target("vm-" + id, test, new ListeningTentacleEndpoint("https://vm:10933", "AB12")), CancellationToken.None);
+
+        var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-1/deployments/create/untenanted/v1",
+            new { ProjectName = project.Name, ReleaseVersion = "1.0.0", EnvironmentNames = new[] { production.Name, test.Name } });
+        await using var scope = server.BeginScopeWithOwnTaskQueue();
+        await scope.Resolve<ServerTaskQueue>().RunPass(CancellationToken.None);
+
+        var tasks = new Dictionary<string, ServerTask>();
+        foreach (var created in (JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["DeploymentServerTasks"]!)
+        {
+            var deployment = await scope.Resolve<IDocumentStore<Deployment, DeploymentId>>().GetAsync(new DeploymentId(created["DeploymentId"]!.ToString()), CancellationToken.None);
+            tasks[deployment.EnvironmentId.Value] = await scope.Resolve<IDocumentStore<ServerTask, string>>().GetAsync(deployment.TaskId, CancellationToken.None);
+        }
+        var deployed = tasks[production.Id];
+        Assert.Equal(ServerTaskState.Success, deployed.State);
+        var sent = Assert.Single(server.Services.GetRequiredService<ScriptRunner>().Sent, s => s.TaskId == deployed.Id);
+        Assert.Equal("cluster-" + id, sent.TargetName);
+        var command = (CalamariCommandBuilder)sent.Command;
+        Assert.Equal("apps", command.Variables["Octopus.Action.Kubernetes.Namespace"].Value);
+        Assert.Contains("name: shop", command.DataFiles["service.yml"]);
+        Assert.Contains($"Octopus.Deployment.Id: \"{deployed.Arguments["DeploymentId"]!.ToString().ToLower()}\"", command.DataFiles["service.yml"]);
+
+        var refused = tasks[test.Id];
+        Assert.Equal(ServerTaskState.Failed, refused.State);
+        Assert.Equal($"The machine vm-{id} will not be deployed to because it is not a Kubernetes or Kubernetes Tentacle target.", refused.ErrorMessage);
+        Assert.DoesNotContain(server.Services.GetRequiredService<ScriptRunner>().Sent, s => s.TaskId == refused.Id);
     }
 
     static readonly Func<string, string> Resolve = idOrName => idOrName switch { "cert" => "Certificates-1", "aws" => "Accounts-1", "pool" => "WorkerPools-1", _ => "" };

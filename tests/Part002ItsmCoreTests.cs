@@ -127,7 +127,9 @@ public class Part002ItsmCoreTests(ServerFactory server)
         await scope.Resolve<IDocumentStore<Project, string>>().Add(project, CancellationToken.None);
         await scope.Resolve<IDocumentStore<DeploymentEnvironmentBase, string>>().Add(environment, CancellationToken.None);
         await scope.Resolve<IDocumentStore<Release, ReleaseId>>().Add(release, CancellationToken.None);
-        var deployment = new Deployment(("Deployments-" + id).ToDeploymentId(), "Deploy", release.ProjectId, release.Id, environment.Id.ToDeploymentEnvironmentId(), "ServerTasks-deploy" + id);
+        var process = new DeploymentProcess("deploymentprocess-" + project.Id + "-s1", project.SpaceId, release.ProjectId) { IsFrozen = true };
+        await scope.Resolve<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>().Add(process, CancellationToken.None);
+        var deployment = new Deployment(("Deployments-" + id).ToDeploymentId(), "Deploy", release.ProjectId, release.Id, environment.Id.ToDeploymentEnvironmentId(), "ServerTasks-deploy" + id) { DeploymentProcessId = process.Id.Value };
         var run = new RunbookRun("RunbookRuns-" + id, "Run", "Restart", "RunbookSnapshots-1", release.ProjectId, environment.Id.ToDeploymentEnvironmentId(), "ServerTasks-run" + id);
         await scope.Resolve<IDocumentStore<Deployment, DeploymentId>>().Add(deployment, CancellationToken.None);
         await scope.Resolve<IDocumentStore<RunbookRun, string>>().Add(run, CancellationToken.None);
@@ -142,7 +144,7 @@ public class Part002ItsmCoreTests(ServerFactory server)
 
         var log = (TaskLogFactory.TaskLog)scope.Resolve<TaskLogFactory>().Get(new(deployment.TaskId));
         Assert.Contains(log.Entries, e => e.Message == $"{deployment.TaskId} started");
-        Assert.Equal([$"{run.Id} {RunbookRunEventType.Failed}"], notes.Notes.Where(n => n.Contains(id)));
+        Assert.Equal([$"{deployment.Id} {DeploymentEventType.Completed}", $"{run.Id} {RunbookRunEventType.Failed}"], notes.Notes.Where(n => n.Contains(id)).Order());
     }
 
     /// <summary>A provider's start handler, with an appender that writes the execution's task id.</summary>

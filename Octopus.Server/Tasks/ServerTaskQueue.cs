@@ -26,9 +26,10 @@ namespace Octopus.Server.Tasks;
 /// The server task queue. Each pass runs the preconditions of the queued tasks (each is
 /// initialised once for a task, then checked on every pass): a task all of them let run is handed
 /// on to execution, one that any of them fails is failed, and the others wait. The pass also asks
-/// for every open change approval to be checked again. The engine that executes tasks is not
-/// rebuilt here, so a task handed on stays Executing. A deployment's or runbook run's task that
-/// the queue first sees (queued), starts (is handed on) or ends (is failed) has its <see cref="DeploymentEvent"/> or
+/// for every open change approval to be checked again. A deployment's or runbook run's task handed
+/// on then has its steps run by <see cref="ExecutionStepRunner"/> (the stand-in for the engine that
+/// executes tasks) and ends. A deployment's or runbook run's task that
+/// the queue first sees (queued), starts (is handed on) or ends has its <see cref="DeploymentEvent"/> or
 /// <see cref="RunbookRunEventV2"/> published on the bus; any task that starts or fails has its
 /// domain event (started, failed) handed to the handlers. A pass runs every
 /// <c>Octopus:ServerTaskQueue:IntervalSeconds</c> (5 by default).
@@ -74,6 +75,15 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
                 await publisher.Publish(new ServerTaskFailedDomainEvent(task), cancellationToken);
             if (ExecutionEvent(task) is { } fact)
                 scope.Resolve<InProcessServiceBus>().Enqueue(fact);
+            if (task.State == ServerTaskState.Executing && ExecutionStepRunner.Runs(task))
+            {
+                await taskScope.Resolve<ExecutionStepRunner>().Run(task, cancellationToken);
+                await tasks.Update(task, cancellationToken);
+                if (task.State == ServerTaskState.Failed)
+                    await publisher.Publish(new ServerTaskFailedDomainEvent(task), cancellationToken);
+                if (ExecutionEvent(task) is { } end)
+                    scope.Resolve<InProcessServiceBus>().Enqueue(end);
+            }
         }
 
         var approvals = scope.Resolve<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>();
