@@ -330,9 +330,10 @@ public class Part001KubernetesTests(ServerFactory server)
         var targets = server.Services.GetRequiredService<IDocumentStore<DeploymentTarget, string>>();
         await targets.Add(Target("cluster-" + id, production, new KubernetesTentacleEndpoint(null)), CancellationToken.None);
         await targets.Add(Target("vm-" + id, test, new ListeningTentacleEndpoint("https://vm:10933", "AB12")), CancellationToken.None);
+        await targets.Add(Target("spare-" + id, production, new KubernetesTentacleEndpoint(null)), CancellationToken.None);
 
         var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-1/deployments/create/untenanted/v1",
-            new { ProjectName = project.Name, ReleaseVersion = "1.0.0", EnvironmentNames = new[] { production.Name, test.Name } });
+            new { ProjectName = project.Name, ReleaseVersion = "1.0.0", EnvironmentNames = new[] { production.Name, test.Name }, ExcludedMachineNames = new[] { "spare-" + id } });
         await using var scope = server.BeginScopeWithOwnTaskQueue();
         await scope.Resolve<ServerTaskQueue>().RunPass(CancellationToken.None);
 

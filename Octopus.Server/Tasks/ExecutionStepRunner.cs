@@ -24,7 +24,7 @@ namespace Octopus.Server.Tasks;
 /// Runs a Deploy or RunbookRun task that the queue hands on. From the process snapshot of the
 /// deployment's release (or of the run's runbook snapshot), each enabled action that is not skipped,
 /// in order, is asked of the step handler whose id is the action's type for its command: once for each
-/// target in the environment that carries one of the step's target tags, or once with no target for a
+/// target in the environment (of those the task names, less those it excludes) that carries one of the step's target tags, or once with no target for a
 /// step that names none (it runs on the server). The handler sees the action's properties, the
 /// project's variables in scope of the environment, tenant and target, and the ids of the execution.
 /// Each step's outcome is written to the task's log; the task succeeds when every command was built,
@@ -56,7 +56,10 @@ public class ExecutionStepRunner(
             var variables = project.VariableSetId is null ? null : await variableSets.GetOrNullAsync(new VariableSetDatabaseId(project.VariableSetId), cancellationToken);
             var tenant = task.TenantId is null ? null : await tenants.GetAsync(task.TenantId.Value, cancellationToken);
             var tags = new KnownTenantTags(new AllTags(tenants.Query().AsEnumerable().SelectMany(t => t.TenantTags).DistinctBy(t => t.Id).ToArray()));
-            var environmentTargets = targets.Query().AsEnumerable().Where(t => t.EnvironmentIds.Contains(execution.EnvironmentId)).ToList();
+            var specific = task.Arguments["SpecificMachineIds"]?.ToObject<string[]>() ?? [];
+            var excluded = task.Arguments["ExcludedMachineIds"]?.ToObject<string[]>() ?? [];
+            var environmentTargets = targets.Query().AsEnumerable().Where(t => t.EnvironmentIds.Contains(execution.EnvironmentId)
+                && (specific.Length == 0 || specific.Contains(t.Id)) && !excluded.Contains(t.Id)).ToList();
             var skipped = task.Arguments["SkipActions"]?.ToObject<string[]>() ?? [];
 
             foreach (var step in process.Steps)
