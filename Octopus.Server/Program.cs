@@ -43,6 +43,9 @@ builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
 builder.Host.ConfigureContainer<ContainerBuilder>(container => container.RegisterModule<ServerModule>());
 
 var app = builder.Build();
+var documents = app.Services.GetRequiredService<DocumentFile>();
+documents.Load();
+app.Lifetime.ApplicationStopped.Register(documents.Save);
 app.Services.GetRequiredService<DatabaseUpgrader>().Upgrade();
 foreach (var initializer in app.Services.GetRequiredService<IEnumerable<IExecuteWhenDatabaseInitializes>>())
     await initializer.Execute(CancellationToken.None);
@@ -51,6 +54,7 @@ if (MigratorCommands.IsMigratorCommand(args))
 {
     // The migrator's verbs run against the store and exit; the server is not started.
     Environment.ExitCode = MigratorCommands.Run(app.Services, args);
+    documents.Save();
     return;
 }
 

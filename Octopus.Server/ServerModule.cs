@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using Autofac;
 using Octopus.AI;
 using Octopus.AI.Features.RecoveryAgent;
@@ -61,7 +60,8 @@ class ServerModule : Module
         builder.RegisterType<DatabaseUpgradeScriptDependencies>().AsSelf().SingleInstance();
         builder.Register(c => new HomeConfiguration(c.Resolve<IHostEnvironment>().ContentRootPath)).As<IHomeConfiguration>().SingleInstance();
         builder.RegisterType<OctopusPhysicalFileSystem>().As<IOctopusFileSystem>().SingleInstance();
-        builder.Register(_ => new StoredMasterKeyEncryption(RandomNumberGenerator.GetBytes(32))).As<IMasterKeyEncryption>().SingleInstance();
+        builder.Register(c => new StoredMasterKeyEncryption(DocumentFile.MasterKey(c.Resolve<IHomeConfiguration>()))).As<IMasterKeyEncryption>().SingleInstance();
+        builder.RegisterType<DocumentFile>().AsSelf().SingleInstance();
         builder.RegisterType<UpgradeScriptEncryption>().As<IUpgradeScriptEncryption>().SingleInstance();
         builder.RegisterType<UpgradeScriptCertificateParser>().As<IUpgradeScriptCertificateParser>().SingleInstance();
         builder.Register(_ => Serilog.Log.Logger).As<Serilog.ILogger>().ExternallyOwned();

@@ -1,17 +1,23 @@
 using Octopus.Server.MessageContracts.Features.Teams;
 using Octopus.Core.Model.Users;
 using Autofac;
+using System.Net;
+using System.Net.Http.Json;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Configuration;
+using Octopus.Core.Model.Events;
 using Octopus.Core.Model.Feeds;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Model.Variables;
 using Octopus.Core.Persistence;
+using Octopus.Core.Security.MasterKey;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Releases;
 using Octopus.Server.MessageContracts.Features.Spaces;
 using Octopus.Server.Migrator;
 using Octopus.Variables;
@@ -33,12 +39,14 @@ public class Part011MigratorTests : IDisposable
 
     string Folder(string name) => Path.Combine(root, name);
 
-    IServiceProvider NewServer(string home)
+    IServiceProvider NewServer(string home) => Start(home).Services;
+
+    WebApplicationFactory<Program> Start(string home)
     {
         Directory.CreateDirectory(Folder(home));
         var factory = new ServerFactory().WithWebHostBuilder(b => b.UseContentRoot(Folder(home)));
         servers.Add(factory);
-        return factory.Services;
+        return factory;
     }
 
     static T Store<T>(IServiceProvider services) where T : notnull => services.GetRequiredService<ILifetimeScope>().Resolve<T>();
@@ -176,6 +184,39 @@ public class Part011MigratorTests : IDisposable
         Assert.Equal(1, MigratorCommands.Run(server, ["export", "--directory=" + Folder("export")]));
         Assert.False(Directory.Exists(Folder("export")));
     }
+
+    /// <summary>
+    /// The export folder that the README names, imported through the start; the next start on the
+    /// same home reads the documents and the master key back, so it creates a release of the imported
+    /// project (whose process has the id its project gives it), and a second import of the folder
+    /// finds every document there.
+    /// </summary>
+    [Fact]
+    public async Task ImportedFolderIsServedByTheNextStartOnTheSameHomeAndImportedAgainAddsNothing()
+    {
+        var folder = Path.Combine(AppContext.BaseDirectory, "BillingExport");
+        var first = Start("home");
+        Assert.Equal(0, MigratorCommands.Run(first.Services, ["import", "--directory=" + folder, "--password=" + Password]));
+        var secret = Store<IMasterKeyEncryption>(first.Services).ToCiphertext("s3cret"u8.ToArray());
+        first.Dispose();
+        servers.Remove(first);
+
+        var next = Start("home");
+        var second = next.Services;
+        var created = await next.CreateClient().PostAsJsonAsync("/api/Spaces-1/releases/create/v1", new { ProjectName = "Billing", ReleaseVersion = "1.0.0" });
+        var documents = Documents(second);
+        Assert.Equal(0, MigratorCommands.Run(second, ["import", "--directory=" + folder, "--password=" + Password]));
+
+        Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+        var release = Store<IDocumentStore<Release, ReleaseId>>(second).Query().Single();
+        Assert.Equal(("1.0.0", "Billing"), (release.Version, Projects(second).Single(p => p.Id == release.ProjectId.Value).Name));
+        Assert.NotNull(await Store<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>(second).GetOrNullAsync(DeploymentProcessDatabaseId.DeriveFromProjectId(release.ProjectId), None));
+        Assert.Equal(documents, Documents(second));
+        Assert.Equal("s3cret"u8.ToArray(), Store<IMasterKeyEncryption>(second).ToPlaintext(secret));
+    }
+
+    /// <summary>The documents in the store, but the events that each import records.</summary>
+    static int Documents(IServiceProvider server) => Store<InMemoryDocumentStorage>(server).TablesOf(typeof(object)).SelectMany(t => t.Values).Count(d => d is not Event);
 
     public void Dispose()
     {

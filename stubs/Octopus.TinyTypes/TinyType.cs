@@ -2,10 +2,12 @@
 // its own type, equal to another of the same type holding an equal value.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Reflection;
 
 namespace Octopus.TinyTypes;
 
+[TypeConverter(typeof(TinyTypeTypeConverter))]
 public abstract class TinyType<T> : IEquatable<TinyType<T>>, IComparable<TinyType<T>>, IComparable
     where T : notnull
 {

@@ -1,6 +1,7 @@
 using Octopus.Core.Model.Lifecycles.Retention;
 using System.Linq;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Octopus.Server.MessageContracts;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 
@@ -13,5 +14,6 @@ public class Phase(string name)
     public ReferenceCollection<DeploymentEnvironmentId> AutomaticDeploymentTargets { get; private set; } = new();
     public ReferenceCollection<DeploymentEnvironmentId> OptionalDeploymentTargets { get; private set; } = new();
     public ReleaseRetentionPolicy? ReleaseRetentionPolicy { get; set; }
+    [JsonIgnore]
     public IEnumerable<DeploymentEnvironmentId> AllDeploymentTargets => AutomaticDeploymentTargets.Concat(OptionalDeploymentTargets);
 }

@@ -10,7 +10,8 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>
 /// A project's deployment process, or the snapshot of it that a release froze (their ids differ).
 /// </summary>
-public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) : IDocument<DeploymentProcessIdentifier>, IProcess
+[CompoundId("deploymentprocess")]
+public class DeploymentProcess(string id, SpaceId spaceId, ProjectId projectId) : IDocument<DeploymentProcessIdentifier>, IProcess, Spaces.IMayHaveSpace
 {
     public DeploymentProcessIdentifier Id { get; private set; } = new DeploymentProcessDatabaseId(id);
     public SpaceId SpaceId { get; private set; } = spaceId;

@@ -11,7 +11,8 @@ namespace Octopus.Core.Model.Projects;
 /// <summary>
 /// A runbook's process, or the frozen copy of it that a snapshot or run used.
 /// </summary>
-public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IDocument<RunbookProcessIdentifier>, IProcess
+[CompoundId("RunbookProcess")]
+public class RunbookProcess(string id, SpaceId spaceId, ProjectId projectId) : IDocument<RunbookProcessIdentifier>, IProcess, Spaces.IMayHaveSpace
 {
     public RunbookProcessIdentifier Id { get; private set; } = new RunbookProcessDatabaseId(id);
     public SpaceId SpaceId { get; private set; } = spaceId;

@@ -8,6 +8,7 @@ namespace Octopus.Core.Model.Variables
     /// <summary>
     /// A stored set of variables, such as the manifest snapshot an execution runs with.
     /// </summary>
+    [CompoundId("variableset")]
     public class VariableSet : IId<VariableSetIdentifier>, IMayHaveSpace
     {
         public VariableSet(VariableSetIdentifier id)
