@@ -68,6 +68,18 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
             task.State = await CheckPreconditions(task, taskScope, cancellationToken);
             if (task.State == ServerTaskState.Executing && TaskBodies.Contains(task.Name))
                 task.State = await RunBody(task, taskScope, cancellationToken);
+            await UpdateAndAnnounce(task);
+            if (task.State == ServerTaskState.Executing && ExecutionStepRunner.Runs(task))
+            {
+                await taskScope.Resolve<ExecutionStepRunner>().Run(task, cancellationToken);
+                await UpdateAndAnnounce(task);
+            }
+        }
+
+        // The task written, then its start or failure handed to the domain events' handlers and, for an
+        // execution, its bus event queued (a success raises its own domain event when written).
+        async Task UpdateAndAnnounce(ServerTask task)
+        {
             await tasks.Update(task, cancellationToken);
             if (task.State == ServerTaskState.Executing)
                 await publisher.Publish(new ServerTaskStartedDomainEvent(task), cancellationToken);
@@ -75,15 +87,6 @@ public class ServerTaskQueue(ILifetimeScope rootScope, ISystemLog systemLog, ICo
                 await publisher.Publish(new ServerTaskFailedDomainEvent(task), cancellationToken);
             if (ExecutionEvent(task) is { } fact)
                 scope.Resolve<InProcessServiceBus>().Enqueue(fact);
-            if (task.State == ServerTaskState.Executing && ExecutionStepRunner.Runs(task))
-            {
-                await taskScope.Resolve<ExecutionStepRunner>().Run(task, cancellationToken);
-                await tasks.Update(task, cancellationToken);
-                if (task.State == ServerTaskState.Failed)
-                    await publisher.Publish(new ServerTaskFailedDomainEvent(task), cancellationToken);
-                if (ExecutionEvent(task) is { } end)
-                    scope.Resolve<InProcessServiceBus>().Enqueue(end);
-            }
         }
 
         var approvals = scope.Resolve<IDocumentStore<ServerTaskApproval, ServerTaskApprovalId>>();
