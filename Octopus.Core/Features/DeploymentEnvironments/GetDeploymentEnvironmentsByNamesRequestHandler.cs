@@ -1,11 +1,8 @@
-using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Octopus.Core.Model.Environments;
-using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Persistence;
-using Octopus.Core.Spaces;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 
@@ -17,13 +14,7 @@ public class GetDeploymentEnvironmentsByNamesRequestHandler(IReadOnlyDocumentSto
 {
     public Task<GetDeploymentEnvironmentsByNamesResponse> Handle(GetDeploymentEnvironmentsByNamesRequest request, CancellationToken cancellationToken)
     {
-        var found = environments.InMessageSpace().Query().AsEnumerable()
-            .Where(e => request.Names.Any(n => string.Equals(n.Value, e.Name, StringComparison.OrdinalIgnoreCase)))
-            .ToArray();
-        var unknown = request.Names.Where(n => found.All(e => !string.Equals(n.Value, e.Name, StringComparison.OrdinalIgnoreCase))).Select(n => $"'{n}'").ToArray();
-        if (unknown.Length > 0)
-            throw new EntityNotFoundException(unknown.Length == 1 ? $"The environment {unknown[0]} was not found." : $"The environments {string.Join(", ", unknown)} were not found.");
-
+        var found = environments.GetAllByNames(request.Names.Select(n => n.Value), "environment");
         return Task.FromResult(new GetDeploymentEnvironmentsByNamesResponse(found.Select(e => new DeploymentEnvironmentResource { Id = e.Id, Name = e.Name }).ToArray()));
     }
 }
