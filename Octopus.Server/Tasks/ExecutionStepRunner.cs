@@ -3,6 +3,7 @@
 // its command and sends the command to the script runner's stand-in, which records it.
 using Newtonsoft.Json.Linq;
 using Octopus.Core.Features.Deployments;
+using Octopus.Core.Features.Tenants;
 using Octopus.Core.Model.Machines.DeploymentTargets;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
@@ -55,7 +56,7 @@ public class ExecutionStepRunner(
             var project = await projects.GetAsync(execution.ProjectId.Value, cancellationToken);
             var variables = project.VariableSetId is null ? null : await variableSets.GetOrNullAsync(new VariableSetDatabaseId(project.VariableSetId), cancellationToken);
             var tenant = task.TenantId is null ? null : await tenants.GetAsync(task.TenantId.Value, cancellationToken);
-            var tags = new KnownTenantTags(new AllTags(tenants.Query().AsEnumerable().SelectMany(t => t.TenantTags).DistinctBy(t => t.Id).ToArray()));
+            var tags = new KnownTenantTags(GetTenantsByTagsRequestV1Handler.TagsCarriedBy(tenants.Query().AsEnumerable()));
             var specific = task.Arguments["SpecificMachineIds"]?.ToObject<string[]>() ?? [];
             var excluded = task.Arguments["ExcludedMachineIds"]?.ToObject<string[]>() ?? [];
             var environmentTargets = targets.Query().AsEnumerable().Where(t => t.EnvironmentIds.Contains(execution.EnvironmentId)

@@ -21,11 +21,14 @@ public class GetTenantsByTagsRequestV1Handler(IReadOnlyDocumentStore<Tenant, str
     public Task<GetTenantsByTagsResponseV1> Handle(GetTenantsByTagsRequestV1 request, CancellationToken cancellationToken)
     {
         var all = tenants.InMessageSpace().Query().AsEnumerable().ToArray();
-        var allTags = new AllTags(all.SelectMany(t => t.TenantTags).DistinctBy(t => t.Id).ToArray());
+        var allTags = TagsCarriedBy(all);
         var rules = new HashSet<TagCanonicalIdOrName>(request.Tags);
         return Task.FromResult(new GetTenantsByTagsResponseV1(all
             .Where(t => new TagTester(new AvailableTags(allTags, t.TenantTags.ToArray())).AreRulesSatisfied(rules))
             .Select(t => t.ToResource())
             .ToArray()));
     }
+
+    /// <summary>The tags known: those the tenants carry, each once.</summary>
+    public static AllTags TagsCarriedBy(IEnumerable<Tenant> tenants) => new(tenants.SelectMany(t => t.TenantTags).DistinctBy(t => t.Id).ToArray());
 }
