@@ -2,10 +2,9 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Octopus.Core.Persistence;
 using Octopus.Core.RelationalStorage;
-using Octopus.Core.RelationalStorage.Converters;
 using Octopus.Core.Security.MasterKey;
+using Octopus.Migrator.Core;
 using Octopus.Shared.Configuration;
-using Octopus.TinyTypes.Json;
 
 namespace Octopus.Server.Database;
 
@@ -41,22 +40,14 @@ class DocumentFile(InMemoryDocumentStorage storage, IHomeConfiguration home, IMa
         storage.Save(writer, Serializer());
     }
 
-    /// <summary>Private setters written; documents and the values a document holds under a base type carry their type.</summary>
+    /// <summary>
+    /// The migrator's settings for exported documents (documents and the values a document holds under
+    /// a base type carry their type), with every property written, private setters included.
+    /// </summary>
     JsonSerializer Serializer()
     {
-        var settings = new JsonSerializerSettings
-        {
-            ContractResolver = new DocumentContractResolver(),
-            TypeNameHandling = TypeNameHandling.Auto,
-            TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
-            DateParseHandling = DateParseHandling.DateTimeOffset,
-            DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind
-        };
-        converters.AddRelationalStorageSerializerSettings(settings, masterKey);
-        settings.Converters.Add(new PersistenceTypedIdJsonConverter());
-        settings.Converters.Add(new TinyTypeJsonConverter());
-        settings.Converters.Add(new ReferenceCollectionJsonConverter());
-        settings.Converters.Add(new ReadOnlyReferenceCollectionJsonConverter());
+        var settings = JsonSettings.ForExportedFiles(masterKey, converters);
+        settings.ContractResolver = new DocumentContractResolver();
         return JsonSerializer.Create(settings);
     }
 }
