@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using Autofac;
+using LibGit2Sharp;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Octopus.Core.BuiltInReleaseFeed;
@@ -12,7 +14,9 @@ using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Tenants;
 using Octopus.Core.Model.Variables;
 using Octopus.Core.Persistence;
-using Octopus.Core.Persistence.Git;
+using Octopus.Core.Model.Machines.Endpoints;
+using Octopus.Server.Tasks;
+using ScriptRunnerStandIn;
 using Octopus.Server.Extensibility.HostServices.Model;
 using Octopus.Server.MessageContracts.Features.DeploymentEnvironments;
 using Octopus.Server.MessageContracts.Features.Feeds;
@@ -177,7 +181,7 @@ public class Part016CreateExecutionsTests(ServerFactory server)
     public async Task ARunForAnUnknownTenantAGitRunWithAFeedNotInTheStoreAndMachinesOfAnotherSpaceAreRefused()
     {
         await SeedRunbook("n");
-        await SeedGitProject("f", new PackageReference { PackageId = "Acme.Web", FeedId = "Feeds-16none" });
+        await SeedGitProject("f", "Acme.Web", "Feeds-16none");
         await server.Services.GetRequiredService<IDocumentStore<DeploymentTarget, string>>().Add(new DeploymentTarget("Machines-17n", new SpaceId("Spaces-17"), "web16n"), CancellationToken.None);
         var client = server.CreateClient();
 
@@ -235,24 +239,69 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().Query(), r => r.ProjectId.Value == "Projects-16g");
     }
 
-    async Task SeedGitProject(string n, PackageReference package)
+    /// <summary>
+    /// A project whose runbooks are in a repository made here: on main, runbook Restart with a script
+    /// step using the package and a Git dependency; on feature/k8s, Restart as a kubectl script on the
+    /// targets tagged k8s.
+    /// </summary>
+    async Task SeedGitProject(string n, string packageId, string feedId)
     {
+        var path = Path.Combine(server.HomeDirectory, "origin-16" + n);
+        Repository.Init(path);
+        using var repo = new Repository(path);
+        void Commit(string branch, string steps)
+        {
+            Directory.CreateDirectory(Path.Combine(path, ".octopus", "runbooks"));
+            File.WriteAllText(Path.Combine(path, ".octopus", "runbooks", "restart.json"), $$"""{"Name":"Restart","Steps":[{{steps}}]}""");
+            Commands.Stage(repo, "*");
+            var signature = new Signature("Tester", "tester@example.com", DateTimeOffset.UtcNow);
+            repo.Refs.Add("refs/heads/" + branch, repo.Commit(branch, signature, signature).Id, true);
+        }
+        Commit("main", $$"""{"Name":"Deploy","Actions":[{"Name":"Deploy web","ActionType":"Octopus.Script","Packages":[{"PackageId":"{{packageId}}","FeedId":"{{feedId}}"}],"GitDependencies":[{"RepositoryUri":"https://git.example/acme.git","DefaultBranch":"main"}]}]}""");
+        Commit("feature/k8s", """{"Name":"Restart pods","Properties":{"Octopus.Action.TargetRoles":"k8s"},"Actions":[{"Name":"Restart pods","ActionType":"Octopus.KubernetesRunScript","Properties":{"Octopus.Action.Script.ScriptBody":"kubectl rollout restart deployment/web"}}]}""");
+
         await server.Services.GetRequiredService<IDocumentStore<DeploymentEnvironmentBase, string>>().Add(new DeploymentEnvironmentBase($"Environments-16{n}", $"Dev{n}"), CancellationToken.None);
         await server.Services.GetRequiredService<IDocumentStore<Project, string>>().Add(new Project($"Projects-16{n}", $"Till{n}", new SpaceId("Spaces-16"))
         {
-            PersistenceSettings = new GitPersistenceSettings { ConversionState = new() { RunbooksAreInGit = true } }
+            PersistenceSettings = new GitPersistenceSettings { Url = path, ConversionState = new() { RunbooksAreInGit = true } }
         }, CancellationToken.None);
-        var action = new DeploymentAction { Name = "Deploy web", ActionType = "Octopus.Script", Packages = { package } };
-        action.GitDependencies.Add(new GitDependency { RepositoryUri = "https://git.example/acme.git", DefaultBranch = "main" });
-        server.Services.GetRequiredService<VersionControlledRunbookStore>().Put(new ProjectId($"Projects-16{n}"), "refs/heads/main",
-            new Runbook($"Runbooks-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}"), "Restart"),
-            new RunbookProcess($"RunbookProcess-16{n}", new SpaceId("Spaces-16"), new ProjectId($"Projects-16{n}")) { Steps = { new DeploymentStep { Name = "Deploy", Actions = { action } } } });
+    }
+
+    [Fact]
+    public async Task AGitRunbookRunTakesTheRunbookAtItsRefAndItsTaskRunsThroughTheStepRunner()
+    {
+        await SeedGitProject("k", "Acme.Web", "feeds-builtin");
+        var target = new DeploymentTarget("Machines-16k", new SpaceId("Spaces-16"), "cluster-16k");
+        target.ChangeEndpoint(new KubernetesTentacleEndpoint(null));
+        target.ChangeEnvironmentIds([new DeploymentEnvironmentId("Environments-16k")]);
+        target.Roles.Add("k8s");
+        await server.Services.GetRequiredService<IDocumentStore<DeploymentTarget, string>>().Add(target, CancellationToken.None);
+
+        async Task<(RunbookRun Run, string FirstStep)> Run(string gitRef)
+        {
+            var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/runbook-runs/git/create/v1",
+                new { ProjectName = "Tillk", RunbookName = "Restart", EnvironmentNames = new[] { "Devk" }, GitRef = gitRef, PackageVersion = "1.0.0" });
+            var created = Assert.Single((JArray)JObject.Parse(await response.Content.ReadAsStringAsync())["RunbookRunServerTasks"]!);
+            var run = await server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().GetAsync(created["RunbookRunId"]!.ToString(), CancellationToken.None);
+            var snapshot = await server.Services.GetRequiredService<IDocumentStore<RunbookSnapshot, string>>().GetAsync(run.RunbookSnapshotId, CancellationToken.None);
+            var process = await server.Services.GetRequiredService<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>().GetAsync(snapshot.FrozenRunbookProcessId!, CancellationToken.None);
+            return (run, process.Steps[0].Name);
+        }
+        var atMain = await Run("main");
+        var atBranch = await Run("refs/heads/feature/k8s");
+        await using var scope = server.BeginScopeWithOwnTaskQueue();
+        await scope.Resolve<ServerTaskQueue>().RunPass(CancellationToken.None);
+
+        Assert.Equal(("Deploy", "Restart pods"), (atMain.FirstStep, atBranch.FirstStep));
+        var task = await server.Services.GetRequiredService<IDocumentStore<ServerTask, string>>().GetAsync(atBranch.Run.TaskId, CancellationToken.None);
+        Assert.True(task.State == ServerTaskState.Success, task.ErrorMessage);
+        Assert.Equal("cluster-16k", Assert.Single(server.Services.GetRequiredService<ScriptRunner>().Sent, s => s.TaskId == task.Id).TargetName);
     }
 
     [Fact]
     public async Task AGitRunbookRunAtABranchQueuesItsTaskWithTheSelectedPackagesAndGitRefsAndAnUnknownRefIsRefused()
     {
-        await SeedGitProject("v", new PackageReference { PackageId = "Acme.Web", FeedId = "feeds-builtin" });
+        await SeedGitProject("v", "Acme.Web", "feeds-builtin");
         var client = server.CreateClient();
         var runs = server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>();
 
@@ -270,7 +319,7 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         var run = await runs.GetAsync(created["RunbookRunId"]!.ToString(), CancellationToken.None);
         var task = await server.Services.GetRequiredService<IDocumentStore<ServerTask, string>>().GetAsync(created["ServerTaskId"]!.ToString(), CancellationToken.None);
         var snapshot = await server.Services.GetRequiredService<IDocumentStore<RunbookSnapshot, string>>().GetAsync(run.RunbookSnapshotId, CancellationToken.None);
-        Assert.Equal(("Runbooks-16v", "Environments-16v", "main", "RunbookRun", ServerTaskState.Queued), (run.RunbookId, run.EnvironmentId.Value, snapshot.GitRef, task.Name, task.State));
+        Assert.Equal(("restart", "Environments-16v", "main", "RunbookRun", ServerTaskState.Queued), (run.RunbookId, run.EnvironmentId.Value, snapshot.GitRef, task.Name, task.State));
         Assert.Equal(("Deploy web", "1.4.0"), (task.Arguments["SelectedPackages"]![0]!["ActionName"]!.ToString(), task.Arguments["SelectedPackages"]![0]!["Version"]!.ToString()));
         Assert.Equal("release/1.4", task.Arguments["SelectedGitResources"]![0]!["GitReferenceResource"]!["GitRef"]!.ToString());
     }
@@ -282,7 +331,7 @@ public class Part016CreateExecutionsTests(ServerFactory server)
         var releases = server.Services.GetRequiredService<IDocumentStore<Release, ReleaseId>>();
         foreach (var version in new[] { "1.9.0", "1.10.0", "1.10.0-beta" })
             await releases.Add(new Release(new ReleaseId($"Releases-16w-{version}"), version, new ProjectId("Projects-16child")), CancellationToken.None);
-        await SeedGitProject("w", new PackageReference { PackageId = "Projects-16child", FeedId = "Feeds-16w" });
+        await SeedGitProject("w", "Projects-16child", "Feeds-16w");
 
         var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/runbook-runs/git/create/v1",
             new { ProjectName = "Tillw", RunbookName = "Restart", EnvironmentNames = new[] { "Devw" }, GitRef = "refs/heads/main" });

@@ -16,11 +16,11 @@ namespace Octopus.Core.Features.Runbooks;
 public class GenerateRunbookSnapshotTemplateInGitRequestHandler(VersionControlledRunbookStore repository)
     : IHandleRequest<GenerateRunbookSnapshotTemplateInGitRequest, GenerateRunbookSnapshotTemplateInGitResponse>
 {
-    public Task<GenerateRunbookSnapshotTemplateInGitResponse> Handle(GenerateRunbookSnapshotTemplateInGitRequest request, CancellationToken cancellationToken)
+    public async Task<GenerateRunbookSnapshotTemplateInGitResponse> Handle(GenerateRunbookSnapshotTemplateInGitRequest request, CancellationToken cancellationToken)
     {
-        var (_, process) = GetRunbookByNameInGitRequestV1Handler.Find(repository, request.ProjectId, request.GitRef, r => r.Id.Value == request.RunbookId.Value, request.RunbookId.Value);
+        var (_, process) = await GetRunbookByNameInGitRequestV1Handler.Find(repository, request.ProjectId, request.GitRef, r => r.Id.Value == request.RunbookId.Value, request.RunbookId.Value, cancellationToken);
         var actions = process.AllActions.ToArray();
-        return Task.FromResult(new GenerateRunbookSnapshotTemplateInGitResponse(new RunbookSnapshotTemplateResource
+        return new GenerateRunbookSnapshotTemplateInGitResponse(new RunbookSnapshotTemplateResource
         {
             Packages = actions.SelectMany(a => a.Packages.Select(p => new ReleaseTemplatePackage
             {
@@ -30,7 +30,7 @@ public class GenerateRunbookSnapshotTemplateInGitRequestHandler(VersionControlle
             {
                 ActionName = a.Name, Name = d.Name ?? string.Empty, DefaultBranch = d.DefaultBranch ?? string.Empty, IsResolvable = Fixed(d.RepositoryUri, d.DefaultBranch)
             })).ToList()
-        }));
+        });
     }
 
     static bool Fixed(params string?[] values) => values.All(v => !string.IsNullOrEmpty(v) && !v.Contains("#{"));

@@ -18,17 +18,17 @@ namespace Octopus.Core.Features.Runbooks;
 public class GetRunbookByNameInGitRequestV1Handler(IReadOnlyDocumentStore<Project, string> projects, VersionControlledRunbookStore repository)
     : IHandleRequest<GetRunbookByNameInGitRequestV1, GetRunbookByNameInGitResponseV1>
 {
-    public Task<GetRunbookByNameInGitResponseV1> Handle(GetRunbookByNameInGitRequestV1 request, CancellationToken cancellationToken)
+    public async Task<GetRunbookByNameInGitResponseV1> Handle(GetRunbookByNameInGitRequestV1 request, CancellationToken cancellationToken)
     {
         var project = GetProjectByNameRequestHandler.Find(projects, request.ProjectName);
-        var (runbook, _) = Find(repository, project.Id.ToProjectId(), request.GitRef, r => string.Equals(r.Name, request.RunbookName?.Value, StringComparison.OrdinalIgnoreCase), $"'{request.RunbookName}'");
-        return Task.FromResult(new GetRunbookByNameInGitResponseV1(GetRunbookByNameRequestV1Handler.ToResource(runbook)));
+        var (runbook, _) = await Find(repository, project.Id.ToProjectId(), request.GitRef, r => string.Equals(r.Name, request.RunbookName?.Value, StringComparison.OrdinalIgnoreCase), $"'{request.RunbookName}'", cancellationToken);
+        return new GetRunbookByNameInGitResponseV1(GetRunbookByNameRequestV1Handler.ToResource(runbook));
     }
 
     /// <summary>The runbook (with its process) that matches, at the ref given; a ref the repository lacks is not found.</summary>
-    internal static (Runbook Runbook, RunbookProcess Process) Find(VersionControlledRunbookStore repository, ProjectId projectId, GitUnknownRef gitRef, Func<Runbook, bool> match, string runbookName)
+    internal static async Task<(Runbook Runbook, RunbookProcess Process)> Find(VersionControlledRunbookStore repository, ProjectId projectId, GitUnknownRef gitRef, Func<Runbook, bool> match, string runbookName, CancellationToken cancellationToken)
     {
-        var runbooks = repository.RunbooksAt(projectId, gitRef.Value)
+        var runbooks = await repository.RunbooksAt(projectId, gitRef.Value, cancellationToken)
                        ?? throw new EntityNotFoundException($"The Git ref '{gitRef.Value}' was not found in the repository of project {projectId}.");
         var found = runbooks.FirstOrDefault(r => match(r.Runbook));
         return found.Runbook is not null ? found : throw new EntityNotFoundException($"The runbook {runbookName} was not found at Git ref '{gitRef.Value}' of project {projectId}.");
