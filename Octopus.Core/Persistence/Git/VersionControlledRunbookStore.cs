@@ -14,6 +14,7 @@ using Octopus.Git.Credentials;
 using Octopus.Git.Repositories;
 using Octopus.Git.Repositories.Cloned;
 using Octopus.Server.MessageContracts.Features.Projects;
+using Octopus.Server.MessageContracts.Features.Projects.Runbooks;
 using Octopus.Server.MessageContracts.Git;
 using Octopus.Shared.Configuration;
 using Octopus.TinyTypes.Json;
@@ -52,7 +53,7 @@ public class VersionControlledRunbookStore(IReadOnlyDocumentStore<Project, strin
             var id = Path.GetFileNameWithoutExtension(file.Name);
             var runbook = JsonConvert.DeserializeObject<RunbookFile>(file.Contents, serializerSettings)!;
             return (new Runbook(id, project.SpaceId, projectId, runbook.Name),
-                new RunbookProcess("RunbookProcess-" + id, project.SpaceId, projectId) { OwnerId = id, RunbookId = id, Steps = runbook.Steps });
+                new RunbookProcess(RunbookProcess.GetIdForOwner(new RunbookId(id)), project.SpaceId, projectId) { OwnerId = id, RunbookId = id, Steps = runbook.Steps });
         }).ToArray();
     }
 
