@@ -258,6 +258,10 @@ public class Part001KubernetesTests(ServerFactory server)
         var back = (KubernetesEndpointResource)mapper.MapToResource(endpoint, default).Result;
         Assert.Equal("arn:role", ((KubernetesAwsAuthenticationResource)back.Authentication).AssumedRoleArn);
         Assert.Throws<ArgumentException>(() => mapper.CreateModel(new KubernetesEndpointResource(), null, default));
+
+        // Certificate sign-in with no certificate chosen yet maps both ways.
+        var noCertificate = mapper.CreateModel(new KubernetesEndpointResource { ClusterUrl = "https://cluster", Authentication = new KubernetesCertificateAuthenticationResource() }, null, default).Result;
+        Assert.Null(((KubernetesCertificateAuthenticationResource)((KubernetesEndpointResource)mapper.MapToResource(noCertificate, default).Result).Authentication).ClientCertificate);
     }
 
     [Fact]

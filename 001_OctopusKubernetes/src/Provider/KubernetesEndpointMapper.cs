@@ -120,7 +120,7 @@ namespace Octopus.Kubernetes.Provider
                 case KubernetesCertificateAuthentication certificateAuthentication:
                     resource.Authentication = new KubernetesCertificateAuthenticationResource
                     {
-                        ClientCertificate = certificateAuthentication.ClientCertificate.Trim()
+                        ClientCertificate = certificateAuthentication.ClientCertificate?.Trim()
                     };
                     break;
 
@@ -189,7 +189,7 @@ namespace Octopus.Kubernetes.Provider
                 case KubernetesCertificateAuthenticationResource certificateAuthentication:
                     return new KubernetesCertificateAuthentication
                     {
-                        ClientCertificate = certificateAuthentication.ClientCertificate.Trim()
+                        ClientCertificate = certificateAuthentication.ClientCertificate?.Trim()
                     };
 
                 case KubernetesStandardAccountAuthenticationResource standardAccountAuthentication:
