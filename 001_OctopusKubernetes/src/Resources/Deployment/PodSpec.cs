@@ -18,11 +18,11 @@ namespace Octopus.Kubernetes.Resources.Deployment
         {
             // A single list holds both kinds of container; the init flag splits it into Containers
             // and InitContainers.
-            get => containers.Where(c => !c.IsInitContainer).NullCollectionWithNull();
+            get => containers?.Where(c => !c.IsInitContainer).NullCollectionWithNull();
             set => containers = value;
         }
 
-        public IEnumerable<Container>? InitContainers => containers.Where(c => c.IsInitContainer).NullCollectionWithNull();
+        public IEnumerable<Container>? InitContainers => containers?.Where(c => c.IsInitContainer).NullCollectionWithNull();
 
         IEnumerable<PodReadinessGate>? readinessGates;
 
