@@ -94,7 +94,7 @@ internal class SecurityContext : IHasValue
     /// The context counts as empty only when every one of these holds: AllowPrivilegeEscalation,
     /// Privileged and RunAsNonRoot all say false, no user or group is set, and no nested block has
     /// values. A null flag is not "False", so a context where a flag is unset still counts as
-    /// having values. ReadOnlyRootFilesystem is not checked here.
+    /// having values. ReadOnlyRootFilesystem must also be unset or say false.
     /// </summary>
     public bool HasValues()
     {
@@ -102,6 +102,7 @@ internal class SecurityContext : IHasValue
             "False".Equals(AllowPrivilegeEscalation, StringComparison.OrdinalIgnoreCase)
             && "False".Equals(Privileged, StringComparison.OrdinalIgnoreCase)
             && "False".Equals(RunAsNonRoot, StringComparison.OrdinalIgnoreCase)
+            && (string.IsNullOrWhiteSpace(ReadOnlyRootFilesystem) || "False".Equals(ReadOnlyRootFilesystem, StringComparison.OrdinalIgnoreCase))
             && string.IsNullOrWhiteSpace(RunAsUser)
             && string.IsNullOrWhiteSpace(RunAsGroup)
             && !(SeLinuxOptions?.HasValues() ?? false)
