@@ -42,7 +42,7 @@ namespace Octopus.Kubernetes.Resources.Ingress
         }
 
         [YamlDotNet.Serialization.YamlIgnore]
-        public bool ServicePortValid => Port != null && Port.NameValid && Port.NumberValid;
+        public bool ServicePortValid => Port != null && (Port.NumberValid || (Port.Name != null && Port.NameValid));
         public bool HasValues() => Name != null || ServicePort != null;
     }
 }
