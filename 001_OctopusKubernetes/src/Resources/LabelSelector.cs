@@ -14,9 +14,12 @@ namespace Octopus.Kubernetes.Resources
         public Dictionary<string, string>? MatchLabels
         {
             // Entries with empty keys are dropped and the remaining keys trimmed. Two keys that
-            // trim to the same text make ToDictionary throw. An empty source still yields an
-            // empty, non-null dictionary.
-            get => matchLabels?.Where(l => !string.IsNullOrEmpty(l.Key)).ToDictionary(l => l.Key.Trim(), l => l.Value);
+            // trim to the same text make ToDictionary throw. An empty result yields null.
+            get
+            {
+                var labels = matchLabels?.Where(l => !string.IsNullOrWhiteSpace(l.Key)).ToDictionary(l => l.Key.Trim(), l => l.Value);
+                return labels?.Count > 0 ? labels : null;
+            }
             set => matchLabels = value;
         }
 
