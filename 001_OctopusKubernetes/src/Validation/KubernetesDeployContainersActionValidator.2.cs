@@ -177,10 +177,10 @@ namespace Octopus.Kubernetes.Validation
             {
                 // Both quantities must be present and parse. For example, a limit of 1Gi with a
                 // request of 2Gi is too small.
-                if (statefulSet?.Spec?.VolumeClaimTemplates?.Any(c => c.Spec?.Resources.Limits?.Storage is not null &&
-                                                                      KubernetesQuantity.TryCreate(c.Spec?.Resources.Limits?.Storage, out var limitStorage) &&
-                                                                      c.Spec?.Resources.Requests?.Storage is not null &&
-                                                                      KubernetesQuantity.TryCreate(c.Spec?.Resources.Requests?.Storage, out var reqStorage) &&
+                if (statefulSet?.Spec?.VolumeClaimTemplates?.Any(c => c.Spec?.Resources?.Limits?.Storage is not null &&
+                                                                      KubernetesQuantity.TryCreate(c.Spec?.Resources?.Limits?.Storage, out var limitStorage) &&
+                                                                      c.Spec?.Resources?.Requests?.Storage is not null &&
+                                                                      KubernetesQuantity.TryCreate(c.Spec?.Resources?.Requests?.Storage, out var reqStorage) &&
                                                                       limitStorage < reqStorage) ?? false)
                 {
                     error(ctx, SsInvalidVolumeClaimTemplateLimitStorageTooSmall);
