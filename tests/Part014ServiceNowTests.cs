@@ -186,6 +186,12 @@ public class Part014ServiceNowTests(ServerFactory server) : IAsyncLifetime
         approval.LastModifiedTime = null;
         await Get<IDomainEventPublisher>().Publish(new ServerTaskApprovalCheckTimeHasPassedDomainEvent(approval), None);
         Assert.Equal(ChangeRequestApprovalState.Approved, ApprovalOf(deployment).Change.State);
+
+        // Its task deleted: the next check completes the approval instead of polling on.
+        var tasks = Get<IDocumentStore<ServerTask, string>>();
+        await tasks.Remove(await tasks.GetAsync(deployment.TaskId, None), None);
+        await Get<IDomainEventPublisher>().Publish(new ServerTaskApprovalCheckTimeHasPassedDomainEvent(ApprovalOf(deployment)), None);
+        Assert.True(ApprovalOf(deployment).IsComplete);
     }
 
     /// <summary>Moves a change through these states on ServiceNow, as its approvers do.</summary>

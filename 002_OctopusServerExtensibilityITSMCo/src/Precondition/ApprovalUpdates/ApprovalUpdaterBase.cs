@@ -54,7 +54,7 @@ namespace Octopus.Server.Extensibility.ITSM.Core.Precondition.ApprovalUpdates
                 return;
             }
 
-            var serverTaskState = await serverTaskStore.Query().Where(t => t.Id == evt.ServerTaskApproval.ServerTaskId.Value).Select(t => t.State).FirstOrDefaultAsync(cancellationToken);
+            var serverTaskState = await serverTaskStore.Query().Where(t => t.Id == evt.ServerTaskApproval.ServerTaskId.Value).Select(t => (ServerTaskState?)t.State).FirstOrDefaultAsync(cancellationToken);
             // A missing, completed or running task no longer needs approval, so the approval is
             // completed and no remote call is made.
             if (NoLongerRequiresApproval(serverTaskState))
