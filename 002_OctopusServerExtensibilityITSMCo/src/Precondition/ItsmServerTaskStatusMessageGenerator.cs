@@ -155,8 +155,8 @@ namespace Octopus.Server.Extensibility.ITSM.Core.Precondition
         private string DisplayChangeNumber(Change? change, bool useMarkdown)
         {
             // Markdown gives a link such as "[CR123](url)" or 'UNKNOWN' when the change is null.
-            // Plain text gives "'CR123'" and dereferences the change with no null handling.
-            return useMarkdown ? change != null ? $"[{change.Number}]({change.Self?.ToString()})" : "'UNKNOWN'" : $"'{change!.Number}'";
+            // Plain text gives "'CR123'" or 'UNKNOWN' when the change is null.
+            return useMarkdown ? change != null ? $"[{change.Number}]({change.Self?.ToString()})" : "'UNKNOWN'" : change != null ? $"'{change.Number}'" : "'UNKNOWN'";
         }
     }
 }
