@@ -73,7 +73,7 @@ namespace Octopus.AI.Plugins
                         runbookRun.FrozenRunbookProcessId.ToRunbookProcessId(),
                         runbookRun.ProjectId,
                         runbookRun.SpaceId,
-                        runbookSnapshot.GitReference.GitRef.ToGitUnknownRef()),
+                        runbookSnapshot.GitReference.GitCommit.ToGitUnknownRef()),
                     cancellationToken);
 
                 // The run's own ProjectId and SpaceId are used rather than the task's, keeping the
