@@ -74,11 +74,11 @@ namespace Octopus.ImportExport.DocumentSources.ActionDocumentSources
             {
                 if (string.Equals(parameter.GetControlType(), ControlType.Package.Value, System.StringComparison.OrdinalIgnoreCase))
                 {
-                    // A package parameter with no matching property on the action stops the import
-                    // with an error.
+                    // A package parameter with no matching property on the action keeps the template
+                    // default and needs no feed remapping.
                     if (!action.Properties.TryGetValue(parameter.Name, out var value))
                     {
-                        throw new System.Exception($"Package for parameter '{parameter.Name}' on action '{action.Name}' is missing");
+                        continue;
                     }
 
                     // The property value must be a JSON object containing a FeedId. Only FeedId is
