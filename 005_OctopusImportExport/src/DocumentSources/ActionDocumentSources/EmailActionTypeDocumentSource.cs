@@ -58,11 +58,11 @@ namespace Octopus.ImportExport.DocumentSources.ActionDocumentSources
 
         static string[] GetTeamIdsFromProperty(PropertiesDictionary properties, string propertyName)
         {
-            if (!properties.TryGetValue(propertyName, out var value) || !value.HasValue)
+            if (!properties.TryGetValue(propertyName, out var value) || !value.HasValue || string.IsNullOrEmpty(value.Value))
                 return [];
 
             // Ids are split on a bare comma with no trimming, so "Teams-1, Teams-2" yields an id
-            // with a leading space.
+            // with a leading space; an empty string yields no ids.
             return value.Value.Split(",");
         }
 

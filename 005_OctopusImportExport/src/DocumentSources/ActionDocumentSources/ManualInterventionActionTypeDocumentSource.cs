@@ -67,10 +67,9 @@ namespace Octopus.ImportExport.DocumentSources.ActionDocumentSources
 
         static string[] GetTeamIds(PropertiesDictionary properties)
         {
-            if (!properties.TryGetValue(SpecialVariables.Action.Manual.ResponsibleTeamIds, out var value) || !value.HasValue)
+            if (!properties.TryGetValue(SpecialVariables.Action.Manual.ResponsibleTeamIds, out var value) || !value.HasValue || string.IsNullOrEmpty(value.Value))
                 return [];
-            // Split on a bare comma, as for email teams; an empty string yields one empty id
-            // rather than none.
+            // Split on a bare comma, as for email teams; an empty string yields no ids.
             return value.Value.Split(",");
         }
     }
