@@ -38,7 +38,7 @@ namespace Octopus.ImportExport.DocumentSources
                     .WithEntityType<ActionTemplate>().WithData("Id", actionTemplateId);
 
             var actionTemplateVersions = context.QueryExecutor.Query<ActionTemplateVersion>()
-                .Where(atv => atv.LatestActionTemplateId == actionTemplateId && atv.Version == version)
+                .Where(atv => atv.LatestActionTemplateId == actionTemplateId)
                 .ToArray();
 
             AssertTemplateVersionReferenceValid(version, actionTemplate, actionTemplateVersions);
@@ -61,8 +61,8 @@ namespace Octopus.ImportExport.DocumentSources
                     context.DocumentProcessor.Process(
                         () =>
                         {
-                            // Only the version rows matching the requested number are exported,
-                            // alongside the latest template.
+                            // All stored version rows of the template are exported, alongside the
+                            // latest template.
                             ProcessReferencesForExport(context, actionTemplateVersions, taskLog, breadcrumb);
 
                             return actionTemplateVersions.Select(at => new ExportDocument<ActionTemplateVersion>(at)).ToArray();
