@@ -182,7 +182,7 @@ namespace Octopus.ImportExport.DocumentSources
             // it.
             var parentCorrelationId = $"{RootCorrelationId}/Project/{projectId.Value}/{typeof(TModel).Name}".ToCorrelationId();
             EnsureHeading(parentCorrelationId, typeof(TModel).Name);
-            EnsureHeading($"{parentCorrelationId}/{childId}".ToCorrelationId(), childHeading);
+            EnsureHeading($"{parentCorrelationId}/{childId}".ToCorrelationId(), childHeading, true);
         }
 
         public void WithinProjectGrandChildLogContext<TModel>(ProjectId projectId, string childId, string infoMessage)
