@@ -409,9 +409,9 @@ class TenantDocumentSource : DocumentSourceBase<Tenant, string>
             environmentsToImport.Select(x => mappedEnvs.GetMapping(x.Value).TargetId.ToDeploymentEnvironmentId())
         );
 
-        // Runs after ConnectProject, so when the imported and target project ids are equal the
-        // connection just made is removed again; when they differ, only the source-space link is
-        // dropped.
-        targetTenant.DisconnectProject(importedProjectId); // Disconnect the project from the imported tenant in case the project importing isn't in the same spaces it was exported from.
+        // Runs after ConnectProject and only when the imported and target project ids differ, so
+        // only the source-space link is dropped.
+        if (importedProjectId != targetProjectId)
+            targetTenant.DisconnectProject(importedProjectId); // Disconnect the project from the imported tenant in case the project importing isn't in the same spaces it was exported from.
     }
 }
