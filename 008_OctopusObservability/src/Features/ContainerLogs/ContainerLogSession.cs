@@ -17,6 +17,7 @@ namespace Octopus.Observability.Features.ContainerLogs
         readonly UserId userId;
         readonly KubernetesMonitorInstallationId monitorInstallationId;
         readonly List<ContainerLogLineResource> logLines;
+        readonly object logLinesLock = new object();
 
         public ContainerLogSession(
             ContainerLogSessionId sessionId,
@@ -37,17 +38,26 @@ namespace Octopus.Observability.Features.ContainerLogs
         public DeploymentId ResourceDeploymentId { get; private set; }
 
         /// <summary>
-        /// Callers get a read-only view of the live list, so lines added later show up through a
+        /// Callers get a read-only snapshot of the list, so lines added later do not show up through a
         /// view obtained earlier.
         /// </summary>
-        public IReadOnlyList<ContainerLogLineResource> GetLogLines() => logLines.AsReadOnly();
+        public IReadOnlyList<ContainerLogLineResource> GetLogLines()
+        {
+            lock (logLinesLock)
+            {
+                return new List<ContainerLogLineResource>(logLines).AsReadOnly();
+            }
+        }
 
         /// <summary>
         /// Lines are appended in arrival order, with no de-duplication.
         /// </summary>
         public void AddLogLines(ICollection<ContainerLogLineResource> lines)
         {
-            logLines.AddRange(lines);
+            lock (logLinesLock)
+            {
+                logLines.AddRange(lines);
+            }
         }
 
         public void SetError(MonitorErrorResource error)

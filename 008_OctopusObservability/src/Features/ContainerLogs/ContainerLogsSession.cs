@@ -17,6 +17,7 @@ namespace Octopus.Observability.Features.ContainerLogs;
 public class ContainerLogsSession : IKubernetesSession<ContainerLogSessionId>
 {
     private readonly List<ContainerLogLineResource> logLines;
+    private readonly object logLinesLock = new object();
 
     public ContainerLogsSession(ContainerLogSessionId sessionId, UserId userId,
         KubernetesMonitorInstallationId monitorInstallationId, DeploymentId resourceDeploymentId)
@@ -53,7 +54,14 @@ public class ContainerLogsSession : IKubernetesSession<ContainerLogSessionId>
     public DeploymentId ResourceDeploymentId { get; private set; }
     public UserId UserId { get; private set; }
     public KubernetesMonitorInstallationId MonitorInstallationId { get; private set; }
-    public IReadOnlyList<ContainerLogLineResource> LogLines => logLines;
+    public IReadOnlyList<ContainerLogLineResource> LogLines
+    {
+        get
+        {
+            lock (logLinesLock)
+                return logLines.ToArray();
+        }
+    }
     
     /// <summary>
     /// Accepts exactly one batch. After it the session is complete, and any further call throws.
@@ -81,11 +89,13 @@ public class ContainerLogsSession : IKubernetesSession<ContainerLogSessionId>
             }
             // Only masked output is added, never the raw lines, so an unmasked message is never
             // stored when there are secrets to hide.
-            logLines.AddRange(sanitisedLogLines);
+            lock (logLinesLock)
+                logLines.AddRange(sanitisedLogLines);
         }
         else
         {
-            logLines.AddRange(lines);
+            lock (logLinesLock)
+                logLines.AddRange(lines);
         }
         IsCompleted = true;
     }
