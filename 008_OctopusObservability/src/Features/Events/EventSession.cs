@@ -18,6 +18,7 @@ namespace Octopus.Observability.Features.Events
         readonly UserId userId;
         readonly KubernetesMonitorInstallationId monitorInstallationId;
         readonly List<EventResource> events;
+        readonly object eventsLock = new object();
         
         public EventSession(EventSessionId sessionId, UserId userId, KubernetesMonitorInstallationId monitorInstallationId, DeploymentId resourceDeploymentId)
         {
@@ -35,7 +36,8 @@ namespace Octopus.Observability.Features.Events
 
         public IReadOnlyList<EventResource> GetEvents()
         {
-            return events.AsReadOnly();
+            lock (eventsLock)
+                return events.ToArray();
         }
 
         /// <summary>
@@ -44,10 +46,13 @@ namespace Octopus.Observability.Features.Events
         /// </summary>
         public void AddEvents(ICollection<EventResource> lines)
         {
-            if(IsCompleted)
-                throw new InvalidOperationException($"Unable to add events to a completed session {SessionId}");
+            lock (eventsLock)
+            {
+                if(IsCompleted)
+                    throw new InvalidOperationException($"Unable to add events to a completed session {SessionId}");
             
-            events.AddRange(lines);
+                events.AddRange(lines);
+            }
         }
         
         /// <summary>
@@ -64,7 +69,8 @@ namespace Octopus.Observability.Features.Events
         /// </summary>
         public void SetCompleted()
         {
-            IsCompleted = true;
+            lock (eventsLock)
+                IsCompleted = true;
         }
 
         public bool ValidateUserIdentity(UserId user)

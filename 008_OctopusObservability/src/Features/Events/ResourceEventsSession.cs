@@ -21,6 +21,7 @@ namespace Octopus.Observability.Features.Events;
 public class ResourceEventsSession : IKubernetesSession<ResourceEventsSessionId>
 {
     readonly List<KubernetesEventResource> events;
+    readonly object eventsLock = new object();
     public ResourceEventsSession(ResourceEventsSessionId sessionId, UserId userId, KubernetesMonitorInstallationId monitorInstallationId, DeploymentId resourceDeploymentId)
     {
         SessionId = sessionId;
@@ -52,7 +53,14 @@ public class ResourceEventsSession : IKubernetesSession<ResourceEventsSessionId>
     public MonitorErrorResource? Error { get; private set; }
 
     public bool IsCompleted { get; private set; }
-    public IReadOnlyList<KubernetesEventResource> Events => events;
+    public IReadOnlyList<KubernetesEventResource> Events
+    {
+        get
+        {
+            lock (eventsLock)
+                return events.ToArray();
+        }
+    }
 
     public void AddEvents(ICollection<KubernetesEventResource> lines, SensitiveStringArray sensitiveValues)
     {
@@ -95,11 +103,13 @@ public class ResourceEventsSession : IKubernetesSession<ResourceEventsSessionId>
                 );
             }
 
-            events.AddRange(obfuscatedResults);
+            lock (eventsLock)
+                events.AddRange(obfuscatedResults);
         }
         else
         {
-            events.AddRange(lines);
+            lock (eventsLock)
+                events.AddRange(lines);
         }
 
         // Any successful batch completes the session, so the reader deletes it on the next read.
