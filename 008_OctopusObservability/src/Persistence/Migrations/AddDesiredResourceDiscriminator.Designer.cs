@@ -35,6 +35,9 @@ namespace Octopus.Observability.Persistence.Migrations
                 maxLength: 21,
                 nullable: false,
                 defaultValue: "");
+
+            migrationBuilder.Sql(
+                "UPDATE [Observability].[DesiredResources] SET [ResourceSourceType] = 'KubernetesMonitor' WHERE [ResourceSourceType] = ''");
         }
 
         /// <inheritdoc />
