@@ -20,6 +20,9 @@ namespace Octopus.Observability.Persistence.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // Clean-up
+            // Existing rows are discarded, as upgrade script 0496 does for the same change: they
+            // would all share the empty key under the new primary key. Monitors report them again.
+            migrationBuilder.Sql("TRUNCATE TABLE [Observability].[LiveResources]");
             migrationBuilder.DropPrimaryKey(name: "PK_LiveResources", schema: "Observability", table: "LiveResources");
 
             // Alter columns
