@@ -150,7 +150,7 @@ namespace Octopus.Observability.Persistence.Repositories
             else
             await dbContext.Database.ExecuteSqlAsync(
                 $""" 
-                 MERGE INTO [Observability].[ApplicationInstances] AS dest
+                 MERGE INTO [Observability].[ApplicationInstances] WITH (HOLDLOCK) AS dest
                  USING (VALUES ({spaceId.Value}, {projectId.Value}, {tenantId?.Value}, {environmentId.Value})) AS src (SpaceId, ProjectId, TenantId, EnvironmentId)
                  ON (
                      dest.SpaceId = src.SpaceId

@@ -125,7 +125,7 @@ namespace Octopus.Observability.Persistence.Repositories
                 await dbContext.SaveChangesAsync(cancellationToken);
             }
             else
-            await dbContext.Database.ExecuteSqlAsync($@"MERGE INTO [Observability].[DesiredResources] AS dest
+            await dbContext.Database.ExecuteSqlAsync($@"MERGE INTO [Observability].[DesiredResources] WITH (HOLDLOCK) AS dest
 USING (VALUES ({name.Value}, {kubernetesNamespace?.Value}, {groupVersionKind.Group}, {groupVersionKind.Version}, {groupVersionKind.Kind}, {applicationInstanceId.Value}, {resourceSourceId.Value}))
 AS src (Name, KubernetesNamespace, GroupVersionKind_Group, GroupVersionKind_Version, GroupVersionKind_Kind, ApplicationInstanceId, ResourceSourceId)
 ON (

@@ -118,7 +118,7 @@ public class DesiredResourceRepository : IDesiredResourceRepository
         // by a write. The explicit IS NULL branch is needed because SQL equality never matches two
         // NULL namespaces, so cluster-scoped resources would otherwise be inserted again on every
         // deployment.
-        await dbContext.Database.ExecuteSqlAsync($@"MERGE INTO [Observability].[DesiredResources] AS dest
+        await dbContext.Database.ExecuteSqlAsync($@"MERGE INTO [Observability].[DesiredResources] WITH (HOLDLOCK) AS dest
 USING (VALUES ({name.Value}, {kubernetesNamespace?.Value}, {groupVersionKind.Group}, {groupVersionKind.Version}, {groupVersionKind.Kind}, {applicationInstanceId.Value}, {machineId.Value}))
 AS src (Name, KubernetesNamespace, GroupVersionKind_Group, GroupVersionKind_Version, GroupVersionKind_Kind, ApplicationInstanceId, MachineId)
 ON (
