@@ -259,7 +259,7 @@ namespace Octopus.Observability.Persistence.Repositories
                                                                                                   new SqlParameter("@GVK_Version", (object?)resourceUpdate.GroupVersionKind?.Version ?? DBNull.Value),
                                                                                                   new SqlParameter("@GVK_Kind", (object?)resourceUpdate.GroupVersionKind?.Kind ?? DBNull.Value),
                                                                                                   new SqlParameter("@HealthCode", resourceUpdate.HealthStatus.Code.ToString()),
-                                                                                                  new SqlParameter("@HealthMessage", resourceUpdate.HealthStatus.Message),
+                                                                                                  new SqlParameter("@HealthMessage", resourceUpdate.HealthStatus.Message ?? string.Empty),
                                                                                                   new SqlParameter("@SyncCode", resourceUpdate.SyncStatus.Code.ToString()),
                                                                                                   new SqlParameter("@SyncMessage", resourceUpdate.SyncStatus.Message),
                                                                                                   new SqlParameter("@NewManifestId", (object?)manifestId?.Value ?? DBNull.Value),

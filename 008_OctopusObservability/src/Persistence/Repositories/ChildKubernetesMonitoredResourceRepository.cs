@@ -203,7 +203,7 @@ namespace Octopus.Observability.Persistence.Repositories
                 new SqlParameter("@GVK_Version", update.GroupVersionKind?.Version ?? (object)DBNull.Value),
                 new SqlParameter("@GVK_Kind", update.GroupVersionKind?.Kind ?? (object)DBNull.Value),
                 new SqlParameter("@HealthCode", update.HealthStatus.Code.ToString()),
-                new SqlParameter("@HealthMessage", update.HealthStatus.Message),
+                new SqlParameter("@HealthMessage", update.HealthStatus.Message ?? string.Empty),
                 new SqlParameter("@NewManifestId", manifestId?.Value ?? (object)DBNull.Value),
                 new SqlParameter("@LastUpdated", now),
                 new SqlParameter("@ApplicationInstanceId", update.ApplicationInstanceId.Value),
