@@ -77,6 +77,6 @@ public class Part010LoggingTests
         Assert.Equal("http://127.0.0.1:4318/custom/traces", traces.Endpoint);
 
         Assert.Null(OtelExporterConfiguration.ReadConfigurationFromEnvironment("LOGS", _ => " "));
-        Assert.Throws<ArgumentException>(() => new OtelHeaders("token=abc==").GetValues());
+        Assert.Equal([new OtelHeader("token", "abc==")], new OtelHeaders("token=abc==").GetValues());
     }
 }

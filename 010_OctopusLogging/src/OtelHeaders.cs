@@ -16,9 +16,9 @@ public record OtelHeaders(string OriginalEnvironmentVariableValue)
 
     static OtelHeader CreateFromPartialEnvironmentVariableValue(string partialEnvironmentVariableValue)
     {
-        // A value containing '=' (such as base64 padding) yields more than two parts and is
-        // rejected.
-        var split = partialEnvironmentVariableValue.Split("=");
+        // Only the first '=' separates key from value, so a value may contain '=' (such as
+        // base64 padding).
+        var split = partialEnvironmentVariableValue.Split("=", 2);
         if (split.Length != 2)
             throw new ArgumentException($"Environment variable is not a key-value pair separated by '=': {partialEnvironmentVariableValue}");
         var (key, value) = (split[0], split[1]);
