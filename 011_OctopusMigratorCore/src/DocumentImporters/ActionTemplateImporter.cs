@@ -42,7 +42,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
             // packages it fills in.
             ConvertPackageReferences(octopusProjectFeed, action);
             
-            ReplaceTemplateReferences(action, context);
+            ReplaceTemplateReferences(source.SourceSpaceId, action, context);
             
             EnsureTemplateParameterIdsArePopulated(action);
 
@@ -84,12 +84,12 @@ namespace Octopus.Migrator.Core.DocumentImporters
             actionTemplate.ChangeParameters(parameters);
         }
         
-        static void ReplaceTemplateReferences(ActionTemplate action, ImportContext context)
+        static void ReplaceTemplateReferences(Octopus.Server.MessageContracts.Features.Spaces.SpaceId sourceSpaceId, ActionTemplate action, ImportContext context)
         {
-            ReplaceReference(action.SpaceId, action.Properties, SpecialVariables.Action.Package.FeedId, context);
-            ReplaceReference(action.SpaceId, action.Properties, SpecialVariables.Action.Template.Id, context);
-            ReplaceReference(action.SpaceId, action.Properties, SpecialVariables.Action.Azure.SubscriptionId, context);
-            ReplaceReference(action.SpaceId, action.Properties, SpecialVariables.Action.Manual.ResponsibleTeamIds, context);
+            ReplaceReference(sourceSpaceId, action.Properties, SpecialVariables.Action.Package.FeedId, context);
+            ReplaceReference(sourceSpaceId, action.Properties, SpecialVariables.Action.Template.Id, context);
+            ReplaceReference(sourceSpaceId, action.Properties, SpecialVariables.Action.Azure.SubscriptionId, context);
+            ReplaceReference(sourceSpaceId, action.Properties, SpecialVariables.Action.Manual.ResponsibleTeamIds, context);
         }
         
         /// <summary>
