@@ -65,7 +65,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
             deployment.ManifestVariableSetId =
                 context.IdentityMap.RemapOptional(source.SourceSpaceId, deployment.ManifestVariableSetId);
             deployment.TaskId = RemapOrLogWarning(context, deployment.TaskId, source.SourceId, source.SourceSpaceId);
-            deployment.ChannelId = RemapOrLogWarning(context, deployment.ChannelId.Value, source.SourceId, source.SourceSpaceId)
+            deployment.ChannelId = RemapOrLogWarning(context, deployment.ChannelId?.Value, source.SourceId, source.SourceSpaceId)
                 .ToChannelId();
             deployment.TenantId = RemapOrLogWarning(context, deployment.TenantId?.Value, source.SourceId, source.SourceSpaceId).ToTenantId();
             deployment.DeployedToMachineIds = deployment.DeployedToMachineIds
@@ -88,11 +88,11 @@ namespace Octopus.Migrator.Core.DocumentImporters
 
             var missing = new[]
             {
-                new { item = deployment.ProjectId.Value, name = "project" },
-                new { item = deployment.ReleaseId.Value, name = "release" },
-                new { item = deployment.EnvironmentId.Value, name = "environment" },
+                new { item = deployment.ProjectId?.Value, name = "project" },
+                new { item = deployment.ReleaseId?.Value, name = "release" },
+                new { item = deployment.EnvironmentId?.Value, name = "environment" },
                 new { item = deployment.TaskId, name = "task" },
-                new { item = deployment.ChannelId.Value, name = "channel" }
+                new { item = deployment.ChannelId?.Value, name = "channel" }
             }.Where(x => x.item == null).Select(x => x.name).ToArray();
 
             if (missing.Length > 0)

@@ -94,7 +94,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
             // ProjectId and ChannelId are remapped before AssignMissingChannel, which queries
             // destination channels by the remapped project id.
             release.ChangeProjectId(RemapOrLogWarning(context, release.ProjectId.Value, source.SourceId, source.SourceSpaceId).ToProjectId());
-            release.ChangeChannelId(RemapOrLogWarning(context, release.ChannelId.Value, source.SourceId, source.SourceSpaceId).ToChannelId());
+            release.ChangeChannelId(RemapOrLogWarning(context, release.ChannelId?.Value, source.SourceId, source.SourceSpaceId).ToChannelId());
 
             RemapSelectedPackages(source, release);
             AssignMissingChannel(release, context);
