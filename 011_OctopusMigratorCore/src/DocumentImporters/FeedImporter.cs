@@ -21,6 +21,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
             // type.
             if (converted.GetType() == typeof(Feed))
             {
+                var baseFeed = converted;
                 converted = new NuGetFeed(
                     converted.SpaceId,
                     converted.Id.ToFeedId(),
@@ -30,8 +31,8 @@ namespace Octopus.Migrator.Core.DocumentImporters
                 );
                 // This is an internal object rather than a property. Need to explicitly set it
                 // to get it serialized.
-                converted.ChangeUsername(converted.Username);
-                converted.ChangePassword(converted.Password);
+                converted.ChangeUsername(baseFeed.Username);
+                converted.ChangePassword(baseFeed.Password);
             }
 
             // A feed with no space, or only whitespace, is placed in "Spaces-1". A feed that has a
