@@ -220,6 +220,32 @@ public class Part011MigratorTests : IDisposable
         Assert.Equal("s3cret"u8.ToArray(), Store<IMasterKeyEncryption>(second).ToPlaintext(secret));
     }
 
+    /// <summary>An older export keeps a project's deployment settings on the project document; the import moves them to the project's settings.</summary>
+    [Fact]
+    public void DeploymentSettingsOnAnOlderProjectDocumentAreImportedWithItsConnectivityPolicy()
+    {
+        var folder = Folder("older");
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "BillingExport"), "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(folder, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "BillingExport"), file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
+            File.Copy(file, copy);
+        }
+        var project = Path.Combine(folder, "Projects", "Spaces-1.Billing", "Billing.json");
+        var json = JObject.Parse(File.ReadAllText(project));
+        json["DefaultGuidedFailureMode"] = "On";
+        json["ProjectConnectivityPolicy"] = JObject.Parse("""{ "SkipMachineBehavior": "SkipUnavailableMachines", "TargetRoles": ["web"], "AllowDeploymentsToNoTargets": true, "ExcludeUnhealthyTargets": true }""");
+        File.WriteAllText(project, json.ToString());
+        var server = NewServer("home");
+
+        Assert.Equal(0, MigratorCommands.Run(server, ["import", "--directory=" + folder, "--password=" + Password]));
+
+        var settings = Store<InMemoryDocumentStorage>(server).TablesOf(typeof(DeploymentSettings)).SelectMany(t => t.Values).OfType<DeploymentSettings>().Single();
+        var policy = settings.ConnectivityPolicy;
+        Assert.Equal((GuidedFailureMode.On, SkipMachineBehavior.SkipUnavailableMachines, "web", true, true),
+            (settings.DefaultGuidedFailureMode, policy.SkipMachineBehavior, policy.TargetRoles.Single(), policy.AllowDeploymentsToNoTargets, policy.ExcludeUnhealthyTargets));
+    }
+
     /// <summary>The documents in the store, but the events that each import records.</summary>
     static int Documents(IServiceProvider server) => Store<InMemoryDocumentStorage>(server).TablesOf(typeof(object)).SelectMany(t => t.Values).Count(d => d is not Event);
 

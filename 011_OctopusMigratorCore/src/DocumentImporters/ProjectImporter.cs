@@ -120,19 +120,19 @@ namespace Octopus.Migrator.Core.DocumentImporters
                 else
                 {
                     versioningStrategy.DonorPackage = new DeploymentActionPackage(
-                        versioningStrategyJson["DonorPackage"]?["DeploymentActionId"]?.Value<DeploymentActionIdOrName>()!,
-                        versioningStrategyJson["DonorPackage"]?["PackageReferenceId"]?.Value<PackageReferenceIdOrName>()!);
+                        versioningStrategyJson["DonorPackage"]?["DeploymentActionId"]?.ToObject<DeploymentActionIdOrName>()!,
+                        versioningStrategyJson["DonorPackage"]?["PackageReferenceId"]?.ToObject<PackageReferenceIdOrName>()!);
                 }
             }
 
-            // The connectivity policy is built from the document JSON but is not assigned to the
+            // The connectivity policy is built from the document JSON and assigned to the
             // inserted settings below.
             var projectConnectivityPolicyJson = importedDocument.Json["ProjectConnectivityPolicy"]?.Value<JObject>();
             var projectConnectivityPolicy = new DeploymentConnectivityPolicy();
             if (projectConnectivityPolicyJson is not null)
             {
-                var skipMachineBehavior = projectConnectivityPolicyJson["SkipMachineBehavior"]?.Value<SkipMachineBehavior>();
-                var targetRoles = projectConnectivityPolicyJson["TargetRoles"]?.Value<string[]?>();
+                var skipMachineBehavior = projectConnectivityPolicyJson["SkipMachineBehavior"]?.ToObject<SkipMachineBehavior?>();
+                var targetRoles = projectConnectivityPolicyJson["TargetRoles"]?.ToObject<string[]?>();
                 var allowDeploymentsToNoTargets = projectConnectivityPolicyJson["AllowDeploymentsToNoTargets"]?.Value<bool>();
                 var excludeUnhealthyTargets = projectConnectivityPolicyJson["ExcludeUnhealthyTargets"]?.Value<bool>();
 
@@ -157,7 +157,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
             var releaseNotesTemplate = importedDocument.Json["ReleaseNotesTemplate"]?.Value<string>();
             var defaultToSkipIfAlreadyInstalled = importedDocument.Json["DefaultToSkipIfAlreadyInstalled"]?.Value<bool>();
             var deploymentChangesTemplate = importedDocument.Json["DeploymentChangesTemplate"]?.Value<string>();
-            var defaultGuidedFailureMode = importedDocument.Json["DefaultGuidedFailureMode"]?.Value<GuidedFailureMode>();
+            var defaultGuidedFailureMode = importedDocument.Json["DefaultGuidedFailureMode"]?.ToObject<GuidedFailureMode?>();
 
             // The settings ID is derived from the project ID, so each project gets at most one
             // settings record under a predictable ID.
@@ -167,7 +167,8 @@ namespace Octopus.Migrator.Core.DocumentImporters
                 ReleaseNotesTemplate = releaseNotesTemplate,
                 DefaultGuidedFailureMode = defaultGuidedFailureMode ?? default(GuidedFailureMode),
                 DefaultToSkipIfAlreadyInstalled = defaultToSkipIfAlreadyInstalled is not null && defaultToSkipIfAlreadyInstalled.Value,
-                VersioningStrategy = versioningStrategy
+                VersioningStrategy = versioningStrategy,
+                ConnectivityPolicy = projectConnectivityPolicy
             };
             context.Transaction.Insert(defaultDeploymentSettings);
         }

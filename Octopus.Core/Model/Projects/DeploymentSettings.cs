@@ -16,6 +16,7 @@ public class DeploymentSettings(DeploymentSettingsIdentifier id, SpaceId spaceId
     public GuidedFailureMode DefaultGuidedFailureMode { get; set; }
     public bool DefaultToSkipIfAlreadyInstalled { get; set; }
     public VersioningStrategy VersioningStrategy { get; set; } = new();
+    public DeploymentConnectivityPolicy ConnectivityPolicy { get; set; } = new();
 
     public DeploymentSettings(SpaceId spaceId, ProjectId projectId, DeploymentSettingsIdentifier id) : this(id, spaceId, projectId)
     {
