@@ -76,9 +76,9 @@ namespace Octopus.Migrator.Core.DocumentImporters
             // may be absent without skipping the run.
             var missing = new[]
             {
-                    (x: value.ProjectId.Value, name: "project"),
+                    (x: value.ProjectId?.Value, name: "project"),
                     (x: value.RunbookSnapshotId, name: "runbookSnapshot"),
-                    (x: value.EnvironmentId.Value, name: "environment"),
+                    (x: value.EnvironmentId?.Value, name: "environment"),
                     (x: value.TaskId, name: "task"),
                     (x: value.RunbookId, name: "runbook"),
                 }
