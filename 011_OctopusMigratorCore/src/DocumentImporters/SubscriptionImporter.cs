@@ -64,8 +64,7 @@ public class SubscriptionImporter : ConventionBasedImporter<Subscription>
         context.IdentityMap.Remap(sourceSpaceId, destination.EventNotificationSubscription.Filter.ProjectGroups);
         context.IdentityMap.Remap(sourceSpaceId, destination.EventNotificationSubscription.Filter.Environments);
         context.IdentityMap.Remap(sourceSpaceId, destination.EventNotificationSubscription.Filter.Tenants);
-        // Tags are remapped but not merged back from the existing subscription, so target-only
-        // tags are lost on re-import.
+        // Tags are remapped and merged back from the existing subscription, like the other filters.
         context.IdentityMap.Remap(sourceSpaceId, destination.EventNotificationSubscription.Filter.Tags);
         
         // Filter lists use AddRange without de-duplication, so a target-only id already present
@@ -92,6 +91,10 @@ public class SubscriptionImporter : ConventionBasedImporter<Subscription>
             var unremappedTenants =
                 existing.EventNotificationSubscription.Filter.Tenants.Where(tenantId => !context.IdentityMap.ExistsInSource(tenantId.Value));
             destination.EventNotificationSubscription.Filter.Tenants.AddRange(unremappedTenants);
+
+            var unremappedTags =
+                existing.EventNotificationSubscription.Filter.Tags.Where(tag => !context.IdentityMap.ExistsInSource(tag));
+            destination.EventNotificationSubscription.Filter.Tags.AddRange(unremappedTags);
         }
     }
 }
