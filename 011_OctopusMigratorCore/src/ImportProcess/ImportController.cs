@@ -550,7 +550,7 @@ namespace Octopus.Migrator.Core.ImportProcess
                 catch (ControlledFailureException e)
                 {
                     systemLog.ErrorFormat("  Error importing {0} '{1}' ({2}):", source.DocumentType.Name, source.Name, source.SourceId);
-                    systemLog.ErrorFormat("  " + e.Message);
+                    systemLog.ErrorFormat("  {0}", e.Message);
                     // Controlled failures are counted as Error statuses. These counts decide
                     // whether CommitOperation commits or throws.
                     context.Result.Increment(ReplaceStatus.Error, e.Message);
