@@ -22,11 +22,14 @@ namespace Octopus.Migrator.Core.ImportProcess
         public bool Committed { get; set; }
 
         /// <summary>
-        /// This overload takes no lock, unlike the others.
+        /// This overload takes the same lock as the others.
         /// </summary>
         public void Increment(ReplaceStatus status)
         {
-            currentSummary = currentSummary.Increment(status.Description);
+            lock (this)
+            {
+                currentSummary = currentSummary.Increment(status.Description);
+            }
         }
 
         public void Increment(ReplaceStatus status, string type)
