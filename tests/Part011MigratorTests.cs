@@ -143,6 +143,24 @@ public class Part011MigratorTests : IDisposable
     }
 
     [Fact]
+    public async Task TaskLogsOfSeveralHundredLinesEachAreImportedWhole()
+    {
+        var source = await SourceWithTwoProjectsAndATaskLog();
+        await Store<IDocumentStore<ServerTask, string>>(source).Add(new ServerTask("ServerTasks-8", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space }, None);
+        foreach (var task in new[] { "ServerTasks-7", "ServerTasks-8" })
+            File.WriteAllLines(Path.Combine(Store<IOctopusPaths>(source).TaskLogDirectory, task.ToLowerInvariant() + "_abc.txt"),
+                Enumerable.Range(1, 300).Select(i => $"""["{task}_abc/{i}","Info","2026-01-01T10:00:00+00:00","Line {i}"]"""));
+        Assert.Equal(0, MigratorCommands.Run(source, ["export", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs"]));
+        var destination = NewServer("destination");
+
+        var import = Task.Run(() => MigratorCommands.Run(destination, ["import", "--directory=" + Folder("export"), "--password=" + Password, "--includeTasklogs"]));
+
+        Assert.True(import.Wait(TimeSpan.FromSeconds(60)));
+        Assert.Equal(0, import.Result);
+        Assert.Equal(600, Directory.GetFiles(Store<IOctopusPaths>(destination).TaskLogDirectory).Sum(f => File.ReadAllLines(f).Length));
+    }
+
+    [Fact]
     public async Task DryRunImportWritesNothingAndAMissingFolderOrAnotherPasswordIsRefused()
     {
         var destination = await ExportedServerAndAnEmptyOne();

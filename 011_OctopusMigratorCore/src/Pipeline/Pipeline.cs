@@ -113,7 +113,7 @@ namespace Octopus.Migrator.Core.Pipeline
 
         public Pipeline<TOut> Then<TOut>(IPipelineConsumerProducer<T, TOut> step, int bufferSize)
         {
-            var outputBuffer = new BlockingCollection<TOut>();
+            var outputBuffer = new BlockingCollection<TOut>(bufferSize);
             var nextTask = step.Start(TaskFactory, buffer, outputBuffer, CancellationTokenSource.Token);
             return new Pipeline<TOut>(this, outputBuffer, nextTask);
         }
@@ -121,6 +121,8 @@ namespace Octopus.Migrator.Core.Pipeline
         public Pipeline<TOut> Then<TOut>(Func<T, TOut> step, int bufferSize)
         {
             var cancellationToken = CancellationTokenSource.Token;
+            // The output stays unbounded: a segment's reader waits at its end for this stage to
+            // finish (see PipelineSink), so a bounded buffer ahead of SegmentParallel would stall.
             var outputBuffer = new BlockingCollection<TOut>();
             var nextTask = TaskFactory.StartNew(() =>
             {
