@@ -230,10 +230,10 @@ namespace Octopus.Server.Extensibility.ServiceNowIntegration.Client
 
             // translate display state to id to check if it's available
             var state = availableStatesResponsePayload.StateLabels.FirstOrDefault(x => x.Value == stateLabel).Key;
-            // A state counts as reachable only if some transition to its id has at least one
-            // condition that passed. Missing conditions or transitions mean false.
+            // A state counts as reachable only if some transition to its id has conditions, every
+            // one of them passed. Missing conditions or transitions mean false.
             return availableStatesResponsePayload.StateTransitions?.Any(st =>
-                st.Any(s => s.ToState == state && s.Conditions?.Any(c => c.Passed) == true)) == true;
+                st.Any(s => s.ToState == state && s.Conditions?.Any(c => c.Passed) == true && s.Conditions.All(c => c.Passed))) == true;
         }
 
         async Task<ServiceNowChangeResponsePayload> UpdateChangeState(string changeId, string stateLabel, CancellationToken ctx)
