@@ -45,7 +45,7 @@ namespace Octopus.Server.Extensibility.ServiceNowIntegration.Client
                 case > 1:
                     throw new ArgumentException($"Multiple active standard change templates exist with the name \"{templateName}\"");
                 default:
-                    return result.Result.First();
+                    return result.Result.First(template => !template.IsMeta);
             }
         }
     }
