@@ -57,7 +57,7 @@ public class CreateRunbookRunCommandV1Handler(IMediator mediator, ILogger log)
         {
             TenantId = tenant?.Id.ToTenantId(),
 
-            UseDefaultSnapshot = false,
+            UseDefaultSnapshot = string.IsNullOrWhiteSpace(command.Snapshot),
             RunbookSnapshotNameOrId = command.Snapshot,
             EnvironmentIds = environmentIds,
             ForcePackageDownload = command.ForcePackageDownload ?? false,
