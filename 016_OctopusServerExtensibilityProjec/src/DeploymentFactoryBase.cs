@@ -336,13 +336,13 @@ namespace Octopus.Server.Extensibility.Projects.CreateExecutions
 
             // Reached when names or tags were given but nothing matched, so an explicit tenant
             // request never falls back to an untenanted deployment.
-            if (deployableTenants.Any() == false)
+            if (deployableTenants.Any(t => !t.IsDisabled) == false)
             {
                 throw new InvalidOperationException($"No tenants are available to be deployed for release '{releaseVersion}' of project '{project.Name}' to environment '{environmentName}'.  This may be because a) No tenants matched the tags provided b) The tenants that do match are not connected to this project or environment, c) The tenants that do match are not yet able to release to this lifecycle phase, or d) you do not have the appropriate deployment permissions.");
             }
 
-            // Disabled tenants are dropped only after the empty check, so a request that matches
-            // only disabled tenants returns an empty list instead of throwing.
+            // Disabled tenants are dropped here; a request that matches only disabled tenants
+            // has already thrown above.
             return deployableTenants.Where(t => !t.IsDisabled).ToList();
         }
 
