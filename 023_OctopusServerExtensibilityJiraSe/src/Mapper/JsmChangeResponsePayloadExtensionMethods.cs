@@ -39,8 +39,8 @@ internal static class JsmChangeResponsePayloadExtensionMethods
         // categories are "undefined", "done", "new"
         if (status is null)
         {
-            // With no status, the change is treated as closed rather than pending.
-            return ChangeRequestApprovalState.Closed;
+            // With no status, the change is treated as pending.
+            return ChangeRequestApprovalState.Pending;
         }
 
         var statusCategory = status.StatusCategory;
