@@ -31,10 +31,10 @@ namespace Octopus.Upgraders.UpgradeScripts
                 var release = releaseFile.ParseJson();
                 var guidedFailure = release["DeploymentSettings"]?["DefaultGuidedFailureMode"]?.Value<string>();
 
-                if (guidedFailure == null)
+                if (guidedFailure == null && release["DeploymentSettings"] != null)
                 {
-                    // If a release has no DeploymentSettings object, this indexer returns null and
-                    // the assignment throws.
+                    // A release with no DeploymentSettings object is skipped, so the indexer below
+                    // always finds one.
                     release["DeploymentSettings"]["DefaultGuidedFailureMode"] = "EnvironmentDefault";
                     exportSet.SaveExportSetFile(releaseFile.DocumentId, release.ToJsonString());
                 }
