@@ -17,6 +17,7 @@ namespace Octopus.Upgraders.UpgradeScripts
         public override void UpgradeExportSet(IExportSet exportSet, ExportSetUpgradeContext context)
         {
             var allReleases = exportSet.GetAll(TableName).ToList();
+            var assignedVersions = new HashSet<(string, string)>();
 
             foreach (var releaseFile in allReleases)
             {
@@ -30,14 +31,15 @@ namespace Octopus.Upgraders.UpgradeScripts
                     // Each bad character is replaced on its own: "1.0 beta!" becomes "1.0-beta-".
                     version = IndividualInvalidChars.Replace(version, ReplaceChar);
                     
-                    // The clash check reads the original files, so two releases that both map to
-                    // the same new version are not told apart. Each loop pass also reparses every
-                    // release.
-                    while (allReleases.Select(r => r.ParseJson()).Any(j => j["Version"].ToString() == version && j["ProjectId"].ToString() == projectId))
+                    // The clash check reads the original files and the versions assigned earlier
+                    // in this run. Each loop pass also reparses every release.
+                    while (allReleases.Select(r => r.ParseJson()).Any(j => j["Version"].ToString() == version && j["ProjectId"].ToString() == projectId)
+                           || assignedVersions.Contains((projectId, version)))
                     {
                         version += ReplaceChar;
                     }
 
+                    assignedVersions.Add((projectId, version));
                     release["Version"] = version;
                     exportSet.SaveExportSetFile(releaseFile.DocumentId, release.ToJsonString());
                 }
