@@ -44,9 +44,10 @@ namespace Octopus.Upgraders.UpgradeScripts
                 // every existing row holds the empty default, so every row is filled.
                 if (d.Metadata.IsNullOrEmpty())
                 {
-                    // ReadZipStream returns null when the archive has no metadata.json, and that
-                    // null is passed on to JObject.Parse.
+                    // ReadZipStream returns null when the archive has no metadata.json, and such
+                    // rows keep the empty default.
                     var jsonObject = DeserializeMetadataIntoJObject(new MemoryStream(d.ZipArchive));
+                    if (jsonObject == null) continue;
 
                     commandExecutor.ExecuteNonQuery(@$"UPDATE [dbo].[StepPackage] SET Metadata = @metadata WHERE Id = @id", new Dictionary<string, object> { { "id", d.Id }, { "metadata", jsonObject.ToString() } }); 
 
@@ -82,6 +83,7 @@ namespace Octopus.Upgraders.UpgradeScripts
         JObject? DeserializeMetadataIntoJObject(Stream packageContent)
         {
             var metaDataJson = ReadZipStream(packageContent);
+            if (metaDataJson == null) return null;
             return JObject.Parse(metaDataJson);
         }
 
