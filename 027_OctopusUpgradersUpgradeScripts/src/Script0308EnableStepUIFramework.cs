@@ -15,7 +15,7 @@ class Script0308EnableStepUIFramework : SimpleJsonColumnUpgraderScript
     {
         // With no filter term every configuration row is loaded, and only the "features" document
         // is changed.
-        if (json.Value<string>("Id") == FeaturesConfigurationId)
+        if (documentId == FeaturesConfigurationId)
         {
             json["IsStepUiFrameworkEnabled"] = true;
         }

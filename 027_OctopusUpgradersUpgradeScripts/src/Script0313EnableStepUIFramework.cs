@@ -17,7 +17,7 @@ internal class Script0313EnableStepUIFramework : SimpleJsonColumnUpgraderScript
     /// </summary>
     protected override void UpgradeDocument(JObject json, string documentId)
     {
-        if (json.Value<string>("Id") == FeaturesConfigurationId)
+        if (documentId == FeaturesConfigurationId)
         {
             json["IsStepUiFrameworkEnabled"] = true;
         }

@@ -18,7 +18,7 @@ class Script0321RenameDynamicInfrastructureFeatureFlag : SimpleJsonColumnUpgrade
     protected override void UpgradeDocument(JObject json, string documentId)
     {
         // Documents without the old key are left unchanged, so a second run does nothing.
-        if (json.Value<string>("Id") == FeaturesConfigurationId && json.ContainsKey(IsDynamicInfrastructureEnabledKey))
+        if (documentId == FeaturesConfigurationId && json.ContainsKey(IsDynamicInfrastructureEnabledKey))
         {
             json["IsCloudTargetDiscoveryEnabled"] = json[IsDynamicInfrastructureEnabledKey];
             json.Remove(IsDynamicInfrastructureEnabledKey);
