@@ -65,6 +65,9 @@ CREATE TABLE dbo.Tmp_Space
 ALTER TABLE dbo.Tmp_Space SET (LOCK_ESCALATION = TABLE)
 
 ALTER TABLE dbo.Tmp_Space ADD CONSTRAINT
+	DF_Space_LastModified DEFAULT '0001-01-01' FOR LastModified
+
+ALTER TABLE dbo.Tmp_Space ADD CONSTRAINT
 	DF_SpaceIsPrivate DEFAULT ((0)) FOR IsPrivate
 
 IF EXISTS(SELECT * FROM dbo.Space)
