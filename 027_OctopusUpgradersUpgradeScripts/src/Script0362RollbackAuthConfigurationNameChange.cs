@@ -43,11 +43,11 @@ namespace Octopus.Upgraders.UpgradeScripts
                 {
                     newId = "authentication-builtin-okta";
                 }
-                // This is return, not continue. The first missing built-in record stops the whole
-                // loop, so the entries after it are left as they are.
+                // This is continue, not return. A missing built-in record skips only this entry,
+                // so the entries after it are still processed.
                 if (!RecordExists(commandExecutor, newId))
                 {
-                    return;
+                    continue;
                 }
                 // The original Id is deleted first so that the copy does not collide with an
                 // existing row. The built-in row is deleted last, once its data exists under the
