@@ -22,9 +22,10 @@ public class Script0400ConsolidateRpcRetryHealthCheckSettings : UpgradeScript
 
         foreach (var machinePolicy in machinePolicies)
         {
-            // The null-forgiving operator assumes every policy already has this object; a policy
-            // without it would throw.
+            // A policy without this object has no settings to consolidate and is left as it is.
             var mrcrp = machinePolicy.JSON["MachineRpcCallRetryPolicy"];
+            if (mrcrp == null)
+                continue;
 
             // Pass the HEALTHY time as the HealthCheckRetryDuration. 
             // We will not migrate the UnHealthy settings as they are more dangerous.

@@ -52,9 +52,14 @@ namespace Octopus.Upgraders.UpgradeScripts
                 }
                 else
                 {
-                    // If the policy has no MachineRpcCallRetryPolicy object, the indexer returns
-                    // null and this assignment throws, failing the upgrade.
-                    machinePolicyRetryPolicy!["Enabled"] = true;
+                    // If the policy has no MachineRpcCallRetryPolicy object, a new one is added
+                    // before the settings are assigned.
+                    if (machinePolicyRetryPolicy == null)
+                    {
+                        machinePolicyRetryPolicy = new JObject();
+                        machinePolicy.JSON["MachineRpcCallRetryPolicy"] = machinePolicyRetryPolicy;
+                    }
+                    machinePolicyRetryPolicy["Enabled"] = true;
                     machinePolicyRetryPolicy["RetryDuration"] = TimeSpan.FromMinutes(2.5);
                     machinePolicyRetryPolicy["HealthCheckRetryDuration"] = TimeSpan.FromMinutes(2.5);
                 }
