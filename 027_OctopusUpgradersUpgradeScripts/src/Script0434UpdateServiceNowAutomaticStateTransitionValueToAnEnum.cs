@@ -34,7 +34,7 @@ class Script0434UpdateServiceNowAutomaticStateTransitionValueToAnEnum : SimpleJs
     /// </summary>
     static string GetStateTransitionTarget(JToken? token)
     {
-        if (token == null)
+        if (token == null || token.Type == JTokenType.Null)
             return "None";
 
         if (token.Value<bool>() == false)
