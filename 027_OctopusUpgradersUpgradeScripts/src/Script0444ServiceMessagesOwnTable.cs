@@ -55,7 +55,7 @@ CREATE INDEX [IX_ServiceMessageProperty_ServiceMessageId] ON [dbo].[ServiceMessa
 commandExecutor.ExecuteNonQuery(@"
 SET NOCOUNT ON;
 
-DECLARE @ScriptExecutionId uniqueidentifier;
+DECLARE @ScriptExecutionId nvarchar(450);
 DECLARE @ServiceMessages NVARCHAR(MAX);
 DECLARE @ServiceMessageName NVARCHAR(MAX);
 DECLARE @ServiceMessageProperties NVARCHAR(MAX);
