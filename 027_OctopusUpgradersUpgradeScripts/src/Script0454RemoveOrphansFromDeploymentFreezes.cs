@@ -23,7 +23,8 @@ public class Script0454RemoveOrphansFromDeploymentFreezes : UpgradeScript
         // the same id set.
         var deploymentFreezes = commandExecutor.Stream(
                 "SELECT [Id], [JSON] FROM [dbo].[DeploymentFreeze]",
-                record => new Freeze((string)record["Id"], ((string)record["JSON"]).ParseJson()));
+                record => new Freeze((string)record["Id"], ((string)record["JSON"]).ParseJson()))
+            .ToList();
 
         var projectIds = commandExecutor.Stream(
                 "SELECT [Id] FROM [dbo].[Project]",
