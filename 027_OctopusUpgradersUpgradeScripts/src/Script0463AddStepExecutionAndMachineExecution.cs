@@ -79,8 +79,11 @@ SELECT NEWID(), [Id], [ServerTaskCorrelationId] FROM [Executions].[DeploymentExe
         // step. For example, a deployment with 3 Calamari executions gives 1 step and 3 machine
         // executions.
         commandExecutor.ExecuteNonQuery(@"
+UPDATE [Executions].[CalamariExecution] SET [MachineExecutionId] = NEWID();
+                ");
+        commandExecutor.ExecuteNonQuery(@"
 INSERT INTO [Executions].[MachineExecution] (Id, DeploymentExecutionId, StepExecutionId, ServerTaskCorrelationId, MachineId)
-SELECT NEWID(), [CE].[DeploymentExecutionId], [SE].[Id], [CE].[ServerTaskCorrelationId], [CE].[MachineId] 
+SELECT [CE].[MachineExecutionId], [CE].[DeploymentExecutionId], [SE].[Id], [CE].[ServerTaskCorrelationId], [CE].[MachineId] 
 FROM [Executions].[CalamariExecution] AS [CE] INNER JOIN [Executions].[StepExecution] AS [SE]
 ON [CE].[DeploymentExecutionId] = [SE].[DeploymentExecutionId];
                 ");
@@ -92,13 +95,13 @@ SET [StepExecutionId] = [SE].[Id]
 FROM [Executions].[MachineExecution] AS [ME] INNER JOIN [Executions].[StepExecution] AS [SE]
 ON [ME].[DeploymentExecutionId] = [SE].[DeploymentExecutionId];
                 ");
-        // This join matches on deployment, not on machine. When a deployment has several machine
-        // executions, each Calamari row gets one of them, and which one is not defined.
+        // Each Calamari row is matched to the machine execution created from it, by the Id
+        // assigned to the Calamari row before the insert.
         commandExecutor.ExecuteNonQuery(@"
 UPDATE [Executions].[CalamariExecution]
 SET [MachineExecutionId] = [ME].[Id]
 FROM [Executions].[CalamariExecution] AS [CE] INNER JOIN [Executions].[MachineExecution] AS [ME]
-ON [CE].[DeploymentExecutionId] = [ME].[DeploymentExecutionId];
+ON [CE].[MachineExecutionId] = [ME].[Id];
                 ");
         commandExecutor.ExecuteNonQuery(@"
 CREATE INDEX [IX_CalamariExecution_MachineExecutionId] ON [Executions].[CalamariExecution] ([MachineExecutionId]);
