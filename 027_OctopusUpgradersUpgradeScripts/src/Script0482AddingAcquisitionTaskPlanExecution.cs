@@ -84,11 +84,13 @@ BEGIN
     BEGIN
 
     	set @AcquisitionTaskPlanExecutionId = NEWID();
+    	set @CalamariExecutionId = NULL;
+    	set @CalamariFinishedSuccessfully = NULL;
 
     	select 
     		top 1 
     		@CalamariExecutionId = id, 
-    		@CalamariFinishedSuccessfully = (case when HasCompleted = 1 and Error = 0 then 1 else 1 end)
+    		@CalamariFinishedSuccessfully = (case when HasCompleted = 1 and Error = 0 then 1 else 0 end)
     	from Executions.CalamariExecution 
     	where PackageAcquisitionExecutionId = @StepExecutionId
 
