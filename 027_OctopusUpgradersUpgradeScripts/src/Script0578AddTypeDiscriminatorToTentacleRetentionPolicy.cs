@@ -87,15 +87,17 @@ public class Script0578AddTypeDiscriminatorToTentacleRetentionPolicy : UpgradeSc
         log.LogInformation("Adding Type discriminator to TentacleRetentionPolicy JSON in Lifecycle table");
 
         // Update top-level TentacleRetentionPolicy for Lifecycles
-        // First: Update entries with ShouldKeepForever = true to "Default"
+        // First: Update entries with ShouldKeepForever = true or QuantityToKeep = 0 to "Default"
         commandExecutor.ExecuteNonQuery(@"    UPDATE Lifecycle
     SET Json = JSON_MODIFY(Json, '$.TentacleRetentionPolicy.Type', 'Default')
-    WHERE JSON_VALUE(Json, '$.TentacleRetentionPolicy.ShouldKeepForever') = 'true'");
+    WHERE JSON_VALUE(Json, '$.TentacleRetentionPolicy.ShouldKeepForever') = 'true'
+       OR JSON_VALUE(Json, '$.TentacleRetentionPolicy.QuantityToKeep') = '0'");
 
-        // Second: Update entries with ShouldKeepForever = false to "Count"
+        // Second: Update entries with ShouldKeepForever = false and a non-zero QuantityToKeep to "Count"
         commandExecutor.ExecuteNonQuery(@"    UPDATE Lifecycle
     SET Json = JSON_MODIFY(Json, '$.TentacleRetentionPolicy.Type', 'Count')
-    WHERE JSON_VALUE(Json, '$.TentacleRetentionPolicy.ShouldKeepForever') = 'false'");
+    WHERE JSON_VALUE(Json, '$.TentacleRetentionPolicy.ShouldKeepForever') = 'false'
+      AND ISNULL(JSON_VALUE(Json, '$.TentacleRetentionPolicy.QuantityToKeep'), '') <> '0'");
 
         // JSON_MODIFY needs a literal path, so each phase index is collected first, then spliced
         // into dynamic SQL per row. The Id stays a bound parameter. LTRIM(STR(n)) drops STR's left
