@@ -213,4 +213,21 @@ public class Part027UpgradersTests(ServerFactory server)
         public IEnumerable<T> Stream<T>(string commandText, Func<IDataReader, IEnumerable<T>> enumerableReaderAction, IDictionary<string, object>? commandParameters = null) => throw new NotSupportedException();
         public T ExecuteScalar<T>(string commandText, IDictionary<string, object>? commandParameters = null) => throw new NotSupportedException();
     }
+
+    [Fact]
+    public void DeprecationsGetLastModifiedAndIsEnabledByName()
+    {
+        var database = new SqlStandInDatabase();
+        using var connection = database.CreateConnection();
+        var executor = new DbCommandExecutor(connection.CreateCommand);
+        executor.ExecuteNonQuery("INSERT INTO [dbo].[Configuration] (Id, JSON) VALUES (@Id, @JSON)",
+            new Dictionary<string, object> { ["Id"] = "deprecations", ["JSON"] = """{"ScriptCSLegacyMode":true,"ExampleEndpointLegacyMode":false}""" });
+
+        Script("Script0603AddLastEnabledAtToDeprecations").UpgradeSql(executor, new NoOpUpgradeLog());
+
+        var deprecations = JObject.Parse(executor.ExecuteScalar<string>("SELECT [JSON] FROM [Configuration] where [Id] = 'deprecations'"));
+        Assert.Equal(JTokenType.Null, deprecations["ScriptCSLegacyMode"]!["lastModified"]!.Type);
+        Assert.True((bool)deprecations["ScriptCSLegacyMode"]!["isEnabled"]!);
+        Assert.False((bool)deprecations["ExampleEndpointLegacyMode"]!["isEnabled"]!);
+    }
 }

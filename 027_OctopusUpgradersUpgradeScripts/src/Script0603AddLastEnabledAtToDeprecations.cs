@@ -27,7 +27,7 @@ class Script0603AddLastEnabledAtToDeprecations : UpgradeScript
         // The whole document is read as name-to-bool; a missing row or a value that is not a bool
         // makes deserialisation fail and stops the upgrade.
         var deprecations  = JsonConvert.DeserializeObject<Dictionary<string, bool>>(commandExecutor.ExecuteScalar<string>("SELECT [JSON] FROM [Configuration] where [Id] = 'deprecations'"))
-                .ToDictionary(kv => kv.Key, kv => (lastModified: (DateTimeOffset?)null, isEnabled: kv.Value));
+                .ToDictionary(kv => kv.Key, kv => new { lastModified = (DateTimeOffset?)null, isEnabled = kv.Value });
 
 
         // The old key's value is carried over to ScriptCSLegacyMode, overwriting any value already
