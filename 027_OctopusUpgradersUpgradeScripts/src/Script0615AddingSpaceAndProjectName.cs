@@ -40,15 +40,15 @@ public class Script0615AddingSpaceAndProjectName : UpgradeScript
         // C#.
         foreach (var processExecution in processExecutionsWithJson)
         {
-            // A plan without ProjectId gives null; the subquery then finds no project and the
-            // column is set to NULL.
+            // A plan without ProjectId gives null, sent as a database NULL; the subquery then finds
+            // no project and the column is set to the empty string.
             var projectId = processExecution.Json["ProjectId"]?.ToString();
             
             db.ExecuteNonQuery(
-                "update [Executions].[ProcessExecutions] set ProjectName = (select top 1 Name from dbo.Project where id = @ProjectId) where id = @Id",
+                "update [Executions].[ProcessExecutions] set ProjectName = isnull((select top 1 Name from dbo.Project where id = @ProjectId), N'') where id = @Id",
                 commandParameters: new Dictionary<string, object?>
                                {
-                                   { "ProjectId", projectId },
+                                   { "ProjectId", projectId ?? (object)DBNull.Value },
                                    { "Id", processExecution.Id }
                                });
         }
