@@ -235,7 +235,7 @@ DELETE FROM [Executions].[CalamariExecution] where [ProcessExecutionId] = @proce
 DELETE FROM [Executions].[KnownExecutionError] where [ProcessExecutionId] = @processExecutionId
 DELETE FROM [Executions].[ParallelMachineExecution] where [ProcessExecutionId] = @processExecutionId
 DELETE FROM [Executions].[CurrentlyExecutingStepsExecution] where [ProcessExecutionId] = @processExecutionId
-DELETE FROM [Executions].[ProcessExecutions] where [ProcessExecutionId] = @processExecutionId";
+DELETE FROM [Executions].[ProcessExecutions] where [Id] = @processExecutionId";
 
     /// <summary>
     /// A cursor walks the completed runs one at a time, and the whole batch runs as a single
