@@ -57,7 +57,7 @@ DELETE FROM [Executions].[CalamariExecution] where [ProcessExecutionId] = @proce
 DELETE FROM [Executions].[KnownExecutionError] where [ProcessExecutionId] = @processExecutionId
 DELETE FROM [Executions].[ParallelMachineExecution] where [ProcessExecutionId] = @processExecutionId
 DELETE FROM [Executions].[CurrentlyExecutingStepsExecution] where [ProcessExecutionId] = @processExecutionId
-DELETE FROM [Executions].[ProcessExecutions] where [ProcessExecutionId] = @processExecutionId";
+DELETE FROM [Executions].[ProcessExecutions] where [Id] = @processExecutionId";
 
     public override void UpgradeExportSet(IExportSet exportSet, ExportSetUpgradeContext context)
     {
@@ -336,7 +336,7 @@ where e.Id = @Id",
     }
 
     /// <summary>
-    /// Reads one row per ProcessStepExecution row, together with its parallel run's settings.
+    /// Reads one row per ProcessStepExecution row that has a parallel run, together with that run's settings.
     /// StepId is the step row's Id, and the update in MigrateMachineExecutionOctoParallelData
     /// targets that row.
     /// </summary>
@@ -349,7 +349,7 @@ where e.Id = @Id",
     pme.IsCompleted,
     pme.ShortCircuitOctoParallelExecution
 from [Executions].[StepExecutionBase] as s
-left outer join [Executions].ParallelMachineExecution as pme on s.ParallelMachineExecutionId = pme.Id
+inner join [Executions].ParallelMachineExecution as pme on s.ParallelMachineExecutionId = pme.Id
 where Discriminator = 'ProcessStepExecution'",
             (IDataRecord reader) => new ParallelMachineExecution
             {
