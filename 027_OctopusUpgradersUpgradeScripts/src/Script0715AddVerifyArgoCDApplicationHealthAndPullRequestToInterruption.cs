@@ -25,13 +25,13 @@ public class Script0715AddVerifyArgoCDApplicationHealthAndPullRequestToInterrupt
 [DataVersion] ROWVERSION NOT NULL,
 CONSTRAINT [PK_InterruptionArgoCDApplicationSourceCommitSha_Id] PRIMARY KEY CLUSTERED ([Id] ASC))");
 
-        // Title is limited to 50 characters; inserts with a longer title fail.
+        // Title is not limited in length, as pull request titles are often long.
         commandExecutor.ExecuteNonQuery(@"CREATE TABLE [dbo].[InterruptionPullRequest](
 [SpaceId] nvarchar(50) NOT NULL,
 [Id] nvarchar(50) NOT NULL,
 [Url] nvarchar(250) NOT NULL,
 [InterruptionId] nvarchar(50) NOT NULL,
-[Title] nvarchar(50) NOT NULL,
+[Title] nvarchar(max) NOT NULL,
 [Number] bigint NOT NULL,
 [LastModified] DATETIMEOFFSET(7) NOT NULL,
 [DataVersion] ROWVERSION NOT NULL,

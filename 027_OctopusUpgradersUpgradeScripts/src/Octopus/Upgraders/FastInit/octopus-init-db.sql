@@ -10471,7 +10471,7 @@ CREATE TABLE [dbo].[InterruptionPullRequest](
 [Id] nvarchar(50) NOT NULL,
 [Url] nvarchar(250) NOT NULL,
 [InterruptionId] nvarchar(50) NOT NULL,
-[Title] nvarchar(50) NOT NULL,
+[Title] nvarchar(max) NOT NULL,
 [Number] bigint NOT NULL,
 [LastModified] DATETIMEOFFSET(7) NOT NULL,
 [DataVersion] ROWVERSION NOT NULL,
