@@ -16,11 +16,11 @@ namespace Octopus.Upgraders.UpgradeScripts
 
         public override void UpgradeSql(IDbCommandExecutor commandExecutor, IUpgradeLog log)
         {
-            // Adds two NOT NULL columns with no default. On a table that already has rows, SQL
-            // Server rejects this ALTER.
+            // Adds two NOT NULL columns with an empty default, so rows already in the table
+            // receive a value.
             commandExecutor.ExecuteNonQuery(@"ALTER TABLE [dbo].[InterruptionPullRequest]
-ADD [RepositoryUrl] nvarchar(250) NOT NULL,
-    [Status] nvarchar(50) NOT NULL");
+ADD [RepositoryUrl] nvarchar(250) NOT NULL DEFAULT '',
+    [Status] nvarchar(50) NOT NULL DEFAULT ''");
         }
     }
 }

@@ -10789,8 +10789,8 @@ CREATE NONCLUSTERED INDEX [IX_DeploymentHistory_Timeline] ON [dbo].[DeploymentHi
 INCLUDE (Created, DeploymentName, ReleaseId, ReleaseVersion, TaskId, TaskState, CompletedTime)
 GO
 ALTER TABLE [dbo].[InterruptionPullRequest]
-ADD [RepositoryUrl] nvarchar(250) NOT NULL,
-    [Status] nvarchar(50) NOT NULL
+ADD [RepositoryUrl] nvarchar(250) NOT NULL DEFAULT '',
+    [Status] nvarchar(50) NOT NULL DEFAULT ''
 GO
 CREATE TABLE [dbo].[RunbookWebhookTrigger] (
     [Id]                   [nvarchar](50)        NOT NULL,
