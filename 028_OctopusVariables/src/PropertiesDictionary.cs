@@ -28,8 +28,12 @@ namespace Octopus.Variables
         /// ones.
         /// </summary>
         public PropertiesDictionary(params IDictionary<string, PropertyValue>[] propertiesDictionaries) :
-            base(Merge(propertiesDictionaries))
+            base(StringComparer.OrdinalIgnoreCase)
         {
+            foreach (var (key, value) in Merge(propertiesDictionaries))
+            {
+                TryAdd(key, value);
+            }
         }
 
         /// <summary>
