@@ -49,12 +49,12 @@ namespace Octopus.Variables
         }
 
         /// <summary>
-        /// This overload does not chain to this(), so Id stays null, and a null scope is stored as
-        /// is rather than replaced with an empty one.
+        /// This overload does not chain to this(), so Id stays null; a null scope is replaced with
+        /// an empty one.
         /// </summary>
         public VariableDeclaration(string name, string? value, VariableType type, ScopeSpecification? scope, string? description = null)
         {
-            Scope = scope;
+            Scope = scope ?? new ScopeSpecification();
             Name = name;
             Value = value;
             Type = type;
