@@ -153,5 +153,11 @@ public class Part028VariablesTests
         };
         Assert.Equal("https://web01:8080/", properties.GetAndEvaluate("url"));
         Assert.Equal("https://web01:8080/ #{Missing}", properties.Evaluate("#{Url} #{Missing}"));
+
+        // Merged properties look up without case, the first value of a key kept; a typed declaration made without a scope has an empty one.
+        var merged = new PropertiesDictionary(new Dictionary<string, PropertyValue> { ["Host"] = new("web01") }, new Dictionary<string, PropertyValue> { ["host"] = new("web02") });
+        Assert.Equal("web01", merged["HOST"].Value);
+        var unscoped = new VariableDeclaration("Cert", "Certificates-1", VariableType.Certificate, null);
+        Assert.True(unscoped.Builder().Build().IsEquivalent(unscoped));
     }
 }
