@@ -353,7 +353,7 @@ public sealed class EntityFrameworkCoreDiagnosticListener : IObserver<KeyValuePa
         activity.AddTag("ef.db_context.id", dbContext?.ContextId);
     }
 
-    internal static void AddConnectionIdTag2(Activity activity, Guid connectionId)
+    internal static void AddConnectionIdTag(Activity activity, Guid connectionId)
     {
         activity.AddTag("db.connection.ef_id", connectionId);
     }
@@ -363,7 +363,7 @@ public sealed class EntityFrameworkCoreDiagnosticListener : IObserver<KeyValuePa
         if (transactionId is not null) activity.AddTag("db.transaction.ef_id", transactionId);
     }
 
-    internal static void AddTransactionIsolationLevelTag2(Activity activity, IsolationLevel isolationLevel)
+    internal static void AddTransactionIsolationLevelTag(Activity activity, IsolationLevel isolationLevel)
     {
         activity.AddTag("db.transaction.isolation_level", isolationLevel);
     }
