@@ -36,12 +36,10 @@ namespace Octopus.Server.Sagas
 
             // UpdLock and RowLock keep the row locked until the surrounding transaction ends, so
             // two handlers for the same saga are serialised. Returns null when no saga exists yet.
-            var saga = await db.Set<TSaga>()
+            return await db.Set<TSaga>()
                 .UseQuerySplittingBehaviorForAggregate()
                 .WithTableHints(TableHint.UpdLock, TableHint.RowLock)
                 .FirstOrDefaultAsync(s => s.CorrelationId == correlationId, cancellationToken);
-
-            return saga;
         }
 
         public async Task Update(TSaga saga, SagaResult result, CancellationToken cancellationToken)
