@@ -99,8 +99,6 @@ namespace Octopus.Kubernetes.Resources.Deployment
                 }
             };
 
-            var common = resource;
-
             var spec = new TSpec
             {
                 Selector = new LabelSelector
@@ -108,7 +106,6 @@ namespace Octopus.Kubernetes.Resources.Deployment
                     MatchLabels = matchLabels
                 }
             };
-            var commonSpec = (ICommonBaseSpec)spec;
 
             var template = new PodTemplateSpec
             {
@@ -118,8 +115,6 @@ namespace Octopus.Kubernetes.Resources.Deployment
                     AnnotationsRaw = JsonConvert.DeserializeObject<IEnumerable<KeyValueOption>>(podAnnotations.GetJsonArray())
                 }
             };
-
-            var podTemplateSpec = template;
 
             var podSpec = new PodSpec
             {
@@ -170,9 +165,9 @@ namespace Octopus.Kubernetes.Resources.Deployment
             };
             // The template is attached to the spec and the spec to the resource only after all
             // parts are built.
-            podTemplateSpec.Spec = podSpec;
-            commonSpec.Template = podTemplateSpec;
-            common.Spec = spec;
+            template.Spec = podSpec;
+            spec.Template = template;
+            resource.Spec = spec;
 
             return resource;
         }
@@ -186,8 +181,8 @@ namespace Octopus.Kubernetes.Resources.Deployment
         {
             // Union takes normal and init containers together and drops duplicates; a missing spec
             // or template gives an empty list.
-            var containers = (((ICommonBaseSpec)Spec)?.Template?.Spec?.Containers?.Union(
-                ((ICommonBaseSpec)Spec)?.Template?.Spec?.InitContainers ?? Enumerable.Empty<Container>())
+            var containers = (Spec?.Template?.Spec?.Containers?.Union(
+                Spec?.Template?.Spec?.InitContainers ?? Enumerable.Empty<Container>())
                               ?? Enumerable.Empty<Container>()).ToList();
 
             foreach (var c in containers)
@@ -239,8 +234,8 @@ namespace Octopus.Kubernetes.Resources.Deployment
         /// </summary>
         public virtual bool HasValues()
         {
-            return Metadata != null || ((ICommonBaseSpec)Spec)?.Template?.Spec?.Containers != null ||
-                   ((ICommonBaseSpec)Spec)?.Template?.Spec?.Volumes != null;
+            return Metadata != null || Spec?.Template?.Spec?.Containers != null ||
+                   Spec?.Template?.Spec?.Volumes != null;
         }
     }
 }
