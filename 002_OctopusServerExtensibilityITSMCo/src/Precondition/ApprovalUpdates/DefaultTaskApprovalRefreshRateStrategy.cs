@@ -10,10 +10,9 @@ namespace Octopus.Server.Extensibility.ITSM.Core.Precondition.ApprovalUpdates
     {
         public TimeSpan GetRateFor(TimeSpan timeToEpoch)
         {
-            var timeUntilEvent = timeToEpoch;
-            return timeUntilEvent > TimeSpan.FromMinutes(5) 
+            return timeToEpoch > TimeSpan.FromMinutes(5) 
                 ? TimeSpan.FromMinutes(2)
-                : timeUntilEvent > TimeSpan.FromMinutes(2) 
+                : timeToEpoch > TimeSpan.FromMinutes(2) 
                     ? TimeSpan.FromMinutes(1) 
                     : TimeSpan.FromSeconds(5);
         }
