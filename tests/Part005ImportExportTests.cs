@@ -15,6 +15,9 @@ using Octopus.Core.RelationalStorage;
 using Octopus.Core.Persistence.Database;
 using Octopus.Core.Spaces;
 using Octopus.ImportExport.DocumentSources;
+using Octopus.ImportExport.DocumentSources.ActionDocumentSources;
+using Octopus.Variables;
+using Octopus.Variables.Special;
 using Microsoft.EntityFrameworkCore;
 using Octopus.Shared.Util;
 using Octopus.Core.Resources;
@@ -254,6 +257,37 @@ public class Part005ImportExportTests(ServerFactory server)
         var created = await groups.GetAsync(result.GetMapping("ProjectGroups-902").TargetId, None);
         Assert.Equal(("Tools", target), (created.Name, created.SpaceId));
         Assert.NotEqual("ProjectGroups-902", created.Id);
+    }
+
+    /// <summary>
+    /// Actions that leave a template's package parameter at its default or name no team are
+    /// imported with their template retargeted and nothing to look up.
+    /// </summary>
+    [Fact]
+    public async Task ActionsLeavingATemplatePackageAtItsDefaultOrNamingNoTeamAreImported()
+    {
+        var target = await NewSpace();
+        var password = "Corr3ct-Horse".ToSensitiveString();
+        var template = new ActionTemplate("ActionTemplates-901", new SpaceId("Spaces-1"), "Deploy site " + Guid.NewGuid().ToString("N")[..8]) { ActionType = "Octopus.Script", ImmutableId = Guid.NewGuid().ToString() };
+        template.ChangeParameters([new ActionTemplateParameter("Site.Package") { DisplaySettings = new Dictionary<string, string> { ["Octopus.ControlType"] = "Package" } }]);
+        var exportSet = Stage(password, new ExportDocument<ActionTemplate>(template));
+        var fromTemplate = new DeploymentAction { Name = "Deploy site", ActionType = "Octopus.Script" };
+        fromTemplate.Properties[SpecialVariables.Action.Template.Id] = new PropertyValue(template.Id);
+        var approval = new DeploymentAction { Name = "Approve", ActionType = SpecialVariables.Action.Manual.ActionTypeName };
+        approval.Properties[SpecialVariables.Action.Manual.ResponsibleTeamIds] = new PropertyValue("");
+        var email = new DeploymentAction { Name = "Tell", ActionType = SpecialVariables.Action.Email.ActionTypeName };
+        email.Properties[SpecialVariables.Action.Email.CCTeamIds] = new PropertyValue("");
+
+        var idAllocator = scope.Resolve<IIdAllocator>();
+        await using var db = await scope.Resolve<IDbContextFactory<OctopusDbContext>>().CreateDbContextAsync(None);
+        var log = scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-import-actions"));
+        using var context = new ImportContext(scope.Resolve<ImportDocumentProvider.Factory>()(exportSet, password, idAllocator), log,
+            target, scope.Resolve<IWriteQueryExecutor>(), scope.Resolve<ITaskLogFactory>(), QueryOptions.ForSpaceContext(SpacePartitionsDefinition.SpecificSpace(target)), db, idAllocator);
+        scope.Resolve<ActionDocumentSource>().ImportDocuments(context, [fromTemplate, approval, email], log, new RootImportExportBreadcrumb());
+
+        var imported = context.QueryExecutor.LoadRequired<ActionTemplate>(fromTemplate.Properties[SpecialVariables.Action.Template.Id].Value);
+        Assert.Equal((template.Name, target), (imported.Name, imported.SpaceId));
+        Assert.Equal("", approval.Properties[SpecialVariables.Action.Manual.ResponsibleTeamIds].Value);
     }
 
     [Fact]

@@ -126,6 +126,24 @@ public class Part016CreateExecutionsTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task ATenantedDeploymentWhoseTagsMatchOnlyDisabledTenantsIsRefused()
+    {
+        await Seed("z");
+        await Tenant("Tenants-16z", "Dormant", "Projects-16z", "Environments-16za");
+        var tenants = server.Services.GetRequiredService<IDocumentStore<Tenant, string>>();
+        var tenant = await tenants.GetAsync("Tenants-16z", CancellationToken.None);
+        tenant.IsDisabled = true;
+        await tenants.Update(tenant, CancellationToken.None);
+
+        var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/deployments/create/tenanted/v1",
+            new { ProjectName = "Tillz", ReleaseVersion = "1.2.0", EnvironmentName = "Devz", TenantTags = new[] { "Region/Dormant" } });
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Contains("No tenants are available to be deployed for release '1.2.0'", await response.Content.ReadAsStringAsync());
+        Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<Deployment, DeploymentId>>().Query(), d => d.ProjectId.Value == "Projects-16z");
+    }
+
+    [Fact]
     public async Task ADeploymentFindsTheProjectInTheRoutesSpaceOnly()
     {
         foreach (var space in new[] { "A", "B" })
