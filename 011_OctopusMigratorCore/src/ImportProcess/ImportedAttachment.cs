@@ -6,7 +6,7 @@ namespace Octopus.Migrator.Core.ImportProcess
     /// Raw attachment content with its storage key; a null space id means the attachment is not
     /// tied to a space.
     /// </summary>
-    public class ImportedAttachment
+    public partial class ImportedAttachment
     {
         public ImportedAttachment(
             byte[] bytes,

@@ -3,7 +3,7 @@ namespace Octopus.Migrator.Core.ImportProcess
     /// <summary>
     /// Name and Source are plain strings with no check on their content.
     /// </summary>
-    public class ImportedAttachment
+    public partial class ImportedAttachment
     {
         public string Name { get; set; }
         public string Source { get; set; }
