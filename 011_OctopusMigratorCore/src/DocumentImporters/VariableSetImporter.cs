@@ -61,7 +61,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
 		{
 			// The source space id is used for every remap below, since identity map entries are
 			// keyed by source space.
-			var destinationSpaceId = source.SourceSpaceId;
+			var sourceSpaceId = source.SourceSpaceId;
 			var destination = base.Convert(source, context, destinationId, existing);
 			
 			// The owner is checked before and after remapping, so the message tells whether the
@@ -69,12 +69,12 @@ namespace Octopus.Migrator.Core.DocumentImporters
 			if (destination.OwnerId is null)
 				throw new ControlledFailureException("Missing SOURCE owner for " + source.SourceId);
 
-			destination.ChangeOwnerId(context.IdentityMap.Remap(destinationSpaceId, destination.OwnerId));
+			destination.ChangeOwnerId(context.IdentityMap.Remap(sourceSpaceId, destination.OwnerId));
 
 			if (destination.OwnerId is null)
 				throw new ControlledFailureException("Missing DESTINATION owner for " + source.SourceId);
 
-			ConvertVariables(context.IdentityMap, destinationSpaceId, (VariableSet)existing, destination);
+			ConvertVariables(context.IdentityMap, sourceSpaceId, (VariableSet)existing, destination);
 
 			return destination;
 		}

@@ -19,16 +19,16 @@ namespace Octopus.Migrator.Core.DocumentImporters
 
         protected override Worker Convert(ImportedDocument source, ImportContext context, string destinationId, Worker existing)
         {
-            var destinationSpaceId = source.SourceSpaceId;
+            var sourceSpaceId = source.SourceSpaceId;
             var destination = base.Convert(source, context, destinationId, existing);
             // Remap throws if the policy id is missing from the map, so the default below only
             // covers an empty id.
-            destination.ChangeMachinePolicy(context.IdentityMap.Remap(destinationSpaceId, destination.MachinePolicyId));
+            destination.ChangeMachinePolicy(context.IdentityMap.Remap(sourceSpaceId, destination.MachinePolicyId));
 
             SetMissingMachinePolicyToDefault(destination);
             
             // This runs after the policy step; it merges pools from the existing worker.
-            RemapWorkerPoolMappings(context, destinationSpaceId, destination, existing);
+            RemapWorkerPoolMappings(context, sourceSpaceId, destination, existing);
 
             return destination;
         }

@@ -102,11 +102,11 @@ namespace Octopus.Migrator.Core.ImportProcess
                     RegexOptions.IgnoreCase);
 
                 //see if it matches an existing identity
-                var exisitingIdentity = Identities.FirstOrDefault(i => i.DestinationId == destinationId);
-                if (exisitingIdentity != null)
+                var existingIdentity = Identities.FirstOrDefault(i => i.DestinationId == destinationId);
+                if (existingIdentity != null)
                 {
-                    systemLog.VerboseFormat("  Taking over existing identity {0}", exisitingIdentity);
-                    AssignSourceToIdentity(changedIdentity.SourceId, changedIdentity.SourceSpaceId, exisitingIdentity);
+                    systemLog.VerboseFormat("  Taking over existing identity {0}", existingIdentity);
+                    AssignSourceToIdentity(changedIdentity.SourceId, changedIdentity.SourceSpaceId, existingIdentity);
                     systemLog.VerboseFormat("  And abandoning {0}", changedIdentity);
                     // The abandoned identity is removed from its own key's list; the dictionary
                     // entry stays even if the list becomes empty.
@@ -137,13 +137,13 @@ namespace Octopus.Migrator.Core.ImportProcess
                 throw new ControlledFailureException($"Did not find {source.DocumentType.Name} '{source.SourceId}'. This is probably a key collision error");
             }
 
-            var source1 = matching.Current;
+            var identity = matching.Current;
             if (matching.MoveNext())
             {
                 throw new Exception($"Found more than one source document {source.DocumentType.Name} with the same ID '{source.SourceId}'. Please fix it");
             }
 
-            return source1;
+            return identity;
         }
 
         public Identity MatchImportedDocument(
