@@ -106,6 +106,30 @@ public class Part027UpgradersTests(ServerFactory server)
     }
 
     [Fact]
+    public void ExportSetUpgradeCopesWithPlainReleasesFeaturesAndServiceNowSettings()
+    {
+        var exportSet = new InMemoryExportSet();
+        foreach (var (id, version) in new[] { ("Releases-1", "1.0 beta!"), ("Releases-2", "1.0 beta?") })
+            exportSet.AddExportSetFile(id, "Release", version, new JObject { ["Id"] = id, ["ProjectId"] = "Projects-1", ["Version"] = version }.ToString());
+        exportSet.AddExportSetFile("features", "Configuration", "Features", new JObject { ["IsDynamicInfrastructureEnabled"] = true }.ToString());
+        exportSet.AddExportSetFile("Projects-1", "Project", "web", new JObject
+        {
+            ["Id"] = "Projects-1", ["Name"] = "web", ["SpaceId"] = "Spaces-1",
+            ["ExtensionSettings"] = new JArray(new JObject { ["ExtensionId"] = "servicenow-integration", ["Values"] = new JObject { ["AutomaticStateTransition"] = null } })
+        }.ToString());
+
+        server.Services.GetRequiredService<ExportSetUpgrader>().Upgrade(exportSet, new ExportSetUpgradeContext(null!));
+
+        Assert.Equal(["1.0-beta-", "1.0-beta--"], new[] { "Releases-1", "Releases-2" }.Select(id => (string?)Json(id)["Version"]));
+        var features = Json("features");
+        Assert.True((bool)features["IsCloudTargetDiscoveryEnabled"]!);
+        Assert.True((bool)features["IsStepUiFrameworkEnabled"]!);
+        Assert.Equal("None", (string?)Json("Projects-1")["ExtensionSettings"]![0]!["Values"]!["AutomaticStateTransitionTarget"]);
+
+        JObject Json(string id) => JObject.Parse(exportSet.Files[id].JsonString);
+    }
+
+    [Fact]
     public void CertificateThatCannotBeReadGetsInvalidMetadata()
     {
         var encryption = new UpgradeScriptEncryption(new StoredMasterKeyEncryption(RandomNumberGenerator.GetBytes(32)));
@@ -178,7 +202,8 @@ public class Part027UpgradersTests(ServerFactory server)
         public Dictionary<string, File> Files { get; } = new();
         public string[] SchemaVersions { get; set; } = [];
         public IExportSetFile? TryGet<TKey>(TKey id) => Files.GetValueOrDefault(id!.ToString()!);
-        public IEnumerable<IExportSetFile> GetAll(string documentType) => Files.Values.Where(f => f.DocumentType == documentType).ToList();
+        // Read afresh, as the staged export set reads its files: a later save leaves what was read as it was.
+        public IEnumerable<IExportSetFile> GetAll(string documentType) => Files.Values.Where(f => f.DocumentType == documentType).Select(f => f with { }).ToList();
         public void SaveExportSetFile(string id, string json) => Files[id].JsonString = json;
         public void AddExportSetFile(string id, string documentType, string name, string json) => Files[id] = new File(id, documentType) { JsonString = json };
     }
