@@ -1,4 +1,5 @@
 using System.Data;
+using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using DbUp.Engine.Output;
@@ -68,6 +69,34 @@ public class Part027UpgradersTests(ServerFactory server)
         }
 
         Assert.Contains(database.Statements, s => s.CommandText.Contains("CREATE TABLE [dbo].[RunbookWebhookTrigger]"));
+    }
+
+    [Fact]
+    public void StartFillsStepPackageMetadataAndGoesOnPastAnArchiveWithoutIt()
+    {
+        var database = new SqlStandInDatabase();
+        using (var connection = database.CreateConnection())
+        {
+            connection.Open();
+            var executor = new DbCommandExecutor(connection.CreateCommand);
+            foreach (var (id, entryName) in new[] { ("StepPackages-1", "metadata.json"), ("StepPackages-2", "readme.txt") })
+                executor.ExecuteNonQuery("INSERT INTO [dbo].[StepPackage] ([Id], [ZipArchive], [Metadata]) VALUES (@id, @zipArchive, '')",
+                    new Dictionary<string, object> { ["id"] = id, ["zipArchive"] = Zip(entryName, "{\"Name\":\"web\"}") });
+        }
+
+        Start(database);
+
+        var filled = database.Statements.Where(s => s.CommandText.Contains("SET Metadata")).Select(s => (string)s.Parameters["id"]!);
+        Assert.Equal(["StepPackages-1"], filled);
+
+        static byte[] Zip(string entryName, string text)
+        {
+            using var stream = new MemoryStream();
+            using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry(entryName).Open()))
+                writer.Write(text);
+            return stream.ToArray();
+        }
     }
 
     static void Start(SqlStandInDatabase database)
