@@ -27,7 +27,7 @@ namespace Octopus.Upgraders.UpgradeScripts
                     JObject.Parse((string)record["JSON"])))
                 .ToList();
 
-            documents.ForEach(role => UpgradeDocumentAndSave(role, commandExecutor, TableName));
+            documents.ForEach(record => UpgradeDocumentAndSave(record, commandExecutor, TableName));
         }
 
         string SelectSql(string tableName)

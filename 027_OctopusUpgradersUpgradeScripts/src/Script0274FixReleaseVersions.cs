@@ -55,7 +55,7 @@ namespace Octopus.Upgraders.UpgradeScripts
                         (string)record["ProjectId"]))
                 .ToList();
 
-            records.ForEach(role => UpgradeDocumentAndSave(role, commandExecutor));
+            records.ForEach(record => UpgradeDocumentAndSave(record, commandExecutor));
         }
         
         string SelectSql()

@@ -35,10 +35,10 @@ namespace Octopus.Upgraders.UpgradeScripts
 
             // All rows are read into a list before any update runs, so the reader is closed before
             // the per-row UPDATE commands are issued.
-            var recordIdsToUpdate = commandExecutor.Stream(SelectSql(),
+            var stepPackages = commandExecutor.Stream(SelectSql(),
                     @record => new StepPackageDocument((string)@record["Id"], (byte[])@record["ZipArchive"], (string)@record["Metadata"])).ToList();
 
-            foreach (var d in recordIdsToUpdate)
+            foreach (var d in stepPackages)
             {
                 // Rows whose Metadata already holds text are left alone. After the ALTER above,
                 // every existing row holds the empty default, so every row is filled.
@@ -67,10 +67,10 @@ namespace Octopus.Upgraders.UpgradeScripts
         string? ReadZipStream(Stream zipFile)
         {
             using var archive = new ZipArchive(zipFile, ZipArchiveMode.Read);
-            var lpTransformsJsonEntry = archive.GetEntry(MetadataFilename);
-            if(lpTransformsJsonEntry == null) return null;
+            var metadataEntry = archive.GetEntry(MetadataFilename);
+            if(metadataEntry == null) return null;
                 
-            using var stream = lpTransformsJsonEntry.Open();
+            using var stream = metadataEntry.Open();
 
             using var sr = new StreamReader(stream);
             return sr.ReadToEnd();

@@ -59,7 +59,7 @@ namespace Octopus.Upgraders.CommonUpgraders
             var records =
                 commandExecutor.Stream(SelectSql(TableName), record => new Record((string) record["Id"], ((string) record[JsonColumnName]).ParseJson())).ToList();
             
-            records.ForEach(role => UpgradeDocumentAndSave(role, commandExecutor, TableName));
+            records.ForEach(record => UpgradeDocumentAndSave(record, commandExecutor, TableName));
             
             void UpgradeDocumentAndSave(Record record, IDbCommandExecutor commandExecutor, string tableName)
             {
