@@ -230,12 +230,14 @@ namespace Octopus.AI
             // Add correlation ID pipeline policy to forward correlation ID from Activity chain
             openAIClientOptions.AddPolicy(new CorrelationIdPipelinePolicy(), PipelinePosition.PerCall);
 
-            // The client brings its own transport, so it is given the kernel's default client,
-            // which carries the retry policy.
-            openAIClientOptions.Transport = new HttpClientPipelineTransport(kernelBuilder.Services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>().CreateClient());
-
-            var openAI = new OpenAIClient(apiKeyCredentials, openAIClientOptions);
-            kernelBuilder.AddOpenAIChatCompletion(deploymentName, openAI);
+            // The client brings its own transport, so it is made from the kernel's services and
+            // given their default client, which carries the retry policy.
+            kernelBuilder.Services.AddSingleton(services =>
+            {
+                openAIClientOptions.Transport = new HttpClientPipelineTransport(services.GetRequiredService<IHttpClientFactory>().CreateClient());
+                return new OpenAIClient(apiKeyCredentials, openAIClientOptions);
+            });
+            kernelBuilder.AddOpenAIChatCompletion(deploymentName);
         }
 
         /// <summary>
