@@ -12,14 +12,15 @@ public class Script0317AlterSpaceTableForPrivateSpaces : UpgradeScript
 
     public override void UpgradeSql(IDbCommandExecutor commandExecutor, IUpgradeLog log)
     {
-        // Name becomes nullable and its unique constraint is dropped, so several spaces may share
-        // a name or have none. Existing spaces are marked not private.
+        // Name's unique constraint is dropped, then Name becomes nullable (its nullability cannot
+        // change while the constraint uses it), so several spaces may share a name or have none.
+        // Existing spaces are marked not private.
+        commandExecutor.ExecuteNonQuery(@"
+ALTER TABLE [dbo].[Space] DROP CONSTRAINT [UQ_SpaceNameUnique]
+");
         commandExecutor.ExecuteNonQuery(@"
 ALTER TABLE [dbo].[Space] 
 ALTER COLUMN [Name] nvarchar(20) NULL
-");
-        commandExecutor.ExecuteNonQuery(@"
-ALTER TABLE [dbo].[Space] DROP CONSTRAINT [UQ_SpaceNameUnique]
 ");
         commandExecutor.ExecuteNonQuery(@"
 ALTER TABLE [dbo].[Space] 

@@ -197,10 +197,10 @@ GO
 ALTER TABLE dbo.ServerTask ADD
 	ServerTaskType NVARCHAR(50) NOT NULL CONSTRAINT DF_ServerTask_ServerTaskType DEFAULT 'ServerTask'
 GO
+ALTER TABLE [dbo].[Space] DROP CONSTRAINT [UQ_SpaceNameUnique]
+GO
 ALTER TABLE [dbo].[Space]
 ALTER COLUMN [Name] nvarchar(20) NULL
-GO
-ALTER TABLE [dbo].[Space] DROP CONSTRAINT [UQ_SpaceNameUnique]
 GO
 ALTER TABLE [dbo].[Space]
 ADD [IsPrivate] bit NOT NULL
