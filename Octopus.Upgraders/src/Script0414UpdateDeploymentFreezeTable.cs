@@ -14,10 +14,10 @@ public class Script0414UpdateDeploymentFreezeTable : UpgradeScript
             ALTER TABLE [dbo].[DeploymentFreeze] 
             DROP COLUMN [ProjectIds], [EnvironmentIds]
 ");
-        // Adding a NOT NULL column with no default fails if the table already has rows.
+        // The default gives rows already in the table a value, as a NOT NULL column needs one.
         commandExecutor.ExecuteNonQuery(@"
             ALTER TABLE [dbo].[DeploymentFreeze]
-            ADD [JSON] [nvarchar](max) NOT NULL
+            ADD [JSON] [nvarchar](max) NOT NULL CONSTRAINT DF_DeploymentFreeze_JSON DEFAULT N''
 ");
     }
     

@@ -1561,7 +1561,7 @@ ALTER TABLE [dbo].[DeploymentFreeze]
             DROP COLUMN [ProjectIds], [EnvironmentIds]
 GO
 ALTER TABLE [dbo].[DeploymentFreeze]
-            ADD [JSON] [nvarchar](max) NOT NULL
+            ADD [JSON] [nvarchar](max) NOT NULL CONSTRAINT DF_DeploymentFreeze_JSON DEFAULT N''
 GO
 CREATE TABLE [dbo].[GitHubAppUserCacheEntry] (
     [Id] [nvarchar](50) NOT NULL CONSTRAINT [PK_GitHubAppUserCacheEntry_Id] PRIMARY KEY CLUSTERED,
