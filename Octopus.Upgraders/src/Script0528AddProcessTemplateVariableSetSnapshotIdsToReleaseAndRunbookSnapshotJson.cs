@@ -14,16 +14,16 @@ namespace Octopus.Upgraders.UpgradeScripts
         public override void UpgradeSql(IDbCommandExecutor commandExecutor, IUpgradeLog log)
         {
             // Adds an empty JSON array wherever the property is absent. JSON_QUERY makes it an
-            // array rather than the string "[]". JSON_VALUE also returns NULL for an existing
-            // array, so existing arrays are overwritten with [] too.
+            // array rather than the string "[]", and in the check it finds an existing array,
+            // which is left as it is.
             commandExecutor.ExecuteNonQuery($@"UPDATE [Release]
 SET [JSON] = JSON_MODIFY([JSON], '$.ProcessTemplateVariableSetSnapshotIds', JSON_QUERY('[]'))
-WHERE JSON_VALUE([JSON], '$.ProcessTemplateVariableSetSnapshotIds') is NULL");
+WHERE JSON_QUERY([JSON], '$.ProcessTemplateVariableSetSnapshotIds') is NULL");
 
             // Same change as for Release, applied to RunbookSnapshot documents.
             commandExecutor.ExecuteNonQuery($@"UPDATE [RunbookSnapshot]
 SET [JSON] = JSON_MODIFY([JSON], '$.ProcessTemplateVariableSetSnapshotIds', JSON_QUERY('[]'))
-WHERE JSON_VALUE([JSON], '$.ProcessTemplateVariableSetSnapshotIds') is NULL");
+WHERE JSON_QUERY([JSON], '$.ProcessTemplateVariableSetSnapshotIds') is NULL");
         }
     }
 }
