@@ -15,15 +15,14 @@ public class Script0568PopulateDefaultAutomaticDeprovisioningRule : UpgradeScrip
     }
 
     /// <summary>
-    /// JSON_QUERY makes JSON_MODIFY insert an object rather than a quoted string. The IS NULL check
-    /// also holds when a rule object already exists, because JSON_VALUE returns NULL for objects,
-    /// so existing rules are replaced.
+    /// JSON_QUERY makes JSON_MODIFY insert an object rather than a quoted string, and in the IS NULL
+    /// check it finds a rule object that already exists, which is left as it is.
     /// </summary>
     public override void UpgradeSql(IDbCommandExecutor commandExecutor, IUpgradeLog log)
     {
         commandExecutor.ExecuteNonQuery(@"    UPDATE DeploymentEnvironment
     SET Json = JSON_MODIFY(Json, '$.AutomaticDeprovisioningRule', JSON_QUERY('{ ""ExpiryDays"":0, ""ExpiryHours"":0 }'))
     WHERE Type = 'Parent'
-      AND JSON_VALUE(Json, '$.AutomaticDeprovisioningRule') IS NULL");
+      AND JSON_QUERY(Json, '$.AutomaticDeprovisioningRule') IS NULL");
     }
 }
