@@ -22,7 +22,7 @@ namespace Octopus.Upgraders.UpgradeScripts
     SET Json = JSON_MODIFY(JSON_MODIFY(Json, '$.AutomaticDeprovisioningRule', JSON_QUERY('{ ""ExpiryDays"":0, ""ExpiryHours"":0 }')),
                             '$.Created', FORMAT(SYSUTCDATETIME(), 'yyyy-MM-ddTHH:mm:ss.fffffffZ'))
     WHERE Type = 'Ephemeral'
-        AND JSON_VALUE(Json, '$.AutomaticDeprovisioningRule') IS NULL";
+        AND JSON_QUERY(Json, '$.AutomaticDeprovisioningRule') IS NULL";
 
             commandExecutor.ExecuteNonQuery(command);
         }
