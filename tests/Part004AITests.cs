@@ -1,6 +1,8 @@
 using Autofac;
 using Microsoft.Extensions.DependencyInjection;
+using System.Runtime.CompilerServices;
 using Microsoft.SemanticKernel;
+using Microsoft.SemanticKernel.ChatCompletion;
 using Newtonsoft.Json.Linq;
 using Octopus.AI.Features.RecoveryAgent;
 using Octopus.AI.Plugins;
@@ -140,12 +142,46 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
     }
 
     [Fact]
+    public async Task TheStoredAnswerOfARunWithToolCallsIsTheWholeStreamedAnswer()
+    {
+        var kernelFactory = TypedParameter.From<Func<string, IAIPlugin[], Kernel>>((_, _) =>
+        {
+            var builder = Kernel.CreateBuilder();
+            builder.Services.AddSingleton<IChatCompletionService>(new TextThenToolCallThenAnswer());
+            return builder.Build();
+        });
+        var events = await Container.Resolve<RecoveryAgent>(kernelFactory).DiagnoseDeploymentFailure(Space, RunbookTask.ToServerTaskId(), User, true, CancellationToken.None).ToListAsync();
+        Assert.Single(events.OfType<ToolCallEvent>());
+        var stored = await Container.Resolve<IRecoveryAgentConversationRepository>().GetConversationEvents(Space, RunbookTask.ToServerTaskId(), CancellationToken.None);
+        Assert.Equal(string.Concat(events.OfType<TextChunkEvent>().Select(e => e.Content)), Assert.Single(stored.OfType<CompleteMessageEvent>()).Content);
+    }
+
+    [Fact]
     public void ADirectDeploymentWithoutItsEndpointGivesTheModulesError()
     {
         using var settings = new Settings(("OCTOPUS__AIClient__DeploymentName", "recovery-model"), ("OCTOPUS__AIClient__OpenApiUri", null));
         var kernelFactory = Container.Resolve<Func<string, IAIPlugin[], Kernel>>();
         var error = Assert.Throws<InvalidOperationException>(() => kernelFactory("recovery-agent", []));
         Assert.Equal("OCTOPUS__AIClient__OpenApiUri environment variable is required for direct connection mode", error.Message);
+    }
+
+    // Streams as the chat-completion connector does with automatic function calling: text, then a
+    // tool call that it adds to the history with that text and its result, then the answer.
+    sealed class TextThenToolCallThenAnswer : IChatCompletionService
+    {
+        public IReadOnlyDictionary<string, object?> Attributes { get; } = new Dictionary<string, object?>();
+
+        public Task<IReadOnlyList<ChatMessageContent>> GetChatMessageContentsAsync(ChatHistory chatHistory, PromptExecutionSettings? executionSettings = null, Kernel? kernel = null, CancellationToken cancellationToken = default)
+            => throw new NotSupportedException();
+
+        public async IAsyncEnumerable<StreamingChatMessageContent> GetStreamingChatMessageContentsAsync(ChatHistory chatHistory, PromptExecutionSettings? executionSettings = null, Kernel? kernel = null, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            yield return new StreamingChatMessageContent(AuthorRole.Assistant, "Reading the log. ");
+            chatHistory.Add(new ChatMessageContent(AuthorRole.Assistant, [new TextContent("Reading the log. "), new FunctionCallContent("get_server_task_log", "ServerTaskAIPlugin", "call_1")]));
+            chatHistory.Add(new FunctionResultContent("get_server_task_log", "ServerTaskAIPlugin", "call_1", ErrorLine).ToChatMessage());
+            await Task.Yield();
+            yield return new StreamingChatMessageContent(AuthorRole.Assistant, "The script calls Write-Line, which does not exist.");
+        }
     }
 
     sealed class Settings : IDisposable

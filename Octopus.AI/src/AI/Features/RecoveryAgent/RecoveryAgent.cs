@@ -233,10 +233,10 @@ public class RecoveryAgent
                     var content = messageContent.Content ?? string.Empty;
                     if (!string.IsNullOrEmpty(content))
                     {
+                        // The last assistant message with text is the whole answer, which the
+                        // agent adds after the messages of its tool calls; those with only tool
+                        // calls have empty content and are skipped.
                         assistantResponse = content;
-                        // Only the first assistant message that has text is kept. Assistant
-                        // messages that carry only tool calls have empty content and are skipped.
-                        break;
                     }
                 }
             }
