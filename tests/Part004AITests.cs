@@ -134,7 +134,9 @@ public class Part004AITests(ServerFactory server) : IAsyncLifetime
         Assert.Equal("ServerTaskAIPlugin", Assert.Single(agentFramework.OfType<ToolCallEvent>()).PluginName);
         Assert.Contains(ErrorLine, Assert.Single(agentFramework.OfType<ToolResponseEvent>()).Response);
         Assert.Contains(ErrorLine, string.Concat(agentFramework.OfType<TextChunkEvent>().Select(e => e.Content)));
-        Assert.True(Assert.IsType<MetadataEvent>(agentFramework.Last()).Done);
+        var metadata = Assert.IsType<MetadataEvent>(agentFramework.Last());
+        Assert.True(metadata.Done);
+        Assert.Equal(120, metadata.TokenUsage?.TotalTokenCount);
         Assert.Equal("recovery-model", (string)model.Requests.Last()["model"]!);
         var stored = await Container.Resolve<IRecoveryAgentConversationRepository>().GetConversationEvents(Space, RunbookTask.ToServerTaskId(), CancellationToken.None);
         Assert.Equal(RunbookTask, Assert.Single(stored.OfType<ToolCallEvent>()).Arguments["serverTaskId"]);

@@ -113,12 +113,13 @@ public class RecoveryAgentAF
             userId,
             traceId!,
             spanId!,
+            metadataEvent,
             cancellationToken))
         {
             yield return streamEvent;
-            // Only a CompleteMessageEvent with non-null usage replaces the running value, so the
-            // metadata event carries the last reported usage and a later null never erases it. The
-            // caller has already received the event before this runs.
+            // The inner stream sets the usage that the model reports on the metadata event. Only a
+            // CompleteMessageEvent with non-null usage replaces it, so a later null never erases it.
+            // The caller has already received the event before this runs.
             metadataEvent.TokenUsage = streamEvent switch
             {
                 CompleteMessageEvent atsc when atsc.TokenUsage == null => metadataEvent.TokenUsage,
@@ -140,6 +141,7 @@ public class RecoveryAgentAF
         UserId userId,
         string traceId,
         string spanId,
+        MetadataEvent metadataEvent,
         CancellationToken cancellationToken)
     {
         const string agentName = "recovery-agent";
@@ -159,7 +161,7 @@ public class RecoveryAgentAF
             tools: tools);
 
         return InvokeAgent(agent, prompt, projectContext, serverTaskId, userId, traceId, spanId,
-            functionToPluginMap, cancellationToken);
+            functionToPluginMap, metadataEvent, cancellationToken);
     }
 
     /// <summary>
@@ -206,6 +208,7 @@ public class RecoveryAgentAF
         string traceId,
         string spanId,
         Dictionary<string, string> functionToPluginMap,
+        MetadataEvent metadataEvent,
         [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         // Both log properties are disposed in finally so they are popped even when the consumer
@@ -313,6 +316,7 @@ public class RecoveryAgentAF
                                     inputTokenCount = (int?)usageContent.Details.InputTokenCount;
                                     outputTokenCount = (int?)usageContent.Details.OutputTokenCount;
                                     totalTokenCount = (int?)usageContent.Details.TotalTokenCount;
+                                    metadataEvent.TokenUsage = usageContent.Details;
                                     logger.Verbose("Usage input tokens {Input} output tokens {Output}", inputTokenCount, outputTokenCount);
                                     await observer.OnTokenUsage(inputTokenCount, outputTokenCount, totalTokenCount, cancellationToken);
                                     break;
