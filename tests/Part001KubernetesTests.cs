@@ -184,6 +184,27 @@ public class Part001KubernetesTests(ServerFactory server)
     }
 
     [Fact]
+    public void ContainersTakeImageAndFeedSecretFromThePackageOfTheirNameBeforeItIsMadeValid()
+    {
+        var type = typeof(KubernetesConstants).Assembly.GetType("Octopus.Kubernetes.Resources.Deployment.Deployment")!;
+        var deployment = JsonConvert.DeserializeObject("""{"Spec":{"Template":{"Spec":{"Containers":[{"Name":"my_app"}]}}}}""", type)!;
+        var variables = new Octopostache();
+        foreach (var (name, value) in StepVariables.Concat(new Dictionary<string, string>
+                 {
+                     ["Octopus.Action.Package[my_app].Image"] = "registry.example/app:1.0",
+                     ["Octopus.Action.Package[my_app].Feed.Username"] = "puller",
+                     ["Octopus.Action.Package[my_app].FeedId"] = "Feeds-1",
+                 }))
+            variables.Set(name, value);
+
+        type.GetMethod("PopulateContainersFromPackages")!.Invoke(deployment, [new ImmutableVariableDictionary(variables)]);
+
+        var pod = JObject.FromObject(deployment)["Spec"]!["Template"]!["Spec"]!;
+        Assert.Equal(("my-app", "registry.example/app:1.0"), ((string)pod["Containers"]![0]!["Name"]!, (string)pod["Containers"]![0]!["PackageId"]!));
+        Assert.StartsWith("octopus-feedcred-feeds-1-", (string)Assert.Single(pod["ImagePullSecrets"]!)["Name"]!);
+    }
+
+    [Fact]
     public void KustomizeAndRunScriptBuildTheirCommands()
     {
         var kustomize = Run("Octopus.Kubernetes.Kustomize", new() { ["Octopus.Action.EnabledFeatures"] = "A" });

@@ -174,8 +174,8 @@ namespace Octopus.Kubernetes.Resources.Deployment
 
         /// <summary>
         /// Sets each container's image from its package variable and makes names valid resource
-        /// names. The image lookup uses the name before it is rewritten, so the two lines must stay
-        /// in this order.
+        /// names. The image and pull secret lookups use the name before it is rewritten, so they
+        /// must stay ahead of the rewrite.
         /// </summary>
         public TParent PopulateContainersFromPackages(IActionAndTargetScopedVariables variables)
         {
@@ -185,6 +185,8 @@ namespace Octopus.Kubernetes.Resources.Deployment
                 Spec?.Template?.Spec?.InitContainers ?? Enumerable.Empty<Container>())
                               ?? Enumerable.Empty<Container>()).ToList();
 
+            AddImagePullSecrets(containers, variables);
+
             foreach (var c in containers)
             {
                 c.Image = variables.Get(KnownVariables.Action.Packages.ImageForPackage(c.Name));
@@ -192,8 +194,6 @@ namespace Octopus.Kubernetes.Resources.Deployment
                 // becomes "my-app-v1" if underscore and dot are disallowed.
                 c.Name = KubernetesUtils.NotNameCharsRegex.Replace(c.Name!, "-");
             }
-
-            AddImagePullSecrets(containers, variables);
 
             return (TParent)this;
         }
