@@ -104,13 +104,15 @@ public class Part019GitTests(ServerFactory server) : IDisposable
         Repository.Clone(work, bare, new CloneOptions { IsBare = true });
         await using var gitHub = await LocalGitHubApiServer.Start(Path.Combine(dir, "github"));
         Assert.True(GitHubRepositoryIdentity.TryFromGitHubUrl("https://github.com/Owner/Repo.git", out var identity));
-        using var repository = new GitHubGitRepository(
-            new Connection(new ProductHeaderValue("Part019Tests"), gitHub.BaseAddress), identity,
+        var connection = new Connection(new ProductHeaderValue("Part019Tests"), gitHub.BaseAddress);
+        using var repository = new GitHubGitRepository(connection, identity,
             new GitRepositoryReferences(new GitReferenceRetriever(new Uri(bare), Logger.None, server.Services.GetRequiredService<IGitCredentialValidationCache>())),
             server.Services.GetRequiredService<GitHubContentCache>());
 
         Assert.Equal("main", (await repository.GetDefaultBranch(credential, ct))!.Value);
         var branch = await repository.CreateBranch("work", "main".ToGitBranch(), credential, ct);
+        // The write credential went with its own call only: the connection shared by all calls has none.
+        Assert.Equal(AuthenticationType.Anonymous, connection.Credentials.AuthenticationType);
         Assert.Contains(branch, await repository.ListBranches(credential, ct));
 
         var (_, start, files) = await repository.GetCommitReader(branch, credential, ct);

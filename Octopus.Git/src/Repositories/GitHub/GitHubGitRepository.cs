@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Octokit;
+using Octokit.Internal;
 using Octopus.Core.Git.Repositories.Remotes.GitHub;
 using Octopus.Git.Credentials;
 using Octopus.Git.Repositories.GitHub.Caching;
@@ -23,6 +24,7 @@ namespace Octopus.Git.Repositories.GitHub
     /// </summary>
     public class GitHubGitRepository : IRawGitRepository
     {
+        static readonly ProductHeaderValue ProductHeader = new(typeof(GitHubGitRepository).Assembly.GetName().Name);
         readonly IConnection connection;
         readonly GitHubRepositoryIdentity identity;
         readonly GitRepositoryReferences references;
@@ -477,9 +479,10 @@ namespace Octopus.Git.Repositories.GitHub
             using var activity = this.StartGitActivity();
 
             var credentials = await credential.GetReadCredential(Uri, cancellationToken);
-            // A new client is built on the shared connection for each call, so every request
-            // carries the credential for that call. A null credential gives an anonymous client.
-            return new GitHubClient(connection) {Credentials = credentials is null ? Octokit.Credentials.Anonymous : RepositoryUsernameAndPasswordExtensionMethods.ToGitHubCredentials(credentials)};
+            // A new client with its own connection to the shared connection's address is built for
+            // each call, so every request carries the credential for that call. A null credential
+            // gives an anonymous client.
+            return new GitHubClient(new Connection(ProductHeader, connection.BaseAddress, new InMemoryCredentialStore(credentials is null ? Octokit.Credentials.Anonymous : RepositoryUsernameAndPasswordExtensionMethods.ToGitHubCredentials(credentials))));
         }
 
         async Task<IGitHubClient> GetWriteClient(IRepositoryGitCredential credential, CancellationToken cancellationToken)
@@ -488,7 +491,7 @@ namespace Octopus.Git.Repositories.GitHub
 
             var credentials = await credential.GetWriteCredential(Uri, cancellationToken);
             // Write operations use the separate write credential for this repository's URI.
-            return new GitHubClient(connection) {Credentials = credentials is null ? Octokit.Credentials.Anonymous : RepositoryUsernameAndPasswordExtensionMethods.ToGitHubCredentials(credentials)};
+            return new GitHubClient(new Connection(ProductHeader, connection.BaseAddress, new InMemoryCredentialStore(credentials is null ? Octokit.Credentials.Anonymous : RepositoryUsernameAndPasswordExtensionMethods.ToGitHubCredentials(credentials))));
         }
     }
 }
