@@ -245,6 +245,26 @@ public class Part016CreateExecutionsTests(ServerFactory server)
     }
 
     [Fact]
+    public async Task ARunbookRunForADisabledTenantByNameOrByTagQueuesNoRun()
+    {
+        await SeedRunbook("d");
+        await Tenant("Tenants-16d", "Asleep", "Projects-16d", "Environments-16da");
+        var tenants = server.Services.GetRequiredService<IDocumentStore<Tenant, string>>();
+        var tenant = await tenants.GetAsync("Tenants-16d", CancellationToken.None);
+        tenant.IsDisabled = true;
+        await tenants.Update(tenant, CancellationToken.None);
+        var client = server.CreateClient();
+
+        var byName = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/create/v1",
+            new { ProjectName = "Tilld", RunbookName = "Restart", EnvironmentNames = new[] { "Devd" }, Tenants = new[] { "Tenants-16d" } });
+        var byTag = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/create/v1",
+            new { ProjectName = "Tilld", RunbookName = "Restart", EnvironmentNames = new[] { "Devd" }, TenantTags = new[] { "Region/Asleep" } });
+
+        Assert.Equal((HttpStatusCode.OK, HttpStatusCode.OK), (byName.StatusCode, byTag.StatusCode));
+        Assert.DoesNotContain(server.Services.GetRequiredService<IDocumentStore<RunbookRun, string>>().Query(), r => r.ProjectId.Value == "Projects-16d");
+    }
+
+    [Fact]
     public async Task AGitRunbookRunOnAProjectWhoseRunbooksAreNotInGitIsRefused()
     {
         await SeedRunbook("g");

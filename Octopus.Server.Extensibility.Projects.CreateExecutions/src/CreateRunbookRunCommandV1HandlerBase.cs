@@ -108,9 +108,6 @@ namespace Octopus.Server.Extensibility.Projects.CreateExecutions
                 // Tag matches whose Id already appears among the named tenants are dropped, so a
                 // tenant given both by name and by tag yields one set of runs.
                 tenants = tenants.Union(tenantsByTag.Where(t1 => tenants.All(t => t.Id != t1.Id))).ToArray();
-                // The disabled filter sits inside the tag branch, so it applies only when tags
-                // were given; with names alone, disabled tenants pass through.
-                tenants = tenants.Where(t => !t.IsDisabled).ToArray();
             }
 
             return tenants;
@@ -121,9 +118,10 @@ namespace Octopus.Server.Extensibility.Projects.CreateExecutions
         {
             var runRunbookServerTasks = new List<RunRunbookServerTask>();
             
-            // Tenants not connected to this project are skipped without error; if none remain, the
-            // result is an empty array and no untenanted run is queued either.
-            foreach (var tenant in tenants.Where(t => t.ProjectEnvironments.ContainsKey(project.Id.ToProjectId())))
+            // Disabled tenants and tenants not connected to this project, whether named or found by
+            // tag, are skipped without error; if none remain, the result is an empty array and no
+            // untenanted run is queued either.
+            foreach (var tenant in tenants.Where(t => !t.IsDisabled && t.ProjectEnvironments.ContainsKey(project.Id.ToProjectId())))
             {
                 //The API caller may only specify the environment to deploy to, but the tenant may not be connected to this environment
                 //This is a problem for the deployment itself, but not this runbook run request
