@@ -7,6 +7,7 @@ using Octopus.Core.Security.Permissions;
 using Octopus.Core.Security.Restrictions.ModelRestrictionMap.Observability;
 using Octopus.Observability.MessageContracts.Features.ContainerLogs;
 using Octopus.Observability.MessageContracts.Features.Kubernetes;
+using Octopus.Observability.Persistence.Repositories;
 using Octopus.Server.Extensibility.Mediator;
 using Octopus.Server.MessageContracts.Features.Kubernetes.ArgoCD;
 using Octopus.TinyTypes;
@@ -25,16 +26,25 @@ public class GetArgoCDContainerLogsRequestHandler : IHandleRequest<GetArgoCDCont
     private readonly IReadOnlyDocumentStore<Core.Model.Kubernetes.ArgoCD.ArgoCDGateway, ArgoCDGatewayId> gatewayDocumentStore;
     private readonly IAccessChecker<ViewLiveStatusRequest> accessChecker;
     private readonly IUnaryStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest> podLogConnectionManager;
+    private readonly IApplicationInstanceRepository applicationInstanceRepository;
+    private readonly IAppliedKubernetesMonitoredResourceRepository appliedKubernetesMonitoredResourceRepository;
+    private readonly IChildKubernetesMonitoredResourceRepository childKubernetesMonitoredResourceRepository;
 
     public GetArgoCDContainerLogsRequestHandler(IReadOnlyDocumentStore<Core.Model.Kubernetes.ArgoCD.ArgoCDApplication, ArgoCDApplicationId> applicationDocumentStore, 
         IReadOnlyDocumentStore<Core.Model.Kubernetes.ArgoCD.ArgoCDGateway, ArgoCDGatewayId> gatewayDocumentStore, 
         IAccessChecker<ViewLiveStatusRequest> accessChecker, 
-        IUnaryStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest> podLogConnectionManager)
+        IUnaryStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest> podLogConnectionManager,
+        IApplicationInstanceRepository applicationInstanceRepository,
+        IAppliedKubernetesMonitoredResourceRepository appliedKubernetesMonitoredResourceRepository,
+        IChildKubernetesMonitoredResourceRepository childKubernetesMonitoredResourceRepository)
     {
         this.applicationDocumentStore = applicationDocumentStore;
         this.gatewayDocumentStore = gatewayDocumentStore;
         this.accessChecker = accessChecker;
         this.podLogConnectionManager = podLogConnectionManager;
+        this.applicationInstanceRepository = applicationInstanceRepository;
+        this.appliedKubernetesMonitoredResourceRepository = appliedKubernetesMonitoredResourceRepository;
+        this.childKubernetesMonitoredResourceRepository = childKubernetesMonitoredResourceRepository;
     }
     
     public async Task<GetArgoCDContainerLogsResponse> Handle(GetArgoCDContainerLogsRequest request, CancellationToken cancellationToken)
@@ -42,6 +52,13 @@ public class GetArgoCDContainerLogsRequestHandler : IHandleRequest<GetArgoCDCont
         // Access is checked before any document is read, so a caller without live status rights
         // learns nothing about the application or gateway.
         accessChecker.AssertCanView(new ViewLiveStatusRequest(request.SpaceId, request.ProjectId, request.EnvironmentId, request.TenantId));
+
+        // The access check covers the request's scope only: the resource is looked up under that
+        // scope's application instance and this source, so an application of another project or
+        // space is not found.
+        var applicationInstance = await applicationInstanceRepository.Get(request.SpaceId, request.ProjectId, request.EnvironmentId, request.TenantId, cancellationToken);
+        if (await appliedKubernetesMonitoredResourceRepository.TryGet(applicationInstance.Id, request.SourceId, request.DesiredOrKubernetesMonitoredResourceId.ToDesiredResourceId(), cancellationToken) == null)
+            await childKubernetesMonitoredResourceRepository.Get(applicationInstance.Id, request.SourceId, request.DesiredOrKubernetesMonitoredResourceId.ToKubernetesMonitoredResourceId(), cancellationToken);
 
         var application = await applicationDocumentStore.GetAsync(request.SourceId.ToArgoCDApplicationId(), cancellationToken);
         // The gateway is looked up from the application, not from the request. Logs are always
