@@ -53,7 +53,8 @@ namespace Octopus.Observability.Persistence.Migrations
             // This column is also the TPH discriminator for AppliedKubernetesMonitoredResource,
             // declared as a string in the target model. Values like "Unknown", "Missing" and
             // "Present" can only be stored once the column is text, which is why it has to change
-            // type together with the status codes.
+            // type together with the status codes. The cast leaves existing rows with the numbers
+            // 0, 1 and 2 as text, which match no type, so they are set to the type names after it.
             migrationBuilder.AlterColumn<string>(
                 name: "AppliedKubernetesMonitoredResourceType",
                 schema: "Observability",
@@ -62,6 +63,9 @@ namespace Octopus.Observability.Persistence.Migrations
                 nullable: false,
                 oldClrType: typeof(int),
                 oldType: "int");
+
+            migrationBuilder.Sql(
+                "UPDATE [Observability].[AppliedKubernetesMonitoredResources] SET [AppliedKubernetesMonitoredResourceType] = CASE [AppliedKubernetesMonitoredResourceType] WHEN '0' THEN 'Unknown' WHEN '1' THEN 'Missing' WHEN '2' THEN 'Present' END WHERE [AppliedKubernetesMonitoredResourceType] IN ('0', '1', '2')");
 
             // DeploymentStatus goes from int to nvarchar(max) so the enum is stored by name. SQL
             // Server converts existing rows by casting, which turns a stored 2 into the text "2",
