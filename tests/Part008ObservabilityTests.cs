@@ -2,6 +2,7 @@ using System.Diagnostics.Metrics;
 using Autofac;
 using Octopus.Core.Features.Kubernetes;
 using Octopus.Core.Model.Artifacts;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using NodaTime;
 using Octopus.Core.Features.Kubernetes.ArgoCD;
@@ -635,6 +636,32 @@ public class Part008ObservabilityTests(ServerFactory server)
         Assert.Equal(("shop", "Application", application.Uid), (detail.Name.Value, detail.Kind, detail.DesiredResourceId!.Value));
         Assert.Equal("project: team\ndestination:\n  namespace: web\n", target.LiveManifest.ReplaceLineEndings("\n"));
         await Assert.ThrowsAsync<EntityNotFoundException>(() => Mediator.Request(new GetLiveArgoCDResourceRequest(space, project, environment, gateway.Id.ToResourceSourceId(), Guid.NewGuid().ToString()), None));
+    }
+
+    [Fact]
+    public async Task AnArgoCDApplicationInSyncWithItsClusterShowsItsSyncUnknownOnceItsGitSourceIsOutOfSyncWhileHealthIsVerified()
+    {
+        const string toggle = "Octopus:FeatureToggles:VerifyArgoCDApplicationHealthFeatureToggle";
+        var settings = server.Services.GetRequiredService<IConfiguration>();
+        var (space, gateway, application) = await ArgoCDApplicationOfAGateway("{\"apiVersion\":\"argoproj.io/v1alpha1\",\"kind\":\"Application\",\"metadata\":{\"name\":\"shop\",\"creationTimestamp\":\"2026-01-01T00:00:00Z\"},\"spec\":{}}");
+        application.SyncStatusCode = ArgoCDApplicationSyncStatus.Synced;
+        var state = new ArgoCDApplicationSourceGitState(new ArgoCDApplicationSourceGitStateId(Unique("GitStates")), application.Id, ArgoCDGitSyncStatusCode.InSync);
+        var states = scope.Resolve<IDocumentStore<ArgoCDApplicationSourceGitState, ArgoCDApplicationSourceGitStateId>>();
+        await states.Add(state, None);
+        async Task<string?> Sync() => (await Mediator.Request(new GetLiveArgoCDResourceRequest(space, new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")),
+            gateway.Id.ToResourceSourceId(), application.Uid.ToString()), None)).Resource.SyncStatus?.Value;
+        try
+        {
+            settings[toggle] = "true";
+            Assert.Equal(nameof(SyncStatusCode.InSync), await Sync());
+            state.GitSyncStatusCode = ArgoCDGitSyncStatusCode.OutOfSync;
+            await states.Update(state, None);
+            Assert.Equal(nameof(SyncStatusCode.Unknown), await Sync());
+        }
+        finally
+        {
+            settings[toggle] = null;
+        }
     }
 
     [Fact]
