@@ -14,6 +14,9 @@ using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.ServerTasks;
 using Octopus.Core.Model.Spaces;
 using Octopus.Core.Model.Variables;
+using Octopus.Core.Model.Machines.Workers;
+using Octopus.Core.Model.WorkerPools;
+using Octopus.Server.MessageContracts.Features.WorkerPools;
 using Octopus.Core.Persistence;
 using Octopus.Core.Security.MasterKey;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -67,7 +70,7 @@ public class Part011MigratorTests : IDisposable
             new DeploymentProcess(DeploymentProcessDatabaseId.DeriveFromProjectId(projectId).Value, Space, projectId) { Steps = [new DeploymentStep { Name = "Greet", Actions = [action] }] }, None);
     }
 
-    /// <summary>A source server holding two projects (Web with a runbook and its process) and a server task with its log.</summary>
+    /// <summary>A source server holding two projects (Web with a runbook and its process), a worker in a pool and a server task with its log.</summary>
     async Task<IServiceProvider> SourceWithTwoProjectsAndATaskLog()
     {
         var source = NewServer("source");
@@ -78,6 +81,10 @@ public class Part011MigratorTests : IDisposable
         await Store<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>(source).Add(new RunbookProcess("RunbookProcess-Runbooks-1", Space, new ProjectId("Projects-1")) { OwnerId = "Runbooks-1", RunbookId = "Runbooks-1" }, None);
         await Store<IDocumentStore<Runbook, RunbookIdentifier>>(source).Add(new Runbook("Runbooks-1", Space, new ProjectId("Projects-1"), "Restart") { RunbookProcessId = "RunbookProcess-Runbooks-1" }, None);
         await Store<IDocumentStore<Team, string>>(source).Add(new ConfigurableTeam(Space, new TeamId("Teams-1"), "Operators", "operators", "On call"), None);
+        await Store<IDocumentStore<WorkerPool, string>>(source).Add(new StaticWorkerPool("WorkerPools-5", Space, "Linux", "linux", null, false, 0), None);
+        var worker = new Worker("Workers-1", Space, "Builder");
+        worker.ChangeWorkerPoolIds([new WorkerPoolId("WorkerPools-5")]);
+        await Store<IDocumentStore<Worker, string>>(source).Add(worker, None);
         await Store<IDocumentStore<ServerTask, string>>(source).Add(new ServerTask("ServerTasks-7", "Deploy", new JObject(), DateTimeOffset.UtcNow) { SpaceId = Space }, None);
         var logs = Store<IOctopusPaths>(source).TaskLogDirectory;
         Directory.CreateDirectory(logs);
@@ -136,6 +143,9 @@ public class Part011MigratorTests : IDisposable
         Assert.Equal(("Restart", web.Id), (runbook.Name, runbook.ProjectId.Value));
         Assert.Equal(runbook.Id.Value, Store<IDocumentStore<RunbookProcess, RunbookProcessIdentifier>>(destination).Query().Single(p => p.Id.Value == runbook.RunbookProcessId).OwnerId);
         Assert.Equal(("Operators", "On call"), Store<IDocumentStore<Team, string>>(destination).Query().ToList().Select(t => (t.Name, t.Description)).Single());
+        var pool = Store<IDocumentStore<WorkerPool, string>>(destination).Query().Single();
+        Assert.NotEqual("WorkerPools-5", pool.Id);
+        Assert.Equal([pool.Id], Store<IDocumentStore<Worker, string>>(destination).Query().Single().WorkerPoolIds.Select(id => id.Value));
         var task = Store<IDocumentStore<ServerTask, string>>(destination).Query().Single();
         var log = Directory.GetFiles(Store<IOctopusPaths>(destination).TaskLogDirectory).Single();
         Assert.StartsWith(task.Id.ToLowerInvariant() + "_abc", Path.GetFileName(log));

@@ -2,7 +2,6 @@ using Octopus.Core.Model.Machines.Workers;
 using Octopus.Core.Validation;
 using Octopus.Diagnostics;
 using Octopus.Migrator.Core.ImportProcess;
-using Octopus.Server.MessageContracts.Extensions;
 using System.Linq;
 
 namespace Octopus.Migrator.Core.DocumentImporters
@@ -39,9 +38,7 @@ namespace Octopus.Migrator.Core.DocumentImporters
             Worker destination, 
             Worker existing)
         {
-            // The collection passed is a new projection, so unless ToReferenceCollection returns
-            // the same instance, the remap does not change destination.WorkerPoolIds.
-            context.IdentityMap.Remap(sourceSpaceId, destination.WorkerPoolIds.Select(id => id.Value).ToReferenceCollection());
+            context.IdentityMap.Remap(sourceSpaceId, destination.WorkerPoolIds);
             if (existing is not null)
             {
                 // Keep the existing worker pools that are not part of the import source
