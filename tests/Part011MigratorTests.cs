@@ -17,6 +17,11 @@ using Octopus.Core.Model.Variables;
 using Octopus.Core.Model.Machines.Workers;
 using Octopus.Core.Model.WorkerPools;
 using Octopus.Server.MessageContracts.Features.WorkerPools;
+using Octopus.Server.MessageContracts.Features.Feeds;
+using Octopus.Migrator.Core.DocumentImporters;
+using Octopus.Migrator.Core.ImportProcess;
+using Octopus.Diagnostics;
+using Newtonsoft.Json;
 using Octopus.Core.Persistence;
 using Octopus.Core.Security.MasterKey;
 using Octopus.Server.MessageContracts.Features.Projects;
@@ -246,6 +251,30 @@ public class Part011MigratorTests : IDisposable
         Assert.NotNull(await Store<IDocumentStore<DeploymentProcess, DeploymentProcessIdentifier>>(second).GetOrNullAsync(DeploymentProcessDatabaseId.DeriveFromProjectId(release.ProjectId), None));
         Assert.Equal(documents, Documents(second));
         Assert.Equal("s3cret"u8.ToArray(), Store<IMasterKeyEncryption>(second).ToPlaintext(secret));
+    }
+
+    /// <summary>
+    /// An export of space Billing (Spaces-2) imported where Billing is held under another id: the space
+    /// is matched by its name and its feed by its name in that space, and the feed's identity is found
+    /// by the source space and id that the importers ask with. (Identities only: a server more would
+    /// pass the test process's limit of EF Core service providers.)
+    /// </summary>
+    [Fact]
+    public void TheDocumentsOfASpaceHeldUnderAnotherIdAreMatchedAndFoundByTheirSourceSpace()
+    {
+        var log = new SystemLog();
+        var (spaces, feeds, map) = (new SpaceImporter(null!, log), new FeedImporter(null!, log), new IdentityMap(null!, log));
+        map.AddDestinationDocument<Space, string>(spaces, new Space("Spaces-7", "Billing"));
+        map.AddDestinationDocument<Feed, string>(feeds, new NuGetFeed(new SpaceId("Spaces-7"), new FeedId("Feeds-9"), "Packages", "packages", null));
+        static ImportedDocument Exported(string json) => new(JObject.Parse(json), new JsonSerializer(), null!);
+        var feed = Exported("""{ "$type": "Octopus.Core.Model.Feeds.NuGetFeed, Octopus.Core", "Id": "Feeds-2", "SpaceId": "Spaces-2", "Name": "Packages" }""");
+
+        map.MatchImportedDocument(null!, spaces, Exported("""{ "$type": "Octopus.Core.Model.Spaces.Space, Octopus.Core", "Id": "Spaces-2", "Name": "Billing" }"""), () => "Spaces-8");
+        var matched = map.MatchImportedDocument(null!, feeds, feed, () => "Feeds-10");
+
+        Assert.Equal("Feeds-9", matched.DestinationId);
+        Assert.Same(matched, map.Lookup(feed));
+        Assert.Equal("Feeds-9", map.Remap(new SpaceId("Spaces-2"), "Feeds-2"));
     }
 
     /// <summary>An older export keeps a project's deployment settings on the project document; the import moves them to the project's settings.</summary>

@@ -51,12 +51,12 @@ namespace Octopus.Migrator.Core.ImportProcess
         /// </summary>
         ILookup<IdentityKey, Identity> SourceIdLookup
         {
-            get { return sourceIdLookup ??= Identities.ToLookup(i => new IdentityKey(i.Key.SpaceId, i.SourceId)); }
+            get { return sourceIdLookup ??= Identities.ToLookup(i => new IdentityKey(i.SourceSpaceId, i.SourceId)); }
         }
 
         ILookup<IdentityKey, Identity> SourceIdRemap
         {
-            get { return sourceIdRemap ??= Identities.ToLookup(i => new IdentityKey(i.Key.SpaceId, i.SourceId)); }
+            get { return sourceIdRemap ??= Identities.ToLookup(i => new IdentityKey(i.SourceSpaceId, i.SourceId)); }
         }
 
         /// <summary>
@@ -191,14 +191,14 @@ namespace Octopus.Migrator.Core.ImportProcess
                 AddIdentity(gotcha);
 
                 // When a new space is created, its source space maps to the newly chosen id; when
-                // it matches an existing space, the source id is recorded instead.
+                // it matches an existing space, to that space's id.
                 RecordSourceToDestinationSpaceMapping(importer, source, idToUse);
 
                 systemLog.VerboseFormat("  Identify:Add {0}", gotcha);
             }
             else
             {
-                RecordSourceToDestinationSpaceMapping(importer, source, source.SourceId);
+                RecordSourceToDestinationSpaceMapping(importer, source, existing.Current.DestinationId);
                 gotcha = existing.Current;
                 if (existing.MoveNext())
                 {
