@@ -140,11 +140,17 @@ public class Part005ImportExportTests(ServerFactory server)
         Assert.DoesNotContain(scope.Resolve<IDocumentStore<Project, string>>().Query(), p => p.SpaceId == target);
     }
 
+    /// <summary>The refused archive's staging directory (found by an entry of its own) is deleted.</summary>
     [Fact]
     public async Task AnArchiveOlderThanTheCurrentVersionIsRefused()
     {
         var spaceId = await NewSpace();
-        var bytes = Archive("Corr3ct-Horse"); // no version entry: an archive of version 1.0.0
+        var marker = "marker-" + Guid.NewGuid().ToString("N");
+        using var buffer = new MemoryStream();
+        buffer.Write(Archive("Corr3ct-Horse")); // no version entry: an archive of version 1.0.0
+        using (var zip = new ZipArchive(buffer, ZipArchiveMode.Update, true))
+            zip.CreateEntry(marker);
+        var bytes = buffer.ToArray();
         await Mediator.Do(new UploadImportFileCommand { SpaceId = spaceId, File = new UploadedFile("old.zip", bytes.Length, () => new MemoryStream(bytes)) }, None);
 
         var import = await Mediator.Do(new ImportProjectCommand { SpaceId = spaceId, ImportSource = new ProjectImportFromUploadSource { UploadedFileId = "old.zip" }, Password = "Corr3ct-Horse" }, None);
@@ -152,6 +158,7 @@ public class Part005ImportExportTests(ServerFactory server)
         var task = await scope.Resolve<IDocumentStore<ServerTask, string>>().GetAsync(import.TaskId!.Value, None);
         Assert.Equal(ServerTaskState.Failed, task.State);
         Assert.Contains("(1.0.0) is not supported", task.ErrorMessage);
+        Assert.DoesNotContain(Directory.GetDirectories(Path.Combine(Path.GetTempPath(), "Octopus")), staging => File.Exists(Path.Combine(staging, marker)));
     }
 
     [Fact]

@@ -72,36 +72,36 @@ namespace Octopus.ImportExport.Import
             // provider work on these staged files, not on the zip.
             var stagingPath = await exportSetExtractor.Stage(taskLog, cancellationToken);
 
-            // The version is read straight from the zip, not from the staging directory.
-            var packageVersion = exportPackageVersionReader.LoadVersionFromZip(taskArguments.ImportSource, taskArguments.SpaceId);
-
-            // Only packages older than the current version are rejected here. An equal or newer
-            // version passes this check.
-            if (packageVersion < ExportPackageVersions.CurrentVersion)
-                throw new BentoPackageTooOldException(packageVersion);
-
-            // The manifest serializer is keyed from the import password, so the same password must
-            // be used throughout the import.
-            var manifestReaderWriter = manifestReaderWriterFactory.Create(taskArguments.Password);
-            var manifest = manifestReaderWriter.ReadManifestFromZip(taskArguments.ImportSource, taskArguments.SpaceId);
-
-            // Runs before ValidateManifest, so a null manifest or a wrong password fails with a
-            // ControlledFailureException before the staged content is examined.
-            ValidateManifestPassword(manifest);
-
-            manifestProvider.ValidateManifest(stagingPath, manifest, taskLog);
-
-            var exportSet = new ExportSet(fileSystem, stagingPath, manifestReaderWriter);
-            // The upgrade encryption is derived from the same import password as the manifest and
-            // document serializers.
-            var encryption = new UpgradeScriptEncryption(StoredMasterKeyEncryption.FromPassword(taskArguments.Password.Value, true));
-            var upgradeContext = new ExportSetUpgradeContext(encryption);
-            // Upgrades rewrite the staged export set in place. This must finish before the
-            // document provider reads from it inside the transaction.
-            exportSetUpgrader.Upgrade(exportSet, upgradeContext);
-
             try
             {
+                // The version is read straight from the zip, not from the staging directory.
+                var packageVersion = exportPackageVersionReader.LoadVersionFromZip(taskArguments.ImportSource, taskArguments.SpaceId);
+
+                // Only packages older than the current version are rejected here. An equal or newer
+                // version passes this check.
+                if (packageVersion < ExportPackageVersions.CurrentVersion)
+                    throw new BentoPackageTooOldException(packageVersion);
+
+                // The manifest serializer is keyed from the import password, so the same password must
+                // be used throughout the import.
+                var manifestReaderWriter = manifestReaderWriterFactory.Create(taskArguments.Password);
+                var manifest = manifestReaderWriter.ReadManifestFromZip(taskArguments.ImportSource, taskArguments.SpaceId);
+
+                // Runs before ValidateManifest, so a null manifest or a wrong password fails with a
+                // ControlledFailureException before the staged content is examined.
+                ValidateManifestPassword(manifest);
+
+                manifestProvider.ValidateManifest(stagingPath, manifest, taskLog);
+
+                var exportSet = new ExportSet(fileSystem, stagingPath, manifestReaderWriter);
+                // The upgrade encryption is derived from the same import password as the manifest and
+                // document serializers.
+                var encryption = new UpgradeScriptEncryption(StoredMasterKeyEncryption.FromPassword(taskArguments.Password.Value, true));
+                var upgradeContext = new ExportSetUpgradeContext(encryption);
+                // Upgrades rewrite the staged export set in place. This must finish before the
+                // document provider reads from it inside the transaction.
+                exportSetUpgrader.Upgrade(exportSet, upgradeContext);
+
                 // All project documents and the audit event are written through one transaction,
                 // so a failure anywhere in the callback leaves none of them stored.
                 await unitOfWorkExecutor.Execute<ProjectDocumentSource, IOctopusRelationalTransaction, IIdAllocator, IEventStore>(
