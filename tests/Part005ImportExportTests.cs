@@ -6,6 +6,9 @@ using Octopus.Core.Features.Projects.MessageContracts;
 using Octopus.Core.Model.Events;
 using Octopus.Core.Model.Exceptions;
 using Octopus.Core.Model.Lifecycles;
+using Octopus.Core.Model.Environments;
+using Octopus.Core.Model.Tenants;
+using Octopus.Server.MessageContracts.Features.Tenants;
 using Octopus.Core.Model.Projects;
 using Octopus.Core.Model.Variables;
 using Octopus.Core.Model.ServerTasks;
@@ -295,6 +298,40 @@ public class Part005ImportExportTests(ServerFactory server)
         var imported = context.QueryExecutor.LoadRequired<ActionTemplate>(fromTemplate.Properties[SpecialVariables.Action.Template.Id].Value);
         Assert.Equal((template.Name, target), (imported.Name, imported.SpaceId));
         Assert.Equal("", approval.Properties[SpecialVariables.Action.Manual.ResponsibleTeamIds].Value);
+    }
+
+    /// <summary>
+    /// A tenant's value of a shared variable set, scoped to an environment that the target space holds
+    /// under another id, is found when the same export is imported again, and not stored twice.
+    /// </summary>
+    [Fact]
+    public async Task ATenantsSharedSetValueImportedAgainIsNotStoredTwice()
+    {
+        var target = await NewSpace();
+        var (suffix, source) = (Guid.NewGuid().ToString("N")[..8], new SpaceId("Spaces-1"));
+        var targetTenantId = new TenantId("Tenants-" + suffix);
+        var password = "Corr3ct-Horse".ToSensitiveString();
+        async Task Import()
+        {
+            var value = new TenantVariable("TenantVariables-901", source, new TenantId("Tenants-901"), "LibraryVariableSets-901", "template-" + suffix, "eu-west") { OwnerType = TenantVariableSetOwnerType.LibraryVariableSet };
+            value.ChangeVariableScopes([new DeploymentEnvironmentId("Environments-901")]);
+            var exportSet = Stage(password, new ExportDocument<Project>(new Project("Projects-901", "Web", source)),
+                new ExportDocument<DeploymentEnvironmentBase>(new StaticDeploymentEnvironment("Environments-901", "Production " + suffix, source) { Slug = "production-" + suffix }),
+                new ExportDocument<TenantVariable>(value));
+            var idAllocator = scope.Resolve<IIdAllocator>();
+            await using var db = await scope.Resolve<IDbContextFactory<OctopusDbContext>>().CreateDbContextAsync(None);
+            using var context = new ImportContext(scope.Resolve<ImportDocumentProvider.Factory>()(exportSet, password, idAllocator), scope.Resolve<ITaskLogFactory>().Create(new CorrelationId("ServerTasks-import-tenant-values")),
+                target, scope.Resolve<IWriteQueryExecutor>(), scope.Resolve<ITaskLogFactory>(), QueryOptions.ForSpaceContext(SpacePartitionsDefinition.SpecificSpace(target)), db, idAllocator);
+            var imported = context.DocumentProvider.GetAll<TenantVariable, string>().Single().Document;
+            scope.Resolve<TenantVariableDocumentSource>().ImportLibraryVariableDocuments(context, targetTenantId, imported.TenantId, "LibraryVariableSets-" + suffix, imported.OwnerId,
+                context.DocumentProvider.GetAll<Project, string>().Single().OriginalId, new ImportExportBreadcrumb<Tenant>([], "Acme", false), scope.Resolve<CertificateDocumentSource>());
+        }
+
+        await Import();
+        await Import();
+
+        var stored = Assert.Single(scope.Resolve<IWriteQueryExecutor>().Query<TenantVariable>().Where(v => v.TenantId == targetTenantId).ToList());
+        Assert.NotEqual("Environments-901", stored.VariableScopes.Single().EnvironmentId.Value);
     }
 
     [Fact]

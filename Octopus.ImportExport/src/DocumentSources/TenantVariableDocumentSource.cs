@@ -192,17 +192,16 @@ namespace Octopus.ImportExport.DocumentSources
                 tenantVariable.WithPropertyValue(t => t.TenantId, targetTenantId);
                 tenantVariable.WithPropertyValue(t => t.OwnerId, targetOwnerId);
 
-                // The comparison runs after tenant and owner are re-targeted but before the scopes
-                // are remapped. Existing values are passed as the first argument, so this asks
-                // whether every environment of an existing value appears in the incoming value's
-                // scopes.
+                // The comparison runs after tenant, owner and scopes are re-targeted. Existing
+                // values are passed as the first argument, so this asks whether every environment
+                // of an existing value appears in the incoming value's scopes.
+                RemapVariableScopes(context, tenantVariable, importBreadcrumb);
                 if (existingVariables.Any(e => ScopeEquals(e, tenantVariable)))
                 {
                     //we don't need to insert this tenant variable because it already exists
                     continue;
                 }
 
-                RemapVariableScopes(context, tenantVariable, importBreadcrumb);
                 ImportRelatedDocument(context, templates, tenantVariable, importBreadcrumb, certificateDocumentSource);
                 Insert(tenantVariable, context.QueryExecutor);
             }
