@@ -546,6 +546,17 @@ public class Part008ObservabilityTests(ServerFactory server)
             .Queued.Last(q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(gateway.GrpcClientId).Value).Message;
         Assert.Equal(("shop", "web", "Deployment", ResourceType.Applied), (asked.ApplicationName, asked.ResourceName, asked.ResourceKind, asked.ResourceType));
 
+        // So are the logs of its pods; an application of another space does not serve the project asked about, and its gateway is not asked.
+        GetArgoCDContainerLogsRequest Logs(ArgoCDApplication of) => new(space, project, environment, of.Id.ToResourceSourceId(), web.DesiredResourceId.Value.ToString(), new KubernetesNamespace("web"), "web-1", "app", true);
+        Assert.Contains("Argo CD gateway", (await Assert.ThrowsAsync<DomainException>(() => Mediator.Request(Logs(application), None))).Message);
+        var queued = ((RecordingStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest>)scope.Resolve<IUnaryStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest>>()).Queued;
+        var logs = Assert.Single(queued, q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(gateway.GrpcClientId).Value).Message;
+        Assert.Equal(("shop", "team", "argocd", "web", "web-1", "app", true),
+            (logs.ApplicationName, logs.ApplicationProject, logs.ApplicationNamespace, logs.ResourceNamespace, logs.PodName, logs.ContainerName, logs.PreviousContainer));
+        var (_, otherGateway, other) = await ArgoCDApplicationOfAGateway("");
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => Mediator.Request(Logs(other), None));
+        Assert.DoesNotContain(queued, q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(otherGateway.GrpcClientId).Value);
+
         // The application no longer serves the instance's scope: what it brought there goes.
         await scope.Resolve<IDomainEventPublisher>().Publish(new ArgoCDApplicationScopeModifiedDomainEvent(application, [new ArgoCDApplicationScopingIds(project, environment, null)]), None);
         Assert.Empty(await own.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(instance.Id, None));
@@ -662,43 +673,6 @@ public class Part008ObservabilityTests(ServerFactory server)
         {
             settings[toggle] = null;
         }
-    }
-
-    [Fact]
-    public async Task PodLogsOfAnArgoCDApplicationAreAskedOfTheGatewayThatOwnsItAndRefusedWhileItHasNoStreamOpen()
-    {
-        var (project, environment) = (new ProjectId(Unique("Projects")), new DeploymentEnvironmentId(Unique("Environments")));
-        var (space, gateway, application) = await ArgoCDApplicationOfAGateway("status:\n  resources:\n  - group: \"\"\n    version: v1\n    kind: Pod\n    namespace: web\n    name: web-1\n", new ArgoCDApplicationSource(project, environment, null));
-        await using var own = server.BeginScopeWithOwnTaskQueue();
-        var bus = own.Resolve<InProcessServiceBus>();
-        bus.Enqueue(new ArgoCDApplicationModifiedEventV1(space, application.Id));
-        while (await bus.DispatchNext(None))
-        {
-        }
-        await Mediator.Do(UpdateArgoCDLiveStatusResourcesCommandMapper.MapCommand(gateway.GrpcClientId, new WatchApplicationResourcesResponse
-        {
-            Results = new ApplicationResources
-            {
-                ApplicationUid = new ApplicationUid { Value = application.Uid.ToString() },
-                PresentResources = { new PresentApplicationResource { ResourceUid = Guid.NewGuid().ToString(), Name = "web-1", KubernetesNamespace = "web", Group = "", Version = "v1", Kind = "Pod", ResourceStatusCode = "Healthy", ResourceSyncStatusCode = "InSync" } }
-            }
-        }), None);
-        var instance = (await own.Resolve<ApplicationInstanceRepository>().TryGet(space, project, environment, null, None))!;
-        var pod = Assert.Single(await own.Resolve<AppliedKubernetesMonitoredResourceRepository>().List(instance.Id, None));
-        GetArgoCDContainerLogsRequest Logs(ArgoCDApplication of) => new(space, project, environment, of.Id.ToResourceSourceId(), pod.DesiredResourceId.Value.ToString(), new KubernetesNamespace("web"), "web-1", "app", true);
-
-        var refused = await Assert.ThrowsAsync<DomainException>(() => Mediator.Request(Logs(application), None));
-
-        Assert.Contains("Argo CD gateway", refused.Message);
-        var queued = ((RecordingStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest>)scope.Resolve<IUnaryStreamConnectionManager<GetPodLogsResponse, GetPodLogsRequest>>()).Queued;
-        var asked = Assert.Single(queued, q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(gateway.GrpcClientId).Value).Message;
-        Assert.Equal(("shop", "team", "argocd", "web", "web-1", "app", true),
-            (asked.ApplicationName, asked.ApplicationProject, asked.ApplicationNamespace, asked.ResourceNamespace, asked.PodName, asked.ContainerName, asked.PreviousContainer));
-
-        // An application of another space does not serve the project asked about: its gateway is not asked.
-        var (_, otherGateway, other) = await ArgoCDApplicationOfAGateway("");
-        await Assert.ThrowsAsync<EntityNotFoundException>(() => Mediator.Request(Logs(other), None));
-        Assert.DoesNotContain(queued, q => q.ConnectionId.Value == StreamConnectionId.FromGrpcClientId(otherGateway.GrpcClientId).Value);
     }
 
     [Fact]

@@ -106,6 +106,14 @@ public class Part016CreateExecutionsTests(ServerFactory server)
             TenantTags = { new TenantTag(new TagCanonicalId($"TagSets-16/{tag}"), new TagCanonicalName($"Region/{tag}")) }
         }, CancellationToken.None);
 
+    async Task Disable(string tenantId)
+    {
+        var tenants = server.Services.GetRequiredService<IDocumentStore<Tenant, string>>();
+        var tenant = await tenants.GetAsync(tenantId, CancellationToken.None);
+        tenant.IsDisabled = true;
+        await tenants.Update(tenant, CancellationToken.None);
+    }
+
     [Fact]
     public async Task ATenantedDeploymentByTagGoesToTheTaggedTenantsThatCanDeployToTheEnvironment()
     {
@@ -130,10 +138,7 @@ public class Part016CreateExecutionsTests(ServerFactory server)
     {
         await Seed("z");
         await Tenant("Tenants-16z", "Dormant", "Projects-16z", "Environments-16za");
-        var tenants = server.Services.GetRequiredService<IDocumentStore<Tenant, string>>();
-        var tenant = await tenants.GetAsync("Tenants-16z", CancellationToken.None);
-        tenant.IsDisabled = true;
-        await tenants.Update(tenant, CancellationToken.None);
+        await Disable("Tenants-16z");
 
         var response = await server.CreateClient().PostAsJsonAsync("/api/Spaces-16/deployments/create/tenanted/v1",
             new { ProjectName = "Tillz", ReleaseVersion = "1.2.0", EnvironmentName = "Devz", TenantTags = new[] { "Region/Dormant" } });
@@ -249,10 +254,7 @@ public class Part016CreateExecutionsTests(ServerFactory server)
     {
         await SeedRunbook("d");
         await Tenant("Tenants-16d", "Asleep", "Projects-16d", "Environments-16da");
-        var tenants = server.Services.GetRequiredService<IDocumentStore<Tenant, string>>();
-        var tenant = await tenants.GetAsync("Tenants-16d", CancellationToken.None);
-        tenant.IsDisabled = true;
-        await tenants.Update(tenant, CancellationToken.None);
+        await Disable("Tenants-16d");
         var client = server.CreateClient();
 
         var byName = await client.PostAsJsonAsync("/api/Spaces-16/runbook-runs/create/v1",
