@@ -286,7 +286,7 @@ namespace Octopus.Migrator.Core.ImportProcess
                 sourceIdLookup = null;
                 sourceIdRemap = null;
             }
-            else if (identity.SourceId != sourceId && identity.SourceSpaceId != sourceSpaceId)
+            else if (identity.SourceId != sourceId || identity.SourceSpaceId != sourceSpaceId)
             {
                 // Return failure if an existing identity has this key, but is associated
                 // with a different ID. Typically this means that another thread successfully
