@@ -187,7 +187,7 @@ namespace Octopus.Migrator.Core.ImportProcess
                     idToUse = Identity.GetIdFor(this, source, allocator);
                 }
 
-                gotcha = Identity.ForUnmatchedSourceDocument(source, matching, idToUse);
+                gotcha = Identity.ForUnmatchedSourceDocument(source, new KeyAndOwner { Key = key, OwnerId = matching.OwnerId }, idToUse);
                 AddIdentity(gotcha);
 
                 // When a new space is created, its source space maps to the newly chosen id; when
