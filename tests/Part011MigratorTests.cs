@@ -256,8 +256,9 @@ public class Part011MigratorTests : IDisposable
     /// <summary>
     /// An export of space Billing (Spaces-2) imported where Billing is held under another id: the space
     /// is matched by its name and its feed by its name in that space, and the feed's identity is found
-    /// by the source space and id that the importers ask with; two exported feeds of another name, new to that space, are reported as a conflict. (Identities only: a server more would
-    /// pass the test process's limit of EF Core service providers.)
+    /// by the source space and id that the importers ask with; two exported feeds of another name, new
+    /// to that space, are reported as a conflict. (Identities only: a server more would pass the test
+    /// process's limit of EF Core service providers.)
     /// </summary>
     [Fact]
     public void TheDocumentsOfASpaceHeldUnderAnotherIdAreMatchedAndFoundByTheirSourceSpace()
@@ -278,7 +279,7 @@ public class Part011MigratorTests : IDisposable
 
         var context = new ImportContext(new ImporterConfiguration([], null!, default, default), null!, null!, map, null!, null!);
         foreach (var id in new[] { "Feeds-3", "Feeds-4" })
-            map.MatchImportedDocument(context, feeds, Exported("{ \"$type\": \"Octopus.Core.Model.Feeds.NuGetFeed, Octopus.Core\", \"Id\": \"" + id + "\", \"SpaceId\": \"Spaces-2\", \"Name\": \"Other\" }"), () => "Feeds-11");
+            map.MatchImportedDocument(context, feeds, Exported($$"""{ "$type": "Octopus.Core.Model.Feeds.NuGetFeed, Octopus.Core", "Id": "{{id}}", "SpaceId": "Spaces-2", "Name": "Other" }"""), () => "Feeds-11");
         Assert.Contains("Two source objects have same key", context.Result.Errors.Single());
     }
 
